@@ -1,0 +1,1 @@
+internal delegate void ChangeHandler(object sender, BookmarkEventArgs e);

@@ -1,0 +1,4 @@
+internal enum Channel
+{
+    Alpha = 2, Beta = 3, Gamma = 1
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Output buffer with a fixed size of 65536 bytes; BitReverser writes into this type.
+/// </summary>
+internal class LargeOutputBuffer : OutputBuffer
+{
+    internal LargeOutputBuffer()
+        : base(65536)
+    {
+    }
+}

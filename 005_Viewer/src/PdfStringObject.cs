@@ -1,0 +1,140 @@
+partial class PdfStringObject : PdfDictionary
+{
+	private PdfParseContext context;
+	private int startOffset;
+	private int endOffset;
+	private int nextOffset;
+	private string text;
+	private byte[] bytes;
+	private bool decoded;
+	private bool isHex = false;
+
+	internal PdfStringObject(PdfParseContext context, byte[] data, int offset) : base(data)
+	{
+		this.context = context;
+		this.startOffset = offset;
+		int position = offset;
+		this.isHex = (data[offset] == 60);
+		position++;
+		if (this.isHex)
+		{
+			while ((int)data[position] != 62)
+			{
+				position++;
+			}
+			position++;
+		}
+		else
+		{
+			int depth = 1;
+			while (depth > 0)
+			{
+				if ((int)data[position] == 92)
+				{
+					position++;
+				}
+				else if ((int)data[position] == 40)
+				{
+					depth++;
+				}
+				else if ((int)data[position] == 41)
+				{
+					depth--;
+				}
+				position++;
+			}
+		}
+		this.endOffset = position;
+		this.nextOffset = this.j(position);
+	}
+
+	internal string GetValue()
+	{
+		string result;
+		if (this.decoded)
+		{
+			result = this.text;
+			return result;
+		}
+		this.bytes = this.d();
+		if (this.bytes.Length > 1 && this.bytes[0] == (byte)254 && this.bytes[1] == (byte)255)
+		{
+			this.text = System.Text.Encoding.BigEndianUnicode.GetString(this.bytes, 2, this.bytes.Length - 2);
+		}
+		else
+		{
+			this.text = PdfDocEncoding.a(this.bytes);
+		}
+		this.decoded = true;
+		result = this.text;
+		return result;
+	}
+
+	private byte[] TrimTrailingZeros(byte[] data)
+	{
+		int zeroStart = -1;
+		int index = 0;
+		while (index < data.Length)
+		{
+			if ((int)data[index] == 0)
+			{
+				if (zeroStart == -1)
+				{
+					zeroStart = index;
+				}
+			}
+			else
+			{
+				zeroStart = -1;
+			}
+			index++;
+		}
+		byte[] result = data;
+		if (zeroStart != -1)
+		{
+			byte[] trimmed = new byte[zeroStart];
+			System.Array.Copy(data, 0, trimmed, 0, zeroStart);
+			result = trimmed;
+		}
+		return result;
+	}
+
+	private byte HexPairToByte(byte high, byte low)
+	{
+		byte result = (byte)(this.HexDigitValue(high) << 4 | this.HexDigitValue(low));
+		return result;
+	}
+
+	private int HexDigitValue(byte digit)
+	{
+		int result;
+		if (digit <= 57)
+		{
+			result = digit - 48;
+			return result;
+		}
+		if (digit <= 70)
+		{
+			result = digit - 55;
+			return result;
+		}
+		result = digit - 87;
+		return result;
+	}
+
+	internal override int StartOffset
+	{
+		get
+		{
+			return this.startOffset;
+		}
+	}
+
+	internal override int EndOffset
+	{
+		get
+		{
+			return this.nextOffset;
+		}
+	}
+}

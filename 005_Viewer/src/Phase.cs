@@ -1,0 +1,4 @@
+internal enum Phase
+{
+    Alpha = 2, Beta = 3, Gamma = 1
+}

@@ -1,0 +1,4 @@
+internal enum Priority
+{
+    Primary = 2, Secondary = 1, Tertiary = 0
+}

@@ -1,0 +1,28 @@
+using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
+using System.Drawing.Printing;
+using System.Resources;
+using System.Windows.Forms;
+using ceTe.BelleTor.Viewer;
+
+class SearchTextBox : ToolStripTextBox
+{
+    internal ViewerCanvas host;
+    protected SearchToolBar toolBar;
+
+    internal SearchTextBox(ViewerCanvas host, SearchToolBar toolBar) : base()
+    {
+        bool flag = false;
+        try
+        {
+            this.host = host;
+            this.toolBar = toolBar;
+            Name = "SearchTextBox";
+            flag = true;
+        }
+        finally
+        {
+            if (!flag) base.Dispose(true);
+        }
+    }
+}

@@ -1,0 +1,5 @@
+internal struct Span
+{
+    public int Start;
+    public int End;
+}

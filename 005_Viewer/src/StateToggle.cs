@@ -1,0 +1,4 @@
+internal enum StateToggle
+{
+    Enabled = 1, Disabled = 0
+}

@@ -1,0 +1,5 @@
+internal struct TextDefaults
+{
+    public const string placeholder = "";
+    public const string nullText = null;
+}

@@ -1,0 +1,462 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Diagnostics;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Threading;
+using System.Diagnostics.CodeAnalysis;
+using ceTe.BelleTor.Viewer;
+
+internal partial class ViewerCanvas : Control
+{
+    private RangeEventArgs rangeArgs;
+    private unsafe void* mapArefiveDat;
+    private InteractionTool m_currentPaneFine;
+    private MarqueeZoomTool panningMarqueeHandler;
+    private MouseInteractionTool nonemarqueeHandler;
+    private ViewChangedEventArgs viewChangedArgs;
+    private TextSelectTool textSelectMarqueeHandler;
+    private DragState zoomOutMarqueeHandler;
+    private PdfViewer Viewer;
+    private AutoResetEvent waitForPaintEvent;
+    private int intDrawCycleCount;
+    private Bitmap reflectanceBmp;
+    private Point reflectanceEndPoint;
+    private Point reflectanceStartPoint;
+    private object renderLock;
+    private ProgressOverlay progressOverlay;
+    private SelectionTracker selectionTracker;
+    private HighlightHolder highlightHolder;
+    private Thread thdDrawCanvas;
+    private bool isWorking;
+    private int mouseX;
+    private int intVisualDocType;
+    private int mouseY;
+    private List<float> refZoomList;
+    private string ConvertedStrContainer;
+    private int tempPageNo;
+    private int intVisualDocHeight;
+    private SearchToolBar searchToolBar;
+    private bool startLoading;
+    private bool startRender;
+    private bool deleted;
+    private bool isDisposing;
+    private bool isSuspended;
+    private bool isUpdating;
+    private TimeSpan ts;
+    private Dictionary<int, List<SelectionTracker>> highLights;
+    private View currentView;
+    private LinkedList<View> viewList;
+    private LinkedListNode<View> currentViewNode;
+    private View basePageView;
+    private RenderWorker renderWorker;
+    private ViewerSettings viewerSettings;
+
+    private void DisposeResources()
+    {
+        ContextMenuStrip = null;
+        Resize -= new EventHandler(OnResize);
+        Thread drawThread = thdDrawCanvas;
+        if (drawThread != null && drawThread.ThreadState != System.Threading.ThreadState.Aborted)
+        {
+            isWorking = false;
+            thdDrawCanvas.Join();
+        }
+        RenderWorker worker = renderWorker;
+        if (worker != null)
+        {
+            ((IDisposable)worker).Dispose();
+            renderWorker = null;
+        }
+        SearchToolBar toolBar = searchToolBar;
+        if (toolBar != null && toolBar.Renderer != null)
+        {
+            IDisposable renderer = searchToolBar.Renderer as IDisposable;
+            if (renderer != null)
+            {
+                renderer.Dispose();
+            }
+            searchToolBar.Renderer = null;
+        }
+        Bitmap bitmap = reflectanceBmp;
+        if (bitmap != null)
+        {
+            ((IDisposable)bitmap).Dispose();
+            reflectanceBmp = null;
+        }
+    } ////DisposeResources
+
+    internal bool Deleted
+    {
+        [return: MarshalAs(UnmanagedType.U1)]
+        get { return deleted; }
+        [param: MarshalAs(UnmanagedType.U1)]
+        set { deleted = value; }
+    } ////Deleted
+
+    internal PdfViewer ParentViewer
+    {
+        get { return this.Viewer; }
+    } ////Viewer
+
+    internal Dictionary<int, List<SelectionTracker>> HighLights
+    {
+        get { return highLights; }
+    } ////HighLight
+
+    internal View CurrentView
+    {
+        get { return currentView; }
+    } ////View
+
+    internal Bitmap ReflectanceBmp
+    {
+        get { return reflectanceBmp; }
+    } ////ReflectanceBMP
+
+    internal object RenderLock
+    {
+        get { return renderLock; }
+    } ////RenderLock
+
+    internal ProgressOverlay Overlay
+    {
+        get { return progressOverlay; }
+    }
+
+    internal SelectionTracker Selection
+    {
+        get { return selectionTracker; }
+    }
+
+    internal HighlightHolder Highlighter
+    {
+        get { return highlightHolder; }
+    }
+
+    internal int MouseX
+    {
+        get { return mouseX; }
+    } ////MouseX
+
+    internal int MouseY
+    {
+        get { return mouseY; }
+    } ////MouseY
+
+    internal SearchToolBar SearchBar
+    {
+        get { return searchToolBar; }
+    }
+
+    internal ViewerSettings Settings
+    {
+        get { return viewerSettings; }
+    }
+
+    internal RenderWorker Worker
+    {
+        get { return renderWorker; }
+    }
+
+    internal RangeEventArgs Range
+    {
+        get { return rangeArgs; }
+        set { rangeArgs = value; }
+    }
+
+    internal View BasePageView
+    {
+        get { return basePageView; }
+        set
+        {
+            basePageView = value;
+            currentViewNode = viewList.AddFirst(value);
+        } ////set
+    } ////BasePageView
+
+    internal string ConvertedText
+    {
+        get { return ConvertedStrContainer; }
+        set { ConvertedStrContainer = value; }
+    } ////ConvertedStrContainer
+
+    internal int TempPageNumber
+    {
+        get { return tempPageNo; }
+        set { tempPageNo = value; }
+    } ////tempPageNo
+
+    internal LinkedListNode<View> CurrentViewNode
+    {
+        get { return currentViewNode; }
+        set { currentViewNode = value; }
+    } ////currentViewNode
+
+    internal void RefreshAndWait()
+    {
+        Invalidate();
+        waitForPaintEvent.WaitOne();
+    } ////RefreshAndWait
+
+    internal void SignalDrawComplete()
+    {
+        waitForPaintEvent.Set();
+    } ////SignalDrawComplete
+
+    internal float ParseZoomPercent(string fromstr)
+    {
+        fromstr = fromstr.Replace("%", "").Trim();
+        float myvalue = 0.0F;
+        float.TryParse(fromstr, out myvalue);
+        return myvalue;
+    }////ParseZoomPercent
+
+    internal void ActivateMarqueeZoom()
+    {
+        if (Viewer.CursorMode != CursorMode.MarqueeZoomMode)
+        {
+            if (zoomOutMarqueeHandler == null)
+            {
+                zoomOutMarqueeHandler = new DragState(this);
+            }
+            DragState paneFine = zoomOutMarqueeHandler;
+            m_currentPaneFine = paneFine;
+            paneFine.Stop();
+            CursorModeChangedEventArgs e = new CursorModeChangedEventArgs(CursorMode.MarqueeZoomMode);
+            Viewer.NotifyCursorModeChanged(e);
+        }
+    }////ActivateMarqueeZoom
+
+    internal void AddToHistory(View value)
+    {
+        if (viewList.Count > 30)
+        {
+            viewList.RemoveFirst();
+        }
+        if (currentViewNode.Value.Equals(value) == false)
+        {
+            if (currentViewNode.Previous != null)
+            {
+                if (currentViewNode.Value.IsSameView(value))
+                {
+                    if (currentViewNode.Value.StartPageNumber == value.StartPageNumber)
+                    {
+                        TrimHistoryAfter(currentViewNode);
+                        viewList.Remove(currentViewNode);
+                        currentViewNode = viewList.AddLast(value);
+                    }
+                    else
+                    {
+                        TrimHistoryAfter(currentViewNode);
+                        currentViewNode = viewList.AddAfter(currentViewNode, value);
+                    }
+                }
+                else
+                {
+                    TrimHistoryAfter(currentViewNode);
+                    currentViewNode = viewList.AddAfter(currentViewNode, value);
+                }
+            }
+            else
+            {
+                TrimHistoryAfter(currentViewNode);
+                currentViewNode = viewList.AddAfter(currentViewNode, value);
+            }
+        }////if
+    }////AddToHistory
+
+    internal void TrimHistoryAfter(LinkedListNode<View> node)
+    {
+
+        if (node.Next != null)
+        {
+            LinkedListNode<View> tempNode = node.Next;
+            LinkedListNode<View> delNode;
+            LinkedList<View> tempList = node.List;
+            do
+            {
+                delNode = tempNode.Next;
+                tempList.Remove(tempNode);
+
+                tempNode = delNode;
+            }
+            while (delNode != null);
+        }////if
+    }////TrimHistoryAfter
+
+    internal void ResetHistory()
+    {
+        viewList.Clear();
+        currentViewNode = viewList.AddFirst(GetBaseView());
+
+    }////ResetHistory
+
+    internal void RefreshToolBar()
+    {
+        searchToolBar.RefreshButtons();
+    }
+
+    internal void ActivateTextSelection()
+    {
+        if (Viewer.CursorMode != CursorMode.TextSelectionMode)
+        {
+            if (textSelectMarqueeHandler == null)
+            {
+                textSelectMarqueeHandler = new TextSelectTool(this);
+            }
+            TextSelectTool paneFine = textSelectMarqueeHandler;
+            m_currentPaneFine = paneFine;
+            paneFine.Stop();
+            CursorModeChangedEventArgs e = new CursorModeChangedEventArgs(CursorMode.TextSelectionMode);
+            Viewer.NotifyCursorModeChanged(e);
+        }////if
+    }////ActivateTextSelection
+
+    internal void ActivatePanning()
+    {
+        if (Viewer.CursorMode != CursorMode.PanningMode)
+        {
+            if (panningMarqueeHandler == null)
+            {
+                panningMarqueeHandler = new MarqueeZoomTool(this);
+            }
+            MarqueeZoomTool paneFine = panningMarqueeHandler;
+            m_currentPaneFine = paneFine;
+            paneFine.Stop();
+            CursorModeChangedEventArgs e = new CursorModeChangedEventArgs(CursorMode.PanningMode);
+            Viewer.NotifyCursorModeChanged(e);
+        }////if
+    }//// ActivatePanning
+
+    internal void ActivateNoneCursor()
+    {
+        if (Viewer.CursorMode != CursorMode.None)
+        {
+            if (nonemarqueeHandler == null)
+            {
+                nonemarqueeHandler = new MouseInteractionTool(this);
+            }
+            MouseInteractionTool paneFine = nonemarqueeHandler;
+            m_currentPaneFine = paneFine;
+            paneFine.Stop();
+            CursorModeChangedEventArgs e = new CursorModeChangedEventArgs(CursorMode.None);
+            Viewer.NotifyCursorModeChanged(e);
+        }////if
+    }//// ActivateNoneCursor
+
+    protected override void OnPaint(PaintEventArgs args)
+    {
+        base.OnPaint(args);
+        try
+        {
+            RenderBMPToGraphics(args.Graphics);
+            Render();
+        }
+        catch (ThreadAbortException)
+        {
+        } ////catch
+    } ////OnPaint
+
+    private void Initialize(Size size)
+    {
+        DoubleBuffered = true;
+        Size = size;
+        MinimumSize = new Size(50, 50);
+        renderLock = new object();
+
+        IntPtr bmpHWND = Handle;
+        reflectanceBmp = new Bitmap(Width, Height, Graphics.FromHwnd(bmpHWND));
+        Color color = Viewer.BackColor;
+        BackColor = color;
+
+        Resize += new EventHandler(OnResize);
+        viewList = new LinkedList<View>();
+        currentViewNode = null;
+        thdDrawCanvas = new Thread(new ParameterizedThreadStart(ThdDrawCanvasProc));
+        thdDrawCanvas.Name = "Draw Cursur";
+        thdDrawCanvas.IsBackground = true;
+        isWorking = true;
+        Graphics graphics = CreateGraphics();
+        thdDrawCanvas.Start(graphics);
+    } ////Initialize
+
+    private void RenderBMPToGraphics(Graphics graphics)
+    {
+        try
+        {
+            Monitor.Enter(renderLock);
+            Point point = new Point(0, 0);
+            graphics.DrawImageUnscaled(this.reflectanceBmp, point);
+            intDrawCycleCount = intDrawCycleCount + 1;
+            waitForPaintEvent.Set();
+        }
+        finally
+        {
+            Monitor.Exit(renderLock);
+        } ////try/finally                   
+    } ////RenderBMPToGraphics
+
+    private void InitializeScales()
+    {
+        float temp1 = (float)Math.Round(6.25, 2);
+        float temp2 = (float)Math.Round(12.5, 1);
+        float temp3 = (float)Math.Round(33.333332061767578, 1);
+        float temp4 = (float)Math.Round(66.666664123535156, 1);
+        refZoomList = new List<float>(23);
+        float[] zipRefFactor = new float[20] { 1.00F, temp1, temp2, 25.00F, temp3, 50.00F, temp4, 75.00F, 100.00F, 150.00F, 200.00F, 300.00F, 400.00F, 600.00F, 800.00F, 1200.00F, 1600.00F, 2400.00F, 3200.00F, 6400.00F };
+        refZoomList.AddRange(zipRefFactor);
+    }////InitializeScales
+
+    private float GetStrCountsForCb(float value)
+    {
+        double temp1 = value * 100d;
+        if (temp1 < 10)
+        {
+            value = (float)System.Math.Round(temp1, 2);
+        }
+        else if (temp1 < 100 && temp1 > 10)
+        {
+            value = (float)System.Math.Round(temp1, 1);
+        }
+        else
+        {
+            value = (float)System.Math.Round(temp1, 0);
+        }
+        return value;
+    }////GetStrCountsForCb
+
+    private unsafe String GetStringe(void* index)
+    {
+        void* tagName;
+        uint len;
+        len = Module1.namesBa(index, null, 0);
+        tagName = Module1.malloca(len);
+        Module1.namesBa(index, tagName, len);
+        IntPtr stringPointer = (IntPtr)tagName;
+        String returnStr = Marshal.PtrToStringUni(stringPointer);
+        Module1.freea(tagName);
+        return returnStr;
+    }////getStringe
+
+    protected override void Dispose([MarshalAs(UnmanagedType.U1)] Boolean disposing)
+    {
+        if (disposing)
+        {
+            try
+            {
+                DisposeResources();
+            }
+            finally
+            {
+                base.Dispose(true);
+            } ////try finally
+        }
+        else
+        {
+            base.Dispose(false);
+        } ////if
+    } ////dispose
+} ////Class Declaration

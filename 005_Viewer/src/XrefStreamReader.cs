@@ -1,0 +1,163 @@
+partial class XrefStreamReader
+{
+	private byte[] buffer;
+	private int position;
+	private PdfReader reader;
+	private int entrySize = -1;
+	private int nextOffset = -1;
+	private FilterParams firstParams = null;
+	private FilterParams secondParams = null;
+	private PredictorParams filter = null;
+	private int streamLength = -1;
+	private int predictor = 1;
+	private int trailerValue = -1;
+
+	internal XrefStreamReader(PdfReader reader)
+	{
+		this.reader = reader;
+	}
+
+	internal int ReadXrefStream(System.IO.Stream stream, PdfParseContext context)
+	{
+		stream.Seek((long)6, System.IO.SeekOrigin.Current);
+		int current;
+		do
+		{
+			current = stream.ReadByte();
+		}
+		while (current != 60 && current > 0);
+		stream.Seek((long)-1, System.IO.SeekOrigin.Current);
+		int start = (int)stream.Position;
+		int length = (int)(stream.Length - stream.Position);
+		this.buffer = new byte[length];
+		stream.Read(this.buffer, 0, length);
+		this.position = 2;
+		this.SkipWhitespaceAndComments();
+		this.a(context);
+		this.position = this.position + 2;
+		this.SkipWhitespaceAndComments();
+		this.position = this.position + 5;
+		while ((int)this.buffer[this.position] != 10 && (int)this.buffer[this.position] != 13)
+		{
+			this.position++;
+		}
+		this.position++;
+		if ((int)this.buffer[this.position] == 10 && (int)this.buffer[this.position - 1] == 13)
+		{
+			this.position++;
+		}
+		int available = this.buffer.Length - this.position;
+		if (this.streamLength < 0 || this.streamLength > available)
+		{
+			this.streamLength = available;
+		}
+		this.DecodeEntries();
+		int result = this.nextOffset;
+		return result;
+	}
+
+	private void DecodeEntries()
+	{
+		StreamFilter decoder = null;
+		if (this.filter != null)
+		{
+			if (this.filter.a() == 35923684)
+			{
+				if (this.predictor >= 10)
+				{
+					decoder = new bf(this.buffer, this.position, this.streamLength, this.entrySize, this.firstParams, this.secondParams);
+				}
+				if (this.predictor == 2)
+				{
+					decoder = new PngSubFilterDecoder(this.buffer, this.position, this.streamLength, this.entrySize, this.firstParams, this.secondParams);
+				}
+				if (this.predictor == 1)
+				{
+					decoder = new aw(this.buffer, this.position, this.streamLength, this.entrySize, this.firstParams, this.secondParams);
+				}
+			}
+		}
+		else
+		{
+			decoder = new RawStreamDecoder(this.buffer, this.position, this.entrySize, this.firstParams, this.secondParams);
+		}
+		if (decoder == null)
+		{
+			throw new System.Exception("Invalid XRef Stream Filter Specified.");
+		}
+		decoder.a(this.reader);
+	}
+
+	protected void SkipWhitespaceAndComments()
+	{
+		while (this.IsWhitespace())
+		{
+			this.position++;
+		}
+		if (this.buffer[this.position] == 37)
+		{
+			this.position++;
+			while (!((int)this.buffer[this.position] == 10 || (int)this.buffer[this.position] == 13))
+			{
+				this.position++;
+			}
+			this.SkipWhitespaceAndComments();
+		}
+	}
+
+	protected bool IsWhitespace()
+	{
+		bool result;
+		byte current = this.buffer[this.position];
+		if (current == 0)
+		{
+			result = true;
+			return result;
+		}
+		switch (current - 9)
+		{
+			case 0:
+			{
+				result = true;
+				return result;
+			}
+			case 1:
+			{
+				result = true;
+				return result;
+			}
+			case 2:
+			{
+				result = false;
+				return result;
+			}
+			case 3:
+			{
+				result = true;
+				return result;
+			}
+			case 4:
+			{
+				result = true;
+				return result;
+			}
+		}
+		if (current == 32)
+		{
+			result = true;
+		}
+		else
+		{
+			result = false;
+		}
+		return result;
+	}
+
+	internal int TrailerValue
+	{
+		get
+		{
+			return this.trailerValue;
+		}
+	}
+}

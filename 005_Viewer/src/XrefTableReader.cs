@@ -1,0 +1,89 @@
+partial class XrefTableReader
+{
+	private System.IO.Stream stream;
+
+	private byte[] buffer;
+
+	private int bufferPosition = 0;
+
+	private int current = 0;
+
+	private int trailerPosition = -1;
+
+	internal XrefTableReader(System.IO.Stream stream)
+	{
+		this.stream = stream;
+		stream.Seek((long)3, System.IO.SeekOrigin.Current);
+		this.current = stream.ReadByte();
+	}
+
+	internal void ReadEntries(PdfReader reader)
+	{
+		this.b(reader);
+		while (this.IsDigit())
+		{
+			this.b(reader);
+		}
+	}
+
+	private int ReadBufferedNumber()
+	{
+		int result;
+		int number = 0;
+		while (this.buffer[this.bufferPosition] == 48)
+		{
+			this.bufferPosition++;
+		}
+		while (this.buffer[this.bufferPosition] >= 48 && this.buffer[this.bufferPosition] <= 57)
+		{
+			number = number * 10 + this.buffer[this.bufferPosition] - 48;
+			this.bufferPosition++;
+		}
+		result = number;
+		return result;
+	}
+
+	private int ReadNumber()
+	{
+		int result;
+		int number = 0;
+		while (this.current >= 0 && this.current < 33)
+		{
+			this.current = this.stream.ReadByte();
+		}
+		while (this.current == 48)
+		{
+			this.current = this.stream.ReadByte();
+		}
+		while (this.current >= 48 && this.current <= 57)
+		{
+			number = number * 10 + this.current - 48;
+			this.current = this.stream.ReadByte();
+		}
+		result = number;
+		return result;
+	}
+
+	private void SkipWhitespace()
+	{
+		while (this.current > 0 && this.current <= 32)
+		{
+			this.current = this.stream.ReadByte();
+		}
+	}
+
+	private bool IsDigit()
+	{
+		bool result;
+		result = (this.current < 48 || this.current > 57 ? false : true);
+		return result;
+	}
+
+	internal int TrailerPosition
+	{
+		get
+		{
+			return this.trailerPosition;
+		}
+	}
+}
