@@ -239,16 +239,16 @@ namespace PDFMergeDocuments
             if (!usedForBokslut)
             {
                 string path = items[0];
-                Directory.CreateDirectory(path.Substring(0, path.LastIndexOf(@"\", StringComparison.InvariantCultureIgnoreCase) + 1) + "Okonverterade dokument");
+                Directory.CreateDirectory(path.Substring(0, path.LastIndexOf(Path.DirectorySeparatorChar.ToString(), StringComparison.InvariantCultureIgnoreCase) + 1) + "Okonverterade dokument");
                 if (path.Contains("  ."))
                 {
-                    path = path.Substring(0, path.LastIndexOf(@"\", StringComparison.InvariantCultureIgnoreCase) + 1) + @"Okonverterade dokument\" +
-                        path.Substring(path.LastIndexOf(@"\", StringComparison.InvariantCultureIgnoreCase) + 1, 6) + path.Substring(path.LastIndexOf(@"\", StringComparison.InvariantCultureIgnoreCase) + 9);
+                    path = path.Substring(0, path.LastIndexOf(Path.DirectorySeparatorChar.ToString(), StringComparison.InvariantCultureIgnoreCase) + 1) + "Okonverterade dokument" + Path.DirectorySeparatorChar +
+                        path.Substring(path.LastIndexOf(Path.DirectorySeparatorChar.ToString(), StringComparison.InvariantCultureIgnoreCase) + 1, 6) + path.Substring(path.LastIndexOf(Path.DirectorySeparatorChar.ToString(), StringComparison.InvariantCultureIgnoreCase) + 9);
                 }
                 else
                 {
-                    path = path.Substring(0, path.LastIndexOf(@"\", StringComparison.InvariantCultureIgnoreCase) + 1) + @"Okonverterade dokument\" +
-                        path.Substring(path.LastIndexOf(@"\", StringComparison.InvariantCultureIgnoreCase) + 1);
+                    path = path.Substring(0, path.LastIndexOf(Path.DirectorySeparatorChar.ToString(), StringComparison.InvariantCultureIgnoreCase) + 1) + "Okonverterade dokument" + Path.DirectorySeparatorChar +
+                        path.Substring(path.LastIndexOf(Path.DirectorySeparatorChar.ToString(), StringComparison.InvariantCultureIgnoreCase) + 1);
                 }
                 path = path.Replace("  .", ".");
                 File.Copy(items[0], path, true);
