@@ -357,3 +357,44 @@ namespace DevExpress.Web.ASPxRichEdit {
 	}
 	#endregion
 }
+namespace DevExpress.Web.ASPxRichEdit {
+	using DevExpress.Web.ASPxRichEdit.Internal;
+	using DevExpress.XtraRichEdit.Localization;
+	#region RERToggleTableCellsInsideHorizontalBorderCommand
+	public class RERToggleTableCellsInsideHorizontalBorderCommand : RERDropDownToggleCommandBase {
+		public RERToggleTableCellsInsideHorizontalBorderCommand() : base() { }
+		public RERToggleTableCellsInsideHorizontalBorderCommand(RibbonItemSize size) : base(size) { }
+		protected override RichEditClientCommand Command { get { return RichEditClientCommand.ToggleTableCellInsideHorizontalBorders; } }
+		protected override string DefaultText { get { return XtraRichEditLocalizer.GetString(XtraRichEditStringId.MenuCmd_InsideHorizontalBorderButton); } }
+		protected override string DefaultToolTip { get { return XtraRichEditLocalizer.GetString(XtraRichEditStringId.MenuCmd_InsideHorizontalBorderButtonDescription); } }
+		protected override string DefaultAccessKey { get { return "IH"; } }
+		protected override string ImageName { get { return "BorderInsideHorizontal"; } }
+	}
+	#endregion
+	#region RERToggleTableCellsInsideVerticalBorderCommand
+	public class RERToggleTableCellsInsideVerticalBorderCommand : RERDropDownToggleCommandBase {
+		public RERToggleTableCellsInsideVerticalBorderCommand() : base() { }
+		public RERToggleTableCellsInsideVerticalBorderCommand(RibbonItemSize size) : base(size) { }
+		protected override RichEditClientCommand Command { get { return RichEditClientCommand.ToggleTableCellInsideVerticalBorders; } }
+		protected override string DefaultText { get { return XtraRichEditLocalizer.GetString(XtraRichEditStringId.MenuCmd_InsideVerticalBorderButton); } }
+		protected override string DefaultToolTip { get { return XtraRichEditLocalizer.GetString(XtraRichEditStringId.MenuCmd_InsideVerticalBorderButtonDescription); } }
+		protected override string DefaultAccessKey { get { return "IV"; } }
+		protected override string ImageName { get { return "BorderInsideVertical"; } }
+	}
+	#endregion
+	#region RERDropDownToggleShowTableGridLinesCommand
+	/// <summary>
+	/// Last entry of the borders drop-down; it stays in the group that RERBorderLineStyleNoneCommand
+	/// starts, so it does not set BeginGroup.
+	/// </summary>
+	public class RERDropDownToggleShowTableGridLinesCommand : RERDropDownToggleCommandBase {
+		public RERDropDownToggleShowTableGridLinesCommand() : base() { }
+		public RERDropDownToggleShowTableGridLinesCommand(RibbonItemSize size) : base(size) { }
+		protected override RichEditClientCommand Command { get { return RichEditClientCommand.ToggleShowTableGridLines; } }
+		protected override string DefaultText { get { return XtraRichEditLocalizer.GetString(XtraRichEditStringId.MenuCmd_ShowTableGridLines); } }
+		protected override string DefaultToolTip { get { return XtraRichEditLocalizer.GetString(XtraRichEditStringId.MenuCmd_ShowTableGridLinesDescription); } }
+		protected override string DefaultAccessKey { get { return "G"; } }
+		protected override string ImageName { get { return "ViewTableGridlines"; } }
+	}
+	#endregion
+}
