@@ -78,7 +78,7 @@ namespace DevExpress.Web.ASPxTreeList {
 			List<string> possibleDateEdits = new List<string>();
 			foreach(TreeListColumn c in TreeList.Columns) {
 				if (c is TreeListDateTimeColumn && c != this) {
-					string dataItemName = c.ToString();
+					string dataItemName = c.Name != "" ? c.Name : ((TreeListDataColumn)c).FieldName != "" ? ((TreeListDataColumn)c).FieldName : c.Caption;
 					if(!string.IsNullOrEmpty(dataItemName)) {
 						possibleDateEdits.Add(dataItemName);
 					}
