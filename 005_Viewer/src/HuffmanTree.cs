@@ -81,7 +81,7 @@ internal class HuffmanTree
 			int start = code & 0x1ff80;
 			for (int i = start; i < end; i += 1 << 7)
 			{
-				tree[BitReverser.Reverse(i)] = (short)((-treePointer << 4) | bits);
+				tree[BitReverser.BitReverse(i)] = (short)((-treePointer << 4) | bits);
 				treePointer += 1 << (bits - 9);
 			}
 		}
@@ -92,7 +92,7 @@ internal class HuffmanTree
 			if (bits == 0)
 				continue;
 			code = nextCode[bits];
-			int reversed = BitReverser.Reverse(code);
+			int reversed = BitReverser.BitReverse(code);
 			if (bits <= 9)
 			{
 				do
@@ -114,5 +114,28 @@ internal class HuffmanTree
 			}
 			nextCode[bits] = code + (1 << (16 - bits));
 		}
+	}
+
+	/// <summary>The next symbol from the input, or -1 when more input is needed.</summary>
+	internal int GetSymbol(BitInput input)
+	{
+		int lookahead, symbol;
+		if ((lookahead = input.PeekBits(9)) >= 0)
+		{
+			if ((symbol = tree[lookahead]) >= 0)
+			{
+				input.DropBits(symbol & 15);
+				return symbol >> 4;
+			}
+			int subtree = -(symbol >> 4);
+			int bitlen = symbol & 15;
+			if ((lookahead = input.PeekBits(bitlen)) >= 0)
+			{
+				symbol = tree[subtree | (lookahead >> 9)];
+				input.DropBits(symbol & 15);
+				return symbol >> 4;
+			}
+		}
+		return -1;
 	}
 }

@@ -19,4 +19,9 @@ internal class MouseInteractionTool : InteractionTool
     internal override void OnMouseUp(Point location, MouseButtons buttons)
     {
     }
+
+    internal override void Stop()
+    {
+        this.Canvas.Cursor = Cursors.Default;
+    }
 }

@@ -18,6 +18,32 @@ class PageCache : IDisposable
     private Queue<int> loadOrder;
     private List<int> lockedPages;
 
+    internal PageCache(RenderWorker worker, int pageCount)
+    {
+        this.worker = worker;
+        pages = new PageTextHandle[pageCount];
+        minimumCount = 4;
+        maximumCount = 24;
+        loadOrder = new Queue<int>();
+        lockedPages = new List<int>();
+    }
+
+    /// <summary>The loaded page (loading it if needed), locked until Unlock.</summary>
+    internal PageTextHandle GetPage(int pageIndex)
+    {
+        lock (this)
+        {
+            if (pages[pageIndex] == null)
+            {
+                pages[pageIndex] = new PageTextHandle(worker.Document, pageIndex);
+                loadOrder.Enqueue(pageIndex);
+            }
+            lockedPages.Add(pageIndex);
+            if (loadOrder.Count > maximumCount) TrimCache();
+            return pages[pageIndex];
+        }
+    }
+
     internal PageTextHandle this[int index]
     {
         get { return pages[index]; }

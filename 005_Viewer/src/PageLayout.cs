@@ -21,6 +21,10 @@ internal class PageLayout
         set { pageNumber = value; }
     }
 
+    internal Point Origin {
+        get { return origin; }
+    }
+
     internal Point Location {
         get { return location; }
         set { location = value; }

@@ -182,7 +182,7 @@ partial class PagePrinter
             this.a(dc, ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight, ref x, ref y, areaWidth, areaHeight);
             this.a(dc, page, x, y, 0, clipWidth, clipHeight, fullWidth, fullHeight, clipX, clipY, areaWidth, areaHeight);
             _ = this.pageCache[page];
-            PageTextHandle.a(dc, originX, originY, targetWidth, targetHeight, 0, renderFlag);
+            PageTextHandle.DrawWatermark(dc, originX, originY, targetWidth, targetHeight, 0, renderFlag);
         }
         else
         {
@@ -266,7 +266,7 @@ partial class PagePrinter
                 this.a(dc, page, x, y, rotation, clipWidth, clipHeight, fullWidth, fullHeight, clipX, clipY, areaWidth, areaHeight);
             }
             _ = this.pageCache[page];
-            PageTextHandle.a(dc, originX, originY, targetWidth, targetHeight, rotation, renderFlag);
+            PageTextHandle.DrawWatermark(dc, originX, originY, targetWidth, targetHeight, rotation, renderFlag);
         }
         else
         {
@@ -429,7 +429,7 @@ partial class PagePrinter
                 this.a(dc, page, x, y, rotation, (float)((double)clipWidth * (double)scale), (float)((double)clipHeight * (double)scale), (float)((double)fullWidth * (double)scale), (float)((double)fullHeight * (double)scale), (float)((double)clipX * (double)scale), (float)((double)clipY * (double)scale), areaWidth, areaHeight);
             }
             _ = this.pageCache[page];
-            PageTextHandle.a(dc, originX, originY, (int)fullWidth, (int)fullHeight, rotation, renderFlag);
+            PageTextHandle.DrawWatermark(dc, originX, originY, (int)fullWidth, (int)fullHeight, rotation, renderFlag);
         }
         else
         {
@@ -523,7 +523,7 @@ partial class PagePrinter
                 this.a(dc, page, x, y, rotation, clipWidth, clipHeight, fullWidth, fullHeight, clipX, clipY, areaWidth, areaHeight);
             }
             _ = this.pageCache[page];
-            PageTextHandle.a(dc, originX, originY, scaledWidth, scaledHeight, rotation, renderFlag);
+            PageTextHandle.DrawWatermark(dc, originX, originY, scaledWidth, scaledHeight, rotation, renderFlag);
         }
         else
         {
@@ -603,7 +603,7 @@ partial class PagePrinter
                 this.a(dc, page, x, y, rotation, clipWidth, clipHeight, fullWidth, fullHeight, clipX, clipY, areaWidth, areaHeight);
             }
             _ = this.pageCache[page];
-            PageTextHandle.a(dc, originX, originY, targetWidth, targetHeight, rotation, renderFlag);
+            PageTextHandle.DrawWatermark(dc, originX, originY, targetWidth, targetHeight, rotation, renderFlag);
         }
         else
         {
@@ -680,7 +680,7 @@ partial class PagePrinter
                 this.a(dc, page, x, y, rotation, clipWidth, clipHeight, fullWidth, fullHeight, clipX, clipY, areaWidth, areaHeight);
             }
             _ = this.pageCache[page];
-            PageTextHandle.a(dc, originX, originY, targetWidth, targetHeight, rotation, renderFlag);
+            PageTextHandle.DrawWatermark(dc, originX, originY, targetWidth, targetHeight, rotation, renderFlag);
         }
         else
         {

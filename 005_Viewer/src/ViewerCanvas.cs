@@ -8,6 +8,7 @@ using System.Drawing.Drawing2D;
 using System.Threading;
 using System.Diagnostics.CodeAnalysis;
 using ceTe.BelleTor.Viewer;
+using View = ceTe.BelleTor.Viewer.View;
 
 internal partial class ViewerCanvas : Control
 {

@@ -230,6 +230,7 @@ namespace ceTe.BelleTor.Viewer
                 this.viewer.ToolStripPageModeChanged -= new PdfViewer.PageModeChangedEventHandler(this.RefreshToolStrip);
                 this.viewer.ToolStripZoomValueChanged -= new PdfViewer.ZoomValueChangedEventHandler(this.RefreshToolStrip);
                 this.viewer.ToolStripViewChanged -= new PdfViewer.ViewChangedEventHandler(this.RefreshToolStrip);
+                this.viewer.ToolStripDispose -= new PdfViewer.ToolStripDisposeHandler(this.DisposePdfToolStrip);
                 // Cleared last. From here every handler's null check skips the viewer.
                 this.viewer = null;
             }
@@ -247,7 +248,7 @@ namespace ceTe.BelleTor.Viewer
                 pdfViewer = this.viewer;
                 if (pdfViewer != null)
                 {
-                    pdfViewer.PanButton_Click(sender, e);
+                    pdfViewer.OpenButton_Click(sender, e);
                 }
             }
             catch (Exception exception)
@@ -867,6 +868,7 @@ namespace ceTe.BelleTor.Viewer
                 this.textBox2.KeyDown -= new KeyEventHandler(this.textBox2_KeyDown);
                 this.textBox2.Leave -= new EventHandler(this.textBox2_Leave);
                 this.textBox2.MouseDown -= new MouseEventHandler(this.textBox2_MouseDown);
+                this.textBox2.Enter -= new EventHandler(this.textBox2_Enter);
                 this.toolStripDropDownButton1.DropDownItemClicked -= new ToolStripItemClickedEventHandler(this.toolStripDropDownButton1_DropDownItemClicked);
                 this.buttonPreviousPage.Click -= new EventHandler(this.previousPageButton_Click);
                 this.buttonNextPage.Click -= new EventHandler(this.nextPageButton_Click);
@@ -884,6 +886,7 @@ namespace ceTe.BelleTor.Viewer
                 this.buttonTwoPageContinuous.Click -= new EventHandler(this.twoPageContinuousMenuItem_Click);
                 this.textBox1.KeyDown -= new KeyEventHandler(this.textBox1_KeyDown);
                 this.textBox1.MouseDown -= new MouseEventHandler(this.textBox1_MouseDown);
+                this.textBox1.Enter -= new EventHandler(this.textBox1_Enter);
                 this.buttonPrevView.Click -= new EventHandler(this.previousView_Click);
                 this.buttonNextView.Click -= new EventHandler(this.nextView_Click);
                 this.buttonTextSelect.Click -= new EventHandler(this.ceTeTextSelectButton_Click);

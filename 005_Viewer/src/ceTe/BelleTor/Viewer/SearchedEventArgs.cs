@@ -61,7 +61,7 @@ namespace ceTe.BelleTor.Viewer
         {
             this.count = count;
             this.status = status;
-            if (status == SearchStatus.FileNotOpen) this.completed = true;
+            if (status == SearchStatus.Completed) this.completed = true;
             else this.completed = false;
             this.showSearchCompleteDialog = showSearchCompleteDialog;
             this.searchResultPageNumber = searchResultPageNumber;
