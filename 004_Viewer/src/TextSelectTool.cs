@@ -17,6 +17,12 @@ class TextSelectTool : MouseTool
 	private Point _ptMouseUpPoint;
 	private Cursor _CurrentCursor;
 
+	internal TextSelectTool(ViewerHost hostInstance)
+		: base(hostInstance)
+	{
+		this._CurrentCursor = Cursors.IBeam;
+	}
+
 	internal override void MouseMove(Point pt, MouseButtons mb)
 	{
 	}
