@@ -62,6 +62,7 @@ namespace ContactsSync.Provider
                 // is deleted so the full list can be rebuilt from the database.
                 if (string.IsNullOrEmpty(ress.ContactSyncKey))
                 {
+                    alreadyLoadedContacts = false;
                     Stopwatch sDeleteAll = new Stopwatch();
                     sDeleteAll.Start();
                     ContactExist(null);
@@ -84,6 +85,7 @@ namespace ContactsSync.Provider
                 alreadyLoadedContacts = (usersExistingContacts[ress.RessID].Count != 0);
 
                 Stopwatch sdata = new Stopwatch();
+                sdata.Start();
                 var usersContactResourceId = db.GetUserResourceContactList(ress.RessID, ress.RessID).Select(x => x.ResourceId).ToList();
                 sdata.Stop();
                 Console.WriteLine($@"{sdata.Elapsed} - Get DB data");

@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using ContactsSync.Helper;
+using Independentsoft.Exchange;
+using Xunit;
+
+namespace ContactsSync.Tests
+{
+    /// <summary>A mailbox server on a free port and a new database with the schema, laid once for all tests.</summary>
+    public sealed class SyncFixture : IDisposable
+    {
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "contactsync-" + Guid.NewGuid().ToString("N"));
+        readonly string adminConnection = Environment.GetEnvironmentVariable("CONTACTSSYNC_DB")
+            ?? "Data Source=127.0.0.1,14330;Initial Catalog=wbMaster;User ID=wb;Password=wb";
+        readonly string database = "wbtest" + Guid.NewGuid().ToString("N").Substring(0, 12);
+        public readonly string ConnectionString;
+        public readonly int Port;
+        readonly MailboxServer server;
+
+        public SyncFixture()
+        {
+            Directory.CreateDirectory(Dir);
+            File.WriteAllLines(Path.Combine(Dir, "users.txt"), new[] { "anna:pw-anna", "bo:pw-bo", "cy:pw-cy", "dan:pw-dan" });
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            server = new MailboxServer(Port, Path.Combine(Dir, "users.txt"), Path.Combine(Dir, "store"));
+            server.Start();
+            Admin("CREATE DATABASE " + database);
+            ConnectionString = new SqlConnectionStringBuilder(adminConnection) { InitialCatalog = database }.ConnectionString;
+            using (var conn = new SqlConnection(ConnectionString))
+            {
+                conn.Open();
+                string schema = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema.sql"));
+                foreach (var batch in schema.Split(new[] { "\nGO" }, StringSplitOptions.None).Where(b => b.Trim().Length > 0))
+                    new SqlCommand(batch, conn).ExecuteNonQuery();
+            }
+        }
+
+        void Admin(string sql)
+        {
+            using (var conn = new SqlConnection(adminConnection))
+            {
+                conn.Open();
+                new SqlCommand(sql, conn).ExecuteNonQuery();
+            }
+        }
+
+        public void Dispose()
+        {
+            server.Dispose();
+            SqlConnection.ClearAllPools();
+            Admin("DROP DATABASE " + database);
+            Directory.Delete(Dir, true);
+        }
+    }
+
+    public class SyncTests : IClassFixture<SyncFixture>
+    {
+        readonly SyncFixture f;
+
+        public SyncTests(SyncFixture fixture)
+        {
+            f = fixture;
+            Exec("DELETE FROM dbo.ConversationComments; DELETE FROM dbo.Conversations; DELETE FROM dbo.SysVal; DELETE FROM dbo.UserResourceContact; DELETE FROM dbo.CalenderSyncResourceContactList; DELETE FROM dbo.Ress");
+            Exec("INSERT INTO dbo.SysVal (Number, Name, Value) VALUES (877, 'MaxFailedLogin', @p0), (878, 'MailServiceUrl', @p1), (900, 'SystemIsClosed', @p2)",
+                "3", $"http://127.0.0.1:{f.Port}/", "0");
+        }
+
+        object Exec(string sql, params object[] args) => Row(sql, args)?[0];
+
+        object[] Row(string sql, params object[] args)
+        {
+            using (var conn = new SqlConnection(f.ConnectionString))
+            {
+                conn.Open();
+                var cmd = new SqlCommand(sql, conn);
+                for (int i = 0; i < args.Length; i++) cmd.Parameters.AddWithValue("@p" + i, args[i] ?? DBNull.Value);
+                using (var r = cmd.ExecuteReader())
+                {
+                    while (r.FieldCount == 0 && r.NextResult()) { }
+                    if (!r.Read()) return null;
+                    var row = new object[r.FieldCount];
+                    r.GetValues(row);
+                    return row;
+                }
+            }
+        }
+
+        int AddAccount(string user, string password) => Convert.ToInt32(Exec(
+            "INSERT INTO dbo.Ress (RessNavn, RessTypeID, CalendarImportUser, CalendarImportPassword, CalendarImportType, CalendarImportSyncAction, RessAktiv, CalenderImportLastSyncSuccessful, CalendarImportFailedLoginAttemptCount) " +
+            "VALUES (@p0, 1, @p0, @p1, 2, 1, 1, 0, 0); SELECT CAST(SCOPE_IDENTITY() AS int)", user, password));
+
+        void AddResource(int id, string name, int owner) => Exec(
+            "INSERT INTO dbo.CalenderSyncResourceContactList (ResourceId, ResourceName, ResourceTypeId, Email, ResourceLastUpdated) VALUES (@p0, @p1, 1, @p2, @p3); " +
+            "INSERT INTO dbo.UserResourceContact (UID, ResourceId) VALUES (@p4, @p0)", id, name, name.Replace(' ', '.') + "@example.org", new DateTime(2024, 1, 1), owner);
+
+        Service Mailbox(string user) => new Service($"http://127.0.0.1:{f.Port}/EWS/Exchange.asmx", new NetworkCredential(user, "pw-" + user));
+
+        static Contact Tagged(int ressId, string name)
+        {
+            var c = new Contact { DisplayName = name };
+            c.ExtendedProperties.Add(new ExtendedProperty(Util.wbRessIdProp, ressId));
+            return c;
+        }
+
+        static List<Contact> Contacts(Service box) => box.FindItem(StandardFolder.Contacts, new PropertyPathCollection(), null, new IndexedPageView(0, IndexBasePoint.Beginning, 1000)).Items.Cast<Contact>().ToList();
+
+        static int[] Tags(Service box) => Contacts(box).Select(c => c.GetRessId()).Where(x => x > 0).OrderBy(x => x).ToArray();
+
+        /// <summary>One pass of the service as it is started: the program with the connection string as its argument.</summary>
+        void RunService()
+        {
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ContactsSync.exe");
+            bool mono = Type.GetType("Mono.Runtime") != null;
+            var p = Process.Start(new ProcessStartInfo(mono ? "mono" : exe, (mono ? $"\"{exe}\" " : "") + $"\"{f.ConnectionString}\"")
+            { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+            p.WaitForExit();
+            Assert.True(p.ExitCode == 0, output);
+        }
+
+        [Fact]
+        public void PassesMakeTheMailboxMatchTheDatabase()
+        {
+            int anna = AddAccount("anna", "pw-anna");
+            AddResource(101, "Ann Smith", anna);
+            AddResource(102, "Bob Jones", anna);
+            AddResource(103, "Cy Brown", anna);
+            var box = Mailbox("anna");
+            box.CreateItem(new Contact { DisplayName = "Private" });
+            box.CreateItem(Tagged(999, "Stale"));
+            // A second account on its first sync rebuilds its tagged contacts too.
+            Exec("INSERT INTO dbo.UserResourceContact (UID, ResourceId) VALUES (@p0, 101)", AddAccount("dan", "pw-dan"));
+            Mailbox("dan").CreateItem(Tagged(101, "Old name"));
+
+            RunService();
+            Assert.Equal(new[] { 101, 102, 103 }, Tags(box));
+            Assert.Equal("Ann Smith", Contacts(Mailbox("dan")).Single().DisplayName);
+            Assert.Contains(Contacts(box), c => c.DisplayName == "Private");
+            string key = (string)Exec("SELECT ContactSyncKey FROM dbo.Ress WHERE RessID = @p0", anna);
+            Assert.False(string.IsNullOrEmpty(key));
+
+            Exec("UPDATE dbo.CalenderSyncResourceContactList SET ResourceName = @p0, ResourceLastUpdated = @p1 WHERE ResourceId = 102", "Bob Jones-Hall", DateTime.Now.AddHours(1));
+            Exec("DELETE FROM dbo.UserResourceContact WHERE ResourceId = 103");
+            box.CreateItem(Tagged(101, "Ann Smith"));
+
+            RunService();
+            Assert.Equal(new[] { 101, 102 }, Tags(box));
+            Assert.Equal("Bob Jones-Hall", Contacts(box).Single(c => c.GetRessId() == 102).DisplayName);
+            Assert.NotEqual(key, (string)Exec("SELECT ContactSyncKey FROM dbo.Ress WHERE RessID = @p0", anna));
+        }
+
+        [Fact]
+        public void WrongPasswordCountsFailedLoginsAndAtTheLimitWritesNoticeAndStopsSync()
+        {
+            Exec("UPDATE dbo.SysVal SET Value = '2' WHERE Number = 877");
+            int bo = AddAccount("bo", "not-the-password");
+            Func<string> state = () => string.Join("/", Row("SELECT r.CalendarImportFailedLoginAttemptCount, r.CalendarImportSyncAction, " +
+                "(SELECT COUNT(*) FROM dbo.Conversations c WHERE c.UID = r.RessID AND c.CodeComment = 'ContactSyncMaxFailedLoginAttempt') FROM dbo.Ress r WHERE r.RessID = @p0", bo));
+
+            RunService();
+            Assert.Equal("1/1/0", state());
+            RunService();
+            Assert.Equal("2/0/1", state());
+        }
+
+        [Fact]
+        public void NothingIsSyncedWhileTheSystemIsClosed()
+        {
+            Exec("UPDATE dbo.SysVal SET Value = '1' WHERE Name = 'SystemIsClosed'");
+            int cy = AddAccount("cy", "pw-cy");
+            AddResource(201, "Dee Lane", cy);
+            var box = Mailbox("cy");
+            box.CreateItem(Tagged(999, "Stale"));
+
+            RunService();
+            Assert.Equal(new[] { 999 }, Tags(box));
+            Assert.Equal(DBNull.Value, Exec("SELECT ContactSyncKey FROM dbo.Ress WHERE RessID = @p0", cy));
+        }
+    }
+}
