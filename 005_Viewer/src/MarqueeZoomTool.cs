@@ -45,6 +45,10 @@ internal class MarqueeZoomTool : InteractionTool
 
     internal override void OnMouseUp(Point location, MouseButtons buttons)
     {
+        if (buttons == MouseButtons.Right)
+            this.Canvas.ShowContextMenu(location);
+        else if (this.threshold != 0 && location == this.startPoint)
+            this.Canvas.HandleLinkClick(location);
         if (this.threshold != 0 && location != this.startPoint)
             this.Canvas.ScrollTo(this.left - (location.X - this.startPoint.X), this.top - (location.Y - this.startPoint.Y), true);
         this.threshold = 0;

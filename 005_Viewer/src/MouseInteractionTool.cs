@@ -18,6 +18,10 @@ internal class MouseInteractionTool : InteractionTool
 
     internal override void OnMouseUp(Point location, MouseButtons buttons)
     {
+        if (buttons == MouseButtons.Right)
+            this.Canvas.ShowContextMenu(location);
+        else if (buttons == MouseButtons.Left)
+            this.Canvas.HandleLinkClick(location);
     }
 
     internal override void Stop()

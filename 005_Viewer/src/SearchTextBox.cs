@@ -25,4 +25,10 @@ class SearchTextBox : ToolStripTextBox
             if (!flag) base.Dispose(true);
         }
     }
+
+    /// <summary>The set width (the hosted box may report none, which would hide it).</summary>
+    public override System.Drawing.Size GetPreferredSize(System.Drawing.Size constrainingSize)
+    {
+        return new System.Drawing.Size(Width, base.GetPreferredSize(constrainingSize).Height);
+    }
 }

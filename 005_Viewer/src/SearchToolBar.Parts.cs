@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using ceTe.BelleTor.Viewer;
 
-/// <summary>The search bar's items; finding text (V7) is a placeholder here.</summary>
+/// <summary>The search bar's items and the search run on its worker.</summary>
 partial class SearchToolBar
 {
     private void d()
@@ -18,6 +18,10 @@ partial class SearchToolBar
         optionsButton.DropDownItems.AddRange(new ToolStripItem[] { caseSensitiveItem, wholeWordItem });
         Items.AddRange(new ToolStripItem[] { searchBox, findPreviousButton, findNextButton, optionsButton, closeButton });
         searchBox.TextChanged += new EventHandler(OnSearchTextChanged);
+        searchBox.KeyDown += new KeyEventHandler(OnSearchBoxKeyDown);
+        searchBox.AutoSize = false; searchBox.Size = new System.Drawing.Size(160, 22);
+        searchBox.Name = "SearchTextBox"; findNextButton.Name = "FindNext"; findPreviousButton.Name = "FindPrevious";
+        caseSensitiveItem.Name = "CaseSensitive"; wholeWordItem.Name = "WholeWord"; closeButton.Name = "CloseSearch";
         closeButton.Click += new EventHandler(this.a);
         findNextButton.Click += new EventHandler(this.b);
         findPreviousButton.Click += new EventHandler(this.c);
@@ -26,19 +30,86 @@ partial class SearchToolBar
         GripStyle = ToolStripGripStyle.Hidden;
     }
 
+    internal MatchOptions MatchOption
+    {
+        get { return ToMatchOption(caseSensitiveItem.Checked, wholeWordItem.Checked); }
+    }
+
     internal void RefreshButtons()
     {
         OnSearchTextChanged(this, EventArgs.Empty);
     }
 
-    private void a(object sender, EventArgs e) { IsShown = false; }
+    /// <summary>Close: stops a running search and removes the hits.</summary>
+    private void a(object sender, EventArgs e)
+    {
+        IsShown = false;
+        if (searchWorker != null && searchWorker.IsBusy) searchWorker.CancelAsync();
+        ReleaseSession();
+        canvas.ClearHighlights();
+    }
+
     private void b(object sender, EventArgs e) { a(true); }
     private void c(object sender, EventArgs e) { a(false); }
-    private void a(object sender, ToolStripItemClickedEventArgs e) { }
-    private void e(object sender, EventArgs e) { }
-    /// <summary>Starts a search forward or backward (placeholder).</summary>
-    private void a(bool forward) { }
-    private void a(object sender, DoWorkEventArgs e) { }
-    private void a(object sender, RunWorkerCompletedEventArgs e) { }
-    private void a(object sender, ProgressChangedEventArgs e) { }
+
+    /// <summary>A changed option starts a new search next time.</summary>
+    private void a(object sender, ToolStripItemClickedEventArgs e)
+    {
+        if (!searching) ReleaseSession();
+    }
+
+    private void e(object sender, EventArgs e) { RefreshButtons(); }
+
+    private void OnSearchBoxKeyDown(object sender, KeyEventArgs e)
+    {
+        if (e.KeyCode == Keys.Enter) { a(!e.Shift); e.SuppressKeyPress = true; }
+        else if (e.KeyCode == Keys.Escape) a(this, EventArgs.Empty);
+    }
+
+    /// <summary>Starts a search forward or backward on the worker; a new term or options start a new session.</summary>
+    private void a(bool forward)
+    {
+        if (searching || searchWorker == null || canvas.Worker == null || string.IsNullOrEmpty(searchBox.Text))
+            return;
+        MatchOptions option = ToMatchOption(caseSensitiveItem.Checked, wholeWordItem.Checked);
+        if (session == null || session.SearchTerm != searchBox.Text || session.MatchOption != option || !session.IsFor(canvas.Worker))
+        {
+            ReleaseSession();
+            canvas.ClearHighlights();
+            session = new SearchSession(this, canvas, searchBox.Text, option);
+        }
+        session.Forward = forward;
+        searching = true;
+        findNextButton.Enabled = findPreviousButton.Enabled = false;
+        searchWorker.RunWorkerAsync(session);
+    }
+
+    private void a(object sender, DoWorkEventArgs e)
+    {
+        SearchSession current = (SearchSession)e.Argument;
+        current.Run((BackgroundWorker)sender);
+        e.Result = current;
+    }
+
+    private void a(object sender, RunWorkerCompletedEventArgs e)
+    {
+        searching = false;
+        RefreshButtons();
+        if (e.Error != null)
+        {
+            canvas.ParentViewer.HandleException(e.Error);
+            return;
+        }
+        SearchSession current = (SearchSession)e.Result;
+        if (current == session && current != null)
+            current.Finish();
+    }
+
+    /// <summary>Each searched page's hits are shown as soon as the page is done.</summary>
+    private void a(object sender, ProgressChangedEventArgs e)
+    {
+        SearchSession current = session;
+        if (current != null && e.UserState is int)
+            current.Publish((int)e.UserState);
+    }
 }

@@ -12,8 +12,22 @@ internal class TextSelectTool : InteractionTool
     private Point lastPoint;
     private Cursor textCursor;
 
+    private bool selecting;
+
+    /// <summary>Left: ends the drag (TextSelected); right: the context menu with Copy.</summary>
     internal override void OnMouseUp(Point location, MouseButtons buttons)
     {
+        if (buttons == MouseButtons.Right)
+        {
+            this.Canvas.ShowContextMenu(location);
+            return;
+        }
+        if (!this.selecting)
+            return;
+        this.selecting = false;
+        this.endPoint = location;
+        this.Canvas.UpdateSelection(this.startPoint, location);
+        this.Canvas.EndSelection();
     }
 
     internal TextSelectTool(ViewerCanvas canvas) : base(canvas)
@@ -30,11 +44,15 @@ internal class TextSelectTool : InteractionTool
     {
         this.startPoint = location;
         this.lastPoint = location;
+        if (buttons == MouseButtons.Left)
+            this.selecting = this.Canvas.BeginSelection();
     }
 
     internal override void OnMouseMove(Point location, MouseButtons buttons)
     {
         if (buttons == MouseButtons.Left)
             this.endPoint = this.lastPoint = location;
+        if (this.selecting && buttons == MouseButtons.Left)
+            this.Canvas.UpdateSelection(this.startPoint, location);
     }
 }

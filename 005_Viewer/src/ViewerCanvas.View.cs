@@ -582,6 +582,7 @@ internal partial class ViewerCanvas
             case Keys.PageUp: this.GoToPage(this.NextPageIndex(-1), true); break;
             case Keys.Home: this.GoToPage(0, true); break;
             case Keys.End: this.GoToPage(layout.PageCount - 1, true); break;
+            case Keys.C: if (e.Control) this.CopySelection(); break;
         }
     }
     #endregion

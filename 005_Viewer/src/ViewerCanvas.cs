@@ -354,6 +354,7 @@ internal partial class ViewerCanvas : Control
         try
         {
             RenderBMPToGraphics(args.Graphics);
+            DrawOverlays(args.Graphics);
             Render();
         }
         catch (ThreadAbortException)

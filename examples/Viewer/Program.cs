@@ -15,6 +15,7 @@ static class Program
         form.Controls.Add(viewer);
         form.Controls.Add(toolStrip);
         toolStrip.AssociateToPdfViewer(viewer);
+        toolStrip.ToolStrip.Items.Add("About", null, (s, e) => viewer.ShowAboutBox());
         viewer.FileOpenFailed += (s, e) => Console.Error.WriteLine("Open failed: " + e.Exception.Message);
         if (args.Length > 0)
             form.Shown += (s, e) => viewer.Open(args[0]);

@@ -414,20 +414,31 @@ namespace ceTe.BelleTor.Viewer
             if (this.document == null)
                 return;
             SearchDialogShowingEventArgs args = new SearchDialogShowingEventArgs();
+            if (this.canvas.SearchBar != null)
+                args.MatchOption = this.canvas.SearchBar.MatchOption;
             if (this.SearchDialogShowing != null)
                 this.SearchDialogShowing(this, args);
             if (!args.Cancel)
+            {
                 this.canvas.ShowSearchBar();
+                this.canvas.SearchBar.SetMatchOption(args.MatchOption);
+                this.canvas.SearchBar.SearchBox.Focus();
+            }
         }
 
         /// <summary>Shows the print dialog for the open document.</summary>
         public void Print()
         {
-            if (this.document == null)
+            if (this.document == null || !this.document.Permissions.Print || (this.printDialog != null && this.printDialog.Printing))
+                return;
+            DialogShowingEventArgs args = new DialogShowingEventArgs(DialogType.PrintDialog);
+            this.RaiseDialogShowing(args);
+            if (args.Cancel)
                 return;
             if (this.printDialog == null || this.printDialog.IsDisposed)
                 this.printDialog = new PrintDialog(this);
-            this.printDialog.ShowDialog(this);
+            if (this.printDialog.ShowDialog(this) == DialogResult.OK)
+                this.printDialog.PrintPages();
         }
 
         public void ShowAboutBox()
