@@ -131,18 +131,24 @@ internal partial class PageLayout2
     page = Math.Max(0, Math.Min(this.pageCount - 1, page));
     int width = this.basePageWidths[page];
     int height = this.basePageHeights[page];
+    int gap = 0;
     if (this.IsFacing)
     {
+      // The column gap does not scale, so it comes off the room rather than onto the row.
       int partner = this.GetPartnerPage(page);
       if (partner != -1)
       {
-        width = width + this.basePageWidths[partner] + this.columnGap;
+        width = width + this.basePageWidths[partner];
         height = Math.Max(height, this.basePageHeights[partner]);
+        gap = this.columnGap;
       }
       else if (!(this.IsCover && page == 0))
-        width = width * 2 + this.columnGap;
+      {
+        width = width * 2;
+        gap = this.columnGap;
+      }
     }
-    float fitWidth = (float) (this.viewport.Width - 2 * this.margin) / width;
+    float fitWidth = (float) (this.viewport.Width - 2 * this.margin - gap) / width;
     float fitHeight = (float) (this.viewport.Height - this.pageGap) / height;
     float scale;
     switch (zoom)
