@@ -38,7 +38,7 @@ namespace WorkBook
         /// <returns>True when process with elevated rights started</returns>
         public static bool RelaunchApplicationElevated(string extraparamters=null)
         {
-            string filePath = Path.Combine(System.AppDomain.CurrentDomain.SetupInformation.ApplicationBase, System.AppDomain.CurrentDomain.SetupInformation.ApplicationName);
+            string filePath = Path.Combine(System.AppDomain.CurrentDomain.SetupInformation.ApplicationBase, System.AppDomain.CurrentDomain.SetupInformation.ApplicationName ?? Path.GetFileName(System.Reflection.Assembly.GetEntryAssembly().Location));
             string arguments = string.Empty;
             if (Environment.GetCommandLineArgs().Length > 1)
             {

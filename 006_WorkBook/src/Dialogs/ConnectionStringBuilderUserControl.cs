@@ -77,21 +77,22 @@ namespace WorkBook.Dialogs
             // Replaces every key in the builder and throws ArgumentException for a malformed
             // string.
             connectionStringBuilder.ConnectionString = connectionString;
-            server_TextBox.Text = connectionStringBuilder.DataSource;
-            database_TextBox.Text = connectionStringBuilder.InitialCatalog;
-            encrypted_CheckBox.Checked = connectionStringBuilder.Encrypt;
+            var read = new SqlConnectionStringBuilder(connectionString); // change handlers rebuild the shared builder from the boxes meanwhile
+            server_TextBox.Text = read.DataSource;
+            database_TextBox.Text = read.InitialCatalog;
+            encrypted_CheckBox.Checked = read.Encrypt;
 
             // In trusted mode the username and password boxes are left unchanged. Each field that
             // changes raises ConnectionStringChanged, so one read can raise several events.
-            if (connectionStringBuilder.IntegratedSecurity)
+            if (read.IntegratedSecurity)
             {
                 trusted_CheckBox.Checked = true;
             }
             else
             {
                 trusted_CheckBox.Checked = false;
-                username_TextBox.Text = connectionStringBuilder.UserID;
-                password_TextBox.Text = connectionStringBuilder.Password;
+                username_TextBox.Text = read.UserID;
+                password_TextBox.Text = read.Password;
             }
         }
 

@@ -1397,23 +1397,21 @@ namespace WorkBook.Update
         /// </summary>
         private bool EmptyDirectory(string path, params string[] filesToKeep)
         {
-            bool wantKeep = false;
+            bool wantKeep = true;
             #region remove directories
             foreach (string dir in Directory.EnumerateDirectories(path))
             {
                 // A subdirectory is removed only when its recursive call reports that nothing in
                 // it was kept, so a kept file deep in the tree preserves every directory above it.
                 bool dirWantKeep = !EmptyDirectory(dir, filesToKeep);
-                if (!dirWantKeep) Directory.Delete(dir);
+                if (!dirWantKeep) Directory.Delete(dir); else wantKeep = false;
 
             }
             #endregion
 
             #region remove files
 
-            // Starts as "empty" and flips to false on the first kept file; subdirectories that
-            // survive do not affect this flag.
-            wantKeep = true;
+            // Starts as "empty" and flips to false on the first kept file or surviving subdirectory.
             foreach (string file in Directory.EnumerateFiles(path))
             {
                 string fileName = Path.GetFileName(file);

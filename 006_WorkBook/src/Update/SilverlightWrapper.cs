@@ -23,7 +23,7 @@ namespace WorkBook.Update
         { }
 
         public SilverlightWrapper(Version version)
-            : this(new Uri(String.Format(DefaultURLWithPatch, version.Major, version.Minor, version.Build, version)), String.Format("silverlight_{0}.zip", version.Revision))
+            : this(new Uri(String.Format(DefaultURLWithPatch, version.Major, version.Minor, version.Build, version.Revision)), String.Format("silverlight_{0}.zip", version.Revision))
         { }
 
         public SilverlightWrapper(Uri url, string silverlightZipName = null)

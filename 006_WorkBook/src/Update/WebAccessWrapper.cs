@@ -5,7 +5,6 @@ namespace WorkBook.Update
     using log4net;
     using System.IO;
 
-    using DataEquipment;
     using System.Data.SqlClient;
 
     using ICSharpCode.SharpZipLib.Zip;

@@ -26,6 +26,7 @@ namespace WorkBook.Update
         {
             foreach (string fileName in Directory.EnumerateFiles(folderPath, "web.config", SearchOption.AllDirectories))
             {
+                SetAndClearTemporaryFolder(folderPath, fileName);
             }
         }
 
@@ -96,7 +97,7 @@ namespace WorkBook.Update
             string fn = fileName;
             XmlDocument doc = new XmlDocument();
             doc.Load(fn);
-            if (doc["configuration"] == null) doc.CreateElement("configuration");
+            if (doc["configuration"] == null) doc.AppendChild(doc.CreateElement("configuration"));
             if (doc["configuration"]["system.web"] == null) doc["configuration"].AppendChild(doc.CreateElement("system.web"));
 
             XmlNode node = doc["configuration"]["system.web"]["machineKey"];
