@@ -27,7 +27,9 @@ namespace SqlServerStandIn
 
     class Session : IDisposable
     {
-        const int CompatVersion = 9;
+        // the layer's version is taken from its text, so every change to compat.sql reinstalls it
+        static readonly string CompatSql = new StreamReader(typeof(Session).Assembly.GetManifestResourceStream("compat.sql")).ReadToEnd();
+        static readonly int CompatVersion = BitConverter.ToInt32(System.Security.Cryptography.MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(CompatSql)), 0) & 0x7FFFFFFF;
         static readonly object installLock = new object();
         static readonly HashSet<string> Starters = new HashSet<string> { "SELECT", "INSERT", "UPDATE", "DELETE", "DECLARE", "SET", "IF", "ELSE", "WHILE", "BEGIN", "EXEC", "EXECUTE", "CREATE", "ALTER", "DROP", "TRUNCATE", "PRINT", "RETURN", "COMMIT", "ROLLBACK", "SAVE", "RAISERROR", "THROW", "USE", "GRANT", "DENY", "REVOKE", "MERGE", "BREAK", "CONTINUE", "OPEN", "FETCH", "CLOSE", "DEALLOCATE", "BACKUP", "RESTORE" };
         static long txCounter;
@@ -62,8 +64,7 @@ namespace SqlServerStandIn
                 if (v == 1) using (var c = new NpgsqlCommand("SELECT sys.standin_version()", pg)) v = Convert.ToInt32(c.ExecuteScalar());
                 if (v != CompatVersion)
                 {
-                    string sql;
-                    using (var s = typeof(Session).Assembly.GetManifestResourceStream("compat.sql")) sql = new StreamReader(s).ReadToEnd();
+                    string sql = CompatSql;
                     using (var c = new NpgsqlCommand("SELECT pg_advisory_lock(7401); " + sql.Replace("@VERSION@", CompatVersion.ToString()) + "; SELECT pg_advisory_unlock(7401);", pg)) c.ExecuteNonQuery();
                     pg.ReloadTypes();
                 }
@@ -371,6 +372,13 @@ namespace SqlServerStandIn
                 case "ROLLBACK": Rollback(tw); return;
                 case "SAVE": return;
                 case "EXEC": case "EXECUTE": Exec(t); return;
+                case "INSERT":
+                    {
+                        // INSERT INTO t EXEC f: the rows of a set-returning routine (e.g. xp_fixeddrives)
+                        int ex = t.FindIndex(x => x.Is("EXEC") || x.Is("EXECUTE"));
+                        if (ex > 0) { var d = t.Take(ex).ToList(); d.Add(new Tok { Kind = K.Word, Text = "SELECT * FROM" }); d.AddRange(t.Skip(ex + 1)); if (!d.Last().Is(")")) d.Add(new Tok { Kind = K.Raw, Text = "()" }); t = d; }
+                        break;
+                    }
                 case "BACKUP": case "RESTORE": BackupRestore(t, u == "BACKUP"); return;
                 case "SELECT":
                     {
@@ -387,23 +395,97 @@ namespace SqlServerStandIn
                         int opt = t.FindIndex(x => x.Is("COLLATE") || x.Is("RECOVERY"));
                         if (u == "CREATE") Sql("CREATE DATABASE \"" + db + "\"", null);
                         else if (u == "DROP") Sql("DROP DATABASE \"" + db + "\" WITH (FORCE)", null);
+                        int to = t.FindIndex(x => x.Is("MODIFY")) + 3;
+                        if (u == "ALTER" && to > 2 && to < t.Count)
+                        {
+                            // ALTER DATABASE x MODIFY NAME = y: the other sessions on x are ended first, as PostgreSQL renames only an unused database
+                            NpgsqlConnection.ClearAllPools();
+                            for (int n = 0; ; n++)
+                                try
+                                {
+                                    using (var c = new NpgsqlCommand("SELECT pg_terminate_backend(pid) FROM pg_stat_activity WHERE datname = @d AND pid <> pg_backend_pid()", pg)) { c.Parameters.AddWithValue("d", db); c.ExecuteNonQuery(); }
+                                    Sql("ALTER DATABASE \"" + db + "\" RENAME TO \"" + DbName(t[to]) + "\"", null);
+                                    using (var c = new NpgsqlConnection(Program.PgConnectionString + ";Database=" + DbName(t[to]) + ";Search Path=dbo,sys,public")) { c.Open(); c.ReloadTypes(); }
+                                    break;
+                                }
+                                catch (PostgresException e) when (e.SqlState == "55006" && n < 50) { Thread.Sleep(100); }
+                        }
                         if (opt > 0 && opt + 1 < t.Count)
                             using (var c = new NpgsqlCommand("SELECT sys.set_database_option(@d, @k, @v)", pg)) { c.Parameters.AddWithValue("d", db); c.Parameters.AddWithValue("k", t[opt].Text.ToLowerInvariant()); c.Parameters.AddWithValue("v", t[opt].Is("RECOVERY") ? t[opt + 1].Text.ToUpperInvariant() : t[opt + 1].Text); c.ExecuteNonQuery(); }
                         return;
                     }
                     if (t.Any(x => x.Kind == K.Raw)) { Sql(string.Join(" ", t.Select(x => x.Kind == K.Str ? "'" + x.Text.Replace("'", "''") + "'" : x.Text)), null); Translator.Run(t, out var rt); RememberNames(rt); return; }
+                    if (u == "DROP" && (u1 == "VIEW" || u1 == "FUNCTION" || u1 == "TRIGGER"))
+                        using (var c = new NpgsqlCommand("DELETE FROM sys.tsql_modules WHERE name = @n::citext", pg, tx)) { c.Parameters.AddWithValue("n", t.Last(x => x.IsName).Text); InTx(() => c.ExecuteNonQuery()); }
                     if (u == "DROP" && (u1 == "PROCEDURE" || u1 == "PROC") && DropProc(t)) return;
                     if (u == "DROP" && (u1 == "PROCEDURE" || u1 == "PROC" || u1 == "FUNCTION")) { var d = new List<Tok>(t); d[1] = new Tok { Kind = K.Word, Text = "ROUTINE" }; t = d; }
                     if (u == "ALTER" && u1 == "VIEW") { var d = new List<Tok>(t); d[0] = new Tok { Kind = K.Word, Text = "CREATE OR REPLACE" }; t = d; }
                     if ((u == "CREATE" || u == "ALTER") && t.Skip(1).Take(3).Any(x => x.Is("PROC") || x.Is("PROCEDURE"))) { CreateProc(t, u == "ALTER" || t[1].Is("OR")); return; }
-                    if ((u == "CREATE" || u == "ALTER") && t.Skip(1).Take(3).Any(x => x.Is("FUNCTION"))) { CreateFunction(t, u == "ALTER" || t[1].Is("OR")); return; }
-                    if ((u == "CREATE" || u == "ALTER") && t.Skip(1).Take(3).Any(x => x.Is("TRIGGER")))
-                        throw new SqlError(50000, "The stand-in takes triggers in PostgreSQL form: CREATE FUNCTION ... RETURNS trigger LANGUAGE plpgsql AS $$ ... $$ and CREATE TRIGGER");
+                    if ((u == "CREATE" || u == "ALTER") && t.Skip(1).Take(3).Any(x => x.Is("FUNCTION"))) { CreateFunction(t, u == "ALTER" || t[1].Is("OR")); Module(t, "FUNCTION"); return; }
+                    if ((u == "CREATE" || u == "ALTER") && t.Skip(1).Take(3).Any(x => x.Is("TRIGGER"))) { CreateTrigger(t, u == "ALTER" || t[1].Is("OR")); Module(t, "TRIGGER"); return; }
+                    if (u == "DROP" && u1 == "TRIGGER") { DropTrigger(t); return; }
+                    if (u == "CREATE" && u1 == "TYPE" && t.Count > 4 && t.FindIndex(x => x.Is("FROM")) is int from && from > 0)
+                    {
+                        // alias type: CREATE TYPE name FROM base [NOT NULL] -> a domain
+                        var d = new List<Tok> { new Tok { Kind = K.Word, Text = "CREATE DOMAIN" } }; d.AddRange(t.GetRange(2, from - 2)); d.Add(new Tok { Kind = K.Word, Text = "AS" });
+                        var rest = t.Skip(from + 1).ToList(); int close = rest.Count > 1 && rest[1].Is("(") ? rest.FindIndex(x => x.Is(")")) : 0;
+                        d.Add(new Tok { Kind = K.Raw, Text = Translator.MapType(rest[0].Text, close > 0 ? string.Concat(rest.Skip(1).Take(close).Select(x => x.Text)) : "") + (rest.Any(x => x.Is("NOT")) ? " NOT NULL" : "") }); t = d;
+                    }
                     break;
             }
             string sql = Tr(t, out var tr);
             Sql(sql, tr, t);
-            if (u == "CREATE" || u == "ALTER") RememberNames(tr);
+            if (u == "CREATE" || u == "ALTER") { RememberNames(tr); if (u1 == "VIEW" || (u1 == "OR" && t.Count > 3 && t[3].Is("VIEW"))) Module(t, "VIEW"); }
+        }
+
+        /// <summary>Keeps the T-SQL text of a view, function or trigger for OBJECT_DEFINITION.</summary>
+        void Module(List<Tok> t, string kind)
+        {
+            int i = t.FindIndex(x => x.Is(kind)) + 1;
+            while (i + 2 < t.Count && t[i + 1].Is(".")) i += 2;
+            var sb = new StringBuilder("CREATE " + kind); Tok prev = t[t.FindIndex(y => y.Is(kind))];
+            foreach (var x in t.Skip(t.FindIndex(y => y.Is(kind)) + 1))
+            {
+                if (!(x.Is(".") || x.Is(",") || x.Is(")") || prev.Is(".") || prev.Is("(") || (x.Is("(") && prev.IsName && !new[] { "AS", "RETURN", "IN", "VALUES", "AND", "OR", "ON", "EXISTS", "WHERE", "RETURNS", "TABLE" }.Contains(prev.U)))) sb.Append(' ');
+                sb.Append(x.Kind == K.Str ? "N'" + x.Text.Replace("'", "''") + "'" : x.Kind == K.Id ? "[" + x.Text.Replace("]", "]]") + "]" : x.Text); prev = x;
+            }
+            string text = sb.ToString();
+            using (var c = new NpgsqlCommand("INSERT INTO sys.tsql_modules(name, definition) VALUES (@n, @d) ON CONFLICT (name) DO UPDATE SET definition = excluded.definition", pg, tx))
+            { c.Parameters.AddWithValue("n", t[i].Text); c.Parameters.AddWithValue("d", text); InTx(() => c.ExecuteNonQuery()); }
+        }
+
+        /// <summary>CREATE TRIGGER name ON table AFTER|FOR INSERT, UPDATE, DELETE AS body: a PL/pgSQL statement trigger per event whose
+        /// transition tables are named inserted and deleted (the one an event lacks is an empty temporary table); the triggers after the first get the name name$event.</summary>
+        void CreateTrigger(List<Tok> t, bool replace)
+        {
+            int i = t.FindIndex(x => x.Is("TRIGGER")) + 1;
+            while (i + 2 < t.Count && t[i + 1].Is(".")) i += 2;
+            string name = t[i].Text; int on = i + 1, at = t.FindIndex(on, x => x.Is("AFTER") || x.Is("FOR") || x.Is("INSTEAD")), asAt = t.FindIndex(at, x => x.Is("AS"));
+            if (!t[on].Is("ON") || at < 0 || asAt < 0) throw new SqlError(102, "Incorrect syntax near the trigger's head.");
+            if (t[at].Is("INSTEAD")) throw new SqlError(50000, "INSTEAD OF triggers are not supported by the stand-in.");
+            string table = Translator.Run(t.GetRange(on + 1, at - on - 1), out _), fn = "dbo.\"tr$" + name.ToLowerInvariant() + "\"";
+            var events = t.GetRange(at + 1, asAt - at - 1).Where(x => x.Is("INSERT") || x.Is("UPDATE") || x.Is("DELETE")).Select(x => x.U).ToList();
+            var decls = new List<string>();
+            string body = PlBody(Parse(t.GetRange(asAt + 1, t.Count - asAt - 1)), decls);
+            if (replace) DropTrigger(new List<Tok> { new Tok { Kind = K.Word, Text = "EXISTS" }, t[i] });
+            Sql("CREATE OR REPLACE FUNCTION " + fn + "() RETURNS trigger LANGUAGE plpgsql AS $tsql$" + (decls.Count > 0 ? " DECLARE " + string.Join(" ", decls) : "") + " BEGIN"
+                + " IF TG_OP = 'INSERT' THEN CREATE TEMP TABLE IF NOT EXISTS deleted ON COMMIT DROP AS SELECT * FROM " + table + " LIMIT 0; END IF;"
+                + " IF TG_OP = 'DELETE' THEN CREATE TEMP TABLE IF NOT EXISTS inserted ON COMMIT DROP AS SELECT * FROM " + table + " LIMIT 0; END IF; " + body + " RETURN NULL; END $tsql$", null);
+            for (int k = 0; k < events.Count; k++)
+                Sql("CREATE TRIGGER \"" + (k == 0 ? name : name + "$" + events[k].ToLowerInvariant()).Replace("\"", "\"\"") + "\" AFTER " + events[k] + " ON " + table
+                    + (events[k] == "DELETE" ? " REFERENCING OLD TABLE AS deleted" : events[k] == "UPDATE" ? " REFERENCING NEW TABLE AS inserted OLD TABLE AS deleted" : " REFERENCING NEW TABLE AS inserted")
+                    + " FOR EACH STATEMENT EXECUTE FUNCTION " + fn + "()", null);
+        }
+
+        void DropTrigger(List<Tok> t)
+        {
+            var name = t.Last(x => x.IsName).Text;
+            using (var c = new NpgsqlCommand("SELECT string_agg(format('DROP TRIGGER %I ON %s', tgname, tgrelid::regclass), '; ') FROM pg_trigger WHERE NOT tgisinternal AND (lower(tgname) = lower(@n) OR lower(tgname) LIKE lower(@n) || '$%')", pg, tx))
+            {
+                c.Parameters.AddWithValue("n", name);
+                if (InTx(() => c.ExecuteScalar()) is string drop) Sql(drop, null);
+                else if (!t.Any(x => x.Is("EXISTS"))) throw new SqlError(3701, "Cannot drop the trigger '" + name + "', because it does not exist or you do not have permission.");
+            }
         }
 
         void RememberNames(Translator tr)
@@ -755,9 +837,19 @@ namespace SqlServerStandIn
                     foreach (var v in qtr.Vars) c.Parameters.Add(new NpgsqlParameter(v.Substring(1), types.FirstOrDefault(x => x.Item1 == v).Item2) { Value = DBNull.Value });
                     using (var rd = c.ExecuteReader()) for (int k = 0; k < rd.FieldCount; k++) cols.Add("\"" + (qtr.Names.TryGetValue(rd.GetName(k), out var n) ? n : rd.GetName(k)).ToLowerInvariant() + "\" " + rd.GetDataTypeName(k));
                 }
-                sql = head + " RETURNS TABLE(" + string.Join(", ", cols) + ") LANGUAGE sql STABLE AS $tsql$ SELECT * FROM (" + Pl(q) + ") AS q $tsql$";
+                // a body in standard form records what it reads (for sys.sql_expression_dependencies); sent through EXECUTE as the client splits on ';'
+                sql = "DO $do$ BEGIN EXECUTE $q$" + head + " RETURNS TABLE(" + string.Join(", ", cols) + ") LANGUAGE sql STABLE BEGIN ATOMIC SELECT * FROM (" + Pl(q) + ") AS q; END $q$; END $do$";
             }
-            else if (t[i + 1].Kind == K.Var) throw new SqlError(50000, "Multi-statement table-valued functions are not supported by the stand-in; write them in PostgreSQL form.");
+            else if (t[i + 1].Kind == K.Var)
+            {
+                // multi-statement table-valued: RETURNS @t TABLE (columns) AS BEGIN ... RETURN END fills a temporary table @t that RETURN hands back
+                string tv = "\"" + t[i + 1].Text.ToLowerInvariant() + "\"";
+                var cols = SplitArgs(t, i + 4, asAt - 1).Select(c => "\"" + c[0].Text.ToLowerInvariant() + "\" " + Translator.MapType(c[1].Text, c.Count > 2 && c[2].Is("(") ? string.Concat(c.Skip(2).TakeWhile(x => !x.Is(")")).Select(x => x.Text)) + ")" : "")).ToList();
+                var decls = new List<string>();
+                var body = PlBody(Parse(t.GetRange(asAt + 1, t.Count - asAt - 1)), decls).Replace(" RETURN NULL;", " RETURN QUERY SELECT * FROM " + tv + "; RETURN;");
+                sql = head + " RETURNS TABLE(" + string.Join(", ", cols) + ") LANGUAGE plpgsql AS $tsql$ #variable_conflict use_column" + (decls.Count > 0 ? " DECLARE " + string.Join(" ", decls) : "")
+                    + " BEGIN CREATE TEMP TABLE IF NOT EXISTS " + tv + " (" + string.Join(", ", cols) + ") ON COMMIT DROP; TRUNCATE " + tv + ";" + body + " END $tsql$";
+            }
             else
             {
                 int ti = i + 1; string rtype = Translator.MapType(t[ti].Text, ti + 1 < asAt && t[ti + 1].Is("(") ? "(" + string.Concat(t.Skip(ti + 2).TakeWhile(x => !x.Is(")")).Select(x => x.Text)) + ")" : "");

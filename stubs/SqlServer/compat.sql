@@ -8,6 +8,8 @@ CREATE SEQUENCE IF NOT EXISTS sys.tsql_ids START 2000000000;
 -- T-SQL procedures, run by the stand-in's interpreter
 CREATE TABLE IF NOT EXISTS sys.tsql_procs (object_id int PRIMARY KEY DEFAULT nextval('sys.tsql_ids'), name citext NOT NULL UNIQUE, definition text NOT NULL,
   created timestamp NOT NULL DEFAULT now(), modified timestamp NOT NULL DEFAULT now());
+-- the T-SQL text of views, functions and triggers as created, for OBJECT_DEFINITION
+CREATE TABLE IF NOT EXISTS sys.tsql_modules (name citext PRIMARY KEY, definition text NOT NULL);
 DO $$ DECLARE v record; BEGIN
   FOR v IN SELECT n.nspname, c.relname FROM pg_class c JOIN pg_namespace n ON n.oid = c.relnamespace WHERE c.relkind = 'v' AND n.nspname IN ('sys', 'information_schema_tsql') LOOP
     EXECUTE format('DROP VIEW IF EXISTS %I.%I CASCADE', v.nspname, v.relname);
@@ -139,7 +141,16 @@ DECLARE r record; BEGIN
            WHERE x.orig <> p.proname AND obj_description(p.oid, 'pg_proc') IS NULL AND sys.user_schema(p.pronamespace) LOOP
     EXECUTE format('COMMENT ON %s %s IS %L', CASE r.prokind WHEN 'p' THEN 'PROCEDURE' ELSE 'FUNCTION' END, r.sig, 'tsql:' || r.orig);
   END LOOP;
+  FOR r IN SELECT t.oid::regtype AS ty, x.orig FROM pg_type t JOIN unnest($1) AS x(orig) ON lower(x.orig) = t.typname
+           WHERE t.typtype = 'd' AND x.orig <> t.typname AND obj_description(t.oid, 'pg_type') IS NULL AND sys.user_schema(t.typnamespace) LOOP
+    EXECUTE format('COMMENT ON DOMAIN %s IS %L', r.ty, 'tsql:' || r.orig);
+  END LOOP;
 END $$;
+-- a PostgreSQL expression (default, check, filter) in T-SQL form: no casts, no sys. prefix, true/false as (1)/(0)
+CREATE OR REPLACE FUNCTION sys.tsql_expr(text) RETURNS citext LANGUAGE sql IMMUTABLE AS $$
+  SELECT regexp_replace(regexp_replace(regexp_replace(regexp_replace($1,
+    '::(double precision|timestamp(\(\d+\))? without time zone|character varying(\(\d+\))?|"?[a-z_][a-z0-9_.]*"?(\(\d+(,\d+)?\))?)', '', 'g'),
+    '\msys\.', '', 'g'), '\mtrue\M', '(1)', 'g'), '\mfalse\M', '(0)', 'g')::citext$$;
 
 CREATE OR REPLACE VIEW sys.objects AS
 SELECT sys.nm(c.oid, 'pg_class', c.relname) AS name, c.oid::int AS object_id, NULL::int AS principal_id, c.relnamespace::int AS schema_id, 0 AS parent_object_id,
@@ -148,8 +159,8 @@ SELECT sys.nm(c.oid, 'pg_class', c.relname) AS name, c.oid::int AS object_id, NU
 FROM pg_class c WHERE c.relkind IN ('r', 'v', 'p') AND sys.user_schema(c.relnamespace)
 UNION ALL
 SELECT sys.nm(p.oid, 'pg_proc', p.proname), p.oid::int, NULL, p.pronamespace::int, 0,
-  (CASE WHEN p.prokind = 'p' THEN 'P' WHEN p.proretset OR 't' = ANY(coalesce(p.proargmodes::text[], '{}')) THEN 'TF' ELSE 'FN' END)::citext,
-  (CASE WHEN p.prokind = 'p' THEN 'SQL_STORED_PROCEDURE' WHEN p.proretset THEN 'SQL_TABLE_VALUED_FUNCTION' ELSE 'SQL_SCALAR_FUNCTION' END)::citext, false, false, false
+  (CASE WHEN p.prokind = 'p' THEN 'P' WHEN p.proretset OR 't' = ANY(coalesce(p.proargmodes::text[], '{}')) THEN (CASE WHEN p.prolang = 14 THEN 'IF' ELSE 'TF' END) ELSE 'FN' END)::citext,
+  (CASE WHEN p.prokind = 'p' THEN 'SQL_STORED_PROCEDURE' WHEN p.proretset THEN (CASE WHEN p.prolang = 14 THEN 'SQL_INLINE_TABLE_VALUED_FUNCTION' ELSE 'SQL_TABLE_VALUED_FUNCTION' END) ELSE 'SQL_SCALAR_FUNCTION' END)::citext, false, false, false
 FROM pg_proc p WHERE p.prokind IN ('f', 'p') AND p.prorettype <> 'trigger'::regtype AND sys.user_schema(p.pronamespace)
   AND NOT EXISTS (SELECT 1 FROM pg_depend d WHERE d.classid = 'pg_proc'::regclass AND d.objid = p.oid AND d.deptype = 'e')
 UNION ALL
@@ -161,7 +172,7 @@ UNION ALL
 SELECT tp.name, tp.object_id, NULL, to_regnamespace('dbo')::int, 0, 'P'::citext, 'SQL_STORED_PROCEDURE'::citext, false, false, false FROM sys.tsql_procs tp
 UNION ALL
 SELECT tg.tgname::citext, tg.oid::int, NULL, c.relnamespace::int, tg.tgrelid::int, 'TR'::citext, 'SQL_TRIGGER'::citext, false, false, false
-FROM pg_trigger tg JOIN pg_class c ON c.oid = tg.tgrelid WHERE NOT tg.tgisinternal AND sys.user_schema(c.relnamespace)
+FROM pg_trigger tg JOIN pg_class c ON c.oid = tg.tgrelid WHERE NOT tg.tgisinternal AND sys.user_schema(c.relnamespace) AND tg.tgname NOT LIKE '%$%'
 UNION ALL
 SELECT ('DF_' || sys.nm(c.oid, 'pg_class', c.relname) || '_' || sys.colnm(c.oid, a.attnum, a.attname))::citext, d.oid::int, NULL, c.relnamespace::int, c.oid::int, 'D'::citext, 'DEFAULT_CONSTRAINT'::citext, false, false, false
 FROM pg_attrdef d JOIN pg_class c ON c.oid = d.adrelid JOIN pg_attribute a ON a.attrelid = d.adrelid AND a.attnum = d.adnum
@@ -176,11 +187,16 @@ CREATE OR REPLACE VIEW sys.sysobjects AS
 
 CREATE OR REPLACE VIEW sys.types AS
 SELECT sys.type_name(sys.type_id(t.oid)) AS name, sys.type_id(t.oid)::tinyint AS system_type_id, sys.type_id(t.oid) AS user_type_id, t.typnamespace::int AS schema_id,
-  t.typlen::smallint AS max_length, false AS is_nullable, false AS is_user_defined, false AS is_table_type
+  t.typlen::smallint AS max_length, 0::tinyint AS precision, 0::tinyint AS scale, false AS is_nullable, false AS is_user_defined, false AS is_table_type
 FROM pg_type t WHERE sys.type_id(t.oid) IS NOT NULL AND t.typname NOT IN ('text', 'varchar')
 UNION ALL
-SELECT t.typname::citext, sys.type_id(t.typbasetype)::tinyint, t.oid::int, t.typnamespace::int, t.typlen::smallint, NOT t.typnotnull, true, false
+SELECT sys.nm(t.oid, 'pg_type', t.typname), sys.type_id(t.typbasetype)::tinyint, t.oid::int, t.typnamespace::int, t.typlen::smallint,
+  (CASE WHEN t.typbasetype = 'numeric'::regtype AND t.typtypmod > 4 THEN (t.typtypmod - 4) >> 16 ELSE 0 END)::tinyint,
+  (CASE WHEN t.typbasetype = 'numeric'::regtype AND t.typtypmod > 4 THEN (t.typtypmod - 4) & 65535 ELSE 0 END)::tinyint, NOT t.typnotnull, true, false
 FROM pg_type t WHERE t.typtype = 'd' AND sys.user_schema(t.typnamespace) AND t.oid <> to_regtype('tinyint');
+
+-- table types are not kept: the view is there for the LEFT JOINs that tell them from alias types
+CREATE OR REPLACE VIEW sys.table_types AS SELECT name, system_type_id, user_type_id, schema_id, is_user_defined, user_type_id AS type_table_object_id FROM sys.types WHERE false;
 
 CREATE OR REPLACE VIEW sys.columns AS
 SELECT a.attrelid::int AS object_id, sys.colnm(a.attrelid, a.attnum, a.attname) AS name, a.attnum::int AS column_id,
@@ -189,7 +205,7 @@ SELECT a.attrelid::int AS object_id, sys.colnm(a.attrelid, a.attnum, a.attname) 
   (CASE WHEN a.attlen > 0 THEN a.attlen WHEN a.atttypmod > 4 AND a.atttypid IN ('varchar'::regtype, 'bpchar'::regtype) THEN 2 * (a.atttypmod - 4) ELSE -1 END)::smallint AS max_length,
   (CASE WHEN a.atttypid = 'numeric'::regtype AND a.atttypmod > 4 THEN ((a.atttypmod - 4) >> 16) ELSE 0 END)::tinyint AS precision,
   (CASE WHEN a.atttypid = 'numeric'::regtype AND a.atttypmod > 4 THEN ((a.atttypmod - 4) & 65535) ELSE 0 END)::tinyint AS scale,
-  NOT a.attnotnull AS is_nullable, a.attidentity <> '' AS is_identity, a.attgenerated <> '' AS is_computed,
+  NOT (a.attnotnull OR ty.typnotnull) AS is_nullable, a.attidentity <> '' AS is_identity, a.attgenerated <> '' AS is_computed,
   coalesce((SELECT d.oid::int FROM pg_attrdef d WHERE d.adrelid = a.attrelid AND d.adnum = a.attnum), 0) AS default_object_id,
   (CASE WHEN sys.type_id(a.atttypid) IN (231, 239) THEN 'Latin1_General_CI_AS' END)::citext AS collation_name
 FROM pg_attribute a JOIN pg_class c ON c.oid = a.attrelid JOIN pg_type ty ON ty.oid = a.atttypid
@@ -199,7 +215,7 @@ CREATE OR REPLACE VIEW sys.indexes AS
 SELECT i.indrelid::int AS object_id, sys.nm(ic.oid, 'pg_class', ic.relname) AS name, i.indexrelid::int AS index_id,
   (CASE WHEN i.indisprimary THEN 1 ELSE 2 END)::tinyint AS type, (CASE WHEN i.indisprimary THEN 'CLUSTERED' ELSE 'NONCLUSTERED' END)::citext AS type_desc,
   i.indisunique AS is_unique, i.indisprimary AS is_primary_key, coalesce(k.contype = 'u', false) AS is_unique_constraint,
-  i.indpred IS NOT NULL AS has_filter, ('(' || pg_get_expr(i.indpred, i.indrelid) || ')')::citext AS filter_definition, false AS is_disabled, false AS ignore_dup_key
+  i.indpred IS NOT NULL AS has_filter, sys.tsql_expr(regexp_replace(pg_get_expr(i.indpred, i.indrelid), '^([^(].*|.*[^)])$', '(\1)')) AS filter_definition, false AS is_disabled, false AS ignore_dup_key
 FROM pg_index i JOIN pg_class ic ON ic.oid = i.indexrelid JOIN pg_class tc ON tc.oid = i.indrelid
 LEFT JOIN pg_constraint k ON k.conindid = i.indexrelid AND k.contype IN ('p', 'u')
 WHERE sys.user_schema(tc.relnamespace);
@@ -217,14 +233,14 @@ FROM sys.objects o WHERE type IN ('PK', 'UQ');
 
 CREATE OR REPLACE VIEW sys.default_constraints AS
 SELECT ('DF_' || sys.nm(c.oid, 'pg_class', c.relname) || '_' || sys.colnm(c.oid, a.attnum, a.attname))::citext AS name, d.oid::int AS object_id, c.relnamespace::int AS schema_id, c.oid::int AS parent_object_id,
-  d.adnum::int AS parent_column_id, 'D'::citext AS type, 'DEFAULT_CONSTRAINT'::citext AS type_desc, ('(' || pg_get_expr(d.adbin, d.adrelid) || ')')::citext AS definition, false AS is_system_named
+  d.adnum::int AS parent_column_id, 'D'::citext AS type, 'DEFAULT_CONSTRAINT'::citext AS type_desc, sys.tsql_expr('(' || pg_get_expr(d.adbin, d.adrelid) || ')') AS definition, false AS is_system_named
 FROM pg_attrdef d JOIN pg_class c ON c.oid = d.adrelid JOIN pg_attribute a ON a.attrelid = d.adrelid AND a.attnum = d.adnum
 WHERE sys.user_schema(c.relnamespace) AND a.attgenerated = '';
 
 CREATE OR REPLACE VIEW sys.check_constraints AS
 SELECT sys.nm(k.oid, 'pg_constraint', k.conname) AS name, k.oid::int AS object_id, k.connamespace::int AS schema_id, k.conrelid::int AS parent_object_id,
   (CASE WHEN array_length(k.conkey, 1) = 1 THEN k.conkey[1] ELSE 0 END)::int AS parent_column_id, 'C'::citext AS type, 'CHECK_CONSTRAINT'::citext AS type_desc,
-  regexp_replace(pg_get_constraintdef(k.oid), '^CHECK ', '')::citext AS definition, false AS is_disabled, false AS is_not_trusted
+  sys.tsql_expr(regexp_replace(pg_get_constraintdef(k.oid), '^CHECK ', '')) AS definition, false AS is_disabled, false AS is_not_trusted
 FROM pg_constraint k WHERE k.contype = 'c' AND k.conrelid <> 0 AND sys.user_schema(k.connamespace);
 
 CREATE OR REPLACE VIEW sys.foreign_keys AS
@@ -254,12 +270,30 @@ WHERE sys.user_schema(c.relnamespace)
 UNION
 SELECT DISTINCT d.objid::int, 0, 1::tinyint, d.refobjid::int, sys.nm(p.oid, 'pg_proc', p.proname), n.nspname::citext, NULL::citext
 FROM pg_depend d JOIN pg_proc p ON p.oid = d.refobjid JOIN pg_namespace n ON n.oid = p.pronamespace
-WHERE d.classid = 'pg_proc'::regclass AND d.refclassid = 'pg_proc'::regclass AND d.deptype = 'n' AND sys.user_schema(p.pronamespace);
+WHERE d.classid = 'pg_proc'::regclass AND d.refclassid = 'pg_proc'::regclass AND d.deptype = 'n' AND sys.user_schema(p.pronamespace)
+UNION
+SELECT DISTINCT d.objid::int, 0, 1::tinyint, d.refobjid::int, sys.nm(c.oid, 'pg_class', c.relname), n.nspname::citext, NULL::citext
+FROM pg_depend d JOIN pg_class c ON c.oid = d.refobjid JOIN pg_namespace n ON n.oid = c.relnamespace
+WHERE d.classid = 'pg_proc'::regclass AND d.refclassid = 'pg_class'::regclass AND d.deptype = 'n' AND c.relkind IN ('r', 'v', 'p') AND sys.user_schema(c.relnamespace);
+
+CREATE OR REPLACE FUNCTION sys.object_definition(int) RETURNS citext LANGUAGE sql STABLE AS $$
+  SELECT coalesce((SELECT m.definition FROM sys.tsql_modules m JOIN sys.objects o ON o.name = m.name WHERE o.object_id = $1 LIMIT 1),
+    (SELECT definition FROM sys.sql_modules WHERE object_id = $1 LIMIT 1))::citext$$;
 
 CREATE OR REPLACE VIEW sys.databases AS
 SELECT datname::citext AS name, oid::int AS database_id, sys.databasepropertyex(datname, 'collation') AS collation_name,
   (CASE sys.databasepropertyex(datname, 'recovery') WHEN 'FULL' THEN 1 WHEN 'BULK_LOGGED' THEN 2 ELSE 3 END)::tinyint AS recovery_model, sys.databasepropertyex(datname, 'recovery') AS recovery_model_desc,
   0::tinyint AS state, 'ONLINE'::citext AS state_desc, 110::tinyint AS compatibility_level FROM pg_database WHERE NOT datistemplate;
+
+-- the data files and fixed drives of a database (the free-space check before a backend update): the PostgreSQL data directory as drive C
+CREATE OR REPLACE VIEW sys.database_files AS SELECT 1 AS file_id, 0::tinyint AS type, 'ROWS'::citext AS type_desc, current_database()::citext AS name,
+  ('C:\pgdata\' || current_database() || '.mdf')::citext AS physical_name, (pg_database_size(current_database()) / 8192)::int AS size;
+CREATE OR REPLACE FUNCTION sys.xp_fixeddrives() RETURNS TABLE (drive citext, "MB Free" int) LANGUAGE plpgsql AS $$
+BEGIN
+  CREATE TEMP TABLE IF NOT EXISTS __df (line text); TRUNCATE __df;
+  EXECUTE format('COPY __df FROM PROGRAM %L', 'df -Pm ' || quote_ident(current_setting('data_directory')) || ' | tail -1');
+  RETURN QUERY SELECT 'C'::citext, (regexp_split_to_array(line, '\s+'))[4]::int FROM __df;
+END $$;
 
 CREATE OR REPLACE FUNCTION sys.object_id(text, text DEFAULT NULL) RETURNS int LANGUAGE sql STABLE AS $$
   SELECT coalesce((SELECT o.object_id FROM sys.objects o
@@ -305,4 +339,10 @@ DECLARE r record; BEGIN
     EXECUTE format('SELECT setval(pg_get_serial_sequence(%L, %L), coalesce((SELECT max(%I) FROM %s), 0) + 1, false)', $1, r.attname, r.attname, $1);
   END LOOP; END $$;
 
+-- IDENT_SEED / IDENT_INCR of a table's identity column, from its sequence
+CREATE OR REPLACE FUNCTION sys.ident_seq(text) RETURNS oid LANGUAGE sql STABLE AS $$
+  SELECT pg_get_serial_sequence(format('%I.%I', n.nspname, c.relname), a.attname)::regclass::oid FROM pg_attribute a JOIN pg_class c ON c.oid = a.attrelid
+  JOIN pg_namespace n ON n.oid = c.relnamespace WHERE a.attrelid = sys.object_id($1) AND a.attidentity <> '' LIMIT 1$$;
+CREATE OR REPLACE FUNCTION sys.ident_seed(text) RETURNS numeric LANGUAGE sql STABLE AS 'SELECT seqstart::numeric FROM pg_sequence WHERE seqrelid = sys.ident_seq($1)';
+CREATE OR REPLACE FUNCTION sys.ident_incr(text) RETURNS numeric LANGUAGE sql STABLE AS 'SELECT seqincrement::numeric FROM pg_sequence WHERE seqrelid = sys.ident_seq($1)';
 CREATE OR REPLACE FUNCTION sys.standin_version() RETURNS int LANGUAGE sql IMMUTABLE AS 'SELECT @VERSION@';

@@ -11,13 +11,12 @@ using WorkBook.SQL;
 namespace WorkBook.Access
 {
     /// <summary>
-    /// An Access (Jet) file: SQL through OleDb, table attributes and links through DAO, and copying
+    /// An Access (Jet) file: SQL through OleDb, table attributes and links in MSysObjects, and copying
     /// its tables into SQL Server.
     /// </summary>
     public class AccessHelper : IDisposable
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(AccessHelper));
-        const int dbHiddenObject = 1;
 
         public string FileName { get; private set; }
 
@@ -40,28 +39,12 @@ namespace WorkBook.Access
                 return cmd.ExecuteNonQuery();
         }
 
-        /// <summary>DAO's engine (Windows COM); table attributes and links are not reachable through OleDb.</summary>
-        private dynamic OpenDao()
-        {
-            var t = Type.GetTypeFromProgID("DAO.DBEngine.36") ?? Type.GetTypeFromProgID("DAO.DBEngine.120");
-            if (t == null) throw new NotSupportedException("DAO is not installed on this machine");
-            dynamic engine = Activator.CreateInstance(t);
-            return engine.OpenDatabase(FileName);
-        }
-
-        /// <summary>Marks every non-system table hidden; false when that fails.</summary>
+        /// <summary>Marks every non-system table and link hidden (Flags 8 in MSysObjects); false when that fails.</summary>
         public bool HideAllTables()
         {
             try
             {
-                dynamic db = OpenDao();
-                foreach (dynamic td in db.TableDefs)
-                {
-                    string name = td.Name;
-                    if (!name.StartsWith("MSys", StringComparison.OrdinalIgnoreCase) && !name.StartsWith("~"))
-                        td.Attributes = td.Attributes | dbHiddenObject;
-                }
-                db.Close();
+                RunSqlCommandOnAccessDatabase("UPDATE MSysObjects SET Flags = 8 WHERE Type IN (1, 4, 6) AND Flags = 0 AND Name NOT LIKE 'MSys%' AND Name NOT LIKE '~%'");
                 return true;
             }
             catch (Exception ex)
@@ -71,7 +54,7 @@ namespace WorkBook.Access
             }
         }
 
-        /// <summary>Replaces the file's links with one ODBC link per table and view of the SQL database.</summary>
+        /// <summary>Replaces the file's tables and links of the same names with one ODBC link (MSysObjects Type 4) per table and view of the SQL database.</summary>
         public void LinkAllWorkBookTables(string cs)
         {
             var names = new List<string>();
@@ -83,19 +66,22 @@ namespace WorkBook.Access
                     while (rd.Read()) names.Add(rd.GetString(0));
             }
             string connect = "ODBC;" + SQLConnectionStringToAccess(cs);
-            dynamic db = OpenDao();
-            try
-            {
+            using (var conn = CreateConnection())
                 foreach (var name in names)
                 {
-                    foreach (dynamic td in db.TableDefs)
-                        if (string.Equals((string)td.Name, name, StringComparison.OrdinalIgnoreCase)) { db.TableDefs.Delete(name); break; }
-                    dynamic link = db.CreateTableDef(name, 0, "dbo." + name, connect);
-                    db.TableDefs.Append(link);
+                    using (var cmd = new OleDbCommand("SELECT COUNT(*) FROM MSysObjects WHERE Name = ? AND Type = 1", conn))
+                    {
+                        cmd.Parameters.AddWithValue("@Name", name);
+                        if (Convert.ToInt32(cmd.ExecuteScalar()) > 0) new OleDbCommand("DROP TABLE [" + name.Replace("]", "]]") + "]", conn).ExecuteNonQuery();
+                        cmd.CommandText = "DELETE FROM MSysObjects WHERE Name = ? AND Type IN (4, 6)";
+                        cmd.ExecuteNonQuery();
+                        cmd.CommandText = "INSERT INTO MSysObjects (Name, Type, Flags, Connect, ForeignName) VALUES (?, 4, 0, ?, ?)";
+                        cmd.Parameters.AddWithValue("@Connect", connect);
+                        cmd.Parameters.AddWithValue("@ForeignName", "dbo." + name);
+                        cmd.ExecuteNonQuery();
+                    }
                     log.InfoFormat("Linked table: {0}", name);
                 }
-            }
-            finally { db.Close(); }
         }
 
         /// <summary>
