@@ -24,6 +24,9 @@ namespace WorkBook.Tests
         static readonly string Server = Environment.GetEnvironmentVariable("WORKBOOK_TEST_SERVER") ?? "Data Source=127.0.0.1,14330;User ID=x;Password=x";
         const string Release = "INSERT INTO UpdPackReleasePatchList VALUES (?, ?, ?, ?, ?, ?, ?, ?)";
         const string PatchRow = "INSERT INTO UpdPatchMaster VALUES (?, ?, 1, ?, ?, ?, ?, #2026-01-02#, 'dev', false, ?)";
+        static readonly string[] SysValFunctions = {
+            "CREATE FUNCTION dbo.GetSysVal(@NameOrNumber nvarchar(255))\nRETURNS nvarchar(max)\nAS\nBEGIN\n    RETURN (SELECT TOP 1 Value FROM dbo.SysVal WHERE Name = @NameOrNumber OR CAST(Number AS nvarchar(255)) = @NameOrNumber)\nEND",
+            "CREATE FUNCTION dbo.SystemIsClosed()\nRETURNS bit\nAS\nBEGIN\n    RETURN (SELECT CAST(CASE WHEN dbo.GetSysVal(N'SystemIsClosed') = N'1' THEN 1 ELSE 0 END AS bit))\nEND" };
 
         string NewDir()
         {
@@ -83,8 +86,8 @@ namespace WorkBook.Tests
             var cs = Server + ";Initial Catalog=" + name;
             using (var h = new DatabaseHelper(cs))
             {
-                h.RunSQLCode("CREATE TABLE wbVersion (BuildNo int NOT NULL, BuildPatch int NOT NULL)\nGO\nCREATE TABLE SysVariable (SysVarID nvarchar(50) NOT NULL PRIMARY KEY, SysVarValue nvarchar(max) NULL)\nGO\n" +
-                    "CREATE TABLE sysUpdate (wbCloseNow bit NOT NULL, wbReconnect bit NOT NULL)\nGO\nINSERT INTO sysUpdate (wbCloseNow, wbReconnect) VALUES (0, 0)\nGO\nCREATE TABLE Customer (Id int NOT NULL PRIMARY KEY, Name nvarchar(50) NULL)");
+                h.RunSQLCode("CREATE TABLE wbVersion (BuildNo int NOT NULL, BuildPatch int NOT NULL)\nGO\nCREATE TABLE dbo.SysVal (Number int NOT NULL PRIMARY KEY, Name nvarchar(255) NOT NULL, Value nvarchar(max) NULL)\nGO\n" +
+                    string.Join("\nGO\n", SysValFunctions) + "\nGO\nCREATE TABLE Customer (Id int NOT NULL PRIMARY KEY, Name nvarchar(50) NULL)");
                 h.AddBuild(build);
                 h.SetBuildPatch(build, patch);
                 for (int i = 0; i + 1 < sysVars.Length; i += 2) h.SetSysVariable(sysVars[i], sysVars[i + 1]);
@@ -130,10 +133,9 @@ namespace WorkBook.Tests
             return Pack(Mdb(Path.Combine(dir, "package.mdb"),
                 "CREATE TABLE tmpReleasePackage (ObjName TEXT(128), SqlCODE MEMO)",
                 "INSERT INTO tmpReleasePackage VALUES ('UTL_RenameDB', ?)", "CREATE PROCEDURE UTL_RenameDB @From sysname, @To sysname AS BEGIN DECLARE @sql nvarchar(max) = N'ALTER DATABASE ' + QUOTENAME(@From) + N' MODIFY NAME = ' + QUOTENAME(@To); EXEC (@sql) END",
-                "INSERT INTO tmpReleasePackage VALUES ('BackendUpdateExecute', ?)", "CREATE PROCEDURE BackendUpdateExecute @Old sysname, @BuildNo int, @ExcludeBackup bit, @Encrypt bit AS BEGIN INSERT INTO tmpUpdateProgress (RecId, ExecDescr, RaiseMsg) VALUES (1, 'Copied from ' + @Old, 1); SELECT " + code + " END",
+                "INSERT INTO tmpReleasePackage VALUES ('BackendUpdateExecute', ?)", "CREATE PROCEDURE BackendUpdateExecute @Old sysname, @BuildNo int, @ExcludeBackup bit, @Encrypt bit AS BEGIN " + string.Concat(SysValFunctions.Select(f => "EXEC (N'" + f.Replace("'", "''") + "'); ")) + "INSERT INTO tmpUpdateProgress (RecId, ExecDescr, RaiseMsg) VALUES (1, 'Copied from ' + @Old, 1); SELECT " + code + " END",
                 "CREATE TABLE wbVersion (BuildNo LONG NOT NULL, BuildPatch LONG NOT NULL)", "INSERT INTO wbVersion VALUES (803005, 3)",
-                "CREATE TABLE SysVariable (SysVarID TEXT(50) NOT NULL, SysVarValue MEMO)", "INSERT INTO SysVariable VALUES ('Updated', 'no')",
-                "CREATE TABLE sysUpdate (wbCloseNow YESNO NOT NULL, wbReconnect YESNO NOT NULL)", "INSERT INTO sysUpdate VALUES (false, false)",
+                "CREATE TABLE SysVal (Number LONG NOT NULL, Name TEXT(255) NOT NULL, [Value] MEMO)", "INSERT INTO SysVal VALUES (1, 'Updated', 'no')",
                 "CREATE TABLE tmpUpdateProgress (RecId LONG NOT NULL, ExecDescr TEXT(255), RaiseMsg YESNO NOT NULL)"));
         }
 
@@ -222,7 +224,6 @@ namespace WorkBook.Tests
             var cs = NewDatabase(7040, 4);
             try
             {
-                using (var h = new DatabaseHelper(cs)) h.RunSQLCode("DROP TABLE sysUpdate");
                 var zip = Pack(Mdb(Path.Combine(dir, "workbook.mde"), "CREATE TABLE Customer (Id LONG, Name TEXT(50))", "CREATE TABLE StartupConnStr (ConnStr MEMO)", "INSERT INTO StartupConnStr VALUES ('old')",
                     "CREATE TABLE sysUpdate (wbReconnect YESNO, wbCloseNow YESNO, wbSubVersion LONG)", "INSERT INTO sysUpdate VALUES (true, true, 6)"));
                 using (var front = new FrontendWrapper(zip))
@@ -326,7 +327,7 @@ namespace WorkBook.Tests
                     var update = new FullUpdateWrapper(cs, new UpdatePackListWrapper(packList).UpdatePackReleaseList[0])
                     {
                         Backend = true, PatchData = true, StaticData = true, Frontend = true, Silverlight = true, UpdateV9 = true, UseLocalDataFiles = true,
-                        NewSilverlightPath = site, NewV9WebsiteDirectory = v9, LocalDataUpdatePackList = packList, LocalDataPatchData = Patches(dir, "CREATE PROCEDURE GenerelUpdate @Force int AS UPDATE SysVariable SET SysVarValue = 'run' WHERE SysVarID = 'Updated'"),
+                        NewSilverlightPath = site, NewV9WebsiteDirectory = v9, LocalDataUpdatePackList = packList, LocalDataPatchData = Patches(dir, "CREATE PROCEDURE GenerelUpdate @Force int AS UPDATE dbo.SysVal SET Value = 'run' WHERE Name = 'Updated'"),
                         LocalDataStaticData = StaticData(dir), LocalDataSilverlight = Pack(Path.Combine(dir, "light")),
                         LocalDataUpdatePack = UpdatePackage(dir, 0)
                     };
@@ -338,7 +339,7 @@ namespace WorkBook.Tests
                 }
                 Assert.Equal("803006.2", Scalar(cs, "SELECT CONVERT(varchar(20), BuildNo) + '.' + CONVERT(varchar(10), BuildPatch) FROM wbVersion WHERE BuildNo = (SELECT MAX(BuildNo) FROM wbVersion)"));
                 Assert.Equal("ALPHA,BETA", Scalar(cs, "SELECT Name FROM Lookup ORDER BY Id"));
-                Assert.Equal("run|False", Scalar(cs, "SELECT SysVarValue FROM SysVariable WHERE SysVarID = 'Updated'") + "|" + Scalar(cs, "SELECT wbCloseNow FROM sysUpdate"));
+                Assert.Equal("run|False", Scalar(cs, "SELECT dbo.GetSysVal('Updated')") + "|" + Scalar(cs, "SELECT dbo.SystemIsClosed()"));
                 Assert.Equal("0", Scalar(Server + ";Initial Catalog=master", "SELECT COUNT(*) FROM sys.databases WHERE name LIKE '" + new SqlConnectionStringBuilder(cs).InitialCatalog + "_%'"));
                 foreach (var config in new[] { Path.Combine(site, "web.config"), Path.Combine(v9, "web.config") })
                     Assert.Equal(new SqlConnectionStringBuilder(cs).ConnectionString, new XmlDocument { InnerXml = File.ReadAllText(config) }.SelectSingleNode("//connectionStrings/add/@connectionString").Value);

@@ -21,7 +21,8 @@ namespace WorkBook.SQL
     /// One database: a shared connection (with its open transaction) for sequential work, and
     /// a pooled connection per command outside a transaction so commands may run in parallel.
     /// Build numbers live in wbVersion(BuildNo, BuildPatch), system variables in
-    /// SysVariable(SysVarID, SysVarValue), the close flag in sysUpdate.wbCloseNow.
+    /// dbo.SysVal(Number, Name, Value) read through dbo.GetSysVal by name or number, the close
+    /// flag in SysVal 'SystemIsClosed' read through dbo.SystemIsClosed().
     /// </summary>
     public class DatabaseHelper : IDisposable
     {
@@ -151,20 +152,22 @@ namespace WorkBook.SQL
 
         public string GetSysVariable(string id)
         {
-            return Scalar("SELECT SysVarValue FROM SysVariable WHERE SysVarID = @id", "@id", id) as string;
+            return Scalar("SELECT dbo.GetSysVal(@id)", "@id", id) as string;
         }
 
+        /// <summary>Updates the row matching name or number; a new row takes the number when id is one, else the next number with id as name.</summary>
         public void SetSysVariable(string id, string value)
         {
-            if (NonQuery("UPDATE SysVariable SET SysVarValue = @value WHERE SysVarID = @id", "@value", value, "@id", id) == 0)
-                NonQuery("INSERT INTO SysVariable (SysVarID, SysVarValue) VALUES (@id, @value)", "@id", id, "@value", value);
+            if (NonQuery("UPDATE dbo.SysVal SET Value = @value WHERE Name = @id OR CAST(Number AS nvarchar(255)) = @id", "@value", value, "@id", id) == 0)
+                NonQuery(int.TryParse(id, out int number) ? "INSERT INTO dbo.SysVal (Number, Name, Value) VALUES (@number, @id, @value)"
+                    : "INSERT INTO dbo.SysVal (Number, Name, Value) SELECT ISNULL(MAX(Number), 0) + 1, @id, @value FROM dbo.SysVal", "@number", number, "@id", id, "@value", value);
         }
 
-        /// <summary>Clients close while sysUpdate.wbCloseNow is set.</summary>
+        /// <summary>Clients close while dbo.SystemIsClosed() is true (SysVal 'SystemIsClosed' = '1').</summary>
         public bool CloseSystem
         {
-            get { return Convert.ToBoolean(Scalar("SELECT TOP 1 wbCloseNow FROM sysUpdate") ?? false); }
-            set { NonQuery("UPDATE sysUpdate SET wbCloseNow = @close", "@close", value); }
+            get { return Convert.ToBoolean(Scalar("SELECT dbo.SystemIsClosed()") ?? false); }
+            set { SetSysVariable("SystemIsClosed", value ? "1" : "0"); }
         }
 
         public bool SQLObjectExist(string name, string type)
