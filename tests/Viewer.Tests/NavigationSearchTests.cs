@@ -38,20 +38,7 @@ public class NavigationSearchTests
         string[] actions = { "/Dest [9 0 R /Fit]", "/A << /S /URI /URI (http://127.0.0.1/help) >>", "/A << /S /Launch /F (notes.txt) >>", "/A << /S /GoToR /F (other.pdf) /D [0 /Fit] >>" };
         for (int i = 0; i < 4; i++)
             objs.Add("<< /Type /Annot /Subtype /Link /Rect [50 " + (100 + 50 * i) + " 250 " + (130 + 50 * i) + "] /Border [0 0 1] " + actions[i] + " >>");
-        var output = new StringBuilder("%PDF-1.4\n");
-        var offsets = new List<int>();
-        for (int k = 0; k < objs.Count; k++)
-        {
-            offsets.Add(output.Length);
-            output.Append(k + 1).Append(" 0 obj\n").Append(objs[k]).Append("\nendobj\n");
-        }
-        int xref = output.Length;
-        output.Append("xref\n0 ").Append(objs.Count + 1).Append("\n0000000000 65535 f \n");
-        foreach (int o in offsets) output.Append(o.ToString("D10")).Append(" 00000 n \n");
-        output.Append("trailer\n<< /Size ").Append(objs.Count + 1).Append(" /Root 1 0 R >>\nstartxref\n").Append(xref).Append("\n%%EOF\n");
-        string path = Path.Combine(Path.GetTempPath(), "viewer-test-navsearch.pdf");
-        File.WriteAllBytes(path, Encoding.ASCII.GetBytes(output.ToString()));
-        return path;
+        return TestPdf.Write("navsearch", objs);
     }
 
     static Host OpenHost()

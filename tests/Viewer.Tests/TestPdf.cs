@@ -31,6 +31,12 @@ static class TestPdf
             objs.Add("<< /Title (Start) /Parent 4 0 R /Next " + (first + 1) + " 0 R /Dest [5 0 R /Fit] >>");
             objs.Add("<< /Title (Third page) /Parent 4 0 R /Prev " + first + " 0 R /Dest [9 0 R /Fit] >>");
         }
+        return Write(name, objs);
+    }
+
+    /// <summary>Writes the objects (numbered from 1, the first the catalog) with their cross-reference table.</summary>
+    internal static string Write(string name, List<string> objs)
+    {
         var output = new StringBuilder("%PDF-1.4\n");
         var offsets = new List<int>();
         for (int k = 0; k < objs.Count; k++)
