@@ -130,7 +130,7 @@ namespace FenriLin
             using (var reader = new StreamReader(responseStream))
             {
                 var html = reader.ReadToEnd();
-                var regex = new Regex("<a href=\"(?<file>.*?[.]exe)");
+                var regex = new Regex("<a href=\"(?<file>[^\"]*[.]exe)");
                 var matches = regex.Matches(html);
 
                 result.AddRange(matches.Cast<Match>().Select(x => path.OriginalString + x.Groups["file"]));

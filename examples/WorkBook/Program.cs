@@ -36,7 +36,7 @@ class Program
 
         string zip = site.TrimEnd('/', '\\') + ".zip";
         if (File.Exists(zip)) File.Delete(zip);
-        foreach (var file in FileHandling.GetFilesRecursive(site)) Zip.AddFileToZip(file, zip);
+        new ICSharpCode.SharpZipLib.Zip.FastZip().CreateZip(zip, site, true, null);
         Console.WriteLine("Zipped to {0}", zip);
 
         string title = parameters.GetParamter<string>("hide");

@@ -1,18 +1,25 @@
 // Stands in for System.Deployment.Application (ClickOnce launch deployment), which Mono ships
-// without types: a program started here is never network deployed, so its arguments come from
-// the command line. Compiled into the 006 assembly.
+// without types: a program started here is network deployed only when the environment variable
+// DEPLOYMENT_ACTIVATION_URI holds an activation URL, which is then its ActivationUri; unset, its
+// arguments come from the command line. Compiled into the 006 assembly.
 namespace System.Deployment.Application
 {
     public sealed class ApplicationDeployment
     {
-        public static bool IsNetworkDeployed { get { return false; } }
+        static string ActivationUrl { get { return Environment.GetEnvironmentVariable("DEPLOYMENT_ACTIVATION_URI"); } }
+
+        public static bool IsNetworkDeployed { get { return !string.IsNullOrEmpty(ActivationUrl); } }
 
         public static ApplicationDeployment CurrentDeployment
         {
-            get { throw new InvalidDeploymentException("Application identity is not set."); }
+            get
+            {
+                if (!IsNetworkDeployed) throw new InvalidDeploymentException("Application identity is not set.");
+                return new ApplicationDeployment();
+            }
         }
 
-        public Uri ActivationUri { get { return null; } }
+        public Uri ActivationUri { get { return new Uri(ActivationUrl); } }
     }
 
     public class InvalidDeploymentException : SystemException

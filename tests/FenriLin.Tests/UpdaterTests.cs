@@ -158,8 +158,9 @@ namespace FenriLin.Tests
                 HttpListenerContext ctx;
                 try { ctx = listener.GetContext(); } catch { return; }
                 var name = Path.GetFileName(ctx.Request.Url.AbsolutePath);
+                var links = Directory.GetFiles(dir).Select(f => $"<a href=\"{Path.GetFileName(f)}\">{Path.GetFileName(f)}</a>");
                 var body = name.Length == 0
-                    ? Encoding.UTF8.GetBytes(string.Concat(Directory.GetFiles(dir).Select(f => $"<a href=\"{Path.GetFileName(f)}\">{Path.GetFileName(f)}</a><br>\n")))
+                    ? Encoding.UTF8.GetBytes("<a href=\"notes.txt\">notes</a> | " + string.Join(" | ", links))
                     : File.ReadAllBytes(Path.Combine(dir, name));
                 ctx.Response.ContentLength64 = body.Length;
                 if (ctx.Request.HttpMethod != "HEAD") ctx.Response.OutputStream.Write(body, 0, body.Length);

@@ -198,6 +198,9 @@ namespace TreeList.Tests
             Assert.Equal((0, 1, 2, 3), (tl.PageIndex, tl.PageSize, size, index));
             tl.PerformCallback("PAGER|PBA");
             Assert.Equal((-1, 3, 4), (tl.PageIndex, size, index));
+            tl.PageIndex = 9;
+            Assert.Contains("Page 2 of 3", (string)tl.PerformCallback("PAGER|PBP")["html"]);
+            Assert.Equal((1, 5), (tl.PageIndex, index));
         }
 
         [Fact]

@@ -13,7 +13,7 @@ namespace WorkBook.Tests
     public class PlatformTests
     {
         [Fact]
-        public void StartupReadsPlainArguments()
+        public void StartupReadsArgumentsAndLaunchUrl()
         {
             var args = Environment.GetCommandLineArgs();
             int i = Array.FindIndex(args, a => a.StartsWith("-"));
@@ -22,6 +22,14 @@ namespace WorkBook.Tests
             Assert.True(Startup.VarExistArgs(args[i]));
             Assert.Null(Startup.GetVarFromArgs("/no-such-switch"));
             Assert.False(Startup.VarExistArgs("no-such-switch"));
+            Environment.SetEnvironmentVariable("DEPLOYMENT_ACTIVATION_URI", "http://127.0.0.1/app.application?site=C%3A%5Cweb&ftp=");
+            try
+            {
+                Assert.Equal(@"C:\web", Startup.GetVarFromArgs("site"));
+                Assert.True(Startup.VarExistArgs("ftp"));
+                Assert.False(Startup.VarExistArgs("no-such-switch"));
+            }
+            finally { Environment.SetEnvironmentVariable("DEPLOYMENT_ACTIVATION_URI", null); }
         }
 
         [Fact]

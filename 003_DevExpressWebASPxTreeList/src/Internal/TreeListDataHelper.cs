@@ -22,7 +22,7 @@ namespace DevExpress.Web.ASPxTreeList.Internal {
 		public Type GetFieldType(string fieldName) { Type t; return fields.TryGetValue(fieldName, out t) ? t : typeof(object); }
 		public string FocusedNodeKey { get; set; }
 		public int PageIndex {
-			get { return pageIndex; }
+			get { return Math.Min(pageIndex, PageCount - 1); }
 			set { pageIndex = Math.Max(-1, value); ResetVisibleData(); }
 		}
 		public int PageSize {
