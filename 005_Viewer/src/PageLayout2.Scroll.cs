@@ -120,6 +120,9 @@ internal partial class PageLayout2
     this.DoLayout();
     int y = this.pageOffsets[page] + (int) (ratio * this.pageHeights[page]);
     int x = oldFactor > 0 ? (int) (relativeX * factor / oldFactor) : 0;
+    // A fit mode shows the fitted page, or its row from the left page, whole at GoToPage's anchor.
+    if (this.zoom != Zoom.ZoomPercent && this.zoom != Zoom.ActualSize)
+      x = this.GetPageOrigin(this.IsPageVisible(this.currentPage) ? this.currentPage : this.GetPartnerPage(this.currentPage)).X;
     this.ScrollToPosition(x, y, false);
   }
 

@@ -7,9 +7,10 @@ static class TestPdf
 {
     internal static readonly float[][] Sizes = { new float[] { 612, 792 }, new float[] { 842, 595 }, new float[] { 612, 792 }, new float[] { 420, 595 }, new float[] { 612, 792 } };
 
-    internal static string Make(string name, string pageLayout = null, bool outline = false)
+    internal static string Make(string name, string pageLayout = null, bool outline = false, float[][] sizes = null)
     {
-        int n = Sizes.Length;
+        sizes = sizes ?? Sizes;
+        int n = sizes.Length;
         var objs = new List<string>();
         var kids = new StringBuilder();
         for (int i = 0; i < n; i++) kids.Append(5 + 2 * i).Append(" 0 R ");
@@ -21,7 +22,7 @@ static class TestPdf
         objs.Add(outline ? "<< /Type /Outlines /First " + first + " 0 R /Last " + (first + 1) + " 0 R /Count 2 >>" : "<< >>");
         for (int i = 0; i < n; i++)
         {
-            float w = Sizes[i][0], h = Sizes[i][1];
+            float w = sizes[i][0], h = sizes[i][1];
             string content = "BT /F1 48 Tf 50 " + (h - 100) + " Td (Page " + (i + 1) + ") Tj ET";
             objs.Add("<< /Type /Page /Parent 2 0 R /MediaBox [0 0 " + w + " " + h + "] /Resources << /Font << /F1 3 0 R >> >> /Contents " + (6 + 2 * i) + " 0 R >>");
             objs.Add("<< /Length " + content.Length + " >>\nstream\n" + content + "\nendstream");

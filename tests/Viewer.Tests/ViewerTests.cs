@@ -218,6 +218,27 @@ public class ViewerTests
         typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new MouseEventArgs(buttons, 1, x, y, 0) });
     }
 
+    [Theory]
+    [InlineData(PageDisplayMode.SinglePageContinuous, 1)]
+    [InlineData(PageDisplayMode.TwoUpContinuous, 2)]
+    public void FitModesShowPageOrRowWhole(PageDisplayMode mode, int rowPages)
+    {
+        float[][] sizes = { new float[] { 612, 792 }, new float[] { 595, 842 }, new float[] { 792, 612 }, new float[] { 400, 500 } };
+        using (Host host = new Host())
+        {
+            host.Viewer.Open(TestPdf.Make("fit", null, false, sizes));
+            host.Viewer.PageDisplayMode = mode;
+            foreach (Zoom fit in new[] { Zoom.FitWidth, Zoom.FitPage, Zoom.FitWidth })
+            {
+                host.Viewer.ZoomMode = Zoom.ActualSize;
+                host.Viewer.ZoomMode = fit;
+                PageVisibleArea[] row = host.Areas.Where(a => a.PageNumber <= rowPages).ToArray();
+                Assert.Equal(rowPages, row.Length);
+                Assert.All(row, a => Assert.True(a.Left < 1 && a.Right > sizes[a.PageNumber - 1][0] - 1, fit + " " + Dump(host.Areas)));
+            }
+        }
+    }
+
     [Fact]
     public void DisplayModesPlacePages()
     {
