@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using ContactsSync.Helper;
 using Independentsoft.Exchange;
+using log4net;
 using Xunit;
 
 namespace ContactsSync.Tests
@@ -26,7 +26,7 @@ namespace ContactsSync.Tests
         public SyncFixture()
         {
             Directory.CreateDirectory(Dir);
-            File.WriteAllLines(Path.Combine(Dir, "users.txt"), new[] { "anna:pw-anna", "bo:pw-bo", "cy:pw-cy", "dan:pw-dan" });
+            File.WriteAllLines(Path.Combine(Dir, "users.txt"), new[] { "anna:pw-anna", "bo:pw-bo", "cy:pw-cy", "dan:pw-dan", "eve:pw-eve" });
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             Port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -115,17 +115,8 @@ namespace ContactsSync.Tests
 
         static int[] Tags(Service box) => Contacts(box).Select(c => c.GetRessId()).Where(x => x > 0).OrderBy(x => x).ToArray();
 
-        /// <summary>One pass of the service as it is started: the program with the connection string as its argument.</summary>
-        void RunService()
-        {
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ContactsSync.exe");
-            bool mono = Type.GetType("Mono.Runtime") != null;
-            var p = Process.Start(new ProcessStartInfo(mono ? "mono" : exe, (mono ? $"\"{exe}\" " : "") + $"\"{f.ConnectionString}\"")
-            { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-            string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
-            p.WaitForExit();
-            Assert.True(p.ExitCode == 0, output);
-        }
+        /// <summary>Passes of the service as its start runs them: the loop of Program, in this one process.</summary>
+        void RunService(int passes = 1) => Program.Serve(new Engine { Log = LogManager.GetLogger(typeof(Engine)) }, f.ConnectionString, 0, passes);
 
         [Fact]
         public void PassesMakeTheMailboxMatchTheDatabase()
@@ -151,9 +142,11 @@ namespace ContactsSync.Tests
             Exec("UPDATE dbo.CalenderSyncResourceContactList SET ResourceName = @p0, ResourceLastUpdated = @p1 WHERE ResourceId = 102", "Bob Jones-Hall", DateTime.Now.AddHours(1));
             Exec("DELETE FROM dbo.UserResourceContact WHERE ResourceId = 103");
             box.CreateItem(Tagged(101, "Ann Smith"));
+            // The running service sees that copy once a pass has created a contact (104) and reloaded the mailbox.
+            AddResource(104, "Di Moss", anna);
 
-            RunService();
-            Assert.Equal(new[] { 101, 102 }, Tags(box));
+            RunService(2);
+            Assert.Equal(new[] { 101, 102, 104 }, Tags(box));
             Assert.Equal("Bob Jones-Hall", Contacts(box).Single(c => c.GetRessId() == 102).DisplayName);
             Assert.NotEqual(key, (string)Exec("SELECT ContactSyncKey FROM dbo.Ress WHERE RessID = @p0", anna));
         }
@@ -184,6 +177,19 @@ namespace ContactsSync.Tests
             RunService();
             Assert.Equal(new[] { 999 }, Tags(box));
             Assert.Equal(DBNull.Value, Exec("SELECT ContactSyncKey FROM dbo.Ress WHERE RessID = @p0", cy));
+        }
+
+        [Fact]
+        public void ARenameInTheMailboxIsOverwrittenByALaterPassOfTheSameProcess()
+        {
+            AddResource(301, "Eve Ward", AddAccount("eve", "pw-eve"));
+            var box = Mailbox("eve");
+            RunService();
+            var props = new PropertyCollection { new Property(ItemPropertyPath.DisplayName, "Renamed") };
+            box.UpdateItem(Contacts(box).Single().ItemId, props, ConflictResolution.AlwaysOverwrite);
+
+            RunService(2);
+            Assert.Equal("Eve Ward", Contacts(box).Single().DisplayName);
         }
     }
 }
