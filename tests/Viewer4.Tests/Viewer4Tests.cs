@@ -93,6 +93,10 @@ public class Viewer4Tests
             engine.ApplyZoomMode(Zoom.FitPage);
             Assert.InRange(engine.PageHeights[0], 589, 590);
             Assert.True(engine.PageWidths[0] <= 780);
+            engine.ApplyZoomMode(Zoom.ActualSize);
+            engine.ApplyZoomMode(Zoom.FitWidth);
+            var first = engine.Sections.Cast<object>().First(x => Get<int>(x, "PageNumber") == 0);
+            Assert.InRange(Get<Point>(first, "Origin").X, 0, 800 - engine.PageWidths[0]);
             engine.PageDisplayMode = PageDisplayMode.TwoUp;
             engine.ApplyZoomMode(Zoom.FitWidth);
             Assert.InRange(engine.PageWidths[0] + engine.PageWidths[1] + 10, 778, 780);
