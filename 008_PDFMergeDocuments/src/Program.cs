@@ -22,8 +22,8 @@ namespace PDFMergeDocuments
                 else
                 {                    
                     MessageBox.Show("PDFMerge mergeDescription.txt output.pdf [/B]");
-                    var args2 = new string[] { @"c:\temp\SparaSomPDF\Sammanfoga.txt",@"c:\temp\SparaSomPDF\Output.pdf", null, null };
-                    Merge(args2);              
+                    args = new string[] { @"c:\temp\SparaSomPDF\Sammanfoga.txt",@"c:\temp\SparaSomPDF\Output.pdf", null, null };
+                    Merge(args);              
                 }
             }
             catch (Exception e)
@@ -55,8 +55,8 @@ namespace PDFMergeDocuments
             string filePathForCheckingFileIntegrity = "";
             string filePathForCheckingFileIntegrity2 = args[1] + ".tmp";
 
-            StreamReader file = new StreamReader(args[0]);
             string line;
+            using (StreamReader file = new StreamReader(args[0]))
             while ((line = file.ReadLine()) != null)
             {
                 string[] items = line.Split(';');
@@ -125,7 +125,7 @@ namespace PDFMergeDocuments
             //Radera tempfiler
             string deleteFilePath = Path.GetDirectoryName(args[1]);
             DirectoryInfo di = new DirectoryInfo(deleteFilePath);
-            foreach (FileInfo fi in di.GetFiles("*.tmp*"))
+            foreach (FileInfo fi in di.GetFiles(Path.GetFileName(filePathForCheckingFileIntegrity2) + "*"))
             {
                 try
                 {

@@ -42,6 +42,7 @@ namespace PDFMergeDocuments.Tests
         {
             var a = MakePdf("a.pdf", 2);
             var b = MakePdf("b.pdf", 1);
+            File.WriteAllText(Path.Combine(dir, "out", "notes.tmp.txt"), "the user's own file");
             var output = Merge(new[] { ";;Include;Årsbokslut;0", a + ";;Include;Bilaga Ä;1", b + ";;None;Underbilaga Ö;2" });
 
             var doc = PdfReader.Open(output, PdfDocumentOpenMode.Modify);
@@ -55,7 +56,7 @@ namespace PDFMergeDocuments.Tests
             Assert.Same(doc.Pages[2], grandChild.DestinationPage);
             Assert.True(top.Elements.GetInteger("/Count") <= 0 && child.Elements.GetInteger("/Count") <= 0); // collapsed
             Assert.All(doc.Pages.Cast<PdfPage>(), p => Assert.Contains("Unlicensed", Text(p)));
-            Assert.Equal(new[] { "merged.pdf" }, Directory.GetFiles(Path.Combine(dir, "out")).Select(Path.GetFileName));
+            Assert.Equal(new[] { "merged.pdf", "notes.tmp.txt" }, Directory.GetFiles(Path.Combine(dir, "out")).Select(Path.GetFileName).OrderBy(n => n));
         }
 
         [Theory]

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Web.Script.Serialization;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -184,6 +185,10 @@ namespace TreeList.Tests
             int index = 0, size = 0;
             tl.PageIndexChanged += (s, e) => index++;
             tl.PageSizeChanged += (s, e) => size++;
+            var thread = Thread.CurrentThread;
+            var order = new List<string>();
+            tl.PageIndexChanged += (s, e) => order.Add(Thread.CurrentThread == thread ? "index" : "index on another thread");
+            tl.PageSizeChanged += (s, e) => order.Add(Thread.CurrentThread == thread ? "size" : "size on another thread");
             tl.PerformCallback("PAGER|PBN");
             Assert.Equal((1, 1, 0), (tl.PageIndex, index, size));
             Assert.Equal(new[] { "a" }, Names(tl));
@@ -201,6 +206,7 @@ namespace TreeList.Tests
             tl.PageIndex = 9;
             Assert.Contains("Page 2 of 3", (string)tl.PerformCallback("PAGER|PBP")["html"]);
             Assert.Equal((1, 5), (tl.PageIndex, index));
+            Assert.Equal("index size index size index index size index", string.Join(" ", order));
         }
 
         [Fact]

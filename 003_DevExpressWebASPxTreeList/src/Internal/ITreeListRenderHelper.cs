@@ -149,9 +149,8 @@ namespace DevExpress.Web.ASPxTreeList.Internal
                 }
             }
 
-            // PLINQ may run these handlers on worker threads and in any order, so neither handler
-            // may depend on the other having run first.
-            actions.AsParallel().ForAll(x => x());
+            // The handlers run in the order queued, on the request's thread.
+            actions.ForEach(x => x());
         }
     }
     public class TreeListMoveColumnCommand : TreeListCommand
