@@ -621,17 +621,7 @@ internal partial class PageLayout
         }
         if (showRight)
         {
-            int rightDestX;
-            if (showLeft)
-            {
-                // The gap is added only while the left page is shown. Otherwise the right page
-                // follows the anchor directly.
-                rightDestX = columnGap + leftDestX + leftVisibleWidth;
-            }
-            else
-            {
-                rightDestX = leftDestX + leftVisibleWidth;
-            }
+            int rightDestX = columnGap + leftDestX + leftVisibleWidth;
             if (rightVisibleWidth > 0 && rightVisibleHeight > 0)
             {
                 float rightScale = (float)((double)Convert.ToSingle(pageWidths[rightPage]) / Convert.ToSingle(originalWidths[rightPage]));

@@ -793,8 +793,7 @@ internal partial class PageLayoutEngine
 				{
 					sourceX2 = x - secondLeft;
 					width2 = partnerWidth - sourceX2;
-					// A negative destX cancels the column gap added at line 773 is not applied
-					// here, because firstVisible is still true and it is added there.
+					// A negative destX cancels the column gap added where the partner is placed.
 					destX = -gap;
 					if (width2 > this.viewport.Width)
 					{
@@ -843,16 +842,8 @@ internal partial class PageLayoutEngine
 		}
 		if (secondVisible)
 		{
-			int secondDestX;
-			if (firstVisible)
-			{
-				// The partner is placed after the first page's visible width plus the column gap.
-				secondDestX = this.columnSpacing + destX + width1;
-			}
-			else
-			{
-				secondDestX = destX + width1;
-			}
+			// The partner is placed after the first page's visible width plus the column gap.
+			int secondDestX = this.columnSpacing + destX + width1;
 			if (width2 > 0 && height2 > 0)
 			{
 				double scaledWidth2 = (double)Convert.ToSingle(this.pageWidths[partner]);

@@ -42,17 +42,15 @@ class BackgroundPainter
     {
         if (this.paintBackground)
         {
-            Graphics graphics = Graphics.FromImage(bitmap);
-            float bitmapHeight;
-            SolidBrush brush = new SolidBrush(Color.White);
-            this.width = (float)bitmap.Width;
-            bitmapHeight = (float)bitmap.Height;
-            this.height = bitmapHeight;
-            graphics.FillRectangle(brush, 0f, 0f, this.width, bitmapHeight);
-            graphics.Flush();
-            if (graphics != null)
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+            using (SolidBrush brush = new SolidBrush(Color.White))
             {
-                graphics.Dispose();
+                float bitmapHeight;
+                this.width = (float)bitmap.Width;
+                bitmapHeight = (float)bitmap.Height;
+                this.height = bitmapHeight;
+                graphics.FillRectangle(brush, 0f, 0f, this.width, bitmapHeight);
+                graphics.Flush();
             }
         }
     }

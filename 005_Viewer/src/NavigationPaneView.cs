@@ -440,12 +440,16 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
 
     protected override void Dispose(bool disposing)
     {
-        // ResetView disposes the thumbnail and scroll controls first. Base disposal then runs in
-        // the finally block even if that cleanup throws.
+        // The viewer's scroll event is released first, then ResetView disposes the thumbnail and
+        // scroll controls. Base disposal then runs in the finally block even if that cleanup throws.
         if (disposing == true)
         {
             try
             {
+                if (myPdfViewer != null)
+                {
+                    myPdfViewer.NPScrollThumbnails -= new PdfViewer.NPScrollThumbnailsEventHandler(raise_NPScrollThumbnails);
+                }
                 this.ShowPanel_Dispose_Exception();
             }
             finally

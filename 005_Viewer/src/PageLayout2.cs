@@ -711,7 +711,7 @@ internal partial class PageLayout2
     }
     if (showRight)
     {
-      int rightDestX = !showLeft ? leftDestX + leftWidth : this.columnGap + leftDestX + leftWidth;
+      int rightDestX = this.columnGap + leftDestX + leftWidth;
       if (rightWidth > 0 && rightHeight > 0)
       {
         double scaledWidth = Convert.ToSingle(this.pageWidths[rightPage]);

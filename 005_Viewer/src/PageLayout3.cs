@@ -645,15 +645,7 @@ internal partial class PageLayout3
         }
         if (rightVisible)
         {
-            int rightDestX;
-            if (leftVisible)
-            {
-                rightDestX = this.columnGap + leftDestX + leftWidth;
-            }
-            else
-            {
-                rightDestX = leftDestX + leftWidth;
-            }
+            int rightDestX = this.columnGap + leftDestX + leftWidth;
             if (rightWidth > 0 && rightHeight > 0)
             {
                 float scale = (float)this.pageWidths[right] / (float)this.originalWidths[right];

@@ -233,7 +233,7 @@ internal partial class ViewerCanvas : Control
 
     internal void AddToHistory(View value)
     {
-        if (viewList.Count > 30)
+        if (viewList.Count > 30 && viewList.First != currentViewNode)
         {
             viewList.RemoveFirst();
         }
@@ -370,7 +370,10 @@ internal partial class ViewerCanvas : Control
         renderLock = new object();
 
         IntPtr bmpHWND = Handle;
-        reflectanceBmp = new Bitmap(Width, Height, Graphics.FromHwnd(bmpHWND));
+        using (Graphics hwndGraphics = Graphics.FromHwnd(bmpHWND))
+        {
+            reflectanceBmp = new Bitmap(Width, Height, hwndGraphics);
+        }
         Color color = Viewer.BackColor;
         BackColor = color;
 

@@ -152,7 +152,10 @@ internal partial class ThumbnailControl : UserControl
 							if(this._SelectedIndex == i)
 							{
 								penTrans = Color.FromArgb(50,0,0,255);
-								e.Graphics.FillRectangle(new SolidBrush(penTrans),wc, hc,this._ThumbnailSize.Width, this._ThumbnailSize.Height);
+								using (SolidBrush brush = new SolidBrush(penTrans))
+								{
+									e.Graphics.FillRectangle(brush,wc, hc,this._ThumbnailSize.Width, this._ThumbnailSize.Height);
+								}
 								e.Graphics.DrawRectangle(Pens.Black,wc, hc,this._ThumbnailSize.Width, this._ThumbnailSize.Height);
 							}
 							
@@ -174,6 +177,7 @@ internal partial class ThumbnailControl : UserControl
 
 			}
 			this._LastVisible = i - 1;
+			strFormat.Dispose();
 		}
 		catch(Exception)
 		{
@@ -297,6 +301,9 @@ internal partial class ThumbnailControl : UserControl
 	/// </summary>
 	private void LoadThumbnails()
 	{
+		// A pass that throws is dropped, not the thread: the loop below starts again and waits
+		// for the next reload request.
+		while(_Running)
 		try
 		{
 			while(_Running)

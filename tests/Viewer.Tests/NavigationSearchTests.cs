@@ -258,6 +258,59 @@ public class NavigationSearchTests
     }
 
     [Fact]
+    public void LongHistoryGoesBackToItsFirstViewAndOn()
+    {
+        using (Host host = OpenHost())
+        {
+            // 35 moves are more views than the 30 the history keeps.
+            for (int i = 0; i < 35; i++)
+                host.Viewer.GoToPage(2 + i % 2);
+            while (host.Viewer.CanGoToPreviousView)
+                host.Viewer.GoToPreviousView();
+            host.Viewer.GoToPage(3);
+            Assert.True(host.Viewer.CanGoToPreviousView);
+            Assert.False(host.Viewer.CanGoToNextView);
+            ceTe.BelleTor.Viewer.View view = host.Viewer.CurrentView;
+            Assert.False(view.Equals(null));
+            Assert.False(view.Equals("page 3"));
+        }
+    }
+
+    [Fact]
+    public void ToolbarFollowsTheViewerItIsMovedTo()
+    {
+        using (Host host = new Host())
+        {
+            PdfViewer other = new PdfViewer { Dock = DockStyle.Fill };
+            host.Form.Controls.Add(other);
+            host.Strip.AssociateToPdfViewer(other);
+            host.Viewer.Dispose();
+            Assert.True(other.Open(MakeDocument()));
+            Assert.Equal("/ 3", host.Item(PdfToolStripItems.TotalPages).Text);
+        }
+    }
+
+    [Fact]
+    public void TwoUpRightPageKeepsItsPlaceWhenTheShortLeftPageScrollsAway()
+    {
+        float[][] sizes = { new float[] { 612, 200 }, new float[] { 612, 14000 } };
+        using (Host host = new Host())
+        {
+            host.Viewer.Open(TestPdf.Make("facing", null, false, sizes));
+            host.Viewer.PageDisplayMode = PageDisplayMode.TwoUp;
+            host.Viewer.ZoomPercent = 25;
+            // The short page sits halfway down the tall row: both show there, the right one alone at the row's end.
+            host.Viewer.ScrollBy(0, 2000);
+            PageVisibleArea[] both = host.Areas;
+            Assert.Equal(new[] { 1, 2 }, both.Select(a => a.PageNumber).ToArray());
+            host.Viewer.ScrollBy(0, 99999);
+            PageVisibleArea right = Assert.Single(host.Areas);
+            Assert.Equal(2, right.PageNumber);
+            Assert.Equal(both[1].PixelLeft, right.PixelLeft);
+        }
+    }
+
+    [Fact]
     public void LinksRaiseLinkClickWithTheirActions()
     {
         using (Host host = OpenHost())

@@ -15,10 +15,11 @@ public class Viewer4Tests
     static readonly int[][] Sizes = { new[] { 612, 792 }, new[] { 842, 596 }, new[] { 612, 792 }, new[] { 420, 596 }, new[] { 612, 792 } };
     static readonly Rectangle Viewport = new Rectangle(0, 0, 800, 600);
 
-    static PdfDocument Open()
+    static PdfDocument Open(int[][] sizes = null)
     {
-        var objs = new System.Collections.Generic.List<string> { "<< /Type /Catalog /Pages 2 0 R >>", "<< /Type /Pages /Kids [" + string.Join(" ", Sizes.Select((s, i) => (3 + i) + " 0 R")) + "] /Count " + Sizes.Length + " >>" };
-        objs.AddRange(Sizes.Select(s => "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 " + s[0] + " " + s[1] + "] >>"));
+        sizes = sizes ?? Sizes;
+        var objs = new System.Collections.Generic.List<string> { "<< /Type /Catalog /Pages 2 0 R >>", "<< /Type /Pages /Kids [" + string.Join(" ", sizes.Select((s, i) => (3 + i) + " 0 R")) + "] /Count " + sizes.Length + " >>" };
+        objs.AddRange(sizes.Select(s => "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 " + s[0] + " " + s[1] + "] >>"));
         var pdf = new StringBuilder("%PDF-1.4\n");
         var offsets = new System.Collections.Generic.List<int>();
         for (int k = 0; k < objs.Count; k++) { offsets.Add(pdf.Length); pdf.Append(k + 1).Append(" 0 obj\n").Append(objs[k]).Append("\nendobj\n"); }
@@ -81,6 +82,24 @@ public class Viewer4Tests
             var s = Engine(doc, PageDisplayMode.TwoUp).Sections.Cast<object>().ToArray();
             Assert.Equal(new[] { new Point(31, 102), new Point(347, 151) }, s.Select(x => Get<Point>(x, "Origin")));
             Assert.Equal(new[] { new Size(306, 396), new Size(421, 298) }, s.Select(x => Get<Size>(x, "Size")));
+        }
+    }
+
+    [Fact]
+    public void FacingRightPageKeepsTheGapWhenTheShortLeftPageIsScrolledPast()
+    {
+        // 306x100 and 306x1500 pixels: the row 642 wide is centred, the right page at 79 + 10 + 306 + 10 = 405.
+        using (var doc = Open(new[] { new[] { 612, 200 }, new[] { 612, 3000 } }))
+        {
+            var engine = Engine(doc, PageDisplayMode.TwoUp);
+            engine.ScrollTo(0, 99999, false);
+            var layout = Layout(doc, PageDisplayMode.TwoUp);
+            layout.RefreshLayout(0, 99999, false);
+            foreach (ArrayList sections in new[] { engine.Sections, layout.Sections })
+            {
+                Assert.Equal(new[] { 1 }, Pages(sections));
+                Assert.Equal(405, Get<Point>(sections[0], "Origin").X);
+            }
         }
     }
 

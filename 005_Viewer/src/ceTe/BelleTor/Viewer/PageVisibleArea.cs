@@ -124,6 +124,10 @@ namespace ceTe.BelleTor.Viewer {
             pointTop = copy.pointTop;
             pointRight = copy.pointRight;
             pointBottom = copy.pointBottom;
+            pixelLeft = copy.pixelLeft;
+            pixelTop = copy.pixelTop;
+            pixelRight = copy.pixelRight;
+            pixelBottom = copy.pixelBottom;
         }
 
         internal PageVisibleArea() {

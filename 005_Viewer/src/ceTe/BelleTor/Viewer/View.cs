@@ -10,8 +10,8 @@ namespace ceTe.BelleTor.Viewer
         // Methods
         public override bool Equals(object obj)
         {
-            View view1 = (View) obj;
-            if (((this.startPageIndex == view1.startPageIndex) && (this.pageDisplayMode == view1.pageDisplayMode)) && (this.pageOrientation == view1.pageOrientation))
+            View view1 = obj as View;
+            if (view1 != null && ((this.startPageIndex == view1.startPageIndex) && (this.pageDisplayMode == view1.pageDisplayMode)) && (this.pageOrientation == view1.pageOrientation))
             {
                 Zoom zoom1 = this.zoomMode;
                 if (zoom1 == view1.zoomMode)
