@@ -69,12 +69,13 @@ namespace ContactsSync
                     }
                     catch (WebException webEx)
                     {
+                        Console.WriteLine(webEx.ToString());
                         if (webEx != null)
                         {
                             if (webEx.Response != null)
                             {
-                                // Only a 401 counts as a failed login. Other web errors pass
-                                // without a count or a message.
+                                // Only a 401 counts as a failed login. Other web errors are only
+                                // written to the console.
                                 if (webEx.Status == WebExceptionStatus.ProtocolError)
                                 {
                                     HttpWebResponse res = (HttpWebResponse)webEx.Response;

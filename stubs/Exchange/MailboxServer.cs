@@ -52,6 +52,12 @@ namespace Independentsoft.Exchange
 
         public void Dispose() { if (listener.IsListening) listener.Stop(); listener.Close(); }
 
+        /// <summary>
+        /// An operation ("DeleteItem", ...) that the server answers as busy (500 ErrorServerBusy), as a throttled server does;
+        /// null for none.
+        /// </summary>
+        public string BusyOperation { get; set; }
+
         private string Authenticate(string header)
         {
             if (header == null || !header.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase)) return null;
@@ -73,6 +79,7 @@ namespace Independentsoft.Exchange
                     return;
                 }
                 var req = XElement.Load(ctx.Request.InputStream);
+                if ((string)req.Attribute("op") == BusyOperation) throw new InvalidOperationException("ErrorServerBusy");
                 lock (this)
                 {
                     string path = Path.Combine(storeDir, user + ".xml");

@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
 using ContactsSync.Helper;
 using Independentsoft.Exchange;
 using log4net;
@@ -21,18 +23,19 @@ namespace ContactsSync.Tests
         readonly string database = "wbtest" + Guid.NewGuid().ToString("N").Substring(0, 12);
         public readonly string ConnectionString;
         public readonly int Port;
-        readonly MailboxServer server;
+        public readonly MailboxServer Server;
 
         public SyncFixture()
         {
             Directory.CreateDirectory(Dir);
-            File.WriteAllLines(Path.Combine(Dir, "users.txt"), new[] { "anna:pw-anna", "bo:pw-bo", "cy:pw-cy", "dan:pw-dan", "eve:pw-eve" });
+            File.WriteAllLines(Path.Combine(Dir, "users.txt"), new[] { "anna:pw-anna", "bo:pw-bo", "cy:pw-cy", "dan:pw-dan", "eve:pw-eve",
+                "fay:pw-fay", "gus:pw-gus", "hal:7fxhpa8j84ei51etwklkzxp789v2i7mr" });
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             Port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            server = new MailboxServer(Port, Path.Combine(Dir, "users.txt"), Path.Combine(Dir, "store"));
-            server.Start();
+            Server = new MailboxServer(Port, Path.Combine(Dir, "users.txt"), Path.Combine(Dir, "store"));
+            Server.Start();
             Admin("CREATE DATABASE " + database);
             ConnectionString = new SqlConnectionStringBuilder(adminConnection) { InitialCatalog = database }.ConnectionString;
             using (var conn = new SqlConnection(ConnectionString))
@@ -55,7 +58,7 @@ namespace ContactsSync.Tests
 
         public void Dispose()
         {
-            server.Dispose();
+            Server.Dispose();
             SqlConnection.ClearAllPools();
             Admin("DROP DATABASE " + database);
             Directory.Delete(Dir, true);
@@ -111,9 +114,29 @@ namespace ContactsSync.Tests
             return c;
         }
 
-        static List<Contact> Contacts(Service box) => box.FindItem(StandardFolder.Contacts, new PropertyPathCollection(), null, new IndexedPageView(0, IndexBasePoint.Beginning, 1000)).Items.Cast<Contact>().ToList();
+        static List<Contact> Contacts(Service box) => box.FindItem(StandardFolder.Contacts, new PropertyPathCollection(), null, new IndexedPageView(0, IndexBasePoint.Beginning, 1000)).Items.OfType<Contact>().ToList();
 
         static int[] Tags(Service box) => Contacts(box).Select(c => c.GetRessId()).Where(x => x > 0).OrderBy(x => x).ToArray();
+
+        /// <summary>The account synced before, in an earlier run of the service, which stored the mailbox's sync state.</summary>
+        void SyncedBefore(int account, Service box) => Exec("UPDATE dbo.Ress SET ContactSyncKey = @p0 WHERE RessID = @p1",
+            box.SyncItems(StandardFolder.Contacts, new PropertyPathCollection(), null).State, account);
+
+        /// <summary>A password encrypted as the product stores it: TripleDES (ECB) with the MD5 of the passphrase as key.</summary>
+        static string Encrypted(string password)
+        {
+            byte[] key = MD5.Create().ComputeHash(Encoding.UTF8.GetBytes("DECRYPTION_KEY_PLACEHOLDER"));
+            var des = new TripleDESCryptoServiceProvider { Key = key, Mode = CipherMode.ECB };
+            byte[] plain = Encoding.UTF8.GetBytes(password);
+            return Convert.ToBase64String(des.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length));
+        }
+
+        /// <summary>Passes with the server answering one operation as busy.</summary>
+        void RunServiceWhileBusy(string operation)
+        {
+            f.Server.BusyOperation = operation;
+            try { RunService(); } finally { f.Server.BusyOperation = null; }
+        }
 
         /// <summary>Passes of the service as its start runs them: the loop of Program, in this one process.</summary>
         void RunService(int passes = 1) => Program.Serve(new Engine { Log = LogManager.GetLogger(typeof(Engine)) }, f.ConnectionString, 0, passes);
@@ -142,6 +165,8 @@ namespace ContactsSync.Tests
             Exec("UPDATE dbo.CalenderSyncResourceContactList SET ResourceName = @p0, ResourceLastUpdated = @p1 WHERE ResourceId = 102", "Bob Jones-Hall", DateTime.Now.AddHours(1));
             Exec("DELETE FROM dbo.UserResourceContact WHERE ResourceId = 103");
             box.CreateItem(Tagged(101, "Ann Smith"));
+            // A contact group, an item that is no contact, changes in the folder too.
+            box.CreateItem(new Item { DisplayName = "Team" });
             // The running service sees that copy once a pass has created a contact (104) and reloaded the mailbox.
             AddResource(104, "Di Moss", anna);
 
@@ -149,6 +174,38 @@ namespace ContactsSync.Tests
             Assert.Equal(new[] { 101, 102, 104 }, Tags(box));
             Assert.Equal("Bob Jones-Hall", Contacts(box).Single(c => c.GetRessId() == 102).DisplayName);
             Assert.NotEqual(key, (string)Exec("SELECT ContactSyncKey FROM dbo.Ress WHERE RessID = @p0", anna));
+
+            // An update whose read-back fails keeps its contact cached, so the next pass adds no second copy.
+            Exec("UPDATE dbo.CalenderSyncResourceContactList SET ResourceLastUpdated = @p0 WHERE ResourceId = 101", DateTime.Now.AddHours(2));
+            RunServiceWhileBusy("GetItem");
+            RunService();
+            Assert.Equal(new[] { 101, 102, 104 }, Tags(box));
+        }
+
+        [Fact]
+        public void DuplicatesAreRemovedWhereverTheyLieAndAFailedDeleteAddsNoCopy()
+        {
+            int fay = AddAccount("fay", "pw-fay");
+            AddResource(401, "Fay Hill", fay);
+            var fayBox = Mailbox("fay");
+            fayBox.CreateItem(new ItemCollection { Tagged(401, "Fay Hill"), Tagged(401, "Fay Hill") });
+            SyncedBefore(fay, fayBox);
+            RunServiceWhileBusy("DeleteItem");
+            Assert.Equal(new[] { 401, 401 }, Tags(fayBox));
+
+            // Copies that lie past the first 1000 contacts.
+            int gus = AddAccount("gus", "pw-gus");
+            AddResource(402, "Gil Park", gus);
+            var gusBox = Mailbox("gus");
+            var items = new ItemCollection();
+            items.AddRange(Enumerable.Range(5000, 1000).Select(i => Tagged(i, "Gone")));
+            items.Add(Tagged(402, "Gil Park"));
+            items.Add(Tagged(402, "Gil Park"));
+            gusBox.CreateItem(items);
+            SyncedBefore(gus, gusBox);
+            RunService();
+            Assert.Equal(new[] { 401 }, Tags(fayBox));
+            Assert.Equal(new[] { 402 }, Tags(gusBox));
         }
 
         [Fact]
@@ -156,13 +213,24 @@ namespace ContactsSync.Tests
         {
             Exec("UPDATE dbo.SysVal SET Value = '2' WHERE Number = 877");
             int bo = AddAccount("bo", "not-the-password");
-            Func<string> state = () => string.Join("/", Row("SELECT r.CalendarImportFailedLoginAttemptCount, r.CalendarImportSyncAction, " +
-                "(SELECT COUNT(*) FROM dbo.Conversations c WHERE c.UID = r.RessID AND c.CodeComment = 'ContactSyncMaxFailedLoginAttempt') FROM dbo.Ress r WHERE r.RessID = @p0", bo));
+            // The right password stored encrypted, its plain form being base64 of whole cipher blocks.
+            int hal = AddAccount("hal", Encrypted("7fxhpa8j84ei51etwklkzxp789v2i7mr"));
+            // A server that can't be reached is reported, and counts no failed login.
+            int ivy = AddAccount("ivy", "pw-ivy");
+            Exec("UPDATE dbo.Ress SET CalenderSyncServerURL = 'http://127.0.0.1:1/' WHERE RessID = @p0", ivy);
+            Func<int, string> state = id => string.Join("/", Row("SELECT r.CalendarImportFailedLoginAttemptCount, r.CalendarImportSyncAction, " +
+                "(SELECT COUNT(*) FROM dbo.Conversations c WHERE c.UID = r.RessID AND c.CodeComment = 'ContactSyncMaxFailedLoginAttempt') FROM dbo.Ress r WHERE r.RessID = @p0", id));
 
+            var output = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(output);
+            try { RunService(); } finally { Console.SetOut(console); }
+            Assert.Equal("1/1/0", state(bo));
+            Assert.Equal("0/1/0", state(hal));
+            Assert.Equal("0/1/0", state(ivy));
+            Assert.Contains("ConnectFailure", output.ToString());
             RunService();
-            Assert.Equal("1/1/0", state());
-            RunService();
-            Assert.Equal("2/0/1", state());
+            Assert.Equal("2/0/1", state(bo));
         }
 
         [Fact]

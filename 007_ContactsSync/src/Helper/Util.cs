@@ -38,6 +38,8 @@ namespace ContactsSync.Helper
             }
             catch (Exception)
             {
+                tdesAlgorithm.Clear();
+                hashProvider.Clear();
                 return message;
             }
 
@@ -58,7 +60,7 @@ namespace ContactsSync.Helper
                 hashProvider.Clear();
             }
             // Step 6. Return the decrypted string in UTF8 format
-            return (utf8.GetString(results).DecryptString(passphrase));
+            return utf8.GetString(results);
         }
 
 

@@ -117,11 +117,12 @@ namespace ContactsSync.Provider
                 }
 
                 List<Contact> busyResource;
-                // Picks every contact whose ressId appears more than once in the cache and deletes
-                // all copies, not just the extras. The loop ends because each pass removes what it
-                // picked from the cache. Any resource that loses all its copies here has no owner
-                // in the loop below, so AddContact recreates exactly one.
-                while ((busyResource = usersExistingContacts[ress.RessID].Cast<Contact>().Take(1000).Where(x => usersExistingContacts[ress.RessID].Cast<Contact>().Count(y => y.GetRessId() == x.GetRessId()) > 1).ToList()).Count > 0)
+                // Picks the contacts whose ressId appears more than once in the cache, at most 1000 a
+                // request, and deletes all copies, not just the extras. The loop ends because each
+                // pass removes what it picked from the cache; a failed delete puts them back and ends
+                // the loop, so a later run tries again. Any resource that loses all its copies here
+                // has no owner in the loop below, so AddContact recreates exactly one.
+                while ((busyResource = usersExistingContacts[ress.RessID].Cast<Contact>().Where(x => usersExistingContacts[ress.RessID].Cast<Contact>().Count(y => y.GetRessId() == x.GetRessId()) > 1).Take(1000).ToList()).Count > 0)
                 {
                     ItemIdCollection ids = new ItemIdCollection();
                     busyResource.ForEach(x =>
@@ -136,7 +137,8 @@ namespace ContactsSync.Provider
                     }
                     catch (Exception)
                     {
-
+                        busyResource.ForEach(x => usersExistingContacts[ress.RessID].Add(x));
+                        break;
                     }
                 }
                 sClearUp.Stop();
@@ -284,8 +286,9 @@ namespace ContactsSync.Provider
                 else
                 {
                     // Incremental path, taken only when called with null. It drops deleted items
-                    // from the cache, queues updated items for a forced update, and advances the
-                    // sync key. When a resource is passed, the cache is only searched.
+                    // from the cache, queues updated contacts (not other items such as contact
+                    // groups) for a forced update, and advances the sync key. When a resource is
+                    // passed, the cache is only searched.
                     if (resource == null)
                     {
                         string syncKey = ress.ContactSyncKey;
@@ -298,7 +301,7 @@ namespace ContactsSync.Provider
                                 usersExistingContacts[ress.RessID].Remove(contact);
                         }
 
-                        foreach (Contact c in responses.UpdatedItems)
+                        foreach (Contact c in responses.UpdatedItems.OfType<Contact>())
                         {
                             updatedItem.Add(c);
                         }
@@ -479,9 +482,10 @@ namespace ContactsSync.Provider
                     p.Add(Util.wbLastUpdated);
                     // The cached copy is swapped for the server's version, so LastModifiedTime
                     // reflects this update. Without it, the next comparison against
-                    // ResourceLastUpdated would use the old time.
-                    usersExistingContacts[ress.RessID].Remove(owner);
+                    // ResourceLastUpdated would use the old time. If the read fails, the old copy
+                    // stays cached.
                     Contact tmp = (Contact)service.GetItem(owner.ItemId, p);
+                    usersExistingContacts[ress.RessID].Remove(owner);
                     usersExistingContacts[ress.RessID].Add(tmp);
                     Console.WriteLine($@"Updated: {resource.ResourceName}");
                 }
