@@ -71,7 +71,9 @@ namespace WorkBook
            {
                // Returns the second dot-separated part of the first line, so 5.12.3 gives 12. Any
                // failure returns 0.
-               return Convert.ToInt32(new StreamReader(new WebClient().OpenRead(string.Format("http://update.frontend.example/{0}/frontend_version.txt", buildNo))).ReadLine().Split('.')[1]);
+               using (WebClient client = new WebClient())
+               using (StreamReader reader = new StreamReader(client.OpenRead(string.Format("http://update.frontend.example/{0}/frontend_version.txt", buildNo))))
+                   return Convert.ToInt32(reader.ReadLine().Split('.')[1]);
            }
            catch
            {
@@ -85,7 +87,8 @@ namespace WorkBook
                try
                {
                    // Any failure returns an empty string, which looks the same as an empty page.
-                   return new StreamReader(wClient.OpenRead(url)).ReadToEnd();
+                   using (StreamReader reader = new StreamReader(wClient.OpenRead(url)))
+                       return reader.ReadToEnd();
                }
                catch
                {

@@ -231,6 +231,12 @@ namespace WorkBook.Tests
             root.Load(Path.Combine(dir, "web.config"));
             Assert.Equal("True", root.SelectSingleNode("//appSettings/add[@key='ConfiguredForHTTPS']/@value").Value);
             Assert.Throws<Exception>(() => WebSiteCommon.SetClientSSLForReverseProxy(Path.Combine(dir, "none")));
+
+            File.WriteAllText(Path.Combine(dir, "api", "web.config"),
+                "<configuration><appSettings><clear /><add key=\"ConfiguredForHTTPS\" value=\"false\" /></appSettings></configuration>");
+            WebSiteCommon.SetClientSSLForReverseProxy(Path.Combine(dir, "api"));
+            root.Load(Path.Combine(dir, "api", "web.config"));
+            Assert.Equal("true", root.SelectSingleNode("//appSettings/add[@key='ConfiguredForHTTPS']/@value").Value);
             Directory.Delete(dir, true);
         }
     }

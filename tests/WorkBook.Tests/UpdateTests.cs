@@ -172,6 +172,7 @@ namespace WorkBook.Tests
                 Assert.Equal("CheckUpdate", list.UpdatePackCheckProcudureList.Single().SPName);
                 File.WriteAllText(Path.Combine(dir, "bad.mdb"), "no database");
                 Assert.Throws<UpdatePackListWrapper.UpdatePackInvalidFileException>(() => new UpdatePackListWrapper(Pack(Path.Combine(dir, "bad.mdb"))));
+                Assert.Throws<UpdatePackListWrapper.UpdatePackLoadExecption>(() => new UpdatePackListWrapper(new Uri("http://files.example/no.zip")));
             }
         }
 
@@ -198,6 +199,21 @@ namespace WorkBook.Tests
                 Assert.Equal("ALPHA,BETA,gamma", Scalar(cs, "SELECT Name FROM Lookup ORDER BY Id"));
             }
             finally { Drop(cs); }
+        }
+
+        [Fact]
+        public void PackageOfTwoFilesIsRefusedAndRemoved()
+        {
+            var dir = NewDir();
+            var name = Path.GetFileName(dir);
+            Directory.CreateDirectory(Path.Combine(dir, "two"));
+            File.WriteAllText(Path.Combine(dir, "two", name + ".a"), "a");
+            File.WriteAllText(Path.Combine(dir, "two", name + ".b"), "b");
+            var zip = Pack(Path.Combine(dir, "two"));
+            Assert.Throws<InvalidOperationException>(() => new PatchWrapper(zip));
+            Assert.Throws<InvalidOperationException>(() => new StaticDataWrapper(zip));
+            Assert.Throws<InvalidOperationException>(() => new UpdatePackageWrapper(zip));
+            Assert.DoesNotContain(Directory.GetDirectories(Path.GetTempPath()), d => File.Exists(Path.Combine(d, name + ".a")));
         }
 
         [Fact]
@@ -280,10 +296,17 @@ namespace WorkBook.Tests
                 {
                     slw.EnableCDN();
                     Assert.Contains("value=\"true\"", File.ReadAllText(Path.Combine(slw.FolderName, "web.config")));
+                    File.WriteAllText(Path.Combine(slw.FolderName, "web.config"),
+                        "<configuration><appSettings><clear /><add key=\"SilverlightCDN\" value=\"false\" /></appSettings></configuration>");
+                    slw.EnableCDN();
+                    Assert.Contains("value=\"true\"", File.ReadAllText(Path.Combine(slw.FolderName, "web.config")));
                 }
                 var target = Path.Combine(dir, "v9");
                 using (var v9 = new WorkBookV9PackageWrapper(new Version(8, 3, 6, 2))) v9.ExtractTo(target);
                 Assert.True(File.Exists(Path.Combine(target, "API", "web.config")));
+                var served = host.Files["http://files.example/803006/silverlight_2.zip"];
+                Assert.DoesNotContain(new DirectoryInfo(Path.GetTempPath()).GetFiles("tmp*.tmp"),
+                    f => f.Length == served.Length && File.ReadAllBytes(f.FullName).SequenceEqual(served));
                 Assert.ThrowsAny<Exception>(() => new WorkBookV9PackageWrapper(new Version(8, 3, 6, 3)));
             }
         }
@@ -316,6 +339,8 @@ namespace WorkBook.Tests
             File.WriteAllText(Path.Combine(site, "app_online.htm"), "on");
             File.WriteAllText(Path.Combine(site, "old.txt"), "old");
             File.WriteAllText(Path.Combine(v9, "old", "old.txt"), "old");
+            Directory.CreateDirectory(Path.Combine(v9, "m", "n"));
+            File.WriteAllText(Path.Combine(v9, "m", "n", "mobilelocation.htm"), "kept");
             Directory.CreateDirectory(Path.Combine(dir, "light"));
             File.WriteAllText(Path.Combine(dir, "light", "web.config"), "<configuration><connectionStrings><add name=\"WB\" connectionString=\"x\" /></connectionStrings></configuration>");
             try
@@ -345,6 +370,7 @@ namespace WorkBook.Tests
                     Assert.Equal(new SqlConnectionStringBuilder(cs).ConnectionString, new XmlDocument { InnerXml = File.ReadAllText(config) }.SelectSingleNode("//connectionStrings/add/@connectionString").Value);
                 Assert.True(File.Exists(Path.Combine(site, "app_online.htm")));
                 Assert.False(File.Exists(Path.Combine(site, "old.txt")) || Directory.Exists(Path.Combine(v9, "old")));
+                Assert.True(File.Exists(Path.Combine(v9, "m", "n", "mobilelocation.htm")));
             }
             finally { Drop(cs); }
         }
@@ -362,6 +388,36 @@ namespace WorkBook.Tests
                 Assert.Contains("Patch: 2 failed", done.Error.Message);
                 Assert.True(update.DidRollback);
                 Assert.Equal("0|0", Scalar(cs, "SELECT MAX(BuildPatch) FROM wbVersion") + "|" + Scalar(cs, "SELECT COUNT(*) FROM sys.objects WHERE name = 'Lookup'"));
+                using (var pw = new PatchWrapper(Patches(dir, "RAISERROR('No {Lookup} rows', 16, 1)")))
+                {
+                    var failed = Assert.Throws<PatchWrapper.PatchWrapperPatchFailedException>(() => pw.PatchDatabase(cs, 0, false));
+                    Assert.Contains("No {Lookup} rows", failed.Message);
+                }
+            }
+            finally { Drop(cs); }
+        }
+
+        [Fact]
+        public void OldBuildCopiesStaticDataAndRemovesIt()
+        {
+            var dir = NewDir();
+            var cs = NewDatabase(802050, 0);
+            var name = Path.GetFileName(dir) + ".mdb";
+            try
+            {
+                using (var h = new DatabaseHelper(cs))
+                    h.RunSQLCode("CREATE TABLE Lookup (Id int NOT NULL, Name nvarchar(50) NULL)\nGO\n" +
+                        "CREATE PROCEDURE StaticDataDeploy AS UPDATE Lookup SET Name = UPPER(Name)\nGO\n" +
+                        "CREATE PROCEDURE GenerelUpdate @Force int AS RETURN 0");
+                var packList = PackList(dir);
+                var release = new UpdatePackListWrapper.UpdatePackRelease
+                    { BuildNo = 802050, BuildPatch = 2, Status = UpdatePackListWrapper.UpdatePackRelease.StatusCode.Stable };
+                var update = new FullUpdateWrapper(cs, release) { StaticData = true, UseLocalDataFiles = true, LocalDataUpdatePackList = packList };
+                update.LocalDataStaticData = Pack(Mdb(Path.Combine(dir, name),
+                    "CREATE TABLE Lookup (Id LONG, Name TEXT(50))", "INSERT INTO Lookup VALUES (1, 'a')"));
+                Assert.Null(Run(update, new List<string>()).Error);
+                Assert.Equal("A|2", Scalar(cs, "SELECT Name FROM Lookup") + "|" + Scalar(cs, "SELECT BuildPatch FROM wbVersion"));
+                Assert.DoesNotContain(Directory.GetDirectories(Path.GetTempPath()), d => d != dir && File.Exists(Path.Combine(d, name)));
             }
             finally { Drop(cs); }
         }

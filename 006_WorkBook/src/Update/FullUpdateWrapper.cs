@@ -866,9 +866,11 @@ namespace WorkBook.Update
                                     if (StaticData)
                                     {
                                         log.Info("Downloading Static Data");
-                                        StaticDataWrapper sdw = this.UseLocalDataFiles ? new StaticDataWrapper(this.LocalDataStaticData) : new StaticDataWrapper(OldBuildNo, ToRelease.BuildPatch);
-                                        log.Info("Copying Static Data");
-                                        sdw.CopyStaticData(cb.ConnectionString);
+                                        using (StaticDataWrapper sdw = this.UseLocalDataFiles ? new StaticDataWrapper(this.LocalDataStaticData) : new StaticDataWrapper(OldBuildNo, ToRelease.BuildPatch))
+                                        {
+                                            log.Info("Copying Static Data");
+                                            sdw.CopyStaticData(cb.ConnectionString);
+                                        }
                                     }
 
                                 }
@@ -1385,7 +1387,7 @@ namespace WorkBook.Update
             }
             catch (Exception exc)
             {
-                System.Diagnostics.Debug.WriteLine(exc.Message);
+                log.Error("Reading the update progress failed", exc);
             }
         }
 

@@ -49,8 +49,16 @@ namespace WorkBook.Update
         private void PathWrapperOpenPrivate(string path)
         {
             temporaryZipDirectory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Zip.UnZip(path, temporaryZipDirectory);
-            FileName = Directory.GetFiles(temporaryZipDirectory).Single();
+            try
+            {
+                Zip.UnZip(path, temporaryZipDirectory);
+                FileName = Directory.GetFiles(temporaryZipDirectory).Single();
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         public IEnumerable<WorkBookPatch> GetPatches()
@@ -121,7 +129,7 @@ namespace WorkBook.Update
                 {
                     if (!item.AllowError)
                     {
-                        throw new PatchWrapperPatchFailedException(String.Format("Patch: {0} failed" + Environment.NewLine + ex.Message, item.PatchId), ex);
+                        throw new PatchWrapperPatchFailedException(String.Format("Patch: {0} failed{1}{2}", item.PatchId, Environment.NewLine, ex.Message), ex);
                     }
                     else if (!helper.IsTransactionOpen())
                         throw new PatchWrapperPatchFailedException(String.Format("Patch transaction was rolled back, possibly because of patch: {0}", item.PatchId), ex);

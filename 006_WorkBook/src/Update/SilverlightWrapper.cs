@@ -32,7 +32,14 @@ namespace WorkBook.Update
             string tempName = Path.GetTempFileName();
             if (!Web.DownloadFile(url.AbsoluteUri, tempName))
                 throw new Exception(String.Format("Could not download file from: {0}", url.AbsoluteUri));
-            SilverlightWrapperPrivate(tempName);
+            try
+            {
+                SilverlightWrapperPrivate(tempName);
+            }
+            finally
+            {
+                File.Delete(tempName);
+            }
         }
 
         public SilverlightWrapper(string path)
@@ -48,7 +55,7 @@ namespace WorkBook.Update
             {
                 XmlDocument doc = new XmlDocument();
                 doc.Load(webconfigPath);
-                var element = doc["configuration"]["appSettings"].ChildNodes.OfType<XmlElement>().SingleOrDefault(x => x.Attributes["key"].Value == "SilverlightCDN");
+                var element = doc["configuration"]["appSettings"].ChildNodes.OfType<XmlElement>().SingleOrDefault(x => x.GetAttribute("key") == "SilverlightCDN");
                 if (element != null)
                 {
                     element.Attributes["value"].Value = "true";

@@ -46,8 +46,16 @@ namespace WorkBook.Update
         {
             temporaryDirectoryPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 
-            Zip.UnZip(path, temporaryDirectoryPath);
-            FileName = Directory.GetFiles(temporaryDirectoryPath).Single();
+            try
+            {
+                Zip.UnZip(path, temporaryDirectoryPath);
+                FileName = Directory.GetFiles(temporaryDirectoryPath).Single();
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         public void CopyStaticData(String sqlConnectionString)

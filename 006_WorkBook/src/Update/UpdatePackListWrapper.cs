@@ -46,9 +46,10 @@ namespace WorkBook.Update
         private void UpdatePackListURL(Uri url)
         {
             string tempName = Path.GetTempFileName();
-            Web.DownloadFile(url.AbsoluteUri, tempName);
             try
             {
+                if (!Web.DownloadFile(url.AbsoluteUri, tempName))
+                    throw new UpdatePackLoadExecption(String.Format("Could not download file from: {0}", url.AbsoluteUri));
                 UpdatePackListFilePath(tempName);
             }
             finally

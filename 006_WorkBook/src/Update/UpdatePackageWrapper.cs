@@ -45,8 +45,16 @@ namespace WorkBook.Update
         private void UpdatePackageWrapperPrivate(string path)
         {
             temporaryDirectoryPath = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid().ToString());
-            Zip.UnZip(path, temporaryDirectoryPath);
-            FileName = Directory.GetFiles(temporaryDirectoryPath).Single();
+            try
+            {
+                Zip.UnZip(path, temporaryDirectoryPath);
+                FileName = Directory.GetFiles(temporaryDirectoryPath).Single();
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         public AccessHelper GetAccessHelper()

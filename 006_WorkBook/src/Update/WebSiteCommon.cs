@@ -42,7 +42,7 @@ namespace WorkBook.Update
 
                 if (_doc["configuration"]["appSettings"] == null) _doc["configuration"].AppendChild(_doc.CreateElement("appSettings"));
 
-                XmlElement ele = _doc["configuration"]["appSettings"].ChildNodes.OfType<XmlElement>().SingleOrDefault(x => x.Attributes["key"].Value == "ConfiguredForHTTPS");
+                XmlElement ele = _doc["configuration"]["appSettings"].ChildNodes.OfType<XmlElement>().SingleOrDefault(x => x.GetAttribute("key") == "ConfiguredForHTTPS");
                 if (ele != null)
                 {
                     ele.Attributes["value"].Value = "true";
