@@ -20,14 +20,14 @@ class FileHeaderReader
 
 	protected void SkipWhitespaceAndComments()
 	{
-		while (this.IsWhitespace())
+		while (this.position < this.buffer.Length && this.IsWhitespace())
 		{
 			this.position++;
 		}
-		if (this.buffer[this.position] == 37)
+		if (this.position < this.buffer.Length && this.buffer[this.position] == 37)
 		{
 			this.position++;
-			while (!((int)this.buffer[this.position] == 10 || (int)this.buffer[this.position] == 13))
+			while (this.position < this.buffer.Length && !((int)this.buffer[this.position] == 10 || (int)this.buffer[this.position] == 13))
 			{
 				this.position++;
 			}

@@ -37,7 +37,7 @@ internal class MonitorLock
 
     public void Enter(System.TimeSpan timeout)
     {
-		if (held == false) {
+		if (!Monitor.IsEntered(syncRoot)) {
 			if (!Monitor.TryEnter(syncRoot, timeout)) {
 				throw new ApplicationException("lock timeout");
 			}
@@ -47,7 +47,7 @@ internal class MonitorLock
 
     public void Acquire()
     {
-		if (held == false) {
+		if (!Monitor.IsEntered(syncRoot)) {
 			if (!Monitor.TryEnter(syncRoot, Timeout.Infinite)) {
 				throw new ApplicationException("lock timeout");
 			}
@@ -57,7 +57,7 @@ internal class MonitorLock
 
     public void EnterWithTimeout(int milliseconds)
     {
-		if (held == false)
+		if (!Monitor.IsEntered(syncRoot))
         {
 			if (!Monitor.TryEnter(syncRoot, milliseconds))
             {
@@ -70,7 +70,7 @@ internal class MonitorLock
     [return: MarshalAs(UnmanagedType.U1)]
     public bool TryEnterFor(System.TimeSpan timeout)
     {
-		if (held == false)
+		if (!Monitor.IsEntered(syncRoot))
         {
 			if (!Monitor.TryEnter(syncRoot, timeout))
             {
@@ -84,7 +84,7 @@ internal class MonitorLock
 	[return: MarshalAs(UnmanagedType.U1)]
     public bool TryEnterForMilliseconds(int milliseconds)
     {
-		if (held == false)
+		if (!Monitor.IsEntered(syncRoot))
         {
 			if (!Monitor.TryEnter(syncRoot, milliseconds))
             {

@@ -232,7 +232,7 @@ internal static unsafe class NativeMethods
 		}
 	}
 
-	/// <summary>Native memory that lives until the process ends (small text buffers).</summary>
+	/// <summary>Native memory for a small text buffer; the caller frees it with Module1.freea.</summary>
 	internal static void* Allocate(uint size)
 	{
 		return (void*)Marshal.AllocHGlobal((int)size);

@@ -25,6 +25,7 @@ internal class OutputBuffer
     internal void Reset()
     {
         start = end = bitCount = 0;
+        bits = 0;
     }
 
     /// <summary>

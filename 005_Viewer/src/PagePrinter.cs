@@ -309,8 +309,8 @@ partial class PagePrinter
         int targetHeight;
         int targetWidth;
         int dpiX = Module1.a(dc, 88);
-        targetWidth = (int)((double)Module1.a(dc, 90) * sourceHeight / 72);
-        targetHeight = (int)((double)dpiX * sourceWidth / 72);
+        targetWidth = (int)((double)dpiX * sourceHeight / 72);
+        targetHeight = (int)((double)Module1.a(dc, 90) * sourceWidth / 72);
         if (this.areaMode == 0)
         {
             int deviceHeight;
@@ -420,16 +420,16 @@ partial class PagePrinter
                 scaledFullWidth = (double)fullWidth * (double)scale;
                 scaledClipWidth = (double)clipWidth * (double)scale;
                 clipX = (float)(scaledFullWidth - (double)clipX * (double)scale - scaledClipWidth);
-                this.a(dc, page, x, y, 3, (float)((double)clipHeight * (double)scale), (float)scaledClipWidth, (float)((double)fullHeight * (double)scale), (float)scaledFullWidth, (float)((double)clipY * (double)scale), (float)((double)clipX * (double)scale), areaWidth, areaHeight);
+                this.a(dc, page, x, y, 3, (float)((double)clipHeight * (double)scale), (float)scaledClipWidth, (float)((double)fullHeight * (double)scale), (float)scaledFullWidth, (float)((double)clipY * (double)scale), clipX, areaWidth, areaHeight);
             }
             else
             {
                 this.a(dc, ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight, ref x, ref y, areaWidth, areaHeight);
                 this.FitRegion(dc, ref x, ref y, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight, ref areaWidth, ref areaHeight, ref clipX, ref clipY, ref scale);
-                this.a(dc, page, x, y, rotation, (float)((double)clipWidth * (double)scale), (float)((double)clipHeight * (double)scale), (float)((double)fullWidth * (double)scale), (float)((double)fullHeight * (double)scale), (float)((double)clipX * (double)scale), (float)((double)clipY * (double)scale), areaWidth, areaHeight);
+                this.a(dc, page, x, y, rotation, clipWidth, clipHeight, fullWidth, fullHeight, clipX, clipY, areaWidth, areaHeight);
             }
             _ = this.pageCache[page];
-            PageTextHandle.DrawWatermark(dc, originX, originY, (int)fullWidth, (int)fullHeight, rotation, renderFlag);
+            PageTextHandle.DrawWatermark(dc, originX, originY, scaledWidth, scaledHeight, rotation, renderFlag);
         }
         else
         {

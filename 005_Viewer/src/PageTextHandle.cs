@@ -169,6 +169,7 @@ internal unsafe partial class PageTextHandle : IDisposable
             NativeMethods.GetText(this.textHandle, start, count, buffer);
             buffer[length] = 0;
             text = new string((char*) buffer);
+            Module1.freea(buffer);
         }
         return text;
     }
@@ -186,6 +187,7 @@ internal unsafe partial class PageTextHandle : IDisposable
             NativeMethods.GetText(this.textHandle, 0, -1, buffer);
             buffer[length] = 0;
             text = new string((char*) buffer);
+            Module1.freea(buffer);
         }
         return text;
     }

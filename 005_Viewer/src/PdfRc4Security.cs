@@ -30,6 +30,7 @@ internal class PdfRc4Security : SecurityHandlerBase
 		Array.Copy(BitConverter.GetBytes(objectNumber), 0, input, keyLength, 3);
 		Array.Copy(BitConverter.GetBytes(generation), 0, input, keyLength + 3, 2);
 		byte[] hash = md5.ComputeHash(input);
+		md5.Dispose();
 		if (length > 16)
 			length = 16;
 		byte[] objectKey = new byte[length];
@@ -56,7 +57,7 @@ internal class PdfRc4Security : SecurityHandlerBase
 
 	private byte[] ComputeEncryptionKey(MD5 md5, byte[] paddedPassword, byte[] documentId, byte[] ownerEntry, int permissions)
 	{
-		int length = keyLength + 5;
+		int length = keyLength;
 		if (length > 16)
 			length = 16;
 		byte[] encryptionKey = new byte[length];
@@ -73,7 +74,7 @@ internal class PdfRc4Security : SecurityHandlerBase
 			Array.Copy(new byte[] { 255, 255, 255, 255 }, 0, input, 84, 4);
 		byte[] hash = md5.ComputeHash(input);
 		for (int i = 0; i < 50; i++)
-			hash = md5.ComputeHash(hash);
+			hash = md5.ComputeHash(hash, 0, length);
 		Array.Copy(hash, 0, encryptionKey, 0, length);
 		return encryptionKey;
 	}

@@ -75,6 +75,7 @@ internal partial class PdfReader
 
 	private void ReadCrossReferenceAt(PdfParseContext context, Stream stream, int offset)
 	{
+		xrefOffsets.Add(offset);
 		stream.Seek(offset, SeekOrigin.Begin);
 		currentByte = stream.ReadByte();
 		SkipWhitespace(stream);
@@ -88,9 +89,9 @@ internal partial class PdfReader
 	{
 		XrefStreamReader reader = new XrefStreamReader(this);
 		int previous = reader.ReadXrefStream(stream, context);
-		if (reader.XrefStreamOffset > 0)
+		if (reader.XrefStreamOffset > 0 && !xrefOffsets.Contains(reader.XrefStreamOffset))
 			ReadCrossReferenceAt(context, stream, reader.XrefStreamOffset);
-		if (previous > 0)
+		if (previous > 0 && !xrefOffsets.Contains(previous))
 			ReadCrossReferenceAt(context, stream, previous);
 	}
 
@@ -138,7 +139,7 @@ internal partial class PdfReader
 		while (buffer[index] <= 32)
 			index++;
 		int start = index;
-		startXrefPosition = (int)stream.Position + start - 64;
+		startXrefPosition = (int)stream.Position - length + start;
 		while (buffer[index] >= '0' && buffer[index] <= '9')
 			index++;
 

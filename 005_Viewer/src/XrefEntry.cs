@@ -29,7 +29,7 @@ class XrefEntry : PdfObject
 		if (hasDigits)
 		{
 			int factor = 1;
-			while (index >= 0 && (int)data[index] > 48)
+			while (index >= 0 && (int)data[index] >= 48)
 			{
 				number = number + (data[index--] - 48) * factor;
 				factor = factor * 10;

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
+using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using ceTe.BelleTor.Viewer;
@@ -192,6 +194,60 @@ public class PrintTests
             Assert.Equal(2, PageCount(Printed(before)));
             Assert.False(overlay.Visible);
             Assert.Equal(new[] { "page:1", "page:2" }, host.Events.Where(e => e.StartsWith("page:")));
+        }
+    }
+
+    /// <summary>Where the pixels that match lie on the image (0-1 across, down).</summary>
+    static PointF Centre(Bitmap image, Func<Color, bool> match)
+    {
+        double across = 0, down = 0;
+        int count = 0;
+        for (int y = 0; y < image.Height; y += 2)
+            for (int x = 0; x < image.Width; x += 2)
+                if (match(image.GetPixel(x, y))) { across += x; down += y; count++; }
+        return new PointF((float)(across / count / image.Width), (float)(down / count / image.Height));
+    }
+
+    /// <summary>The current view scaled to fit: the part of the page and the watermark land alike placed on the paper or on the printable area.</summary>
+    [Fact]
+    public void ScaledRegionPrintsAlikeOnPaperAndPrintableArea()
+    {
+        using (Host host = Open(TestPdf.Make("print-region")))
+        {
+            const BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            Assembly viewer = typeof(PdfViewer).Assembly;
+            Control canvas = Find<Control>(host.Viewer, c => c.GetType().Name == "ViewerCanvas");
+            object worker = canvas.GetType().GetProperty("Worker", any).GetValue(canvas);
+            Array sizes = Array.CreateInstance(viewer.GetType("Dimensions"), TestPdf.Sizes.Length);
+            for (int i = 0; i < sizes.Length; i++)
+            {
+                object size = Activator.CreateInstance(sizes.GetType().GetElementType());
+                size.GetType().GetField("Width").SetValue(size, (int)TestPdf.Sizes[i][0]);
+                size.GetType().GetField("Height").SetValue(size, (int)TestPdf.Sizes[i][1]);
+                sizes.SetValue(size, i);
+            }
+            PageSettings settings = new PrintDocument().DefaultPageSettings;
+            var found = new List<PointF>();
+            foreach (int onPaper in new[] { 0, 1 })
+            {
+                object[] args = { worker, worker.GetType().GetProperty("Cache", any).GetValue(worker), sizes, true, true, false, Enum.ToObject(viewer.GetType("StateToggle"), onPaper) };
+                object printer = Activator.CreateInstance(viewer.GetType("PagePrinter"), any, null, args, null);
+                printer.GetType().GetProperty("Pages", any).SetValue(printer, new[] { 3 });
+                printer.GetType().GetProperty("Region", any).SetValue(printer, new RectangleF(0, 0, 210, 150));
+                using (Bitmap sheet = new Bitmap(settings.Bounds.Width, settings.Bounds.Height))
+                {
+                    using (Graphics graphics = Graphics.FromImage(sheet))
+                    {
+                        graphics.Clear(Color.White);
+                        printer.GetType().GetMethod("Preview", any).Invoke(printer, new object[] { graphics, settings, 0 });
+                    }
+                    found.Add(Centre(sheet, c => c.R < 90 && c.G < 90 && c.B < 90));
+                    found.Add(Centre(sheet, c => c.R > 180 && c.G < 170 && c.B < 170));
+                }
+            }
+            Assert.True(found[0].X > 0.5 && found[0].Y > 0.4 && found[0].Y < 0.6, "page text across the sheet: " + found[0]);
+            for (int i = 0; i < 2; i++)
+                Assert.True(Math.Abs(found[i].X - found[i + 2].X) < 0.03 && Math.Abs(found[i].Y - found[i + 2].Y) < 0.03, string.Join(" ", found));
         }
     }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
 using ceTe.BelleTor.Viewer;
 using Xunit;
@@ -347,6 +348,111 @@ public class ViewerTests
                     red = CountRed(frame);
             }
             Assert.True(red >= 100);
+        }
+    }
+
+    const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+    static object New(string type, params object[] args)
+    {
+        return Activator.CreateInstance(typeof(PdfViewer).Assembly.GetType(type), Any, null, args, null);
+    }
+
+    static object Call(object target, string method, params object[] args)
+    {
+        return target.GetType().GetMethod(method, Any).Invoke(target, args);
+    }
+
+    [Fact]
+    public void ParserPartsReadShortAndChainedInput()
+    {
+        object header = New("FileHeaderReader", new System.IO.MemoryStream(Encoding.ASCII.GetBytes("<< \n")));
+        Call(header, "SkipWhitespaceAndComments");
+        object entry = New("XrefEntry", 1, null, 0);
+        Assert.Equal(10, Call(entry, "ReadNumberBefore", Encoding.ASCII.GetBytes("10 0 obj"), 2));
+        Assert.Equal(205, Call(entry, "ReadNumberBefore", Encoding.ASCII.GetBytes("x 205 0 obj"), 5));
+
+        byte[] file = System.IO.File.ReadAllBytes(TestPdf.Make("startxref"));
+        object reader = New("PdfReader", (object)null);
+        Call(reader, "FindStartXref", new System.IO.MemoryStream(file));
+        Assert.Equal(Encoding.ASCII.GetString(file).LastIndexOf("startxref\n") + 10, reader.GetType().GetField("startXrefPosition", Any).GetValue(reader));
+
+        // two cross-reference streams, each naming the other as the previous one
+        string[] parts = new string[2];
+        int first = 9, second = 0;
+        for (int pass = 0; pass < 3; pass++)
+        {
+            for (int i = 0; i < 2; i++)
+                parts[i] = (i + 1) + " 0 obj\n<< /Type /XRef /Size 3 /W [1 2 1] /Prev " + (i == 0 ? second : first)
+                    + " /Length 8 /DecodeParms << /Columns 4 >> >>\nstream\n\0\0\0\0\u0001\0\u0009\0\nendstream\nendobj\n";
+            second = first + parts[0].Length;
+        }
+        var stream = new System.IO.MemoryStream(Encoding.ASCII.GetBytes("%PDF-1.5\n" + parts[0] + parts[1]));
+        reader = New("PdfReader", (object)null);
+        Exception error = null;
+        var parse = new System.Threading.Thread(() => { try { Call(reader, "ReadCrossReferenceAt", null, stream, first); } catch (Exception e) { error = e; } }, 256 * 1024);
+        parse.Start();
+        Assert.True(parse.Join(10000) && error == null, "cross-reference chain read: " + error);
+        Assert.Equal(new object[] { first, second }, ((System.Collections.ArrayList)reader.GetType().GetField("xrefOffsets", Any).GetValue(reader)).ToArray());
+
+        object output = New("OutputBuffer");
+        Call(output, "WriteBits", 5, 3);
+        Call(output, "Reset");
+        Call(output, "WriteBits", 0, 8);
+        byte[] bytes = new byte[4];
+        Assert.Equal(1, Call(output, "ReadBytes", bytes, 0, 4));
+        Assert.Equal(0, bytes[0]);
+    }
+
+    [Fact]
+    public void MonitorLockMakesSecondThreadWait()
+    {
+        object gate = New("MonitorLock");
+        Call(gate, "Acquire");
+        var entered = new System.Threading.ManualResetEventSlim();
+        Exception error = null;
+        var other = new System.Threading.Thread(() =>
+        {
+            try { Call(gate, "Acquire"); entered.Set(); Call(gate, "Exit"); }
+            catch (Exception e) { error = e; entered.Set(); }
+        });
+        other.Start();
+        Assert.False(entered.Wait(300));
+        Call(gate, "Exit");
+        Assert.True(entered.Wait(5000));
+        other.Join();
+        Assert.Null(error);
+    }
+
+    /// <summary>A 40-bit RC4 file (revision 3) whose U entry is made with the handler's key: the engine takes the password.</summary>
+    [Fact]
+    public void ShortRc4KeyOpensWithItsPassword()
+    {
+        object security = New("PdfRc4Security");
+        security.GetType().GetField("keyLength", Any).SetValue(security, 5);
+        security.GetType().GetField("encryptMetadata", Any).SetValue(security, true);
+        byte[] pad = { 0x28, 0xBF, 0x4E, 0x5E, 0x4E, 0x75, 0x8A, 0x41, 0x64, 0x00, 0x4E, 0x56, 0xFF, 0xFA, 0x01, 0x08,
+            0x2E, 0x2E, 0x00, 0xB6, 0xD0, 0x68, 0x3E, 0x80, 0x2F, 0x0C, 0xA9, 0xFE, 0x64, 0x53, 0x69, 0x7A };
+        byte[] id = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();
+        byte[] owner = Enumerable.Repeat((byte)7, 32).ToArray();
+        byte[] key, user;
+        using (var md5 = System.Security.Cryptography.MD5.Create())
+        {
+            key = (byte[])Call(security, "ComputeEncryptionKey", md5, Encoding.ASCII.GetBytes("secret").Concat(pad).Take(32).ToArray(), id, owner, -4);
+            user = md5.ComputeHash(pad.Concat(id).ToArray()).Concat(new byte[16]).ToArray();
+        }
+        object rc4 = New("Rc4Cipher");
+        for (int i = 0; i < 20; i++)
+            Call(rc4, "Encrypt", user, key.Select(b => (byte)(b ^ i)).ToArray());
+        Func<byte[], string> hex = b => BitConverter.ToString(b).Replace("-", "");
+        string path = TestPdf.Write("rc4-40", new List<string> { "<< /Type /Catalog /Pages 2 0 R >>", "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+            "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 200 200] >>", "<< /Filter /Standard /V 2 /R 3 /Length 40 /P -4 /O <" + hex(owner) + "> /U <" + hex(user) + "> >>" });
+        System.IO.File.WriteAllText(path, System.IO.File.ReadAllText(path).Replace("/Root 1 0 R >>", "/Root 1 0 R /Encrypt 4 0 R /ID [<" + hex(id) + "><" + hex(id) + ">] >>"));
+        using (Host host = new Host())
+        {
+            host.Viewer.PasswordRequired += (s, e) => e.Cancel = true;
+            Assert.True(host.Viewer.Open(path, "secret"));
+            Assert.Equal(1, host.Viewer.PageCount);
         }
     }
 
