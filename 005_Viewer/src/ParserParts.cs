@@ -72,7 +72,7 @@ partial class XrefStreamReader
 			if (this.buffer[i] == 60 && this.buffer[i + 1] == 60) { depth++; i++; }
 			else if (this.buffer[i] == 62 && this.buffer[i + 1] == 62) { depth--; i++; }
 		}
-		return depth - 1;
+		return depth;
 	}
 
 	private static int Number(string text, string key, int fallback)

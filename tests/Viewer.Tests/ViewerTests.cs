@@ -384,7 +384,7 @@ public class ViewerTests
         {
             for (int i = 0; i < 2; i++)
                 parts[i] = (i + 1) + " 0 obj\n<< /Type /XRef /Size 3 /W [1 2 1] /Prev " + (i == 0 ? second : first)
-                    + " /Length 8 /DecodeParms << /Columns 4 >> >>\nstream\n\0\0\0\0\u0001\0\u0009\0\nendstream\nendobj\n";
+                    + " /Length 8 >>\nstream\n\0\0\0\0\u0001\0\u0009\0\nendstream\nendobj\n";
             second = first + parts[0].Length;
         }
         var stream = new System.IO.MemoryStream(Encoding.ASCII.GetBytes("%PDF-1.5\n" + parts[0] + parts[1]));
