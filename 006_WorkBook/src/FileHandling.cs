@@ -43,7 +43,7 @@ namespace WorkBook
             {
                 // Keys are lowercased and Regex.Replace is case-sensitive, so only lowercase
                 // tokens such as %computername% are replaced.
-                item = Regex.Replace(item, "%" + de.Key.ToString().ToLower() + "%", de.Value.ToString());
+                item = Regex.Replace(item, "%" + Regex.Escape(de.Key.ToString().ToLower()) + "%", de.Value.ToString().Replace("$", "$$"));
             }
             return item;
         }

@@ -20,7 +20,8 @@ namespace WorkBook
                 ManagementObjectCollection mdrives = networkDriveInformation.GetInstances();
                 foreach (ManagementObject mdrive in mdrives)
                 {
-                    if (mdrive["LocalName"].ToString().ToLower() == localname.ToLower())
+                    // A connection without a drive letter has no local name, which gives an empty string here.
+                    if (Convert.ToString(mdrive["LocalName"]).ToLower() == localname.ToLower())
                     {
                         localNameExist = true;
 
@@ -44,7 +45,7 @@ namespace WorkBook
 
         public static void Mapdrive(string localname, string remotePath)
         {
-            Process proc = new Process();
+            using Process proc = new Process();
             proc.StartInfo.FileName = "net";
             proc.StartInfo.UseShellExecute = true;
             proc.StartInfo.CreateNoWindow = true;
@@ -59,7 +60,7 @@ namespace WorkBook
 
         public static void DeleteDrive(string localname)
         {
-            Process proc = new Process();
+            using Process proc = new Process();
             proc.StartInfo.FileName = "net";
             proc.StartInfo.UseShellExecute = true;
             proc.StartInfo.CreateNoWindow = true;

@@ -44,9 +44,10 @@ namespace WorkBook
             {
                 foreach (string arg in Environment.GetCommandLineArgs().Skip(1))
                 {
-                    // Each original argument is re-quoted so that spaces survive the relaunch.
+                    // Each original argument is re-quoted so that spaces survive the relaunch, with
+                    // trailing backslashes doubled so that they do not escape the closing quote.
                     // extraparamters is appended raw, so the caller handles its quoting.
-                    arguments += "\"" + arg + "\" ";
+                    arguments += "\"" + arg + new string('\\', arg.Length - arg.TrimEnd('\\').Length) + "\" ";
                 }
             }
             if (!string.IsNullOrEmpty(extraparamters))
@@ -55,7 +56,8 @@ namespace WorkBook
             }
             // Returns true once the new process starts. This process keeps running, so the caller
             // must exit it.
-            return StartProcessElevated(filePath, arguments) != null;
+            using (Process process = StartProcessElevated(filePath, arguments))
+                return process != null;
         }
 
         /// <summary>

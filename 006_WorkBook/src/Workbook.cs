@@ -78,8 +78,10 @@ namespace WorkBook
                     }
                     catch
                     {
-                        // Failures are swallowed, which leaves connString empty.
+                        // The failure reaches the caller, so a file or table that cannot be read is
+                        // reported as itself.
                         conn.Close();
+                        throw;
                     }
                 }
             }

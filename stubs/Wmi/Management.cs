@@ -1,6 +1,7 @@
 // Stands in for System.Management (WMI), which Mono does not implement: the class
 // Win32_NetworkConnection lists the network drive table that the stand-in `net use` command
-// (stubs/Wmi/net) keeps in $NET_USE_TABLE (default ~/.net_use), one "LOCAL<TAB>REMOTE" line each.
+// (stubs/Wmi/net) keeps in $NET_USE_TABLE (default ~/.net_use), one "LOCAL<TAB>REMOTE" line each;
+// an empty LOCAL is a connection without a drive letter, whose LocalName is null as in WMI.
 // Compiled into the 006 assembly.
 using System.Collections;
 using System.Collections.Generic;
@@ -62,7 +63,7 @@ namespace System.Management
             var rows = File.Exists(NetUseTable) ? File.ReadAllLines(NetUseTable) : new string[0];
             return new ManagementObjectCollection(rows.Select(l => l.Split('\t')).Where(p => p.Length == 2).Select(p => new ManagementObject(new Dictionary<string, object>
             {
-                { "LocalName", p[0] }, { "RemotePath", p[1] }, { "RemoteName", p[1] }, { "Name", p[1] + " (" + p[0] + ")" }, { "ConnectionState", "Connected" },
+                { "LocalName", p[0].Length == 0 ? null : p[0] }, { "RemotePath", p[1] }, { "RemoteName", p[1] }, { "Name", p[1] + " (" + p[0] + ")" }, { "ConnectionState", "Connected" },
             })).ToList());
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using ICSharpCode.SharpZipLib.Zip;
 using WorkBook.SQL;
 using WorkBook.SQL.DatabaseScan;
@@ -72,6 +73,12 @@ namespace WorkBook.Tests
             Assert.Equal("CustomerCode", db.UserDefinedTypes.Single().Name);
             var trigger = db.GetAllTriggers().Single();
             Assert.Equal("TR_Orders_Audit:Orders", trigger.Name + ":" + trigger.ParentTable.Name);
+            // A trigger on a view (INSTEAD OF, which the stand-in cannot create) is attached to the view as LoadTriggers does.
+            var view = db.Views.Single(x => x.Name == "ActiveCustomers");
+            int count = db.GetDatabaseObjectCount();
+            view.Triggers.Add(new Trigger { Name = "TR_ActiveCustomers_Insert", ParentTable = view });
+            Assert.Equal(new[] { "TR_ActiveCustomers_Insert", "TR_Orders_Audit" }, db.GetAllTriggers().Select(x => x.Name).OrderBy(x => x));
+            Assert.Equal(count + 1, db.GetDatabaseObjectCount());
             var customer = db.Tables.Single(x => x.Name == "Customer");
             Assert.Equal(new[] { "CustomerId", "Code", "Name", "Email", "Active", "Credit" }, customer.Columns.Select(x => x.Name));
             Assert.Equal(new[] { "CK_Customer_Credit:CheckConstraint", "DF_Customer_Active:DefaultConstraint", "DF_Customer_Credit:DefaultConstraint", "IX_Customer_Name:NonClustredConstraint",
@@ -104,7 +111,9 @@ namespace WorkBook.Tests
             File.WriteAllText(file, "<Database xmlns=\"http://schemas.microsoft.com/linqtosql/dbml/2007\"><Table Name=\"dbo.Customer\"><Type><Column Name=\"Name\" DbType=\"NVarChar(100)\" /></Type></Table>" +
                 "<Table Name=\"dbo.ActiveCustomers\" /><Table Name=\"dbo.Gone\" /><Function Name=\"dbo.OrderCount\" /><Function Name=\"dbo.Missing\" /></Database>");
             var db = new Database(dbs.Full);
-            db.LoadDatabaseObjectsFromDBML(file);
+            using (var sql = new DatabaseHelper(dbs.Full)) sql.RunSQLCode("CREATE SCHEMA archive\nGO\nCREATE TABLE archive.Customer (CustomerId int NOT NULL, Closed datetime NULL)");
+            try { db.LoadDatabaseObjectsFromDBML(file); }
+            finally { using (var sql = new DatabaseHelper(dbs.Full)) sql.RunSQLCode("DROP TABLE archive.Customer\nGO\nDROP SCHEMA archive"); }
             Assert.Equal("Customer:6", string.Join(",", db.Tables.Select(x => x.Name + ":" + x.Columns.Count)));
             Assert.Equal("ActiveCustomers", db.Views.Single().Name);
             Assert.Equal("OrderCount:FN", string.Join(",", db.Functions.Select(x => x.Name + ":" + x.Type)));
@@ -169,7 +178,7 @@ namespace WorkBook.Tests
         }
 
         [Fact]
-        public void BcpExportThenImportRoundTripsTable()
+        public async Task BcpExportThenImportRoundTripsTable()
         {
             Environment.SetEnvironmentVariable("PATH", ScanDatabases.Find("stubs/Bcp") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             var file = Path.GetTempFileName();
@@ -185,6 +194,13 @@ namespace WorkBook.Tests
             bcp.Import("Customer", file);
             Assert.Equal(before.Take(1), Rows(dbs.Partial));
             Assert.Throws<Exception>(() => bcp.Import("NoSuchTable", file));
+            var noisy = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            File.WriteAllText(noisy, "#!/bin/sh\nyes Error | head -c 200000 >&2\n");
+            using (var chmod = System.Diagnostics.Process.Start("chmod", "+x " + noisy)) chmod.WaitForExit();
+            var export = Task.Run(() => new BCPWrapper(noisy) { ConnectionString = bcp.ConnectionString }.Export("Customer", file));
+            Assert.Same(export, await Task.WhenAny(export, Task.Delay(30000)));
+            await export;
+            File.Delete(noisy);
         }
 
         static List<string> Rows(string cs)

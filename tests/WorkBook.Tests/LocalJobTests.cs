@@ -67,6 +67,7 @@ namespace WorkBook.Tests
                 read = new SqlConnectionStringBuilder(control.ConnectionString);
                 Assert.Equal("db2", read.DataSource);
                 Assert.True(read.IntegratedSecurity);
+                Assert.Equal("", read.UserID + read.Password);
             }
         }
 
@@ -102,6 +103,8 @@ namespace WorkBook.Tests
             FileHandling.DeleteDirectoryWithContend(to);
             Assert.False(Directory.Exists(to));
             Assert.Equal("c.txt", FileHandling.Getfilename(@"C:\a\b/c.txt"));
+            Environment.SetEnvironmentVariable("WBTEST(X86)", "C:\\$1 Files");
+            Assert.Equal("in C:\\$1 Files", FileHandling.ReplaceCmdLikeVars("in %wbtest(x86)%"));
             Directory.Delete(from, true);
         }
 
@@ -150,6 +153,21 @@ namespace WorkBook.Tests
             for (int i = 0; i < 40 && !messages.Contains("warned " + raiser.GetHashCode()); i++) Thread.Sleep(100);
             Assert.Contains("warned " + raiser.GetHashCode(), messages);
             Assert.DoesNotContain("informed " + raiser.GetHashCode(), messages);
+
+            // Messages logged while a tick still raises the earlier ones (a handler taking a millisecond each) all arrive.
+            var tag = "burst " + raiser.GetHashCode() + " ";
+            raiser.LogMessage += (s, e) => { if (e.Message.StartsWith(tag)) Thread.Sleep(1); };
+            for (int i = 0; i < 2500; i++) { log.Warn(tag + i); Thread.Sleep(1); }
+            Func<int> arrived = () => { lock (messages) return messages.Count(x => x.StartsWith(tag)); };
+            for (int i = 0; i < 100 && arrived() < 2500; i++) Thread.Sleep(100);
+            Assert.Equal(2500, arrived());
+        }
+
+        [Fact]
+        public void FrontendThatCannotBeReadReportsItself()
+        {
+            var ex = Assert.ThrowsAny<Exception>(() => Workbook.GetConnectionStringFromWorkBookFile(Path.Combine(NewDir(), "workbook.mde")));
+            Assert.Contains("workbook.mde", ex.Message);
         }
 
         [Fact]

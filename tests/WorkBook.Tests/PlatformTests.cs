@@ -41,14 +41,15 @@ namespace WorkBook.Tests
             if (!Environment.GetEnvironmentVariable("PATH").StartsWith(dir)) Environment.SetEnvironmentVariable("PATH", dir + ":" + Environment.GetEnvironmentVariable("PATH"));
             try
             {
+                File.WriteAllText(table, "\t//server/ipc\n");
                 Network.CheckIfCorrectDrive("W:", "//server/share");
-                Assert.Equal(new[] { "W:\t//server/share" }, File.ReadAllLines(table));
+                Assert.Equal(new[] { "\t//server/ipc", "W:\t//server/share" }, File.ReadAllLines(table));
                 var stamp = File.GetLastWriteTimeUtc(table);
                 Thread.Sleep(1100);
                 Network.CheckIfCorrectDrive("w:", "//SERVER/share");
                 Assert.Equal(stamp, File.GetLastWriteTimeUtc(table));
                 Network.CheckIfCorrectDrive("W:", "//other/share");
-                Assert.Equal(new[] { "W:\t//other/share" }, File.ReadAllLines(table));
+                Assert.Equal(new[] { "\t//server/ipc", "W:\t//other/share" }, File.ReadAllLines(table));
             }
             finally { File.Delete(table); }
         }

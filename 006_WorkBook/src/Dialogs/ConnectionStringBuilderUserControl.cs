@@ -94,6 +94,9 @@ namespace WorkBook.Dialogs
                 username_TextBox.Text = read.UserID;
                 password_TextBox.Text = read.Password;
             }
+
+            // Change handlers rebuilt the builder from the boxes half set, so the keys are read again.
+            connectionStringBuilder.ConnectionString = connectionString;
         }
 
         private void trusted_CheckBox_CheckedChanged(object sender, EventArgs e)

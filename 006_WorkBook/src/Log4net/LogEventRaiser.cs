@@ -41,15 +41,15 @@ namespace WorkBook.Log4net
         /// </summary>
         void logTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            foreach (var item in appender.GetEvents())
+            // PopAllEvents takes and clears the buffer in one step, so an event logged meanwhile
+            // waits for the next tick.
+            foreach (var item in appender.PopAllEvents())
             {
                 // Events below LogLevel are dropped, because the buffer is cleared after every
                 // tick.
                 if (item.Level.Value >= LogLevel.Value)
                     OnLogMessage(item);
             }
-
-            appender.Clear();
         }
 
         protected virtual void OnLogMessage(LoggingEvent logEvent)

@@ -56,7 +56,7 @@ namespace WorkBook.Wrapper
 
         protected void RunApplication(string program, string arguments)
         {
-            Process proc = new Process();
+            using Process proc = new Process();
             proc.StartInfo.Arguments = arguments;
             proc.StartInfo.FileName = program;
             proc.StartInfo.RedirectStandardError = true;
@@ -65,23 +65,20 @@ namespace WorkBook.Wrapper
             proc.StartInfo.UseShellExecute = false;
             proc.Start();
 
-            // Output is drained while the process runs so that the redirected pipes do not fill.
-            // Any text left over is read after exit.
+            // Standard error is read in the background while standard output is drained, so
+            // neither redirected pipe can fill while the other is read. Any text left over is
+            // read after exit.
+            var error = proc.StandardError.ReadToEndAsync();
             while (!proc.HasExited)
             {
                 if (!proc.StandardOutput.EndOfStream)
                 {
                     ProcessOutput(proc.StandardOutput.ReadToEnd());
                 }
-
-                if (!proc.StandardError.EndOfStream)
-                {
-                    ProcessOutput(proc.StandardError.ReadToEnd());
-                }
             }
 
             ProcessOutput(proc.StandardOutput.ReadToEnd());
-            ProcessOutput(proc.StandardError.ReadToEnd());
+            ProcessOutput(error.Result);
 
             // Only positive exit codes throw. The output has already been logged by then.
             if (proc.ExitCode > 0) throw new Exception("Error while running BCP");

@@ -130,10 +130,13 @@ namespace WorkBook.SQL.DatabaseScan
             {
                 if (!string.IsNullOrEmpty(name))
                 {
-                    var command = Connection.CreateSQLCommand();
-                    command.CommandText = "SELECT [type] FROM sys.objects WHERE [name] = @name";
-                    command.Parameters.AddWithValue("@name", name);
-                    var type = command.ExecuteScalar(); // U and V
+                    object type;
+                    using (var command = Connection.CreateSQLCommand())
+                    {
+                        command.CommandText = "SELECT [type] FROM sys.objects WHERE [name] = @name";
+                        command.Parameters.AddWithValue("@name", name);
+                        type = command.ExecuteScalar(); // U and V
+                    }
 
                     // ExecuteScalar returns null when no row matches. The cast then gives null and
                     // the method returns. Types other than U or V fall through both branches and
@@ -968,6 +971,7 @@ namespace WorkBook.SQL.DatabaseScan
         {
             List<Trigger> triggers = new List<Trigger>();
             Tables.ForEach(x => triggers.AddRange(x.Triggers));
+            Views.ForEach(x => triggers.AddRange(x.Triggers));
 
             return triggers;
         }

@@ -61,7 +61,8 @@ namespace WorkBook.SQL.DatabaseScan
 
         /// <summary>
         /// Replaces Columns with rows from INFORMATION_SCHEMA. DATA_TYPE has no length, so
-        /// "nvarchar" here differs from "NVarChar(50)" read from DBML.
+        /// "nvarchar" here differs from "NVarChar(50)" read from DBML. When the name is a table or
+        /// view of the dbo schema, only that one's columns are read.
         /// </summary>
         public virtual void LoadColumns(DatabaseHelper sqlConn)
         {
@@ -69,7 +70,9 @@ namespace WorkBook.SQL.DatabaseScan
             Columns.Clear();
             using (var cmd = sqlConn.CreateSQLCommand())
             {
-                cmd.CommandText = "SELECT COLUMN_NAME, DATA_TYPE FROM INFORMATION_SCHEMA.Columns where TABLE_NAME = @table";
+                cmd.CommandText = @"SELECT COLUMN_NAME, DATA_TYPE FROM INFORMATION_SCHEMA.Columns where TABLE_NAME = @table
+                    AND (TABLE_SCHEMA = 'dbo'
+                    OR NOT EXISTS (SELECT 1 FROM INFORMATION_SCHEMA.Columns WHERE TABLE_NAME = @table AND TABLE_SCHEMA = 'dbo'))";
                 cmd.Parameters.AddWithValue("@table", Name);
                 using (var rd = cmd.ExecuteReader())
                 {

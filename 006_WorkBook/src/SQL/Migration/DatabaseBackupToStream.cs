@@ -79,9 +79,8 @@ namespace WorkBook.SQL.Migration
         {
             lock (zip)
             {
-                // Encoding.Default is the machine's ANSI code page, so characters it cannot
-                // represent are lost.
-                byte[] bytes = System.Text.Encoding.Default.GetBytes(content);
+                // UTF-8 without a byte order mark keeps every character of the scripts and names.
+                byte[] bytes = System.Text.Encoding.UTF8.GetBytes(content);
                 ZipEntry entry = new ZipEntry(name);
                 zip.PutNextEntry(entry);
                 zip.Write(bytes, 0, bytes.Length);
