@@ -13,7 +13,7 @@ using Xunit;
 /// <summary>Bookmarks, thumbnails, search, selection and links through the viewer as the example hosts it.</summary>
 public class NavigationSearchTests
 {
-    const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+    internal const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
 
     /// <summary>Three pages with known text, a nested outline and four links on page 1 (go-to, URI, launch, remote go-to).</summary>
     internal static string MakeDocument()
@@ -67,7 +67,7 @@ public class NavigationSearchTests
 
     static Control Find(Control root, string typeName) { return All(root).First(c => c.GetType().Name == typeName && !c.IsDisposed); }
     static object Get(object o, string name) { return o.GetType().GetProperty(name, Any).GetValue(o); }
-    static object Call(object o, string name, params object[] args) { return o.GetType().GetMethod(name, Any).Invoke(o, args); }
+    internal static object Call(object o, string name, params object[] args) { return o.GetType().GetMethod(name, Any).Invoke(o, args); }
 
     static void Mouse(Control control, string method, Point p, MouseButtons buttons)
     {

@@ -7,6 +7,7 @@ using System.Text;
 using System.Windows.Forms;
 using ceTe.BelleTor.Viewer;
 using Xunit;
+using static NavigationSearchTests;
 using Orientation = ceTe.BelleTor.Viewer.Orientation;
 
 /// <summary>A form hosting the toolbar and the viewer, as the example does.</summary>
@@ -351,16 +352,9 @@ public class ViewerTests
         }
     }
 
-    const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-
     static object New(string type, params object[] args)
     {
         return Activator.CreateInstance(typeof(PdfViewer).Assembly.GetType(type), Any, null, args, null);
-    }
-
-    static object Call(object target, string method, params object[] args)
-    {
-        return target.GetType().GetMethod(method, Any).Invoke(target, args);
     }
 
     [Fact]
