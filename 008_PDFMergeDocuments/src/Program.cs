@@ -52,8 +52,8 @@ namespace PDFMergeDocuments
             int fileCount = 0;
             Outline lastMainOutline = null;
             int indentLevel = 0;
-            string filePathForCheckingFileIntegrity = "";
-            string filePathForCheckingFileIntegrity2 = args[1] + ".tmp";
+            string errorMessage = "";
+            string filePathForCheckingFileIntegrity = args[1] + ".tmp";
 
             string line;
             using (StreamReader file = new StreamReader(args[0]))
@@ -70,13 +70,13 @@ namespace PDFMergeDocuments
                         {
                             if (items[0].Trim().Length > 0)
                             {
-                                if (CheckDocument(items[0], ref fileCount, filePathForCheckingFileIntegrity2, items[2], out filePathForCheckingFileIntegrity))
+                                if (CheckDocument(items[0], ref fileCount, filePathForCheckingFileIntegrity, items[2], out errorMessage))
                                 {
                                     mergeDocument.Append(items[0], GetMergeOption(items[2]));
                                 }
                                 else
                                 {
-                                    MoveDocument(mergeDocument, items, filePathForCheckingFileIntegrity, usedForBokslut);
+                                    MoveDocument(mergeDocument, items, errorMessage, usedForBokslut);
                                 }
                             }
                         }
@@ -88,7 +88,7 @@ namespace PDFMergeDocuments
                     }
                     else
                     {
-                        line = MergeChildren(file, line, mergeDocument, ref fileCount, indentLevel + 1, lastMainOutline, usedForBokslut, filePathForCheckingFileIntegrity2);
+                        line = MergeChildren(file, line, mergeDocument, ref fileCount, indentLevel + 1, lastMainOutline, usedForBokslut, filePathForCheckingFileIntegrity);
                         if (line != null)
                         {
                             items = line.Split(';');
@@ -100,13 +100,13 @@ namespace PDFMergeDocuments
                                 {
                                     if (items[0].Trim().Length > 0)
                                     {
-                                        if (CheckDocument(items[0], ref fileCount, filePathForCheckingFileIntegrity2, items[2], out filePathForCheckingFileIntegrity))
+                                        if (CheckDocument(items[0], ref fileCount, filePathForCheckingFileIntegrity, items[2], out errorMessage))
                                         {
                                             mergeDocument.Append(items[0], GetMergeOption(items[2]));
                                         }
                                         else
                                         {
-                                            MoveDocument(mergeDocument, items, filePathForCheckingFileIntegrity, usedForBokslut);
+                                            MoveDocument(mergeDocument, items, errorMessage, usedForBokslut);
                                         }
                                     }
                                 }
@@ -125,7 +125,7 @@ namespace PDFMergeDocuments
             //Radera tempfiler
             string deleteFilePath = Path.GetDirectoryName(args[1]);
             DirectoryInfo di = new DirectoryInfo(deleteFilePath);
-            foreach (FileInfo fi in di.GetFiles(Path.GetFileName(filePathForCheckingFileIntegrity2) + "*"))
+            foreach (FileInfo fi in di.GetFiles(Path.GetFileName(filePathForCheckingFileIntegrity) + "*"))
             {
                 try
                 {
