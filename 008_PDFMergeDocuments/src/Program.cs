@@ -270,14 +270,14 @@ namespace PDFMergeDocuments
         {
             if (string.Compare(setting, "Include", true) == 0)
             {
-                MergeOptions mo = (MergeOptions)(MergeOptions.Append);
+                MergeOptions mo = MergeOptions.Append;
                 mo.PageAnnotations = true;
                 mo.Outlines = false;
                 return mo;
             }
             else
             {
-                MergeOptions mo = (MergeOptions)(MergeOptions.None);
+                MergeOptions mo = MergeOptions.None;
                 mo.PageAnnotations = true;
                 return mo;
             }
