@@ -80,15 +80,15 @@ namespace FenriLin
 
         private static void PerfromLocalUpdate(Uri localUri)
         {
-            var processInfo = new Process();
+            var process = new Process();
             var startInfo = new ProcessStartInfo
             {
                 WindowStyle = ProcessWindowStyle.Hidden,
                 FileName = localUri.LocalPath,
                 Arguments = "/DIR=" + AppDomain.CurrentDomain.BaseDirectory
             };
-            processInfo.StartInfo = startInfo;
-            processInfo.Start();
+            process.StartInfo = startInfo;
+            process.Start();
             OnApplicationCanBeShutDown();
         }
 
