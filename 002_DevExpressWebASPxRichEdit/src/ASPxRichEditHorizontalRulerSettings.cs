@@ -31,7 +31,7 @@ namespace DevExpress.Web.ASPxRichEdit {
 			base.Assign(options);
 			ASPxRichEditHorizontalRulerSettings settings = options as ASPxRichEditHorizontalRulerSettings;
 			if(settings != null) {
-				((RulerOptions)this).Visibility = ((RulerOptions)settings).Visibility;
+				this.Visibility = settings.Visibility;
 				this.ShowLeftIndent = settings.ShowLeftIndent;
 				this.ShowRightIndent = settings.ShowRightIndent;
 				this.ShowTabs = settings.ShowTabs;
