@@ -356,10 +356,6 @@ namespace DevExpress.Web.ASPxRichEdit {
 		protected override string ImageName { get { return "BordersInside"; } }
 	}
 	#endregion
-}
-namespace DevExpress.Web.ASPxRichEdit {
-	using DevExpress.Web.ASPxRichEdit.Internal;
-	using DevExpress.XtraRichEdit.Localization;
 	#region RERToggleTableCellsInsideHorizontalBorderCommand
 	public class RERToggleTableCellsInsideHorizontalBorderCommand : RERDropDownToggleCommandBase {
 		public RERToggleTableCellsInsideHorizontalBorderCommand() : base() { }
