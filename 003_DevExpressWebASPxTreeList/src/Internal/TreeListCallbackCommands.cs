@@ -45,8 +45,7 @@ namespace DevExpress.Web.ASPxTreeList.Internal
             if (!e.Cancel)
             {
                 this.TreeDataHelper.SetNodeExpanded(this.NodeKey, true);
-                TreeListNodeEventArgs ee = new TreeListNodeEventArgs(node);
-                this.TreeList.RaiseNodeExpanded(ee);
+                this.TreeList.RaiseNodeExpanded(new TreeListNodeEventArgs(node));
             }
             // The popup edit form needs a full render, even after a successful expand.
             if (this.RenderHelper.RenderPopupEditForm)
