@@ -33,7 +33,7 @@ namespace TreeList.Tests
         }
         static string[] Names(ASPxTreeList tl) => tl.TreeDataHelper.GetVisibleNodes().Select(n => (string)n["Name"]).ToArray();
 
-        [Fact] // T1
+        [Fact]
         public void DataColumnCaptionAndAssign()
         {
             var col = new TreeListSpinEditColumn { FieldName = "UnitPrice", MinWidth = -5, ReadOnly = true };
@@ -51,7 +51,7 @@ namespace TreeList.Tests
             Assert.IsType<ComboBoxProperties>(new TreeListComboBoxColumn().PropertiesEdit);
         }
 
-        [Fact] // T2
+        [Fact]
         public void EditFormSettingsClampAndAssign()
         {
             var s = new TreeListDataColumn("A").EditFormSettings;
@@ -62,7 +62,7 @@ namespace TreeList.Tests
             Assert.Equal((1, 3, TreeListColumnEditCaptionLocation.Top, DefaultBoolean.False), (copy.ColumnSpan, copy.RowSpan, copy.CaptionLocation, copy.Visible));
         }
 
-        [Fact] // T3
+        [Fact]
         public void CommandColumnButtonsAndAssign()
         {
             var col = new TreeListCommandColumn();
@@ -83,7 +83,7 @@ namespace TreeList.Tests
             Assert.Equal("Clone", copy.CustomButtons["c1"].Text);
         }
 
-        [Fact] // T4
+        [Fact]
         public void CollectionFindsColumnsAndTurnsAutoGenerationOff()
         {
             var tl = new ASPxTreeList();
@@ -104,7 +104,7 @@ namespace TreeList.Tests
             Assert.Throws<ArgumentNullException>(() => tl.Columns.Add(null));
         }
 
-        [Fact] // T5
+        [Fact]
         public void SortingThroughTreeList()
         {
             var tl = Make();
@@ -121,7 +121,7 @@ namespace TreeList.Tests
             Assert.Equal((-1, ColumnSortOrder.None), (date.SortIndex, date.SortOrder));
         }
 
-        [Fact] // T6
+        [Fact]
         public void DateRangeLinkResolvesOfferedNames()
         {
             var tl = Make();
@@ -134,7 +134,7 @@ namespace TreeList.Tests
             Assert.Equal("", resolver.GetDateEditIdByDataItemName("ShipDate"));
         }
 
-        [Fact] // T7
+        [Fact]
         public void ExpandCallbackRendersTheSubtree()
         {
             var tl = Make();
