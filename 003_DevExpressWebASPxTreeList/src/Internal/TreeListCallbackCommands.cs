@@ -114,13 +114,13 @@ namespace DevExpress.Web.ASPxTreeList.Internal
 
                 // True when paging is turned on or off, or was already off. The size-changed event
                 // then fires even if the size is unchanged or fails the validity check.
-                bool paginationEnabled = new[] { pageIndex, TreeDataHelper.PageIndex }.Any(x => x == -1);
+                bool showAllBeforeOrAfter = new[] { pageIndex, TreeDataHelper.PageIndex }.Any(x => x == -1);
 
-                if ((pageSize != newPageSize && TreeDataHelper.PagerIsValidPageSize(newPageSize)) || paginationEnabled)
+                if ((pageSize != newPageSize && TreeDataHelper.PagerIsValidPageSize(newPageSize)) || showAllBeforeOrAfter)
                 {
                     TreeDataHelper.PageSize = newPageSize;
                     actions.Add(TreeList.RaisePageSizeChanged);
-                    if (paginationEnabled)
+                    if (showAllBeforeOrAfter)
                         actions.Add(TreeList.RaisePageIndexChanged);
                 }
             }
