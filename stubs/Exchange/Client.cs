@@ -7,6 +7,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Xml.Linq;
 using Independentsoft.Exchange;
@@ -132,36 +133,36 @@ namespace Independentsoft.Exchange
     public class Item
     {
         internal readonly Dictionary<string, string> Fields = new Dictionary<string, string>();
-        protected string G([System.Runtime.CompilerServices.CallerMemberName] string n = null) { string v; return Fields.TryGetValue(n, out v) ? v : null; }
-        protected void S(string v, [System.Runtime.CompilerServices.CallerMemberName] string n = null) { Fields[n] = v; }
+        protected string GetField([CallerMemberName] string name = null) { string value; return Fields.TryGetValue(name, out value) ? value : null; }
+        protected void SetField(string value, [CallerMemberName] string name = null) { Fields[name] = value; }
         public ItemId ItemId { get; set; }
         public DateTime CreatedTime { get; set; }
         public DateTime LastModifiedTime { get; set; }
         public string LastModifierName { get; set; }
-        public string DisplayName { get => G(); set => S(value); }
+        public string DisplayName { get => GetField(); set => SetField(value); }
         public ExtendedPropertyCollection ExtendedProperties { get; } = new ExtendedPropertyCollection();
     }
 
     public class Contact : Item
     {
-        public string GivenName { get => G(); set => S(value); }
-        public string JobTitle { get => G(); set => S(value); }
-        public string CompanyName { get => G(); set => S(value); }
-        public string Email1Address { get => G(); set => S(value); }
-        public string Email1DisplayName { get => G(); set => S(value); }
-        public string Email1Type { get => G(); set => S(value); }
-        public string HomePhone { get => G(); set => S(value); }
-        public string HomePhone2 { get => G(); set => S(value); }
-        public string MobilePhone { get => G(); set => S(value); }
-        public string BusinessPhone { get => G(); set => S(value); }
-        public string BusinessAddressStreet { get => G(); set => S(value); }
-        public string BusinessAddressPostalCode { get => G(); set => S(value); }
-        public string BusinessAddressCountry { get => G(); set => S(value); }
-        public string BusinessHomePage { get => G(); set => S(value); }
+        public string GivenName { get => GetField(); set => SetField(value); }
+        public string JobTitle { get => GetField(); set => SetField(value); }
+        public string CompanyName { get => GetField(); set => SetField(value); }
+        public string Email1Address { get => GetField(); set => SetField(value); }
+        public string Email1DisplayName { get => GetField(); set => SetField(value); }
+        public string Email1Type { get => GetField(); set => SetField(value); }
+        public string HomePhone { get => GetField(); set => SetField(value); }
+        public string HomePhone2 { get => GetField(); set => SetField(value); }
+        public string MobilePhone { get => GetField(); set => SetField(value); }
+        public string BusinessPhone { get => GetField(); set => SetField(value); }
+        public string BusinessAddressStreet { get => GetField(); set => SetField(value); }
+        public string BusinessAddressPostalCode { get => GetField(); set => SetField(value); }
+        public string BusinessAddressCountry { get => GetField(); set => SetField(value); }
+        public string BusinessHomePage { get => GetField(); set => SetField(value); }
         public FileAsMapping FileAsMapping
         {
-            get { FileAsMapping m; return Enum.TryParse(G(), out m) ? m : FileAsMapping.None; }
-            set { S(value.ToString()); }
+            get { FileAsMapping m; return Enum.TryParse(GetField(), out m) ? m : FileAsMapping.None; }
+            set { SetField(value.ToString()); }
         }
     }
 
