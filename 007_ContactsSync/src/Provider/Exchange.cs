@@ -257,10 +257,10 @@ namespace ContactsSync.Provider
                 {
                     usersExistingContacts[ress.RessID].Clear();
                     alreadyLoadedContacts = true;
-                    int tmp = 0;
+                    int offset = 0;
                     while (true)
                     {
-                        IndexedPageView view = new IndexedPageView(tmp, IndexBasePoint.Beginning, 100);
+                        IndexedPageView view = new IndexedPageView(offset, IndexBasePoint.Beginning, 100);
 
                         FindItemResponse items = service.FindItem(StandardFolder.Contacts, properties, exist, view);
 
@@ -275,7 +275,7 @@ namespace ContactsSync.Provider
                         }
                         if (items.IndexedPagingOffset < items.TotalItemsInView)
                         {
-                            tmp = items.IndexedPagingOffset;
+                            offset = items.IndexedPagingOffset;
                         }
                         else
                         {
@@ -484,9 +484,9 @@ namespace ContactsSync.Provider
                     // reflects this update. Without it, the next comparison against
                     // ResourceLastUpdated would use the old time. If the read fails, the old copy
                     // stays cached.
-                    Contact tmp = (Contact)service.GetItem(owner.ItemId, p);
+                    Contact refreshed = (Contact)service.GetItem(owner.ItemId, p);
                     usersExistingContacts[ress.RessID].Remove(owner);
-                    usersExistingContacts[ress.RessID].Add(tmp);
+                    usersExistingContacts[ress.RessID].Add(refreshed);
                     Console.WriteLine($@"Updated: {resource.ResourceName}");
                 }
                 catch (Exception ex)
