@@ -116,16 +116,16 @@ namespace ContactsSync.Provider
                     tmpItemIdContainer.Clear();
                 }
 
-                List<Contact> busyResource;
+                List<Contact> duplicates;
                 // Picks the contacts whose ressId appears more than once in the cache, at most 1000 a
                 // request, and deletes all copies, not just the extras. The loop ends because each
                 // pass removes what it picked from the cache; a failed delete puts them back and ends
                 // the loop, so a later run tries again. Any resource that loses all its copies here
                 // has no owner in the loop below, so AddContact recreates exactly one.
-                while ((busyResource = usersExistingContacts[ress.RessID].Cast<Contact>().Where(x => usersExistingContacts[ress.RessID].Cast<Contact>().Count(y => y.GetRessId() == x.GetRessId()) > 1).Take(1000).ToList()).Count > 0)
+                while ((duplicates = usersExistingContacts[ress.RessID].Cast<Contact>().Where(x => usersExistingContacts[ress.RessID].Cast<Contact>().Count(y => y.GetRessId() == x.GetRessId()) > 1).Take(1000).ToList()).Count > 0)
                 {
                     ItemIdCollection ids = new ItemIdCollection();
-                    busyResource.ForEach(x =>
+                    duplicates.ForEach(x =>
                     {
                         usersExistingContacts[ress.RessID].Remove(x);
                         ids.Add(x.ItemId);
@@ -137,7 +137,7 @@ namespace ContactsSync.Provider
                     }
                     catch (Exception)
                     {
-                        busyResource.ForEach(x => usersExistingContacts[ress.RessID].Add(x));
+                        duplicates.ForEach(x => usersExistingContacts[ress.RessID].Add(x));
                         break;
                     }
                 }
