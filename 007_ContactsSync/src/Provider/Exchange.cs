@@ -428,7 +428,7 @@ namespace ContactsSync.Provider
                     // Empty database values are sent as null, which clears the field on the
                     // contact rather than storing an empty string.
                     Property pDisplayName = new Property(ItemPropertyPath.DisplayName, string.IsNullOrEmpty(resource.ResourceName) ? null : resource.ResourceName);
-                    Property pGiveName = new Property(ContactPropertyPath.GivenName, string.IsNullOrEmpty(resource.ResourceName) ? null : resource.ResourceName);
+                    Property pGivenName = new Property(ContactPropertyPath.GivenName, string.IsNullOrEmpty(resource.ResourceName) ? null : resource.ResourceName);
                     Property pJobTitle = new Property(ContactPropertyPath.JobTitle, string.IsNullOrEmpty(resource.PostTitle) ? null : resource.PostTitle);
                     Property pCompanyName = new Property(ContactPropertyPath.CompanyName, string.IsNullOrEmpty(resource.CompanyName) ? null : resource.CompanyName);
                     Property pEmail1Address = new Property(ContactPropertyPath.Email1Address, string.IsNullOrEmpty(resource.Email) ? null : resource.Email);
@@ -445,7 +445,7 @@ namespace ContactsSync.Provider
 
                     properties.Add(pDisplayName);
                     properties.Add(pEmail1Address);
-                    properties.Add(pGiveName);
+                    properties.Add(pGivenName);
                     properties.Add(pJobTitle);
                     properties.Add(pCompanyName);
                     properties.Add(pEmail1DisplayName);
