@@ -145,13 +145,13 @@ namespace ContactsSync.Provider
                 Console.WriteLine($@"{sClearUp.Elapsed} - Clean up & duplicate");
 
                 sdata.Start();
-                List<CalenderSyncResourceContactList> usersOldResource = new List<CalenderSyncResourceContactList>();
+                List<CalenderSyncResourceContactList> usersResources = new List<CalenderSyncResourceContactList>();
                 // Loads the entire table and filters it in memory down to the resources in this
                 // user's list.
                 foreach (CalenderSyncResourceContactList r in db.CalenderSyncResourceContactLists.ToList())
                 {
                     if (usersContactResourceId.Contains(r.ResourceId))
-                        usersOldResource.Add(r);
+                        usersResources.Add(r);
                 }
                 sdata.Stop();
                 Console.WriteLine($@"{sdata.Elapsed} - Get DB data");
@@ -163,7 +163,7 @@ namespace ContactsSync.Provider
 
                 Stopwatch sAdd = new Stopwatch();
                 sAdd.Start();
-                foreach (CalenderSyncResourceContactList r in usersOldResource)
+                foreach (CalenderSyncResourceContactList r in usersResources)
                 {
                     Contact owner = usersExistingContacts[ress.RessID].Cast<Contact>().FirstOrDefault(x => x.GetRessId() == r.ResourceId);
                     if (owner != null)
