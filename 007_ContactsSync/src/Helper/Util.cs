@@ -68,7 +68,7 @@ namespace ContactsSync.Helper
         {
             if (contact.ExtendedProperties[wbRessIdProp] == null) return 0;
 
-            string ressId = ((Property)contact.ExtendedProperties[wbRessIdProp]).Value;
+            string ressId = contact.ExtendedProperties[wbRessIdProp].Value;
 
             int id = 0;
             int.TryParse(ressId, out id);
