@@ -73,7 +73,7 @@ namespace ContactsSync.Provider
                         {
                             ids.Add(id);
                         }
-                        ResponseCollection responses = service.DeleteItem(ids);
+                        service.DeleteItem(ids);
                         usersExistingContacts[ress.RessID].Clear();
                     }
                     sDeleteAll.Stop();
@@ -192,7 +192,7 @@ namespace ContactsSync.Provider
                             // request fails, the batch is retried one contact at a time, so one
                             // bad contact cannot block the rest. Contacts that still fail are only
                             // written to the console.
-                            ItemInfoResponseCollection res = service.CreateItem(c.Value);
+                            service.CreateItem(c.Value);
                         }
                         catch (Exception)
                         {
@@ -200,7 +200,7 @@ namespace ContactsSync.Provider
                             {
                                 try
                                 {
-                                    ItemId res = service.CreateItem(con);
+                                    service.CreateItem(con);
                                 } catch (Exception ex)
                                 {
                                     Console.WriteLine(con.CompanyName);
@@ -291,8 +291,7 @@ namespace ContactsSync.Provider
                     // passed, the cache is only searched.
                     if (resource == null)
                     {
-                        string syncKey = ress.ContactSyncKey;
-                        SyncItemsResponse responses = service.SyncItems(StandardFolder.Contacts, properties, syncKey);
+                        SyncItemsResponse responses = service.SyncItems(StandardFolder.Contacts, properties, ress.ContactSyncKey);
 
                         foreach (ItemId deletedItem in responses.DeletedItems)
                         {
