@@ -67,21 +67,21 @@ namespace ContactsSync.Tests
 
     public class SyncTests : IClassFixture<SyncFixture>
     {
-        readonly SyncFixture f;
+        readonly SyncFixture fixture;
 
         public SyncTests(SyncFixture fixture)
         {
-            f = fixture;
+            this.fixture = fixture;
             Exec("DELETE FROM dbo.ConversationComments; DELETE FROM dbo.Conversations; DELETE FROM dbo.SysVal; DELETE FROM dbo.UserResourceContact; DELETE FROM dbo.CalenderSyncResourceContactList; DELETE FROM dbo.Ress");
             Exec("INSERT INTO dbo.SysVal (Number, Name, Value) VALUES (877, 'MaxFailedLogin', @p0), (878, 'MailServiceUrl', @p1), (900, 'SystemIsClosed', @p2)",
-                "3", $"http://127.0.0.1:{f.Port}/", "0");
+                "3", $"http://127.0.0.1:{fixture.Port}/", "0");
         }
 
         object Exec(string sql, params object[] args) => Row(sql, args)?[0];
 
         object[] Row(string sql, params object[] args)
         {
-            using (var conn = new SqlConnection(f.ConnectionString))
+            using (var conn = new SqlConnection(fixture.ConnectionString))
             {
                 conn.Open();
                 var cmd = new SqlCommand(sql, conn);
@@ -105,7 +105,7 @@ namespace ContactsSync.Tests
             "INSERT INTO dbo.CalenderSyncResourceContactList (ResourceId, ResourceName, ResourceTypeId, Email, ResourceLastUpdated) VALUES (@p0, @p1, 1, @p2, @p3); " +
             "INSERT INTO dbo.UserResourceContact (UID, ResourceId) VALUES (@p4, @p0)", id, name, name.Replace(' ', '.') + "@example.org", new DateTime(2024, 1, 1), owner);
 
-        Service Mailbox(string user) => new Service($"http://127.0.0.1:{f.Port}/EWS/Exchange.asmx", new NetworkCredential(user, "pw-" + user));
+        Service Mailbox(string user) => new Service($"http://127.0.0.1:{fixture.Port}/EWS/Exchange.asmx", new NetworkCredential(user, "pw-" + user));
 
         static Contact Tagged(int ressId, string name)
         {
@@ -134,12 +134,12 @@ namespace ContactsSync.Tests
         /// <summary>Passes with the server answering one operation as busy.</summary>
         void RunServiceWhileBusy(string operation)
         {
-            f.Server.BusyOperation = operation;
-            try { RunService(); } finally { f.Server.BusyOperation = null; }
+            fixture.Server.BusyOperation = operation;
+            try { RunService(); } finally { fixture.Server.BusyOperation = null; }
         }
 
         /// <summary>Passes of the service as its start runs them: the loop of Program, in this one process.</summary>
-        void RunService(int passes = 1) => Program.Serve(new Engine { Log = LogManager.GetLogger(typeof(Engine)) }, f.ConnectionString, 0, passes);
+        void RunService(int passes = 1) => Program.Serve(new Engine { Log = LogManager.GetLogger(typeof(Engine)) }, fixture.ConnectionString, 0, passes);
 
         [Fact]
         public void PassesMakeTheMailboxMatchTheDatabase()
