@@ -73,7 +73,7 @@ namespace ContactsSync.Provider
                         {
                             ids.Add(id);
                         }
-                        ResponseCollection responses = service.DeleteItem(ids);
+                        service.DeleteItem(ids);
                         usersExistingContacts[ress.RessID].Clear();
                     }
                     sDeleteAll.Stop();
@@ -116,16 +116,16 @@ namespace ContactsSync.Provider
                     tmpItemIdContainer.Clear();
                 }
 
-                List<Contact> busyResource;
+                List<Contact> duplicates;
                 // Picks the contacts whose ressId appears more than once in the cache, at most 1000 a
                 // request, and deletes all copies, not just the extras. The loop ends because each
                 // pass removes what it picked from the cache; a failed delete puts them back and ends
                 // the loop, so a later run tries again. Any resource that loses all its copies here
                 // has no owner in the loop below, so AddContact recreates exactly one.
-                while ((busyResource = usersExistingContacts[ress.RessID].Cast<Contact>().Where(x => usersExistingContacts[ress.RessID].Cast<Contact>().Count(y => y.GetRessId() == x.GetRessId()) > 1).Take(1000).ToList()).Count > 0)
+                while ((duplicates = usersExistingContacts[ress.RessID].Cast<Contact>().Where(x => usersExistingContacts[ress.RessID].Cast<Contact>().Count(y => y.GetRessId() == x.GetRessId()) > 1).Take(1000).ToList()).Count > 0)
                 {
                     ItemIdCollection ids = new ItemIdCollection();
-                    busyResource.ForEach(x =>
+                    duplicates.ForEach(x =>
                     {
                         usersExistingContacts[ress.RessID].Remove(x);
                         ids.Add(x.ItemId);
@@ -137,7 +137,7 @@ namespace ContactsSync.Provider
                     }
                     catch (Exception)
                     {
-                        busyResource.ForEach(x => usersExistingContacts[ress.RessID].Add(x));
+                        duplicates.ForEach(x => usersExistingContacts[ress.RessID].Add(x));
                         break;
                     }
                 }
@@ -145,13 +145,13 @@ namespace ContactsSync.Provider
                 Console.WriteLine($@"{sClearUp.Elapsed} - Clean up & duplicate");
 
                 sdata.Start();
-                List<CalenderSyncResourceContactList> usersOldResource = new List<CalenderSyncResourceContactList>();
+                List<CalenderSyncResourceContactList> usersResources = new List<CalenderSyncResourceContactList>();
                 // Loads the entire table and filters it in memory down to the resources in this
                 // user's list.
                 foreach (CalenderSyncResourceContactList r in db.CalenderSyncResourceContactLists.ToList())
                 {
                     if (usersContactResourceId.Contains(r.ResourceId))
-                        usersOldResource.Add(r);
+                        usersResources.Add(r);
                 }
                 sdata.Stop();
                 Console.WriteLine($@"{sdata.Elapsed} - Get DB data");
@@ -163,7 +163,7 @@ namespace ContactsSync.Provider
 
                 Stopwatch sAdd = new Stopwatch();
                 sAdd.Start();
-                foreach (CalenderSyncResourceContactList r in usersOldResource)
+                foreach (CalenderSyncResourceContactList r in usersResources)
                 {
                     Contact owner = usersExistingContacts[ress.RessID].Cast<Contact>().FirstOrDefault(x => x.GetRessId() == r.ResourceId);
                     if (owner != null)
@@ -192,7 +192,7 @@ namespace ContactsSync.Provider
                             // request fails, the batch is retried one contact at a time, so one
                             // bad contact cannot block the rest. Contacts that still fail are only
                             // written to the console.
-                            ItemInfoResponseCollection res = service.CreateItem(c.Value);
+                            service.CreateItem(c.Value);
                         }
                         catch (Exception)
                         {
@@ -200,7 +200,7 @@ namespace ContactsSync.Provider
                             {
                                 try
                                 {
-                                    ItemId res = service.CreateItem(con);
+                                    service.CreateItem(con);
                                 } catch (Exception ex)
                                 {
                                     Console.WriteLine(con.CompanyName);
@@ -257,10 +257,10 @@ namespace ContactsSync.Provider
                 {
                     usersExistingContacts[ress.RessID].Clear();
                     alreadyLoadedContacts = true;
-                    int tmp = 0;
+                    int offset = 0;
                     while (true)
                     {
-                        IndexedPageView view = new IndexedPageView(tmp, IndexBasePoint.Beginning, 100);
+                        IndexedPageView view = new IndexedPageView(offset, IndexBasePoint.Beginning, 100);
 
                         FindItemResponse items = service.FindItem(StandardFolder.Contacts, properties, exist, view);
 
@@ -275,7 +275,7 @@ namespace ContactsSync.Provider
                         }
                         if (items.IndexedPagingOffset < items.TotalItemsInView)
                         {
-                            tmp = items.IndexedPagingOffset;
+                            offset = items.IndexedPagingOffset;
                         }
                         else
                         {
@@ -291,8 +291,7 @@ namespace ContactsSync.Provider
                     // passed, the cache is only searched.
                     if (resource == null)
                     {
-                        string syncKey = ress.ContactSyncKey;
-                        SyncItemsResponse responses = service.SyncItems(StandardFolder.Contacts, properties, syncKey);
+                        SyncItemsResponse responses = service.SyncItems(StandardFolder.Contacts, properties, ress.ContactSyncKey);
 
                         foreach (ItemId deletedItem in responses.DeletedItems)
                         {
@@ -428,7 +427,7 @@ namespace ContactsSync.Provider
                     // Empty database values are sent as null, which clears the field on the
                     // contact rather than storing an empty string.
                     Property pDisplayName = new Property(ItemPropertyPath.DisplayName, string.IsNullOrEmpty(resource.ResourceName) ? null : resource.ResourceName);
-                    Property pGiveName = new Property(ContactPropertyPath.GivenName, string.IsNullOrEmpty(resource.ResourceName) ? null : resource.ResourceName);
+                    Property pGivenName = new Property(ContactPropertyPath.GivenName, string.IsNullOrEmpty(resource.ResourceName) ? null : resource.ResourceName);
                     Property pJobTitle = new Property(ContactPropertyPath.JobTitle, string.IsNullOrEmpty(resource.PostTitle) ? null : resource.PostTitle);
                     Property pCompanyName = new Property(ContactPropertyPath.CompanyName, string.IsNullOrEmpty(resource.CompanyName) ? null : resource.CompanyName);
                     Property pEmail1Address = new Property(ContactPropertyPath.Email1Address, string.IsNullOrEmpty(resource.Email) ? null : resource.Email);
@@ -445,7 +444,7 @@ namespace ContactsSync.Provider
 
                     properties.Add(pDisplayName);
                     properties.Add(pEmail1Address);
-                    properties.Add(pGiveName);
+                    properties.Add(pGivenName);
                     properties.Add(pJobTitle);
                     properties.Add(pCompanyName);
                     properties.Add(pEmail1DisplayName);
@@ -484,9 +483,9 @@ namespace ContactsSync.Provider
                     // reflects this update. Without it, the next comparison against
                     // ResourceLastUpdated would use the old time. If the read fails, the old copy
                     // stays cached.
-                    Contact tmp = (Contact)service.GetItem(owner.ItemId, p);
+                    Contact refreshed = (Contact)service.GetItem(owner.ItemId, p);
                     usersExistingContacts[ress.RessID].Remove(owner);
-                    usersExistingContacts[ress.RessID].Add(tmp);
+                    usersExistingContacts[ress.RessID].Add(refreshed);
                     Console.WriteLine($@"Updated: {resource.ResourceName}");
                 }
                 catch (Exception ex)
