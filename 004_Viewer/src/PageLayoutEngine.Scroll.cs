@@ -87,7 +87,7 @@ internal partial class PageLayoutEngine
 		int x = oldFactor > 0 ? (int)(relativeX * factor / oldFactor) : 0;
 		// A fit mode shows the fitted page, or its row from the left page, whole at GoToPage's anchor.
 		if (this.zoom != ceTe.BelleTor.Viewer.Zoom.ZoomPercent && this.zoom != ceTe.BelleTor.Viewer.Zoom.ActualSize)
-			x = this.GetPageAnchor(this.IsPageRowEnd(this.selectedPage) ? this.selectedPage : this.GetRowPartner(this.selectedPage)).X;
+			x = this.GetPageAnchor(this.IsFirstInRow(this.selectedPage) ? this.selectedPage : this.GetRowPartner(this.selectedPage)).X;
 		this.SetScrollPosition(x, y, true);
 	}
 

@@ -299,7 +299,7 @@ internal partial class PageLayoutEngine
 	/// uses.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal bool IsPageRowEnd(int page)
+	internal bool IsFirstInRow(int page)
 	{
 		int partner = this.GetRowPartner(page);
 		return partner == -1 || page < partner;
