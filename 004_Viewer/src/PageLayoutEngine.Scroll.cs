@@ -37,8 +37,8 @@ internal partial class PageLayoutEngine
 
 	internal int SelectedPage { get { return this.selectedPage; } }
 	internal int VerticalScroll { get { return this.verticalScroll; } }
-	internal int ExtentWidth { get { return this.viewWidth; } }
-	internal int ExtentHeight { get { return this.viewHeight; } }
+	internal int ExtentWidth { get { return this.extentWidth; } }
+	internal int ExtentHeight { get { return this.extentHeight; } }
 	internal int TotalHeight { get { return this.totalHeight; } }
 	private bool IsContinuous { get { return this.pageDisplayMode == PageDisplayMode.SinglePageContinuous || this.pageDisplayMode == PageDisplayMode.TwoUpContinuous || this.pageDisplayMode == PageDisplayMode.TwoUpContinuousWithCoverPage; } }
 	private bool IsFacing { get { return this.pageDisplayMode >= PageDisplayMode.TwoUp; } }
@@ -77,7 +77,7 @@ internal partial class PageLayoutEngine
 	{
 		int page = this.isLayoutDirty ? this.selectedPage : this.currentPage;
 		float ratio = this.isLayoutDirty ? 0f : this.scrollFraction;
-		int relativeX = this.viewWidth > this.viewport.Width ? this.horizontalScroll : 0;
+		int relativeX = this.extentWidth > this.viewport.Width ? this.horizontalScroll : 0;
 		float oldFactor = this.ZoomFactor;
 		this.ZoomFactor = factor;
 		this.DoLayout();
@@ -259,8 +259,8 @@ internal partial class PageLayoutEngine
 	/// <summary>Scroll extents: the row in view in the page-at-a-time modes, the whole document when continuous.</summary>
 	private void UpdateScrollBounds(int rowHeight, int scrollY, int rowWidth, [MarshalAs(UnmanagedType.U1)] bool cover, int columns)
 	{
-		this.viewHeight = rowHeight;
-		this.viewWidth = Math.Max(rowWidth, this.IsContinuous ? this.totalWidth : 0);
+		this.extentHeight = rowHeight;
+		this.extentWidth = Math.Max(rowWidth, this.IsContinuous ? this.totalWidth : 0);
 		this.verticalScroll = scrollY;
 	}
 }

@@ -40,9 +40,9 @@ internal partial class PageLayoutEngine
 
 	private int totalWidth;
 
-	private int viewWidth;
+	private int extentWidth;
 
-	private int viewHeight;
+	private int extentHeight;
 
 	private int pageSpacing;
 
