@@ -62,11 +62,11 @@ internal partial class PageLayoutEngine
 	private void UpdateLayout(float factor)
 	{
 		this.SetBaseSizes();
-		this.zoom = ceTe.BelleTor.Viewer.Zoom.ZoomPercent;
+		this.zoom = Zoom.ZoomPercent;
 		this.ApplyFactorKeepingPosition(Math.Max(0.01f, Math.Min(64f, factor)));
 	}
 
-	private void UpdateLayout(ceTe.BelleTor.Viewer.Zoom zoomMode)
+	private void UpdateLayout(Zoom zoomMode)
 	{
 		this.SetBaseSizes();
 		this.zoom = zoomMode;
@@ -86,13 +86,13 @@ internal partial class PageLayoutEngine
 		int y = this.pageOffsets[page] + (int)(ratio * this.pageHeights[page]);
 		int x = oldFactor > 0 ? (int)(relativeX * factor / oldFactor) : 0;
 		// A fit mode shows the fitted page, or its row from the left page, whole at GoToPage's anchor.
-		if (this.zoom != ceTe.BelleTor.Viewer.Zoom.ZoomPercent && this.zoom != ceTe.BelleTor.Viewer.Zoom.ActualSize)
+		if (this.zoom != Zoom.ZoomPercent && this.zoom != Zoom.ActualSize)
 			x = this.GetPageAnchor(this.IsFirstInRow(this.selectedPage) ? this.selectedPage : this.GetRowPartner(this.selectedPage)).X;
 		this.SetScrollPosition(x, y, true);
 	}
 
 	/// <summary>The scale that shows a page (or row of two pages) fitted by the zoom mode.</summary>
-	private float GetZoomFactor(int page, ceTe.BelleTor.Viewer.Zoom zoomMode)
+	private float GetZoomFactor(int page, Zoom zoomMode)
 	{
 		if (this.pageCount == 0)
 			return 1f;
@@ -113,10 +113,10 @@ internal partial class PageLayoutEngine
 		float scale;
 		switch (zoomMode)
 		{
-			case ceTe.BelleTor.Viewer.Zoom.FitPage: scale = Math.Min(fitWidth, fitHeight); break;
-			case ceTe.BelleTor.Viewer.Zoom.FitWidth: scale = fitWidth; break;
-			case ceTe.BelleTor.Viewer.Zoom.FitHeight: scale = fitHeight; break;
-			case ceTe.BelleTor.Viewer.Zoom.ActualSize: scale = 1f; break;
+			case Zoom.FitPage: scale = Math.Min(fitWidth, fitHeight); break;
+			case Zoom.FitWidth: scale = fitWidth; break;
+			case Zoom.FitHeight: scale = fitHeight; break;
+			case Zoom.ActualSize: scale = 1f; break;
 			default: scale = this.ZoomFactor; break;
 		}
 		return Math.Max(0.01f, Math.Min(64f, scale));
@@ -153,9 +153,9 @@ internal partial class PageLayoutEngine
 		y = Math.Max(0, Math.Min(y, Math.Max(0, this.totalHeight - 1)));
 		switch (this.pageDisplayMode)
 		{
-			case ceTe.BelleTor.Viewer.PageDisplayMode.SinglePage: this.ComputeSinglePageSections(ref x, ref y); break;
-			case ceTe.BelleTor.Viewer.PageDisplayMode.TwoUp: this.ComputeTwoColumnSections(ref x, ref y); break;
-			case ceTe.BelleTor.Viewer.PageDisplayMode.TwoUpWithCoverPage: this.ComputeCoverSections(ref x, ref y); break;
+			case PageDisplayMode.SinglePage: this.ComputeSinglePageSections(ref x, ref y); break;
+			case PageDisplayMode.TwoUp: this.ComputeTwoColumnSections(ref x, ref y); break;
+			case PageDisplayMode.TwoUpWithCoverPage: this.ComputeCoverSections(ref x, ref y); break;
 			default: this.ComputeContinuousSections(ref x, ref y); break;
 		}
 		this.horizontalScroll = x;

@@ -3,14 +3,15 @@ using System.Collections;
 using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using ceTe.BelleTor.Viewer;
 
 internal partial class PageLayoutEngine
 {
-	private PageLayoutEngine.ViewChangedHandler viewChanged;
+	private ViewChangedHandler viewChanged;
 
 	internal float ZoomFactor;
 
-	internal ceTe.BelleTor.Viewer.ViewChangedEventArgs LastViewChange;
+	internal ViewChangedEventArgs LastViewChange;
 
 	private long renderTicks;
 
@@ -52,7 +53,7 @@ internal partial class PageLayoutEngine
 
 	private DeletedEventArgs eventArgs;
 
-	private ceTe.BelleTor.Viewer.PdfDocument document;
+	private PdfDocument document;
 
 	private LayoutState layoutState;
 
@@ -82,30 +83,29 @@ internal partial class PageLayoutEngine
 
 	private float displayScale;
 
-	private ceTe.BelleTor.Viewer.Zoom zoom;
+	private Zoom zoom;
 
-	private ceTe.BelleTor.Viewer.Orientation orientation;
+	private Orientation orientation;
 
-	private ceTe.BelleTor.Viewer.PageDisplayMode pageDisplayMode;
+	private PageDisplayMode pageDisplayMode;
 
-	internal event PageLayoutEngine.ViewChangedHandler ViewChanged
+	internal event ViewChangedHandler ViewChanged
 	{
 		[MethodImpl(MethodImplOptions.Synchronized)]
 		add
 		{
-			this.viewChanged = (PageLayoutEngine.ViewChangedHandler)Delegate.Combine(this.viewChanged, value);
+			this.viewChanged = (ViewChangedHandler)Delegate.Combine(this.viewChanged, value);
 		}
 		[MethodImpl(MethodImplOptions.Synchronized)]
 		remove
 		{
-			this.viewChanged = (PageLayoutEngine.ViewChangedHandler)Delegate.Remove(this.viewChanged, value);
+			this.viewChanged = (ViewChangedHandler)Delegate.Remove(this.viewChanged, value);
 		}
 	}
 
-	[SpecialName]
 	protected void OnViewChanged(object sender, DeletedEventArgs e)
 	{
-		PageLayoutEngine.ViewChangedHandler handler = this.viewChanged;
+		ViewChangedHandler handler = this.viewChanged;
 		if (handler != null)
 		{
 			handler(sender, e);
@@ -200,7 +200,7 @@ internal partial class PageLayoutEngine
 		}
 	}
 
-	internal ceTe.BelleTor.Viewer.Zoom Zoom
+	internal Zoom Zoom
 	{
 		get
 		{
@@ -212,7 +212,7 @@ internal partial class PageLayoutEngine
 		}
 	}
 
-	internal ceTe.BelleTor.Viewer.Orientation Orientation
+	internal Orientation Orientation
 	{
 		get
 		{
@@ -224,7 +224,7 @@ internal partial class PageLayoutEngine
 		}
 	}
 
-	internal ceTe.BelleTor.Viewer.PageDisplayMode PageDisplayMode
+	internal PageDisplayMode PageDisplayMode
 	{
 		get
 		{
@@ -241,7 +241,7 @@ internal partial class PageLayoutEngine
 		this.UpdateLayout(factor);
 	}
 
-	internal void ApplyZoomMode(ceTe.BelleTor.Viewer.Zoom zoomMode)
+	internal void ApplyZoomMode(Zoom zoomMode)
 	{
 		this.UpdateLayout(zoomMode);
 	}
@@ -364,7 +364,7 @@ internal partial class PageLayoutEngine
 	/// offset plus that page's height plus pageSpacing. totalWidth is the widest page plus a margin
 	/// on each side.
 	/// </summary>
-	private void LayoutSingleColumn(ceTe.BelleTor.Viewer.Zoom zoomMode)
+	private void LayoutSingleColumn(Zoom zoomMode)
 	{
 		float factor = this.GetZoomFactor(0, zoomMode);
 		this.pageWidths[0] = (int)((double)(float)this.originalWidths[0] * (double)factor);
