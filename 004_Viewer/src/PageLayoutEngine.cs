@@ -248,8 +248,7 @@ internal partial class PageLayoutEngine
 
 	internal void MarkRenderTime()
 	{
-		DateTime now = DateTime.Now;
-		this.renderTicks = now.Ticks;
+		this.renderTicks = DateTime.Now.Ticks;
 	}
 
 	internal void ScrollTo(int x, int y, [MarshalAs(UnmanagedType.U1)] bool notify)
@@ -286,8 +285,8 @@ internal partial class PageLayoutEngine
 	/// </summary>
 	internal void FitZoomToWidth(int pageWidth, int availableWidth)
 	{
-		float width = (float)pageWidth;
-		double limit = (double)(float)availableWidth;
+		float width = pageWidth;
+		double limit = (float)availableWidth;
 		while ((double)this.ZoomFactor * (double)width > limit)
 		{
 			this.ZoomFactor -= 0.001f;
@@ -355,8 +354,7 @@ internal partial class PageLayoutEngine
 		{
 			return this.pageHeights[page] + this.pageOffsets[page] + this.pageSpacing;
 		}
-		int[] heights = this.pageHeights;
-		return Math.Max(heights[page], heights[partner]) + this.pageOffsets[page] + this.pageSpacing;
+		return Math.Max(this.pageHeights[page], this.pageHeights[partner]) + this.pageOffsets[page] + this.pageSpacing;
 	}
 
 	/// <summary>
@@ -367,15 +365,15 @@ internal partial class PageLayoutEngine
 	private void LayoutSingleColumn(Zoom zoomMode)
 	{
 		float factor = this.GetZoomFactor(0, zoomMode);
-		this.pageWidths[0] = (int)((double)(float)this.originalWidths[0] * (double)factor);
-		this.pageHeights[0] = (int)((double)(float)this.originalHeights[0] * (double)factor);
+		this.pageWidths[0] = (int)((float)this.originalWidths[0] * (double)factor);
+		this.pageHeights[0] = (int)((float)this.originalHeights[0] * (double)factor);
 		this.pageOffsets[0] = 0;
 		this.totalWidth = this.pageWidths[0] + this.margin * 2;
 		for (int page = 1; page < this.pageCount; page++)
 		{
 			factor = this.GetZoomFactor(page, zoomMode);
-			this.pageWidths[page] = (int)((double)(float)this.originalWidths[page] * (double)factor);
-			this.pageHeights[page] = (int)((double)(float)this.originalHeights[page] * (double)factor);
+			this.pageWidths[page] = (int)((float)this.originalWidths[page] * (double)factor);
+			this.pageHeights[page] = (int)((float)this.originalHeights[page] * (double)factor);
 			this.totalWidth = Math.Max(this.totalWidth, this.pageWidths[page] + this.margin * 2);
 			int previous = page - 1;
 			this.pageOffsets[page] = this.pageHeights[previous] + this.pageOffsets[previous] + this.pageSpacing;
@@ -390,14 +388,14 @@ internal partial class PageLayoutEngine
 	/// </summary>
 	private void LayoutSingleColumn(float factor)
 	{
-		this.pageWidths[0] = (int)((double)(float)this.originalWidths[0] * (double)factor);
-		this.pageHeights[0] = (int)((double)(float)this.originalHeights[0] * (double)factor);
+		this.pageWidths[0] = (int)((float)this.originalWidths[0] * (double)factor);
+		this.pageHeights[0] = (int)((float)this.originalHeights[0] * (double)factor);
 		this.pageOffsets[0] = 0;
 		this.totalWidth = this.pageWidths[0] + this.margin * 2;
 		for (int page = 1; page < this.pageCount; page++)
 		{
-			this.pageWidths[page] = (int)((double)(float)this.originalWidths[page] * (double)factor);
-			this.pageHeights[page] = (int)((double)(float)this.originalHeights[page] * (double)factor);
+			this.pageWidths[page] = (int)((float)this.originalWidths[page] * (double)factor);
+			this.pageHeights[page] = (int)((float)this.originalHeights[page] * (double)factor);
 			this.totalWidth = Math.Max(this.totalWidth, this.pageWidths[page] + this.margin * 2);
 			int previous = page - 1;
 			this.pageOffsets[page] = this.pageHeights[previous] + this.pageOffsets[previous] + this.pageSpacing;
@@ -413,14 +411,14 @@ internal partial class PageLayoutEngine
 	/// </summary>
 	private void LayoutTwoColumn(float factor)
 	{
-		this.pageWidths[0] = (int)((double)(float)this.originalWidths[0] * (double)factor);
-		this.pageHeights[0] = (int)((double)(float)this.originalHeights[0] * (double)factor);
+		this.pageWidths[0] = (int)((float)this.originalWidths[0] * (double)factor);
+		this.pageHeights[0] = (int)((float)this.originalHeights[0] * (double)factor);
 		this.pageOffsets[0] = 0;
 		this.leftColumnWidth = this.pageWidths[0];
 		if (this.pageCount > 1)
 		{
-			this.pageWidths[1] = (int)((double)(float)this.originalWidths[1] * (double)factor);
-			this.pageHeights[1] = (int)((double)(float)this.originalHeights[1] * (double)factor);
+			this.pageWidths[1] = (int)((float)this.originalWidths[1] * (double)factor);
+			this.pageHeights[1] = (int)((float)this.originalHeights[1] * (double)factor);
 			this.pageOffsets[1] = 0;
 			this.rightColumnWidth = this.pageWidths[1];
 		}
@@ -430,10 +428,10 @@ internal partial class PageLayoutEngine
 			int page = 2;
 			do
 			{
-				this.pageWidths[page + 1] = (int)((double)(float)this.originalWidths[page + 1] * (double)factor);
-				this.pageHeights[page + 1] = (int)((double)(float)this.originalHeights[page + 1] * (double)factor);
-				this.pageWidths[page] = (int)((double)(float)this.originalWidths[page] * (double)factor);
-				this.pageHeights[page] = (int)((double)(float)this.originalHeights[page] * (double)factor);
+				this.pageWidths[page + 1] = (int)((float)this.originalWidths[page + 1] * (double)factor);
+				this.pageHeights[page + 1] = (int)((float)this.originalHeights[page + 1] * (double)factor);
+				this.pageWidths[page] = (int)((float)this.originalWidths[page] * (double)factor);
+				this.pageHeights[page] = (int)((float)this.originalHeights[page] * (double)factor);
 				this.leftColumnWidth = Math.Max(this.leftColumnWidth, this.pageWidths[page]);
 				this.rightColumnWidth = Math.Max(this.rightColumnWidth, this.pageWidths[page + 1]);
 				int previous = page - 1;
@@ -453,8 +451,8 @@ internal partial class PageLayoutEngine
 			if (count > 1)
 			{
 				int last = count - 1;
-				this.pageWidths[last] = (int)((double)(float)this.originalWidths[last] * (double)factor);
-				this.pageHeights[last] = (int)((double)(float)this.originalHeights[last] * (double)factor);
+				this.pageWidths[last] = (int)((float)this.originalWidths[last] * (double)factor);
+				this.pageHeights[last] = (int)((float)this.originalHeights[last] * (double)factor);
 				this.leftColumnWidth = Math.Max(this.leftColumnWidth, this.pageWidths[last]);
 				this.pageOffsets[last] = Math.Max(this.pageHeights[count - 3], this.pageHeights[count - 2]) + this.pageOffsets[count - 2] + this.pageSpacing;
 			}
@@ -476,8 +474,8 @@ internal partial class PageLayoutEngine
 	/// </summary>
 	private void LayoutTwoColumnCover(float factor)
 	{
-		this.pageWidths[0] = (int)((double)(float)this.originalWidths[0] * (double)factor);
-		this.pageHeights[0] = (int)((double)(float)this.originalHeights[0] * (double)factor);
+		this.pageWidths[0] = (int)((float)this.originalWidths[0] * (double)factor);
+		this.pageHeights[0] = (int)((float)this.originalHeights[0] * (double)factor);
 		this.pageOffsets[0] = 0;
 		this.totalHeight = this.pageHeights[0] + this.pageSpacing;
 		this.leftColumnWidth = (this.pageWidths[0] - this.columnSpacing) / 2;
@@ -487,10 +485,10 @@ internal partial class PageLayoutEngine
 		{
 			do
 			{
-				this.pageWidths[page] = (int)((double)(float)this.originalWidths[page] * (double)factor);
-				this.pageHeights[page] = (int)((double)(float)this.originalHeights[page] * (double)factor);
-				this.pageWidths[page - 1] = (int)((double)(float)this.originalWidths[page - 1] * (double)factor);
-				this.pageHeights[page - 1] = (int)((double)(float)this.originalHeights[page - 1] * (double)factor);
+				this.pageWidths[page] = (int)((float)this.originalWidths[page] * (double)factor);
+				this.pageHeights[page] = (int)((float)this.originalHeights[page] * (double)factor);
+				this.pageWidths[page - 1] = (int)((float)this.originalWidths[page - 1] * (double)factor);
+				this.pageHeights[page - 1] = (int)((float)this.originalHeights[page - 1] * (double)factor);
 				this.leftColumnWidth = Math.Max(this.leftColumnWidth, this.pageWidths[page - 1]);
 				this.rightColumnWidth = Math.Max(this.rightColumnWidth, this.pageWidths[page]);
 				// The first pair sits directly under the cover; later pairs sit below the taller
@@ -514,8 +512,8 @@ internal partial class PageLayoutEngine
 		if (count % 2 == 0 && count > 1)
 		{
 			int last = count - 1;
-			this.pageWidths[last] = (int)((double)(float)this.originalWidths[last] * (double)factor);
-			this.pageHeights[last] = (int)((double)(float)this.originalHeights[last] * (double)factor);
+			this.pageWidths[last] = (int)((float)this.originalWidths[last] * (double)factor);
+			this.pageHeights[last] = (int)((float)this.originalHeights[last] * (double)factor);
 			this.leftColumnWidth = Math.Max(this.leftColumnWidth, this.pageWidths[last]);
 			if (count == 2)
 			{
@@ -666,13 +664,8 @@ internal partial class PageLayoutEngine
 		{
 			// The scale is the scaled width over the original width; an original width of 0 gives
 			// an infinite scale.
-			double scaledWidth = (double)Convert.ToSingle(this.pageWidths[page]);
-			float scale = (float)(scaledWidth / (double)Convert.ToSingle(this.originalWidths[page]));
-			Size size = new Size(visibleWidth, visibleHeight);
-			Point destination = new Point(destX, destY);
-			Point source = new Point(sourceX, sourceY);
-			PageSection section = new PageSection(page, source, destination, size, scale);
-			this.sections.Add(section);
+			float scale = (float)((double)Convert.ToSingle(this.pageWidths[page]) / Convert.ToSingle(this.originalWidths[page]));
+			this.sections.Add(new PageSection(page, new Point(sourceX, sourceY), new Point(destX, destY), new Size(visibleWidth, visibleHeight), scale));
 		}
 		this.currentPage = page;
 		this.lastVisiblePage = page;
@@ -832,13 +825,8 @@ internal partial class PageLayoutEngine
 		this.sections.Clear();
 		if (firstVisible && width1 > 0 && height1 > 0)
 		{
-			double scaledWidth = (double)Convert.ToSingle(this.pageWidths[page]);
-			float scale = (float)(scaledWidth / (double)Convert.ToSingle(this.originalWidths[page]));
-			Size size = new Size(width1, height1);
-			Point destination = new Point(destX, destY1);
-			Point source = new Point(sourceX1, sourceY1);
-			PageSection section = new PageSection(page, source, destination, size, scale);
-			this.sections.Add(section);
+			float scale = (float)((double)Convert.ToSingle(this.pageWidths[page]) / Convert.ToSingle(this.originalWidths[page]));
+			this.sections.Add(new PageSection(page, new Point(sourceX1, sourceY1), new Point(destX, destY1), new Size(width1, height1), scale));
 		}
 		if (secondVisible)
 		{
@@ -846,13 +834,8 @@ internal partial class PageLayoutEngine
 			int secondDestX = this.columnSpacing + destX + width1;
 			if (width2 > 0 && height2 > 0)
 			{
-				double scaledWidth2 = (double)Convert.ToSingle(this.pageWidths[partner]);
-				float scale2 = (float)(scaledWidth2 / (double)Convert.ToSingle(this.originalWidths[partner]));
-				Size size2 = new Size(width2, height2);
-				Point destination2 = new Point(secondDestX, destY2);
-				Point source2 = new Point(sourceX2, sourceY2);
-				PageSection section2 = new PageSection(partner, source2, destination2, size2, scale2);
-				this.sections.Add(section2);
+				float scale2 = (float)((double)Convert.ToSingle(this.pageWidths[partner]) / Convert.ToSingle(this.originalWidths[partner]));
+				this.sections.Add(new PageSection(partner, new Point(sourceX2, sourceY2), new Point(secondDestX, destY2), new Size(width2, height2), scale2));
 			}
 		}
 		this.currentPage = page;
@@ -913,26 +896,16 @@ internal partial class PageLayoutEngine
 		this.sections.Clear();
 		if (firstVisible && width1 > 0 && height1 > 0)
 		{
-			double scaledWidth = (double)Convert.ToSingle(this.pageWidths[page]);
-			float scale = (float)(scaledWidth / (double)Convert.ToSingle(this.originalWidths[page]));
-			Size size = new Size(width1, height1);
-			Point destination = new Point(destX, destY1);
-			Point source = new Point(sourceX1, sourceY1);
-			PageSection section = new PageSection(page, source, destination, size, scale);
-			this.sections.Add(section);
+			float scale = (float)((double)Convert.ToSingle(this.pageWidths[page]) / Convert.ToSingle(this.originalWidths[page]));
+			this.sections.Add(new PageSection(page, new Point(sourceX1, sourceY1), new Point(destX, destY1), new Size(width1, height1), scale));
 		}
 		if (secondVisible)
 		{
 			int secondDestX = this.columnSpacing + destX + width1;
 			if (width2 > 0 && height2 > 0)
 			{
-				double scaledWidth2 = (double)Convert.ToSingle(this.pageWidths[partner]);
-				float scale2 = (float)(scaledWidth2 / (double)Convert.ToSingle(this.originalWidths[partner]));
-				Size size2 = new Size(width2, height2);
-				Point destination2 = new Point(secondDestX, destY2);
-				Point source2 = new Point(sourceX2, sourceY2);
-				PageSection section2 = new PageSection(partner, source2, destination2, size2, scale2);
-				this.sections.Add(section2);
+				float scale2 = (float)((double)Convert.ToSingle(this.pageWidths[partner]) / Convert.ToSingle(this.originalWidths[partner]));
+				this.sections.Add(new PageSection(partner, new Point(sourceX2, sourceY2), new Point(secondDestX, destY2), new Size(width2, height2), scale2));
 			}
 		}
 		this.lastVisiblePage = page;
