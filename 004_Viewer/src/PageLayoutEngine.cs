@@ -548,18 +548,15 @@ internal partial class PageLayoutEngine
 	/// </summary>
 	private void ComputeSinglePageSections(ref int scrollX, ref int scrollY)
 	{
-		int initialCount = this.pageCount;
-		int page = initialCount - 1;
-		if (0 < initialCount)
+		int page = this.pageCount - 1;
+		if (0 < this.pageCount)
 		{
-			int[] offsets = this.pageOffsets;
-			int y = scrollY;
 			int index = 0;
 			do
 			{
-				// The first page whose offset is past y ends the search, and the page before it
-				// holds y. A y past every offset keeps the last page.
-				if (y < offsets[index])
+				// The first page whose offset is past scrollY ends the search, and the page before
+				// it holds scrollY. A scrollY past every offset keeps the last page.
+				if (scrollY < this.pageOffsets[index])
 				{
 					if (index - 1 != -1)
 					{
@@ -581,7 +578,6 @@ internal partial class PageLayoutEngine
 		// The scroll fraction is the position within the page as a share of its height. Example:
 		// 250 px into a 1000 px page gives 0.25. A page height of 0 divides by zero.
 		this.scrollFraction = (float)((double)(float)offsetInPage / (double)(float)this.pageHeights[page]);
-		int leftMargin = this.margin;
 		int rightEdge = this.viewport.Width + scrollX;
 		int width = this.pageWidths[page];
 		int sourceX;
@@ -589,7 +585,7 @@ internal partial class PageLayoutEngine
 		int destX;
 		// The page plus both margins fits the width, so it is centred and the horizontal scroll is
 		// ignored.
-		if (leftMargin * 2 + width <= this.viewport.Width)
+		if (this.margin * 2 + width <= this.viewport.Width)
 		{
 			sourceX = 0;
 			visibleWidth = width;
@@ -597,17 +593,16 @@ internal partial class PageLayoutEngine
 		}
 		else
 		{
-			int x = scrollX;
-			if (x <= leftMargin)
+			if (scrollX <= this.margin)
 			{
 				sourceX = 0;
-				visibleWidth = rightEdge - leftMargin;
+				visibleWidth = rightEdge - this.margin;
 				visibleWidth = (visibleWidth <= width) ? visibleWidth : width;
-				destX = leftMargin - x;
+				destX = this.margin - scrollX;
 			}
 			else
 			{
-				sourceX = x - leftMargin;
+				sourceX = scrollX - this.margin;
 				visibleWidth = width - sourceX;
 				if (visibleWidth > this.viewport.Width)
 				{
@@ -695,28 +690,24 @@ internal partial class PageLayoutEngine
 		int sourceX1 = 0;
 		int width1;
 		int destX;
-		int y = scrollY;
-		this.FindTwoColumnRow(ref firstVisible, ref secondVisible, ref page, ref partner, y);
-		int[] heights = this.pageHeights;
-		this.scrollFraction = (float)((double)(float)(y - this.pageOffsets[page]) / (double)(float)heights[page]);
+		this.FindTwoColumnRow(ref firstVisible, ref secondVisible, ref page, ref partner, scrollY);
+		this.scrollFraction = (float)((double)(float)(scrollY - this.pageOffsets[page]) / (double)(float)this.pageHeights[page]);
 		int rowWidth;
 		int rowHeight;
 		if (partner != -1)
 		{
 			rowWidth = this.pageWidths[partner] + this.pageWidths[page] + this.margin * 2 + this.columnSpacing;
-			rowHeight = Math.Max(heights[page], heights[partner]) + this.pageSpacing;
+			rowHeight = Math.Max(this.pageHeights[page], this.pageHeights[partner]) + this.pageSpacing;
 		}
 		else
 		{
 			// A lone last page still takes room for two columns, so it does not expand to the full
 			// width.
 			rowWidth = (this.pageWidths[page] + this.margin) * 2 + this.columnSpacing;
-			rowHeight = heights[page] + this.pageSpacing;
+			rowHeight = this.pageHeights[page] + this.pageSpacing;
 		}
-		int gap = this.columnSpacing;
-		int leftMargin = this.margin;
-		int firstRight = this.pageWidths[page] + leftMargin;
-		int secondLeft = firstRight + gap;
+		int firstRight = this.pageWidths[page] + this.margin;
+		int secondLeft = firstRight + this.columnSpacing;
 		int rightEdge = this.viewport.Width + scrollX;
 		int maxScrollX = rowWidth - this.viewport.Width;
 		maxScrollX = (maxScrollX >= 0) ? maxScrollX : 0;
@@ -738,18 +729,17 @@ internal partial class PageLayoutEngine
 		else if (rightEdge <= secondLeft)
 		{
 			secondVisible = false;
-			int x = scrollX;
-			if (x <= leftMargin)
+			if (scrollX <= this.margin)
 			{
 				sourceX1 = 0;
-				width1 = rightEdge - leftMargin;
+				width1 = rightEdge - this.margin;
 				int pageWidth = this.pageWidths[page];
 				width1 = (width1 <= pageWidth) ? width1 : pageWidth;
-				destX = this.margin - x;
+				destX = this.margin - scrollX;
 			}
 			else
 			{
-				sourceX1 = x - this.margin;
+				sourceX1 = scrollX - this.margin;
 				width1 = this.pageWidths[page] - sourceX1;
 				destX = 0;
 				if (width1 > this.viewport.Width)
@@ -760,23 +750,22 @@ internal partial class PageLayoutEngine
 		}
 		else
 		{
-			int x = scrollX;
 			// The scroll is past the first page's right edge, so only the partner can show.
-			if (x > firstRight && partner != -1)
+			if (scrollX > firstRight && partner != -1)
 			{
 				width1 = 0;
 				int partnerWidth = this.pageWidths[partner];
-				if (x > partnerWidth + secondLeft)
+				if (scrollX > partnerWidth + secondLeft)
 				{
 					secondVisible = false;
 					width2 = 0;
 					destX = this.viewport.Width;
 				}
-				else if (x <= secondLeft)
+				else if (scrollX <= secondLeft)
 				{
 					sourceX2 = 0;
 					width2 = rightEdge - secondLeft;
-					destX = firstRight - x;
+					destX = firstRight - scrollX;
 					if (width2 > partnerWidth)
 					{
 						width2 = partnerWidth;
@@ -784,19 +773,19 @@ internal partial class PageLayoutEngine
 				}
 				else
 				{
-					sourceX2 = x - secondLeft;
+					sourceX2 = scrollX - secondLeft;
 					width2 = partnerWidth - sourceX2;
 					// A negative destX cancels the column gap added where the partner is placed.
-					destX = -gap;
+					destX = -this.columnSpacing;
 					if (width2 > this.viewport.Width)
 					{
 						width2 = this.viewport.Width;
 					}
 				}
 			}
-			else if (x > leftMargin)
+			else if (scrollX > this.margin)
 			{
-				sourceX1 = x - leftMargin;
+				sourceX1 = scrollX - this.margin;
 				width1 = this.pageWidths[page] - sourceX1;
 				if (partner != -1)
 				{
@@ -809,7 +798,7 @@ internal partial class PageLayoutEngine
 			}
 			else
 			{
-				destX = this.margin - x;
+				destX = this.margin - scrollX;
 				sourceX1 = 0;
 				width1 = this.pageWidths[page];
 				if (partner != -1)
@@ -870,26 +859,24 @@ internal partial class PageLayoutEngine
 		int destY1 = 0;
 		int destY2 = 0;
 		int destX = 0;
-		int y = scrollY;
-		this.FindCoverRow(ref firstVisible, ref secondVisible, ref page, ref partner, y);
-		int[] heights = this.pageHeights;
-		this.scrollFraction = (float)((double)(float)(y - this.pageOffsets[page]) / (double)(float)heights[page]);
+		this.FindCoverRow(ref firstVisible, ref secondVisible, ref page, ref partner, scrollY);
+		this.scrollFraction = (float)((double)(float)(scrollY - this.pageOffsets[page]) / (double)(float)this.pageHeights[page]);
 		int rowWidth;
 		int rowHeight;
 		if (page == 0)
 		{
 			rowWidth = this.pageWidths[0] + this.margin * 2;
-			rowHeight = heights[0] + this.pageSpacing;
+			rowHeight = this.pageHeights[0] + this.pageSpacing;
 		}
 		else if (partner != -1)
 		{
 			rowWidth = this.pageWidths[partner] + this.pageWidths[page] + this.margin * 2 + this.columnSpacing;
-			rowHeight = Math.Max(heights[page], heights[partner]) + this.pageSpacing;
+			rowHeight = Math.Max(this.pageHeights[page], this.pageHeights[partner]) + this.pageSpacing;
 		}
 		else
 		{
 			rowWidth = (this.pageWidths[page] + this.margin) * 2 + this.columnSpacing;
-			rowHeight = heights[page] + this.pageSpacing;
+			rowHeight = this.pageHeights[page] + this.pageSpacing;
 		}
 		this.ComputeHorizontalSpans(ref secondVisible, ref firstVisible, ref sourceX1, ref sourceX2, ref width1, ref width2, this.columnSpacing, page, partner, ref scrollX, ref destX, true, rowWidth);
 		this.ComputeVerticalSpans(ref secondVisible, ref firstVisible, ref sourceY1, ref sourceY2, ref height1, ref height2, this.pageSpacing, page, partner, ref scrollY, ref destY1, ref destY2);
@@ -925,8 +912,7 @@ internal partial class PageLayoutEngine
 	/// </summary>
 	private void ComputeHorizontalSpans(ref bool secondVisible, ref bool firstVisible, ref int sourceX, ref int partnerSourceX, ref int width, ref int partnerWidth, int gap, int page, int partner, ref int scrollX, ref int destX, [MarshalAs(UnmanagedType.U1)] bool coverMode, int rowWidth)
 	{
-		int leftMargin = this.margin;
-		int firstRight = this.pageWidths[page] + leftMargin;
+		int firstRight = this.pageWidths[page] + this.margin;
 		int secondLeft = firstRight + gap;
 		int rightEdge = this.viewport.Width + scrollX;
 		int maxScrollX = rowWidth - this.viewport.Width;
@@ -947,24 +933,20 @@ internal partial class PageLayoutEngine
 			}
 			else
 			{
-				int x = scrollX;
-				if (x <= leftMargin)
+				if (scrollX <= this.margin)
 				{
 					sourceX = 0;
-					int visible = rightEdge - leftMargin;
-					width = visible;
-					int pageWidth = this.pageWidths[0];
-					if (visible > pageWidth)
+					width = rightEdge - this.margin;
+					if (width > this.pageWidths[0])
 					{
-						width = pageWidth;
+						width = this.pageWidths[0];
 					}
 					destX = this.margin - scrollX;
 				}
 				else
 				{
-					int offset = x - leftMargin;
-					sourceX = offset;
-					width = this.pageWidths[0] - offset;
+					sourceX = scrollX - this.margin;
+					width = this.pageWidths[0] - sourceX;
 					if (width > this.viewport.Width)
 					{
 						width = this.viewport.Width;
@@ -987,24 +969,20 @@ internal partial class PageLayoutEngine
 		else if (rightEdge <= secondLeft)
 		{
 			secondVisible = false;
-			int x = scrollX;
-			if (x <= leftMargin)
+			if (scrollX <= this.margin)
 			{
 				sourceX = 0;
-				int visible = rightEdge - leftMargin;
-				width = visible;
-				int pageWidth = this.pageWidths[page];
-				if (visible > pageWidth)
+				width = rightEdge - this.margin;
+				if (width > this.pageWidths[page])
 				{
-					width = pageWidth;
+					width = this.pageWidths[page];
 				}
 				destX = this.margin - scrollX;
 			}
 			else
 			{
-				int offset = x - this.margin;
-				sourceX = offset;
-				width = this.pageWidths[page] - offset;
+				sourceX = scrollX - this.margin;
+				width = this.pageWidths[page] - sourceX;
 				destX = 0;
 				if (width > this.viewport.Width)
 				{
@@ -1014,33 +992,29 @@ internal partial class PageLayoutEngine
 		}
 		else
 		{
-			int x = scrollX;
-			if (x > firstRight && partner != -1)
+			if (scrollX > firstRight && partner != -1)
 			{
 				width = 0;
-				x = scrollX;
-				if (x > this.pageWidths[partner] + secondLeft)
+				if (scrollX > this.pageWidths[partner] + secondLeft)
 				{
 					secondVisible = false;
 					partnerWidth = 0;
 					destX = this.viewport.Width;
 				}
-				else if (x <= secondLeft)
+				else if (scrollX <= secondLeft)
 				{
 					partnerSourceX = 0;
 					partnerWidth = rightEdge - secondLeft;
 					destX = firstRight - scrollX;
-					int otherWidth = this.pageWidths[partner];
-					if (partnerWidth > otherWidth)
+					if (partnerWidth > this.pageWidths[partner])
 					{
-						partnerWidth = otherWidth;
+						partnerWidth = this.pageWidths[partner];
 					}
 				}
 				else
 				{
-					int offset = x - secondLeft;
-					partnerSourceX = offset;
-					partnerWidth = this.pageWidths[partner] - offset;
+					partnerSourceX = scrollX - secondLeft;
+					partnerWidth = this.pageWidths[partner] - partnerSourceX;
 					destX = -gap;
 					if (partnerWidth > this.viewport.Width)
 					{
@@ -1048,38 +1022,33 @@ internal partial class PageLayoutEngine
 					}
 				}
 			}
-			else if (x > leftMargin)
+			else if (scrollX > this.margin)
 			{
-				int offset = x - leftMargin;
-				sourceX = offset;
-				width = this.pageWidths[page] - offset;
+				sourceX = scrollX - this.margin;
+				width = this.pageWidths[page] - sourceX;
 				if (partner != -1)
 				{
 					partnerSourceX = 0;
-					int visible = rightEdge - secondLeft;
-					partnerWidth = visible;
-					int otherWidth = this.pageWidths[partner];
-					if (visible > otherWidth)
+					partnerWidth = rightEdge - secondLeft;
+					if (partnerWidth > this.pageWidths[partner])
 					{
-						partnerWidth = otherWidth;
+						partnerWidth = this.pageWidths[partner];
 					}
 				}
 				destX = 0;
 			}
 			else
 			{
-				destX = this.margin - x;
+				destX = this.margin - scrollX;
 				sourceX = 0;
 				width = this.pageWidths[page];
 				if (partner != -1)
 				{
 					partnerSourceX = 0;
-					int visible = rightEdge - secondLeft;
-					partnerWidth = visible;
-					int otherWidth = this.pageWidths[partner];
-					if (visible > otherWidth)
+					partnerWidth = rightEdge - secondLeft;
+					if (partnerWidth > this.pageWidths[partner])
 					{
-						partnerWidth = otherWidth;
+						partnerWidth = this.pageWidths[partner];
 					}
 				}
 			}
@@ -1121,24 +1090,20 @@ internal partial class PageLayoutEngine
 			}
 			else if (rightEdge > destX && scrollX <= firstRight)
 			{
-				int x = scrollX;
-				if (x <= pageLeft)
+				if (scrollX <= pageLeft)
 				{
 					sourceX = 0;
-					int visible = rightEdge - pageLeft;
-					width = visible;
-					int pageWidth = this.pageWidths[0];
-					if (visible > pageWidth)
+					width = rightEdge - pageLeft;
+					if (width > this.pageWidths[0])
 					{
-						width = pageWidth;
+						width = this.pageWidths[0];
 					}
 					destX -= scrollX;
 				}
 				else
 				{
-					int offset = x - pageLeft;
-					sourceX = offset;
-					width = this.pageWidths[0] - offset;
+					sourceX = scrollX - pageLeft;
+					width = this.pageWidths[0] - sourceX;
 					if (width > this.viewport.Width)
 					{
 						width = this.viewport.Width;
@@ -1168,26 +1133,22 @@ internal partial class PageLayoutEngine
 		else if (rightEdge <= secondLeft)
 		{
 			secondVisible = false;
-			int x = scrollX;
-			if (x <= firstRight && rightEdge > destX)
+			if (scrollX <= firstRight && rightEdge > destX)
 			{
-				if (x <= pageLeft)
+				if (scrollX <= pageLeft)
 				{
 					sourceX = 0;
-					int visible = rightEdge - pageLeft;
-					width = visible;
-					int pageWidth = this.pageWidths[page];
-					if (visible > pageWidth)
+					width = rightEdge - pageLeft;
+					if (width > this.pageWidths[page])
 					{
-						width = pageWidth;
+						width = this.pageWidths[page];
 					}
 					destX -= scrollX;
 				}
 				else
 				{
-					int offset = x - pageLeft;
-					sourceX = offset;
-					width = this.pageWidths[page] - offset;
+					sourceX = scrollX - pageLeft;
+					width = this.pageWidths[page] - sourceX;
 					destX = 0;
 					if (width > this.viewport.Width)
 					{
@@ -1203,33 +1164,29 @@ internal partial class PageLayoutEngine
 		}
 		else
 		{
-			int x = scrollX;
-			if (x > firstRight && partner != -1)
+			if (scrollX > firstRight && partner != -1)
 			{
 				width = 0;
-				x = scrollX;
-				if (x > this.pageWidths[partner] + secondLeft)
+				if (scrollX > this.pageWidths[partner] + secondLeft)
 				{
 					secondVisible = false;
 					partnerWidth = 0;
 					destX = this.viewport.Width;
 				}
-				else if (x <= secondLeft)
+				else if (scrollX <= secondLeft)
 				{
 					partnerSourceX = 0;
 					partnerWidth = rightEdge - secondLeft;
 					destX = firstRight - scrollX;
-					int otherWidth = this.pageWidths[partner];
-					if (partnerWidth > otherWidth)
+					if (partnerWidth > this.pageWidths[partner])
 					{
-						partnerWidth = otherWidth;
+						partnerWidth = this.pageWidths[partner];
 					}
 				}
 				else
 				{
-					int offset = x - secondLeft;
-					partnerSourceX = offset;
-					partnerWidth = this.pageWidths[partner] - offset;
+					partnerSourceX = scrollX - secondLeft;
+					partnerWidth = this.pageWidths[partner] - partnerSourceX;
 					destX = -this.columnSpacing;
 					if (partnerWidth > this.viewport.Width)
 					{
@@ -1237,38 +1194,33 @@ internal partial class PageLayoutEngine
 					}
 				}
 			}
-			else if (x > pageLeft)
+			else if (scrollX > pageLeft)
 			{
-				int offset = x - pageLeft;
-				sourceX = offset;
-				width = this.pageWidths[page] - offset;
+				sourceX = scrollX - pageLeft;
+				width = this.pageWidths[page] - sourceX;
 				if (partner != -1)
 				{
 					partnerSourceX = 0;
-					int visible = rightEdge - secondLeft;
-					partnerWidth = visible;
-					int otherWidth = this.pageWidths[partner];
-					if (visible > otherWidth)
+					partnerWidth = rightEdge - secondLeft;
+					if (partnerWidth > this.pageWidths[partner])
 					{
-						partnerWidth = otherWidth;
+						partnerWidth = this.pageWidths[partner];
 					}
 				}
 				destX = 0;
 			}
 			else
 			{
-				destX -= x;
+				destX -= scrollX;
 				sourceX = 0;
 				width = this.pageWidths[page];
 				if (partner != -1)
 				{
 					partnerSourceX = 0;
-					int visible = rightEdge - secondLeft;
-					partnerWidth = visible;
-					int otherWidth = this.pageWidths[partner];
-					if (visible > otherWidth)
+					partnerWidth = rightEdge - secondLeft;
+					if (partnerWidth > this.pageWidths[partner])
 					{
-						partnerWidth = otherWidth;
+						partnerWidth = this.pageWidths[partner];
 					}
 				}
 			}
@@ -1292,8 +1244,7 @@ internal partial class PageLayoutEngine
 		// treated as a lone page.
 		if (partner != -1 && partner < this.pageCount)
 		{
-			int[] heights = this.pageHeights;
-			rowHeight = Math.Max(heights[page], heights[partner]) + this.pageSpacing;
+			rowHeight = Math.Max(this.pageHeights[page], this.pageHeights[partner]) + this.pageSpacing;
 		}
 		else
 		{
@@ -1333,17 +1284,15 @@ internal partial class PageLayoutEngine
 						partnerSourceY = 0;
 						partnerHeight = viewBottom - partnerDestY;
 						partnerDestY -= scrollY;
-						int otherHeight = this.pageHeights[partner];
-						if (partnerHeight > otherHeight)
+						if (partnerHeight > this.pageHeights[partner])
 						{
-							partnerHeight = otherHeight;
+							partnerHeight = this.pageHeights[partner];
 						}
 					}
 					else
 					{
-						int offset = scrollY - partnerTop;
-						partnerSourceY = offset;
-						partnerHeight = this.pageHeights[partner] - offset;
+						partnerSourceY = scrollY - partnerTop;
+						partnerHeight = this.pageHeights[partner] - partnerSourceY;
 						partnerDestY = 0;
 						if (partnerHeight > visibleHeight)
 						{
@@ -1357,9 +1306,8 @@ internal partial class PageLayoutEngine
 					partnerHeight = 0;
 					// The partner is scrolled out, and its destination Y marks where the rest of
 					// the row ends, capped at the viewport height.
-					int remaining = rowHeight - scrollY;
-					partnerDestY = remaining;
-					if (remaining > visibleHeight)
+					partnerDestY = rowHeight - scrollY;
+					if (partnerDestY > visibleHeight)
 					{
 						partnerDestY = visibleHeight;
 					}
@@ -1381,9 +1329,8 @@ internal partial class PageLayoutEngine
 				firstVisible = false;
 				height = 0;
 				destY = 0;
-				int remaining = rowHeight - scrollY;
-				bottomGap = remaining;
-				if (remaining > visibleHeight)
+				bottomGap = rowHeight - scrollY;
+				if (bottomGap > visibleHeight)
 				{
 					bottomGap = visibleHeight;
 				}
@@ -1405,9 +1352,8 @@ internal partial class PageLayoutEngine
 			}
 			else
 			{
-				int offset = scrollY - pageTop;
-				sourceY = offset;
-				height = this.pageHeights[page] - offset;
+				sourceY = scrollY - pageTop;
+				height = this.pageHeights[page] - sourceY;
 				bottomGap = rowHeight - destY - this.pageHeights[page];
 				destY = 0;
 				// The visible slice is capped at the viewport, which then leaves no gap below.
@@ -1442,12 +1388,11 @@ internal partial class PageLayoutEngine
 			int limit = count - 2;
 			if (0 <= limit)
 			{
-				int[] offsets = this.pageOffsets;
 				do
 				{
-					// Row starts are read from offsets[index+1], the first page of the next row;
+					// Row starts are read from pageOffsets[index+1], the first page of the next row;
 					// index steps by 2 over even pages, which are the right-hand pages.
-					if (y < offsets[index + 1])
+					if (y < this.pageOffsets[index + 1])
 					{
 						page = index - 1;
 						partner = index;
@@ -1515,12 +1460,11 @@ internal partial class PageLayoutEngine
 			int limit = count - 3;
 			if (0 <= limit)
 			{
-				int[] offsets = this.pageOffsets;
 				do
 				{
-					// The next row starts at offsets[index+2], so y above it puts this row at
+					// The next row starts at pageOffsets[index+2], so y above it puts this row at
 					// index and index+1.
-					if (y < offsets[index + 2])
+					if (y < this.pageOffsets[index + 2])
 					{
 						page = index;
 						partner = index + 1;
