@@ -33,16 +33,15 @@ namespace ceTe.BelleTor.Viewer {
             }
             if (startPageIndex == other.startPageIndex && pageDisplayMode == other.pageDisplayMode && pageOrientation == other.pageOrientation) {
                 double yDifference, xDifference;
-                Zoom mode = zoomMode;
-                if (mode == other.zoomMode) {
+                if (zoomMode == other.zoomMode) {
                     xDifference = (double)pageStartXPosition - (double)other.pageStartXPosition;
                     if (xDifference >= -2d && xDifference <= 2d) {
                         yDifference = (double)pageStartYPosition - (double)other.pageStartYPosition;
                         if (yDifference >= -2d && yDifference <= 2d) {
                             // The zoom percent is compared only in percent mode; in other zoom
                             // modes a differing stored percent is ignored.
-                            if (mode == Zoom.ZoomPercent) {
-                                if ((double)zoom == (double)other.zoom) {
+                            if (zoomMode == Zoom.ZoomPercent) {
+                                if (zoom == other.zoom) {
                                     return true;
                                 }
                                 return false;
@@ -179,10 +178,9 @@ namespace ceTe.BelleTor.Viewer {
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)] internal bool HasSameState(View other) {
             if (startPageIndex == other.startPageIndex && pageDisplayMode == other.pageDisplayMode && pageOrientation == other.pageOrientation) {
-                Zoom mode = zoomMode;
-                if (mode == other.zoomMode) {
-                    if (mode == Zoom.ZoomPercent) {
-                        if ((double)zoom == (double)other.zoom) {
+                if (zoomMode == other.zoomMode) {
+                    if (zoomMode == Zoom.ZoomPercent) {
+                        if (zoom == other.zoom) {
                             return true;
                         }
                         return false;
