@@ -325,8 +325,7 @@ internal partial class PageLayoutEngine
 	internal void GoToLastPage()
 	{
 		int lastPage = this.pageCount - 1;
-		// The second clamp cannot change page once it is non-negative; with no pages page becomes
-		// -1 at line 315.
+		// The second clamp changes page only when there are no pages, and then makes it -1.
 		int page = (lastPage >= 0) ? lastPage : 0;
 		page = (page <= lastPage) ? page : lastPage;
 		Point anchor = this.GetPageAnchor(page);
