@@ -1168,7 +1168,6 @@ internal partial class PageLayout
         // count ends with a full pair.
         if (leftPage == -1)
         {
-            count = pageCount;
             if (count % 2 == 0)
             {
                 leftPage = count - 1;
@@ -1223,7 +1222,6 @@ internal partial class PageLayout
         // scrollY is in the last row. An odd count leaves page count - 1 alone on the left.
         if (leftPage == -1)
         {
-            count = pageCount;
             if (count % 2 == 1)
             {
                 leftPage = count - 1;

@@ -1413,7 +1413,6 @@ internal partial class PageLayoutEngine
 		// lone page; an odd count ends with a pair.
 		if (page == -1)
 		{
-			count = this.pageCount;
 			if (count % 2 == 0)
 			{
 				page = count - 1;
@@ -1476,7 +1475,6 @@ internal partial class PageLayoutEngine
 		}
 		if (page == -1)
 		{
-			count = this.pageCount;
 			// An odd count ends with a lone last page in the left column.
 			if (count % 2 == 1)
 			{
