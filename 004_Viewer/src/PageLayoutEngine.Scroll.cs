@@ -5,9 +5,9 @@ using System.Runtime.InteropServices;
 using ceTe.BelleTor.Viewer;
 
 /// <summary>
-/// The engine's zoom, layout and scroll half, ported from 005's PageLayout2: base sizes are points
-/// times DisplayScale (pixels a point), scaled by ZoomFactor; the scroll position (x, y) is the
-/// document point at the viewport's top left.
+/// The engine's zoom, layout and scroll half: base sizes are points times DisplayScale (pixels a
+/// point), scaled by ZoomFactor; the scroll position (x, y) is the document point at the
+/// viewport's top left.
 /// </summary>
 internal partial class PageLayoutEngine
 {
@@ -37,8 +37,8 @@ internal partial class PageLayoutEngine
 
 	internal int SelectedPage { get { return this.selectedPage; } }
 	internal int VerticalScroll { get { return this.verticalScroll; } }
-	internal int ExtentWidth { get { return this.viewWidth; } }
-	internal int ExtentHeight { get { return this.viewHeight; } }
+	internal int ExtentWidth { get { return this.extentWidth; } }
+	internal int ExtentHeight { get { return this.extentHeight; } }
 	internal int TotalHeight { get { return this.totalHeight; } }
 	private bool IsContinuous { get { return this.pageDisplayMode == PageDisplayMode.SinglePageContinuous || this.pageDisplayMode == PageDisplayMode.TwoUpContinuous || this.pageDisplayMode == PageDisplayMode.TwoUpContinuousWithCoverPage; } }
 	private bool IsFacing { get { return this.pageDisplayMode >= PageDisplayMode.TwoUp; } }
@@ -62,11 +62,11 @@ internal partial class PageLayoutEngine
 	private void UpdateLayout(float factor)
 	{
 		this.SetBaseSizes();
-		this.zoom = ceTe.BelleTor.Viewer.Zoom.ZoomPercent;
+		this.zoom = Zoom.ZoomPercent;
 		this.ApplyFactorKeepingPosition(Math.Max(0.01f, Math.Min(64f, factor)));
 	}
 
-	private void UpdateLayout(ceTe.BelleTor.Viewer.Zoom zoomMode)
+	private void UpdateLayout(Zoom zoomMode)
 	{
 		this.SetBaseSizes();
 		this.zoom = zoomMode;
@@ -77,7 +77,7 @@ internal partial class PageLayoutEngine
 	{
 		int page = this.isLayoutDirty ? this.selectedPage : this.currentPage;
 		float ratio = this.isLayoutDirty ? 0f : this.scrollFraction;
-		int relativeX = this.viewWidth > this.viewport.Width ? this.horizontalScroll : 0;
+		int relativeX = this.extentWidth > this.viewport.Width ? this.horizontalScroll : 0;
 		float oldFactor = this.ZoomFactor;
 		this.ZoomFactor = factor;
 		this.DoLayout();
@@ -86,13 +86,13 @@ internal partial class PageLayoutEngine
 		int y = this.pageOffsets[page] + (int)(ratio * this.pageHeights[page]);
 		int x = oldFactor > 0 ? (int)(relativeX * factor / oldFactor) : 0;
 		// A fit mode shows the fitted page, or its row from the left page, whole at GoToPage's anchor.
-		if (this.zoom != ceTe.BelleTor.Viewer.Zoom.ZoomPercent && this.zoom != ceTe.BelleTor.Viewer.Zoom.ActualSize)
-			x = this.GetPageAnchor(this.IsPageRowEnd(this.selectedPage) ? this.selectedPage : this.GetRowPartner(this.selectedPage)).X;
+		if (this.zoom != Zoom.ZoomPercent && this.zoom != Zoom.ActualSize)
+			x = this.GetPageAnchor(this.IsFirstInRow(this.selectedPage) ? this.selectedPage : this.GetRowPartner(this.selectedPage)).X;
 		this.SetScrollPosition(x, y, true);
 	}
 
 	/// <summary>The scale that shows a page (or row of two pages) fitted by the zoom mode.</summary>
-	private float GetZoomFactor(int page, ceTe.BelleTor.Viewer.Zoom zoomMode)
+	private float GetZoomFactor(int page, Zoom zoomMode)
 	{
 		if (this.pageCount == 0)
 			return 1f;
@@ -113,10 +113,10 @@ internal partial class PageLayoutEngine
 		float scale;
 		switch (zoomMode)
 		{
-			case ceTe.BelleTor.Viewer.Zoom.FitPage: scale = Math.Min(fitWidth, fitHeight); break;
-			case ceTe.BelleTor.Viewer.Zoom.FitWidth: scale = fitWidth; break;
-			case ceTe.BelleTor.Viewer.Zoom.FitHeight: scale = fitHeight; break;
-			case ceTe.BelleTor.Viewer.Zoom.ActualSize: scale = 1f; break;
+			case Zoom.FitPage: scale = Math.Min(fitWidth, fitHeight); break;
+			case Zoom.FitWidth: scale = fitWidth; break;
+			case Zoom.FitHeight: scale = fitHeight; break;
+			case Zoom.ActualSize: scale = 1f; break;
 			default: scale = this.ZoomFactor; break;
 		}
 		return Math.Max(0.01f, Math.Min(64f, scale));
@@ -153,9 +153,9 @@ internal partial class PageLayoutEngine
 		y = Math.Max(0, Math.Min(y, Math.Max(0, this.totalHeight - 1)));
 		switch (this.pageDisplayMode)
 		{
-			case ceTe.BelleTor.Viewer.PageDisplayMode.SinglePage: this.ComputeSinglePageSections(ref x, ref y); break;
-			case ceTe.BelleTor.Viewer.PageDisplayMode.TwoUp: this.ComputeTwoColumnSections(ref x, ref y); break;
-			case ceTe.BelleTor.Viewer.PageDisplayMode.TwoUpWithCoverPage: this.ComputeCoverSections(ref x, ref y); break;
+			case PageDisplayMode.SinglePage: this.ComputeSinglePageSections(ref x, ref y); break;
+			case PageDisplayMode.TwoUp: this.ComputeTwoColumnSections(ref x, ref y); break;
+			case PageDisplayMode.TwoUpWithCoverPage: this.ComputeCoverSections(ref x, ref y); break;
 			default: this.ComputeContinuousSections(ref x, ref y); break;
 		}
 		this.horizontalScroll = x;
@@ -259,8 +259,8 @@ internal partial class PageLayoutEngine
 	/// <summary>Scroll extents: the row in view in the page-at-a-time modes, the whole document when continuous.</summary>
 	private void UpdateScrollBounds(int rowHeight, int scrollY, int rowWidth, [MarshalAs(UnmanagedType.U1)] bool cover, int columns)
 	{
-		this.viewHeight = rowHeight;
-		this.viewWidth = Math.Max(rowWidth, this.IsContinuous ? this.totalWidth : 0);
+		this.extentHeight = rowHeight;
+		this.extentWidth = Math.Max(rowWidth, this.IsContinuous ? this.totalWidth : 0);
 		this.verticalScroll = scrollY;
 	}
 }

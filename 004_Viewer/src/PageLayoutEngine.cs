@@ -3,14 +3,15 @@ using System.Collections;
 using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using ceTe.BelleTor.Viewer;
 
 internal partial class PageLayoutEngine
 {
-	private PageLayoutEngine.ViewChangedHandler viewChanged;
+	private ViewChangedHandler viewChanged;
 
 	internal float ZoomFactor;
 
-	internal ceTe.BelleTor.Viewer.ViewChangedEventArgs LastViewChange;
+	internal ViewChangedEventArgs LastViewChange;
 
 	private long renderTicks;
 
@@ -40,9 +41,9 @@ internal partial class PageLayoutEngine
 
 	private int totalWidth;
 
-	private int viewWidth;
+	private int extentWidth;
 
-	private int viewHeight;
+	private int extentHeight;
 
 	private int pageSpacing;
 
@@ -52,7 +53,7 @@ internal partial class PageLayoutEngine
 
 	private DeletedEventArgs eventArgs;
 
-	private ceTe.BelleTor.Viewer.PdfDocument document;
+	private PdfDocument document;
 
 	private LayoutState layoutState;
 
@@ -82,30 +83,29 @@ internal partial class PageLayoutEngine
 
 	private float displayScale;
 
-	private ceTe.BelleTor.Viewer.Zoom zoom;
+	private Zoom zoom;
 
-	private ceTe.BelleTor.Viewer.Orientation orientation;
+	private Orientation orientation;
 
-	private ceTe.BelleTor.Viewer.PageDisplayMode pageDisplayMode;
+	private PageDisplayMode pageDisplayMode;
 
-	internal event PageLayoutEngine.ViewChangedHandler ViewChanged
+	internal event ViewChangedHandler ViewChanged
 	{
 		[MethodImpl(MethodImplOptions.Synchronized)]
 		add
 		{
-			this.viewChanged = (PageLayoutEngine.ViewChangedHandler)Delegate.Combine(this.viewChanged, value);
+			this.viewChanged = (ViewChangedHandler)Delegate.Combine(this.viewChanged, value);
 		}
 		[MethodImpl(MethodImplOptions.Synchronized)]
 		remove
 		{
-			this.viewChanged = (PageLayoutEngine.ViewChangedHandler)Delegate.Remove(this.viewChanged, value);
+			this.viewChanged = (ViewChangedHandler)Delegate.Remove(this.viewChanged, value);
 		}
 	}
 
-	[SpecialName]
 	protected void OnViewChanged(object sender, DeletedEventArgs e)
 	{
-		PageLayoutEngine.ViewChangedHandler handler = this.viewChanged;
+		ViewChangedHandler handler = this.viewChanged;
 		if (handler != null)
 		{
 			handler(sender, e);
@@ -200,7 +200,7 @@ internal partial class PageLayoutEngine
 		}
 	}
 
-	internal ceTe.BelleTor.Viewer.Zoom Zoom
+	internal Zoom Zoom
 	{
 		get
 		{
@@ -212,7 +212,7 @@ internal partial class PageLayoutEngine
 		}
 	}
 
-	internal ceTe.BelleTor.Viewer.Orientation Orientation
+	internal Orientation Orientation
 	{
 		get
 		{
@@ -224,7 +224,7 @@ internal partial class PageLayoutEngine
 		}
 	}
 
-	internal ceTe.BelleTor.Viewer.PageDisplayMode PageDisplayMode
+	internal PageDisplayMode PageDisplayMode
 	{
 		get
 		{
@@ -241,15 +241,14 @@ internal partial class PageLayoutEngine
 		this.UpdateLayout(factor);
 	}
 
-	internal void ApplyZoomMode(ceTe.BelleTor.Viewer.Zoom zoomMode)
+	internal void ApplyZoomMode(Zoom zoomMode)
 	{
 		this.UpdateLayout(zoomMode);
 	}
 
 	internal void MarkRenderTime()
 	{
-		DateTime now = DateTime.Now;
-		this.renderTicks = now.Ticks;
+		this.renderTicks = DateTime.Now.Ticks;
 	}
 
 	internal void ScrollTo(int x, int y, [MarshalAs(UnmanagedType.U1)] bool notify)
@@ -286,8 +285,8 @@ internal partial class PageLayoutEngine
 	/// </summary>
 	internal void FitZoomToWidth(int pageWidth, int availableWidth)
 	{
-		float width = (float)pageWidth;
-		double limit = (double)(float)availableWidth;
+		float width = pageWidth;
+		double limit = (float)availableWidth;
 		while ((double)this.ZoomFactor * (double)width > limit)
 		{
 			this.ZoomFactor -= 0.001f;
@@ -299,7 +298,7 @@ internal partial class PageLayoutEngine
 	/// uses.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal bool IsPageRowEnd(int page)
+	internal bool IsFirstInRow(int page)
 	{
 		int partner = this.GetRowPartner(page);
 		return partner == -1 || page < partner;
@@ -326,8 +325,7 @@ internal partial class PageLayoutEngine
 	internal void GoToLastPage()
 	{
 		int lastPage = this.pageCount - 1;
-		// The second clamp cannot change page once it is non-negative; with no pages page becomes
-		// -1 at line 315.
+		// The second clamp changes page only when there are no pages, and then makes it -1.
 		int page = (lastPage >= 0) ? lastPage : 0;
 		page = (page <= lastPage) ? page : lastPage;
 		Point anchor = this.GetPageAnchor(page);
@@ -355,8 +353,7 @@ internal partial class PageLayoutEngine
 		{
 			return this.pageHeights[page] + this.pageOffsets[page] + this.pageSpacing;
 		}
-		int[] heights = this.pageHeights;
-		return Math.Max(heights[page], heights[partner]) + this.pageOffsets[page] + this.pageSpacing;
+		return Math.Max(this.pageHeights[page], this.pageHeights[partner]) + this.pageOffsets[page] + this.pageSpacing;
 	}
 
 	/// <summary>
@@ -364,18 +361,18 @@ internal partial class PageLayoutEngine
 	/// offset plus that page's height plus pageSpacing. totalWidth is the widest page plus a margin
 	/// on each side.
 	/// </summary>
-	private void LayoutSingleColumn(ceTe.BelleTor.Viewer.Zoom zoomMode)
+	private void LayoutSingleColumn(Zoom zoomMode)
 	{
 		float factor = this.GetZoomFactor(0, zoomMode);
-		this.pageWidths[0] = (int)((double)(float)this.originalWidths[0] * (double)factor);
-		this.pageHeights[0] = (int)((double)(float)this.originalHeights[0] * (double)factor);
+		this.pageWidths[0] = (int)((float)this.originalWidths[0] * (double)factor);
+		this.pageHeights[0] = (int)((float)this.originalHeights[0] * (double)factor);
 		this.pageOffsets[0] = 0;
 		this.totalWidth = this.pageWidths[0] + this.margin * 2;
 		for (int page = 1; page < this.pageCount; page++)
 		{
 			factor = this.GetZoomFactor(page, zoomMode);
-			this.pageWidths[page] = (int)((double)(float)this.originalWidths[page] * (double)factor);
-			this.pageHeights[page] = (int)((double)(float)this.originalHeights[page] * (double)factor);
+			this.pageWidths[page] = (int)((float)this.originalWidths[page] * (double)factor);
+			this.pageHeights[page] = (int)((float)this.originalHeights[page] * (double)factor);
 			this.totalWidth = Math.Max(this.totalWidth, this.pageWidths[page] + this.margin * 2);
 			int previous = page - 1;
 			this.pageOffsets[page] = this.pageHeights[previous] + this.pageOffsets[previous] + this.pageSpacing;
@@ -390,14 +387,14 @@ internal partial class PageLayoutEngine
 	/// </summary>
 	private void LayoutSingleColumn(float factor)
 	{
-		this.pageWidths[0] = (int)((double)(float)this.originalWidths[0] * (double)factor);
-		this.pageHeights[0] = (int)((double)(float)this.originalHeights[0] * (double)factor);
+		this.pageWidths[0] = (int)((float)this.originalWidths[0] * (double)factor);
+		this.pageHeights[0] = (int)((float)this.originalHeights[0] * (double)factor);
 		this.pageOffsets[0] = 0;
 		this.totalWidth = this.pageWidths[0] + this.margin * 2;
 		for (int page = 1; page < this.pageCount; page++)
 		{
-			this.pageWidths[page] = (int)((double)(float)this.originalWidths[page] * (double)factor);
-			this.pageHeights[page] = (int)((double)(float)this.originalHeights[page] * (double)factor);
+			this.pageWidths[page] = (int)((float)this.originalWidths[page] * (double)factor);
+			this.pageHeights[page] = (int)((float)this.originalHeights[page] * (double)factor);
 			this.totalWidth = Math.Max(this.totalWidth, this.pageWidths[page] + this.margin * 2);
 			int previous = page - 1;
 			this.pageOffsets[page] = this.pageHeights[previous] + this.pageOffsets[previous] + this.pageSpacing;
@@ -413,14 +410,14 @@ internal partial class PageLayoutEngine
 	/// </summary>
 	private void LayoutTwoColumn(float factor)
 	{
-		this.pageWidths[0] = (int)((double)(float)this.originalWidths[0] * (double)factor);
-		this.pageHeights[0] = (int)((double)(float)this.originalHeights[0] * (double)factor);
+		this.pageWidths[0] = (int)((float)this.originalWidths[0] * (double)factor);
+		this.pageHeights[0] = (int)((float)this.originalHeights[0] * (double)factor);
 		this.pageOffsets[0] = 0;
 		this.leftColumnWidth = this.pageWidths[0];
 		if (this.pageCount > 1)
 		{
-			this.pageWidths[1] = (int)((double)(float)this.originalWidths[1] * (double)factor);
-			this.pageHeights[1] = (int)((double)(float)this.originalHeights[1] * (double)factor);
+			this.pageWidths[1] = (int)((float)this.originalWidths[1] * (double)factor);
+			this.pageHeights[1] = (int)((float)this.originalHeights[1] * (double)factor);
 			this.pageOffsets[1] = 0;
 			this.rightColumnWidth = this.pageWidths[1];
 		}
@@ -430,10 +427,10 @@ internal partial class PageLayoutEngine
 			int page = 2;
 			do
 			{
-				this.pageWidths[page + 1] = (int)((double)(float)this.originalWidths[page + 1] * (double)factor);
-				this.pageHeights[page + 1] = (int)((double)(float)this.originalHeights[page + 1] * (double)factor);
-				this.pageWidths[page] = (int)((double)(float)this.originalWidths[page] * (double)factor);
-				this.pageHeights[page] = (int)((double)(float)this.originalHeights[page] * (double)factor);
+				this.pageWidths[page + 1] = (int)((float)this.originalWidths[page + 1] * (double)factor);
+				this.pageHeights[page + 1] = (int)((float)this.originalHeights[page + 1] * (double)factor);
+				this.pageWidths[page] = (int)((float)this.originalWidths[page] * (double)factor);
+				this.pageHeights[page] = (int)((float)this.originalHeights[page] * (double)factor);
 				this.leftColumnWidth = Math.Max(this.leftColumnWidth, this.pageWidths[page]);
 				this.rightColumnWidth = Math.Max(this.rightColumnWidth, this.pageWidths[page + 1]);
 				int previous = page - 1;
@@ -453,8 +450,8 @@ internal partial class PageLayoutEngine
 			if (count > 1)
 			{
 				int last = count - 1;
-				this.pageWidths[last] = (int)((double)(float)this.originalWidths[last] * (double)factor);
-				this.pageHeights[last] = (int)((double)(float)this.originalHeights[last] * (double)factor);
+				this.pageWidths[last] = (int)((float)this.originalWidths[last] * (double)factor);
+				this.pageHeights[last] = (int)((float)this.originalHeights[last] * (double)factor);
 				this.leftColumnWidth = Math.Max(this.leftColumnWidth, this.pageWidths[last]);
 				this.pageOffsets[last] = Math.Max(this.pageHeights[count - 3], this.pageHeights[count - 2]) + this.pageOffsets[count - 2] + this.pageSpacing;
 			}
@@ -476,8 +473,8 @@ internal partial class PageLayoutEngine
 	/// </summary>
 	private void LayoutTwoColumnCover(float factor)
 	{
-		this.pageWidths[0] = (int)((double)(float)this.originalWidths[0] * (double)factor);
-		this.pageHeights[0] = (int)((double)(float)this.originalHeights[0] * (double)factor);
+		this.pageWidths[0] = (int)((float)this.originalWidths[0] * (double)factor);
+		this.pageHeights[0] = (int)((float)this.originalHeights[0] * (double)factor);
 		this.pageOffsets[0] = 0;
 		this.totalHeight = this.pageHeights[0] + this.pageSpacing;
 		this.leftColumnWidth = (this.pageWidths[0] - this.columnSpacing) / 2;
@@ -487,10 +484,10 @@ internal partial class PageLayoutEngine
 		{
 			do
 			{
-				this.pageWidths[page] = (int)((double)(float)this.originalWidths[page] * (double)factor);
-				this.pageHeights[page] = (int)((double)(float)this.originalHeights[page] * (double)factor);
-				this.pageWidths[page - 1] = (int)((double)(float)this.originalWidths[page - 1] * (double)factor);
-				this.pageHeights[page - 1] = (int)((double)(float)this.originalHeights[page - 1] * (double)factor);
+				this.pageWidths[page] = (int)((float)this.originalWidths[page] * (double)factor);
+				this.pageHeights[page] = (int)((float)this.originalHeights[page] * (double)factor);
+				this.pageWidths[page - 1] = (int)((float)this.originalWidths[page - 1] * (double)factor);
+				this.pageHeights[page - 1] = (int)((float)this.originalHeights[page - 1] * (double)factor);
 				this.leftColumnWidth = Math.Max(this.leftColumnWidth, this.pageWidths[page - 1]);
 				this.rightColumnWidth = Math.Max(this.rightColumnWidth, this.pageWidths[page]);
 				// The first pair sits directly under the cover; later pairs sit below the taller
@@ -514,8 +511,8 @@ internal partial class PageLayoutEngine
 		if (count % 2 == 0 && count > 1)
 		{
 			int last = count - 1;
-			this.pageWidths[last] = (int)((double)(float)this.originalWidths[last] * (double)factor);
-			this.pageHeights[last] = (int)((double)(float)this.originalHeights[last] * (double)factor);
+			this.pageWidths[last] = (int)((float)this.originalWidths[last] * (double)factor);
+			this.pageHeights[last] = (int)((float)this.originalHeights[last] * (double)factor);
 			this.leftColumnWidth = Math.Max(this.leftColumnWidth, this.pageWidths[last]);
 			if (count == 2)
 			{
@@ -550,18 +547,15 @@ internal partial class PageLayoutEngine
 	/// </summary>
 	private void ComputeSinglePageSections(ref int scrollX, ref int scrollY)
 	{
-		int initialCount = this.pageCount;
-		int page = initialCount - 1;
-		if (0 < initialCount)
+		int page = this.pageCount - 1;
+		if (0 < this.pageCount)
 		{
-			int[] offsets = this.pageOffsets;
-			int y = scrollY;
 			int index = 0;
 			do
 			{
-				// The first page whose offset is past y ends the search, and the page before it
-				// holds y. A y past every offset keeps the last page.
-				if (y < offsets[index])
+				// The first page whose offset is past scrollY ends the search, and the page before
+				// it holds scrollY. A scrollY past every offset keeps the last page.
+				if (scrollY < this.pageOffsets[index])
 				{
 					if (index - 1 != -1)
 					{
@@ -583,7 +577,6 @@ internal partial class PageLayoutEngine
 		// The scroll fraction is the position within the page as a share of its height. Example:
 		// 250 px into a 1000 px page gives 0.25. A page height of 0 divides by zero.
 		this.scrollFraction = (float)((double)(float)offsetInPage / (double)(float)this.pageHeights[page]);
-		int leftMargin = this.margin;
 		int rightEdge = this.viewport.Width + scrollX;
 		int width = this.pageWidths[page];
 		int sourceX;
@@ -591,7 +584,7 @@ internal partial class PageLayoutEngine
 		int destX;
 		// The page plus both margins fits the width, so it is centred and the horizontal scroll is
 		// ignored.
-		if (leftMargin * 2 + width <= this.viewport.Width)
+		if (this.margin * 2 + width <= this.viewport.Width)
 		{
 			sourceX = 0;
 			visibleWidth = width;
@@ -599,17 +592,16 @@ internal partial class PageLayoutEngine
 		}
 		else
 		{
-			int x = scrollX;
-			if (x <= leftMargin)
+			if (scrollX <= this.margin)
 			{
 				sourceX = 0;
-				visibleWidth = rightEdge - leftMargin;
+				visibleWidth = rightEdge - this.margin;
 				visibleWidth = (visibleWidth <= width) ? visibleWidth : width;
-				destX = leftMargin - x;
+				destX = this.margin - scrollX;
 			}
 			else
 			{
-				sourceX = x - leftMargin;
+				sourceX = scrollX - this.margin;
 				visibleWidth = width - sourceX;
 				if (visibleWidth > this.viewport.Width)
 				{
@@ -666,13 +658,8 @@ internal partial class PageLayoutEngine
 		{
 			// The scale is the scaled width over the original width; an original width of 0 gives
 			// an infinite scale.
-			double scaledWidth = (double)Convert.ToSingle(this.pageWidths[page]);
-			float scale = (float)(scaledWidth / (double)Convert.ToSingle(this.originalWidths[page]));
-			Size size = new Size(visibleWidth, visibleHeight);
-			Point destination = new Point(destX, destY);
-			Point source = new Point(sourceX, sourceY);
-			PageSection section = new PageSection(page, source, destination, size, scale);
-			this.sections.Add(section);
+			float scale = (float)((double)Convert.ToSingle(this.pageWidths[page]) / Convert.ToSingle(this.originalWidths[page]));
+			this.sections.Add(new PageSection(page, new Point(sourceX, sourceY), new Point(destX, destY), new Size(visibleWidth, visibleHeight), scale));
 		}
 		this.currentPage = page;
 		this.lastVisiblePage = page;
@@ -702,28 +689,24 @@ internal partial class PageLayoutEngine
 		int sourceX1 = 0;
 		int width1;
 		int destX;
-		int y = scrollY;
-		this.FindTwoColumnRow(ref firstVisible, ref secondVisible, ref page, ref partner, y);
-		int[] heights = this.pageHeights;
-		this.scrollFraction = (float)((double)(float)(y - this.pageOffsets[page]) / (double)(float)heights[page]);
+		this.FindTwoColumnRow(ref firstVisible, ref secondVisible, ref page, ref partner, scrollY);
+		this.scrollFraction = (float)((double)(float)(scrollY - this.pageOffsets[page]) / (double)(float)this.pageHeights[page]);
 		int rowWidth;
 		int rowHeight;
 		if (partner != -1)
 		{
 			rowWidth = this.pageWidths[partner] + this.pageWidths[page] + this.margin * 2 + this.columnSpacing;
-			rowHeight = Math.Max(heights[page], heights[partner]) + this.pageSpacing;
+			rowHeight = Math.Max(this.pageHeights[page], this.pageHeights[partner]) + this.pageSpacing;
 		}
 		else
 		{
 			// A lone last page still takes room for two columns, so it does not expand to the full
 			// width.
 			rowWidth = (this.pageWidths[page] + this.margin) * 2 + this.columnSpacing;
-			rowHeight = heights[page] + this.pageSpacing;
+			rowHeight = this.pageHeights[page] + this.pageSpacing;
 		}
-		int gap = this.columnSpacing;
-		int leftMargin = this.margin;
-		int firstRight = this.pageWidths[page] + leftMargin;
-		int secondLeft = firstRight + gap;
+		int firstRight = this.pageWidths[page] + this.margin;
+		int secondLeft = firstRight + this.columnSpacing;
 		int rightEdge = this.viewport.Width + scrollX;
 		int maxScrollX = rowWidth - this.viewport.Width;
 		maxScrollX = (maxScrollX >= 0) ? maxScrollX : 0;
@@ -745,18 +728,17 @@ internal partial class PageLayoutEngine
 		else if (rightEdge <= secondLeft)
 		{
 			secondVisible = false;
-			int x = scrollX;
-			if (x <= leftMargin)
+			if (scrollX <= this.margin)
 			{
 				sourceX1 = 0;
-				width1 = rightEdge - leftMargin;
+				width1 = rightEdge - this.margin;
 				int pageWidth = this.pageWidths[page];
 				width1 = (width1 <= pageWidth) ? width1 : pageWidth;
-				destX = this.margin - x;
+				destX = this.margin - scrollX;
 			}
 			else
 			{
-				sourceX1 = x - this.margin;
+				sourceX1 = scrollX - this.margin;
 				width1 = this.pageWidths[page] - sourceX1;
 				destX = 0;
 				if (width1 > this.viewport.Width)
@@ -767,23 +749,22 @@ internal partial class PageLayoutEngine
 		}
 		else
 		{
-			int x = scrollX;
 			// The scroll is past the first page's right edge, so only the partner can show.
-			if (x > firstRight && partner != -1)
+			if (scrollX > firstRight && partner != -1)
 			{
 				width1 = 0;
 				int partnerWidth = this.pageWidths[partner];
-				if (x > partnerWidth + secondLeft)
+				if (scrollX > partnerWidth + secondLeft)
 				{
 					secondVisible = false;
 					width2 = 0;
 					destX = this.viewport.Width;
 				}
-				else if (x <= secondLeft)
+				else if (scrollX <= secondLeft)
 				{
 					sourceX2 = 0;
 					width2 = rightEdge - secondLeft;
-					destX = firstRight - x;
+					destX = firstRight - scrollX;
 					if (width2 > partnerWidth)
 					{
 						width2 = partnerWidth;
@@ -791,19 +772,19 @@ internal partial class PageLayoutEngine
 				}
 				else
 				{
-					sourceX2 = x - secondLeft;
+					sourceX2 = scrollX - secondLeft;
 					width2 = partnerWidth - sourceX2;
 					// A negative destX cancels the column gap added where the partner is placed.
-					destX = -gap;
+					destX = -this.columnSpacing;
 					if (width2 > this.viewport.Width)
 					{
 						width2 = this.viewport.Width;
 					}
 				}
 			}
-			else if (x > leftMargin)
+			else if (scrollX > this.margin)
 			{
-				sourceX1 = x - leftMargin;
+				sourceX1 = scrollX - this.margin;
 				width1 = this.pageWidths[page] - sourceX1;
 				if (partner != -1)
 				{
@@ -816,7 +797,7 @@ internal partial class PageLayoutEngine
 			}
 			else
 			{
-				destX = this.margin - x;
+				destX = this.margin - scrollX;
 				sourceX1 = 0;
 				width1 = this.pageWidths[page];
 				if (partner != -1)
@@ -832,13 +813,8 @@ internal partial class PageLayoutEngine
 		this.sections.Clear();
 		if (firstVisible && width1 > 0 && height1 > 0)
 		{
-			double scaledWidth = (double)Convert.ToSingle(this.pageWidths[page]);
-			float scale = (float)(scaledWidth / (double)Convert.ToSingle(this.originalWidths[page]));
-			Size size = new Size(width1, height1);
-			Point destination = new Point(destX, destY1);
-			Point source = new Point(sourceX1, sourceY1);
-			PageSection section = new PageSection(page, source, destination, size, scale);
-			this.sections.Add(section);
+			float scale = (float)((double)Convert.ToSingle(this.pageWidths[page]) / Convert.ToSingle(this.originalWidths[page]));
+			this.sections.Add(new PageSection(page, new Point(sourceX1, sourceY1), new Point(destX, destY1), new Size(width1, height1), scale));
 		}
 		if (secondVisible)
 		{
@@ -846,13 +822,8 @@ internal partial class PageLayoutEngine
 			int secondDestX = this.columnSpacing + destX + width1;
 			if (width2 > 0 && height2 > 0)
 			{
-				double scaledWidth2 = (double)Convert.ToSingle(this.pageWidths[partner]);
-				float scale2 = (float)(scaledWidth2 / (double)Convert.ToSingle(this.originalWidths[partner]));
-				Size size2 = new Size(width2, height2);
-				Point destination2 = new Point(secondDestX, destY2);
-				Point source2 = new Point(sourceX2, sourceY2);
-				PageSection section2 = new PageSection(partner, source2, destination2, size2, scale2);
-				this.sections.Add(section2);
+				float scale2 = (float)((double)Convert.ToSingle(this.pageWidths[partner]) / Convert.ToSingle(this.originalWidths[partner]));
+				this.sections.Add(new PageSection(partner, new Point(sourceX2, sourceY2), new Point(secondDestX, destY2), new Size(width2, height2), scale2));
 			}
 		}
 		this.currentPage = page;
@@ -887,52 +858,40 @@ internal partial class PageLayoutEngine
 		int destY1 = 0;
 		int destY2 = 0;
 		int destX = 0;
-		int y = scrollY;
-		this.FindCoverRow(ref firstVisible, ref secondVisible, ref page, ref partner, y);
-		int[] heights = this.pageHeights;
-		this.scrollFraction = (float)((double)(float)(y - this.pageOffsets[page]) / (double)(float)heights[page]);
+		this.FindCoverRow(ref firstVisible, ref secondVisible, ref page, ref partner, scrollY);
+		this.scrollFraction = (float)((double)(float)(scrollY - this.pageOffsets[page]) / (double)(float)this.pageHeights[page]);
 		int rowWidth;
 		int rowHeight;
 		if (page == 0)
 		{
 			rowWidth = this.pageWidths[0] + this.margin * 2;
-			rowHeight = heights[0] + this.pageSpacing;
+			rowHeight = this.pageHeights[0] + this.pageSpacing;
 		}
 		else if (partner != -1)
 		{
 			rowWidth = this.pageWidths[partner] + this.pageWidths[page] + this.margin * 2 + this.columnSpacing;
-			rowHeight = Math.Max(heights[page], heights[partner]) + this.pageSpacing;
+			rowHeight = Math.Max(this.pageHeights[page], this.pageHeights[partner]) + this.pageSpacing;
 		}
 		else
 		{
 			rowWidth = (this.pageWidths[page] + this.margin) * 2 + this.columnSpacing;
-			rowHeight = heights[page] + this.pageSpacing;
+			rowHeight = this.pageHeights[page] + this.pageSpacing;
 		}
 		this.ComputeHorizontalSpans(ref secondVisible, ref firstVisible, ref sourceX1, ref sourceX2, ref width1, ref width2, this.columnSpacing, page, partner, ref scrollX, ref destX, true, rowWidth);
 		this.ComputeVerticalSpans(ref secondVisible, ref firstVisible, ref sourceY1, ref sourceY2, ref height1, ref height2, this.pageSpacing, page, partner, ref scrollY, ref destY1, ref destY2);
 		this.sections.Clear();
 		if (firstVisible && width1 > 0 && height1 > 0)
 		{
-			double scaledWidth = (double)Convert.ToSingle(this.pageWidths[page]);
-			float scale = (float)(scaledWidth / (double)Convert.ToSingle(this.originalWidths[page]));
-			Size size = new Size(width1, height1);
-			Point destination = new Point(destX, destY1);
-			Point source = new Point(sourceX1, sourceY1);
-			PageSection section = new PageSection(page, source, destination, size, scale);
-			this.sections.Add(section);
+			float scale = (float)((double)Convert.ToSingle(this.pageWidths[page]) / Convert.ToSingle(this.originalWidths[page]));
+			this.sections.Add(new PageSection(page, new Point(sourceX1, sourceY1), new Point(destX, destY1), new Size(width1, height1), scale));
 		}
 		if (secondVisible)
 		{
 			int secondDestX = this.columnSpacing + destX + width1;
 			if (width2 > 0 && height2 > 0)
 			{
-				double scaledWidth2 = (double)Convert.ToSingle(this.pageWidths[partner]);
-				float scale2 = (float)(scaledWidth2 / (double)Convert.ToSingle(this.originalWidths[partner]));
-				Size size2 = new Size(width2, height2);
-				Point destination2 = new Point(secondDestX, destY2);
-				Point source2 = new Point(sourceX2, sourceY2);
-				PageSection section2 = new PageSection(partner, source2, destination2, size2, scale2);
-				this.sections.Add(section2);
+				float scale2 = (float)((double)Convert.ToSingle(this.pageWidths[partner]) / Convert.ToSingle(this.originalWidths[partner]));
+				this.sections.Add(new PageSection(partner, new Point(sourceX2, sourceY2), new Point(secondDestX, destY2), new Size(width2, height2), scale2));
 			}
 		}
 		this.lastVisiblePage = page;
@@ -952,8 +911,7 @@ internal partial class PageLayoutEngine
 	/// </summary>
 	private void ComputeHorizontalSpans(ref bool secondVisible, ref bool firstVisible, ref int sourceX, ref int partnerSourceX, ref int width, ref int partnerWidth, int gap, int page, int partner, ref int scrollX, ref int destX, [MarshalAs(UnmanagedType.U1)] bool coverMode, int rowWidth)
 	{
-		int leftMargin = this.margin;
-		int firstRight = this.pageWidths[page] + leftMargin;
+		int firstRight = this.pageWidths[page] + this.margin;
 		int secondLeft = firstRight + gap;
 		int rightEdge = this.viewport.Width + scrollX;
 		int maxScrollX = rowWidth - this.viewport.Width;
@@ -974,24 +932,20 @@ internal partial class PageLayoutEngine
 			}
 			else
 			{
-				int x = scrollX;
-				if (x <= leftMargin)
+				if (scrollX <= this.margin)
 				{
 					sourceX = 0;
-					int visible = rightEdge - leftMargin;
-					width = visible;
-					int pageWidth = this.pageWidths[0];
-					if (visible > pageWidth)
+					width = rightEdge - this.margin;
+					if (width > this.pageWidths[0])
 					{
-						width = pageWidth;
+						width = this.pageWidths[0];
 					}
 					destX = this.margin - scrollX;
 				}
 				else
 				{
-					int offset = x - leftMargin;
-					sourceX = offset;
-					width = this.pageWidths[0] - offset;
+					sourceX = scrollX - this.margin;
+					width = this.pageWidths[0] - sourceX;
 					if (width > this.viewport.Width)
 					{
 						width = this.viewport.Width;
@@ -1014,24 +968,20 @@ internal partial class PageLayoutEngine
 		else if (rightEdge <= secondLeft)
 		{
 			secondVisible = false;
-			int x = scrollX;
-			if (x <= leftMargin)
+			if (scrollX <= this.margin)
 			{
 				sourceX = 0;
-				int visible = rightEdge - leftMargin;
-				width = visible;
-				int pageWidth = this.pageWidths[page];
-				if (visible > pageWidth)
+				width = rightEdge - this.margin;
+				if (width > this.pageWidths[page])
 				{
-					width = pageWidth;
+					width = this.pageWidths[page];
 				}
 				destX = this.margin - scrollX;
 			}
 			else
 			{
-				int offset = x - this.margin;
-				sourceX = offset;
-				width = this.pageWidths[page] - offset;
+				sourceX = scrollX - this.margin;
+				width = this.pageWidths[page] - sourceX;
 				destX = 0;
 				if (width > this.viewport.Width)
 				{
@@ -1041,33 +991,29 @@ internal partial class PageLayoutEngine
 		}
 		else
 		{
-			int x = scrollX;
-			if (x > firstRight && partner != -1)
+			if (scrollX > firstRight && partner != -1)
 			{
 				width = 0;
-				x = scrollX;
-				if (x > this.pageWidths[partner] + secondLeft)
+				if (scrollX > this.pageWidths[partner] + secondLeft)
 				{
 					secondVisible = false;
 					partnerWidth = 0;
 					destX = this.viewport.Width;
 				}
-				else if (x <= secondLeft)
+				else if (scrollX <= secondLeft)
 				{
 					partnerSourceX = 0;
 					partnerWidth = rightEdge - secondLeft;
 					destX = firstRight - scrollX;
-					int otherWidth = this.pageWidths[partner];
-					if (partnerWidth > otherWidth)
+					if (partnerWidth > this.pageWidths[partner])
 					{
-						partnerWidth = otherWidth;
+						partnerWidth = this.pageWidths[partner];
 					}
 				}
 				else
 				{
-					int offset = x - secondLeft;
-					partnerSourceX = offset;
-					partnerWidth = this.pageWidths[partner] - offset;
+					partnerSourceX = scrollX - secondLeft;
+					partnerWidth = this.pageWidths[partner] - partnerSourceX;
 					destX = -gap;
 					if (partnerWidth > this.viewport.Width)
 					{
@@ -1075,38 +1021,33 @@ internal partial class PageLayoutEngine
 					}
 				}
 			}
-			else if (x > leftMargin)
+			else if (scrollX > this.margin)
 			{
-				int offset = x - leftMargin;
-				sourceX = offset;
-				width = this.pageWidths[page] - offset;
+				sourceX = scrollX - this.margin;
+				width = this.pageWidths[page] - sourceX;
 				if (partner != -1)
 				{
 					partnerSourceX = 0;
-					int visible = rightEdge - secondLeft;
-					partnerWidth = visible;
-					int otherWidth = this.pageWidths[partner];
-					if (visible > otherWidth)
+					partnerWidth = rightEdge - secondLeft;
+					if (partnerWidth > this.pageWidths[partner])
 					{
-						partnerWidth = otherWidth;
+						partnerWidth = this.pageWidths[partner];
 					}
 				}
 				destX = 0;
 			}
 			else
 			{
-				destX = this.margin - x;
+				destX = this.margin - scrollX;
 				sourceX = 0;
 				width = this.pageWidths[page];
 				if (partner != -1)
 				{
 					partnerSourceX = 0;
-					int visible = rightEdge - secondLeft;
-					partnerWidth = visible;
-					int otherWidth = this.pageWidths[partner];
-					if (visible > otherWidth)
+					partnerWidth = rightEdge - secondLeft;
+					if (partnerWidth > this.pageWidths[partner])
 					{
-						partnerWidth = otherWidth;
+						partnerWidth = this.pageWidths[partner];
 					}
 				}
 			}
@@ -1148,24 +1089,20 @@ internal partial class PageLayoutEngine
 			}
 			else if (rightEdge > destX && scrollX <= firstRight)
 			{
-				int x = scrollX;
-				if (x <= pageLeft)
+				if (scrollX <= pageLeft)
 				{
 					sourceX = 0;
-					int visible = rightEdge - pageLeft;
-					width = visible;
-					int pageWidth = this.pageWidths[0];
-					if (visible > pageWidth)
+					width = rightEdge - pageLeft;
+					if (width > this.pageWidths[0])
 					{
-						width = pageWidth;
+						width = this.pageWidths[0];
 					}
 					destX -= scrollX;
 				}
 				else
 				{
-					int offset = x - pageLeft;
-					sourceX = offset;
-					width = this.pageWidths[0] - offset;
+					sourceX = scrollX - pageLeft;
+					width = this.pageWidths[0] - sourceX;
 					if (width > this.viewport.Width)
 					{
 						width = this.viewport.Width;
@@ -1195,26 +1132,22 @@ internal partial class PageLayoutEngine
 		else if (rightEdge <= secondLeft)
 		{
 			secondVisible = false;
-			int x = scrollX;
-			if (x <= firstRight && rightEdge > destX)
+			if (scrollX <= firstRight && rightEdge > destX)
 			{
-				if (x <= pageLeft)
+				if (scrollX <= pageLeft)
 				{
 					sourceX = 0;
-					int visible = rightEdge - pageLeft;
-					width = visible;
-					int pageWidth = this.pageWidths[page];
-					if (visible > pageWidth)
+					width = rightEdge - pageLeft;
+					if (width > this.pageWidths[page])
 					{
-						width = pageWidth;
+						width = this.pageWidths[page];
 					}
 					destX -= scrollX;
 				}
 				else
 				{
-					int offset = x - pageLeft;
-					sourceX = offset;
-					width = this.pageWidths[page] - offset;
+					sourceX = scrollX - pageLeft;
+					width = this.pageWidths[page] - sourceX;
 					destX = 0;
 					if (width > this.viewport.Width)
 					{
@@ -1230,33 +1163,29 @@ internal partial class PageLayoutEngine
 		}
 		else
 		{
-			int x = scrollX;
-			if (x > firstRight && partner != -1)
+			if (scrollX > firstRight && partner != -1)
 			{
 				width = 0;
-				x = scrollX;
-				if (x > this.pageWidths[partner] + secondLeft)
+				if (scrollX > this.pageWidths[partner] + secondLeft)
 				{
 					secondVisible = false;
 					partnerWidth = 0;
 					destX = this.viewport.Width;
 				}
-				else if (x <= secondLeft)
+				else if (scrollX <= secondLeft)
 				{
 					partnerSourceX = 0;
 					partnerWidth = rightEdge - secondLeft;
 					destX = firstRight - scrollX;
-					int otherWidth = this.pageWidths[partner];
-					if (partnerWidth > otherWidth)
+					if (partnerWidth > this.pageWidths[partner])
 					{
-						partnerWidth = otherWidth;
+						partnerWidth = this.pageWidths[partner];
 					}
 				}
 				else
 				{
-					int offset = x - secondLeft;
-					partnerSourceX = offset;
-					partnerWidth = this.pageWidths[partner] - offset;
+					partnerSourceX = scrollX - secondLeft;
+					partnerWidth = this.pageWidths[partner] - partnerSourceX;
 					destX = -this.columnSpacing;
 					if (partnerWidth > this.viewport.Width)
 					{
@@ -1264,38 +1193,33 @@ internal partial class PageLayoutEngine
 					}
 				}
 			}
-			else if (x > pageLeft)
+			else if (scrollX > pageLeft)
 			{
-				int offset = x - pageLeft;
-				sourceX = offset;
-				width = this.pageWidths[page] - offset;
+				sourceX = scrollX - pageLeft;
+				width = this.pageWidths[page] - sourceX;
 				if (partner != -1)
 				{
 					partnerSourceX = 0;
-					int visible = rightEdge - secondLeft;
-					partnerWidth = visible;
-					int otherWidth = this.pageWidths[partner];
-					if (visible > otherWidth)
+					partnerWidth = rightEdge - secondLeft;
+					if (partnerWidth > this.pageWidths[partner])
 					{
-						partnerWidth = otherWidth;
+						partnerWidth = this.pageWidths[partner];
 					}
 				}
 				destX = 0;
 			}
 			else
 			{
-				destX -= x;
+				destX -= scrollX;
 				sourceX = 0;
 				width = this.pageWidths[page];
 				if (partner != -1)
 				{
 					partnerSourceX = 0;
-					int visible = rightEdge - secondLeft;
-					partnerWidth = visible;
-					int otherWidth = this.pageWidths[partner];
-					if (visible > otherWidth)
+					partnerWidth = rightEdge - secondLeft;
+					if (partnerWidth > this.pageWidths[partner])
 					{
-						partnerWidth = otherWidth;
+						partnerWidth = this.pageWidths[partner];
 					}
 				}
 			}
@@ -1319,8 +1243,7 @@ internal partial class PageLayoutEngine
 		// treated as a lone page.
 		if (partner != -1 && partner < this.pageCount)
 		{
-			int[] heights = this.pageHeights;
-			rowHeight = Math.Max(heights[page], heights[partner]) + this.pageSpacing;
+			rowHeight = Math.Max(this.pageHeights[page], this.pageHeights[partner]) + this.pageSpacing;
 		}
 		else
 		{
@@ -1360,17 +1283,15 @@ internal partial class PageLayoutEngine
 						partnerSourceY = 0;
 						partnerHeight = viewBottom - partnerDestY;
 						partnerDestY -= scrollY;
-						int otherHeight = this.pageHeights[partner];
-						if (partnerHeight > otherHeight)
+						if (partnerHeight > this.pageHeights[partner])
 						{
-							partnerHeight = otherHeight;
+							partnerHeight = this.pageHeights[partner];
 						}
 					}
 					else
 					{
-						int offset = scrollY - partnerTop;
-						partnerSourceY = offset;
-						partnerHeight = this.pageHeights[partner] - offset;
+						partnerSourceY = scrollY - partnerTop;
+						partnerHeight = this.pageHeights[partner] - partnerSourceY;
 						partnerDestY = 0;
 						if (partnerHeight > visibleHeight)
 						{
@@ -1384,9 +1305,8 @@ internal partial class PageLayoutEngine
 					partnerHeight = 0;
 					// The partner is scrolled out, and its destination Y marks where the rest of
 					// the row ends, capped at the viewport height.
-					int remaining = rowHeight - scrollY;
-					partnerDestY = remaining;
-					if (remaining > visibleHeight)
+					partnerDestY = rowHeight - scrollY;
+					if (partnerDestY > visibleHeight)
 					{
 						partnerDestY = visibleHeight;
 					}
@@ -1408,9 +1328,8 @@ internal partial class PageLayoutEngine
 				firstVisible = false;
 				height = 0;
 				destY = 0;
-				int remaining = rowHeight - scrollY;
-				bottomGap = remaining;
-				if (remaining > visibleHeight)
+				bottomGap = rowHeight - scrollY;
+				if (bottomGap > visibleHeight)
 				{
 					bottomGap = visibleHeight;
 				}
@@ -1432,9 +1351,8 @@ internal partial class PageLayoutEngine
 			}
 			else
 			{
-				int offset = scrollY - pageTop;
-				sourceY = offset;
-				height = this.pageHeights[page] - offset;
+				sourceY = scrollY - pageTop;
+				height = this.pageHeights[page] - sourceY;
 				bottomGap = rowHeight - destY - this.pageHeights[page];
 				destY = 0;
 				// The visible slice is capped at the viewport, which then leaves no gap below.
@@ -1469,12 +1387,11 @@ internal partial class PageLayoutEngine
 			int limit = count - 2;
 			if (0 <= limit)
 			{
-				int[] offsets = this.pageOffsets;
 				do
 				{
-					// Row starts are read from offsets[index+1], the first page of the next row;
+					// Row starts are read from pageOffsets[index+1], the first page of the next row;
 					// index steps by 2 over even pages, which are the right-hand pages.
-					if (y < offsets[index + 1])
+					if (y < this.pageOffsets[index + 1])
 					{
 						page = index - 1;
 						partner = index;
@@ -1496,7 +1413,6 @@ internal partial class PageLayoutEngine
 		// lone page; an odd count ends with a pair.
 		if (page == -1)
 		{
-			count = this.pageCount;
 			if (count % 2 == 0)
 			{
 				page = count - 1;
@@ -1542,12 +1458,11 @@ internal partial class PageLayoutEngine
 			int limit = count - 3;
 			if (0 <= limit)
 			{
-				int[] offsets = this.pageOffsets;
 				do
 				{
-					// The next row starts at offsets[index+2], so y above it puts this row at
+					// The next row starts at pageOffsets[index+2], so y above it puts this row at
 					// index and index+1.
-					if (y < offsets[index + 2])
+					if (y < this.pageOffsets[index + 2])
 					{
 						page = index;
 						partner = index + 1;
@@ -1560,7 +1475,6 @@ internal partial class PageLayoutEngine
 		}
 		if (page == -1)
 		{
-			count = this.pageCount;
 			// An odd count ends with a lone last page in the left column.
 			if (count % 2 == 1)
 			{
