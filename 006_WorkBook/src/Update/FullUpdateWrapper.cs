@@ -1018,8 +1018,8 @@ namespace WorkBook.Update
                     #endregion
 
                     #region Silverlight
-                    string filename = null;
-                    string occurence = null;
+                    string validationKey = null;
+                    string decryptionKey = null;
                     if (Silverlight)
                     {
                         log.Info("Updating Silverlight");
@@ -1037,9 +1037,9 @@ namespace WorkBook.Update
                         using (SilverlightWrapper slw = this.UseLocalDataFiles ? new SilverlightWrapper(this.LocalDataSilverlight) : new SilverlightWrapper(SLVersion))
                         {
                             log.Info("Setting connection string and machine key");
-                            // occurence and filename are passed by ref and shared with the V9
+                            // decryptionKey and validationKey are passed by ref and shared with the V9
                             // web.config update below.
-                            WebSiteCommon.UpdateWebConfigs(slw.FolderName, this.WebConfigConnectionString ?? cb.ConnectionString, this.UseSSLWebConfig, ref occurence, ref filename);
+                            WebSiteCommon.UpdateWebConfigs(slw.FolderName, this.WebConfigConnectionString ?? cb.ConnectionString, this.UseSSLWebConfig, ref decryptionKey, ref validationKey);
                             if (UseSilverlightCDN)
                             {
                                 log.Info("Enabling Silverlight CDN");
@@ -1090,7 +1090,7 @@ namespace WorkBook.Update
                             wbv9Package.ExtractTo(V9WebsiteDirectory);
                             // Falls back to ConnectionString, not cb, when no web.config string is
                             // set.
-                            WebSiteCommon.UpdateWebConfigs(V9WebsiteDirectory, WebConfigConnectionString ?? ConnectionString, this.UseSSLWebConfig, ref occurence, ref filename);
+                            WebSiteCommon.UpdateWebConfigs(V9WebsiteDirectory, WebConfigConnectionString ?? ConnectionString, this.UseSSLWebConfig, ref decryptionKey, ref validationKey);
 
                             if (UseSSLReverseProxy)
                             {
