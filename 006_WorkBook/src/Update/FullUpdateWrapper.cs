@@ -343,16 +343,16 @@ namespace WorkBook.Update
                             watch.Stop();
 
                             #region Wait for Agents to finish
-                            Stopwatch watch2 = new Stopwatch();
-                            watch2.Start();
+                            Stopwatch agentWatch = new Stopwatch();
+                            agentWatch.Start();
                             // Waits for running agents, up to 120 seconds; after that the update
                             // continues even if agents are still active.
-                            while (dbh.RunSQLCodeScalar<int>("SELECT COUNT(AgentExecId) FROM AgentSchedule WHERE IsActive = 1 AND IsRunning = 1") > 0 && watch2.Elapsed.TotalSeconds < 120)
+                            while (dbh.RunSQLCodeScalar<int>("SELECT COUNT(AgentExecId) FROM AgentSchedule WHERE IsActive = 1 AND IsRunning = 1") > 0 && agentWatch.Elapsed.TotalSeconds < 120)
                             {
-                                log.InfoFormat("Wating for all Agents to be shutdown, maximum wait remaining {0:000}", 120 - watch2.Elapsed.TotalSeconds);
+                                log.InfoFormat("Wating for all Agents to be shutdown, maximum wait remaining {0:000}", 120 - agentWatch.Elapsed.TotalSeconds);
                                 Thread.Sleep(1000);
                             }
-                            watch2.Stop();
+                            agentWatch.Stop();
                             #endregion
                         }
                         #endregion
@@ -560,9 +560,9 @@ namespace WorkBook.Update
                         #endregion
                         // Renaming, creating and dropping databases runs from master, since the
                         // target database cannot be renamed while connected to it.
-                        SqlConnectionStringBuilder cb_2 = new SqlConnectionStringBuilder(cb.ConnectionString);
-                        cb_2.InitialCatalog = "master";
-                        log.DebugFormat("Created master connection string: {0}", HidePassword(cb_2.ConnectionString));
+                        SqlConnectionStringBuilder masterCb = new SqlConnectionStringBuilder(cb.ConnectionString);
+                        masterCb.InitialCatalog = "master";
+                        log.DebugFormat("Created master connection string: {0}", HidePassword(masterCb.ConnectionString));
 
                         log.Info("Getting Update Package");
                         using (UpdatePackageWrapper packwrap = UseLocalDataFiles ? new UpdatePackageWrapper(LocalDataUpdatePack) : new UpdatePackageWrapper(NewBuildNo, ToRelease.BuildPatch))
@@ -580,7 +580,7 @@ namespace WorkBook.Update
                             log.DebugFormat("Old database name: {0}", oldDBName);
 
                             #region Create new database
-                            using (DatabaseHelper master = new DatabaseHelper(cb_2.ConnectionString))
+                            using (DatabaseHelper master = new DatabaseHelper(masterCb.ConnectionString))
                             {
 
                                 #region Rename Database
@@ -607,11 +607,11 @@ namespace WorkBook.Update
 
                                 log.Debug("Creating new database");
 
-                                Exception ex2 = null;
+                                Exception createError = null;
                                 // The new database takes NewCollation when given, otherwise the
                                 // old database's collation.
-                                if (!master.CreateDatabase(updateDBName, (!string.IsNullOrEmpty(this.NewCollation)) ? this.NewCollation : master.GetCollation(oldDBName), ref ex2))
-                                    throw new Exception("Failed to create the new database!" + Environment.NewLine + (ex2 != null ? ex2.Message : null));
+                                if (!master.CreateDatabase(updateDBName, (!string.IsNullOrEmpty(this.NewCollation)) ? this.NewCollation : master.GetCollation(oldDBName), ref createError))
+                                    throw new Exception("Failed to create the new database!" + Environment.NewLine + (createError != null ? createError.Message : null));
                                 log.Debug("Update DB Creating rollback now enabled");
                                 // From here on a failure must drop the update database.
                                 updateDBCreated = true;
@@ -620,14 +620,14 @@ namespace WorkBook.Update
 
                             }
 
-                            SqlConnectionStringBuilder cb_3 = new SqlConnectionStringBuilder(cb.ConnectionString);
-                            cb_3.InitialCatalog = updateDBName;
-                            log.DebugFormat("Update database connection string: {0}", HidePassword(cb_3.ConnectionString));
+                            SqlConnectionStringBuilder updateCb = new SqlConnectionStringBuilder(cb.ConnectionString);
+                            updateCb.InitialCatalog = updateDBName;
+                            log.DebugFormat("Update database connection string: {0}", HidePassword(updateCb.ConnectionString));
                             #endregion
 
                             #region Copy over
                             log.InfoFormat("Open connection the database: {0}", updateDBName);
-                            using (DatabaseHelper updateHelper = new DatabaseHelper(cb_3.ConnectionString))
+                            using (DatabaseHelper updateHelper = new DatabaseHelper(updateCb.ConnectionString))
                             {
                                 log.Info("Copy data to SQL Server");
                                 using (AccessHelper ah = packwrap.GetAccessHelper())
@@ -635,7 +635,7 @@ namespace WorkBook.Update
                                     // Tables from the package are loaded into the empty update
                                     // database before the update procedure, which reads the
                                     // renamed original by name.
-                                    ah.CopyAllTabelsToSQLServer(cb_3.ConnectionString, true);
+                                    ah.CopyAllTabelsToSQLServer(updateCb.ConnectionString, true);
                                 }
 
 
@@ -645,7 +645,7 @@ namespace WorkBook.Update
                                 #region Run DB Update Status
                                 if (!bgWorkerDBUpdateStatus.IsBusy)
                                 {
-                                    bgWorkerDBUpdateStatus.RunWorkerAsync(cb_3.ConnectionString);
+                                    bgWorkerDBUpdateStatus.RunWorkerAsync(updateCb.ConnectionString);
                                 }
                                 #endregion
 
@@ -655,7 +655,7 @@ namespace WorkBook.Update
                                 // inspection, and the catch also skips reopening the system.
                                 if (AbortBeforeExecutingUpdateStoredProcedure)
                                 {
-                                    log.InfoFormat("Update Database: {0}", HidePassword(cb_3.ConnectionString));
+                                    log.InfoFormat("Update Database: {0}", HidePassword(updateCb.ConnectionString));
                                     log.InfoFormat("Original Database: {0}", HidePassword(cb.ConnectionString));
                                     log.InfoFormat("EXEC BackendUpdateExecute '{0}', {1}", oldDBName, NewBuildNo);
                                     updateDBCreated = false;
@@ -727,7 +727,7 @@ namespace WorkBook.Update
                         // Gives sessions on the update database, including the progress poller,
                         // time to close so the rename is not blocked.
                         Thread.Sleep(10 * 1000);
-                        using (DatabaseHelper dh = new DatabaseHelper(cb_2.ConnectionString))
+                        using (DatabaseHelper dh = new DatabaseHelper(masterCb.ConnectionString))
                         {
                             dh.RunSQLCode(sqlrename);
                             // Once the updated copy carries the real name the original must no
