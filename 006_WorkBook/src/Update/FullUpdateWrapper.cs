@@ -1394,19 +1394,18 @@ namespace WorkBook.Update
         /// <summary>
         /// Recursively deletes everything under path except files whose names start with one of
         /// filesToKeep (case-insensitive). Returns true when nothing was kept, so the caller may
-        /// delete the directory itself; false means a kept file remains. The return value is
-        /// inverted relative to the name wantKeep, so read it as "directory is empty".
+        /// delete the directory itself; false means a kept file remains.
         /// </summary>
         private bool EmptyDirectory(string path, params string[] filesToKeep)
         {
-            bool wantKeep = true;
+            bool isEmpty = true;
             #region remove directories
             foreach (string dir in Directory.EnumerateDirectories(path))
             {
                 // A subdirectory is removed only when its recursive call reports that nothing in
                 // it was kept, so a kept file deep in the tree preserves every directory above it.
                 bool dirWantKeep = !EmptyDirectory(dir, filesToKeep);
-                if (!dirWantKeep) Directory.Delete(dir); else wantKeep = false;
+                if (!dirWantKeep) Directory.Delete(dir); else isEmpty = false;
 
             }
             #endregion
@@ -1421,7 +1420,7 @@ namespace WorkBook.Update
                 // file beginning with that text.
                 if (filesToKeep.Any(excludeFileName => fileName.StartsWith(excludeFileName, StringComparison.InvariantCultureIgnoreCase)))
                 {
-                    wantKeep = false;
+                    isEmpty = false;
                     continue;
                 }
                 else
@@ -1431,7 +1430,7 @@ namespace WorkBook.Update
 
             }
             #endregion
-            return wantKeep;
+            return isEmpty;
         }
     }
 
