@@ -593,9 +593,9 @@ namespace WorkBook.SQL.DatabaseScan
                             // Each result set is told apart by the name of its second column.
                             // User-defined-type rows come under oUDDTName and object rows under
                             // oObjName. Other result sets are skipped.
-                            string one = reader.GetName(1);
+                            string secondColumnName = reader.GetName(1);
 
-                            if (one.Equals("oUDDTName", StringComparison.InvariantCultureIgnoreCase))
+                            if (secondColumnName.Equals("oUDDTName", StringComparison.InvariantCultureIgnoreCase))
                             {
                                 while (reader.Read())
                                 {
@@ -615,7 +615,7 @@ namespace WorkBook.SQL.DatabaseScan
                                     }
                                 }
                             }
-                            else if (one.Equals("oObjName", StringComparison.InvariantCultureIgnoreCase))
+                            else if (secondColumnName.Equals("oObjName", StringComparison.InvariantCultureIgnoreCase))
                             {
                                 while (reader.Read())
                                 {
