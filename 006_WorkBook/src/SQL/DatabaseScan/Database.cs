@@ -876,12 +876,12 @@ namespace WorkBook.SQL.DatabaseScan
                 // level 1.
                 foreach (var dbObject in sortRemaning.ToArray())
                 {
-                    bool hasViewDependancies = true;
+                    bool isFree = true;
                     foreach (var dependant in dbObject.Dependancys.Where(x => x.GetType() == typeof(View)))
                         if (sortRemaning.Contains(dependant))
-                            hasViewDependancies = false;
+                            isFree = false;
 
-                    if (hasViewDependancies)
+                    if (isFree)
                     {
                         dbObject.DependencyLevel = depLevel;
                         processing.Add(dbObject);
@@ -921,15 +921,15 @@ namespace WorkBook.SQL.DatabaseScan
 
                 foreach (var dbObject in sortRemaning.ToArray())
                 {
-                    bool hasViewDependancies = true;
+                    bool isFree = true;
                     // A dependency on the object's own name is skipped, otherwise an object that
                     // lists itself would never become free and would always fall into the circular
                     // branch.
                     foreach (var dependant in dbObject.Dependancys.Where(x => (x.GetType() == typeof(View) || x.GetType() == typeof(Function)) && x.Name != dbObject.Name)) //recursive check to self if no return object exist
                         if (sortRemaning.Contains(dependant))
-                            hasViewDependancies = false;
+                            isFree = false;
 
-                    if (hasViewDependancies)
+                    if (isFree)
                     {
                         dbObject.DependencyLevel = depLevel;
                         processing.Add(dbObject);
