@@ -150,7 +150,7 @@ namespace WorkBook.SQL.DatabaseScan
                         t = new Table() { Name = name };
                         t.DependencyLevel = 0;
                         t.LoadColumns(Connection);
-                        Tables.Add((Table)t);
+                        Tables.Add(t);
                         log.InfoFormat("Added table: {0}", t.Name);
                     }
                     if ((string)type == "V")
@@ -158,7 +158,7 @@ namespace WorkBook.SQL.DatabaseScan
                         t = new View() { Name = name };
                         t.LoadColumns(Connection);
                         t.DependencyLevel = 0;
-                        Views.Add((Table)t as View);
+                        Views.Add(t as View);
                         log.InfoFormat("Added view: {0}", t.Name);
                     }
 
