@@ -15,34 +15,34 @@ namespace WorkBook.SQL.DatabaseScan
         {
             // The name projection is lazy, so each Contains call walks to.Tables again. Results
             // are sorted by name, as in the other Get methods.
-            var toTableArray = to.Tables.Select(x => x.Name);
-            return from.Tables.Where(x => !toTableArray.Contains(x.Name)).OrderBy(x => x.Name);
+            var toTableNames = to.Tables.Select(x => x.Name);
+            return from.Tables.Where(x => !toTableNames.Contains(x.Name)).OrderBy(x => x.Name);
         }
 
         public static IEnumerable<Function> GetMissingFunctions(Database from, Database to)
         {
-            var toFunctionArray = to.Functions.Select(x => x.Name);
-            return from.Functions.Where(x => !toFunctionArray.Contains(x.Name)).OrderBy(x => x.Name);
+            var toFunctionNames = to.Functions.Select(x => x.Name);
+            return from.Functions.Where(x => !toFunctionNames.Contains(x.Name)).OrderBy(x => x.Name);
         }
 
         public static IEnumerable<View> GetMissingViews(Database from, Database to)
         {
-            var toViewArray = to.Views.Select(x => x.Name);
-            return from.Views.Where(x => !toViewArray.Contains(x.Name)).OrderBy(x => x.Name);
+            var toViewNames = to.Views.Select(x => x.Name);
+            return from.Views.Where(x => !toViewNames.Contains(x.Name)).OrderBy(x => x.Name);
         }
 
         public static IEnumerable<Trigger> GetMissingTriggers(Database from, Database to)
         {
             // Triggers from all tables are pooled and compared by name alone, so a same-named
             // trigger on another table counts as present.
-            var toTriggerArray = to.GetAllTriggers().Select(x => x.Name);
-            return from.GetAllTriggers().Where(x => !toTriggerArray.Contains(x.Name)).OrderBy(x => x.Name);
+            var toTriggerNames = to.GetAllTriggers().Select(x => x.Name);
+            return from.GetAllTriggers().Where(x => !toTriggerNames.Contains(x.Name)).OrderBy(x => x.Name);
         }
 
         public static IEnumerable<UserDefinedType> GetMissingUserDefinedTypes(Database from, Database to)
         {
-            var toUserDefinedTypesArray = to.UserDefinedTypes.Select(x => x.Name);
-            return from.UserDefinedTypes.Where(x => !toUserDefinedTypesArray.Contains(x.Name)).OrderBy(x => x.Name);
+            var toUserDefinedTypeNames = to.UserDefinedTypes.Select(x => x.Name);
+            return from.UserDefinedTypes.Where(x => !toUserDefinedTypeNames.Contains(x.Name)).OrderBy(x => x.Name);
         }
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace WorkBook.SQL.DatabaseScan
             var missingTables = GetMissingTables(from, to);
             var missingViews = GetMissingViews(from, to);
             var missingFunctions = GetMissingFunctions(from, to);
-            var misssingTriggers = GetMissingTriggers(from, to);
+            var missingTriggers = GetMissingTriggers(from, to);
             var missingUserDefinedTypes = GetMissingUserDefinedTypes(from, to);
 
             // Disposing the StreamWriter also closes outputStream, so the caller cannot write to
@@ -88,9 +88,9 @@ namespace WorkBook.SQL.DatabaseScan
                 writer.WriteLine("Missing: {0} Tables", missingTables.Count());
                 writer.WriteLine("Missing: {0} Views", missingViews.Count());
                 writer.WriteLine("Missing: {0} Functions", missingFunctions.Count());
-                writer.WriteLine("Missing: {0} Triggers", misssingTriggers.Count());
+                writer.WriteLine("Missing: {0} Triggers", missingTriggers.Count());
                 writer.WriteLine("Missing: {0} User defined types", missingUserDefinedTypes.Count());
-                writer.WriteLine("Total missing: {0}", missingTables.Count() + missingViews.Count() + missingFunctions.Count() + misssingTriggers.Count() + missingUserDefinedTypes.Count());
+                writer.WriteLine("Total missing: {0}", missingTables.Count() + missingViews.Count() + missingFunctions.Count() + missingTriggers.Count() + missingUserDefinedTypes.Count());
 
                 writer.WriteLine();
                 writer.WriteLine("-----------------------> Missing tables {0}: (Table name)", missingTables.Count());
@@ -105,9 +105,9 @@ namespace WorkBook.SQL.DatabaseScan
                 missingFunctions.ToList().ForEach(x => writer.WriteLine("{0} - {1}", x.Name, x.Type));
 
                 writer.WriteLine();
-                writer.WriteLine("-----------------------> Missing triggers {0}: (Trigger name, Table name)", misssingTriggers.Count());
+                writer.WriteLine("-----------------------> Missing triggers {0}: (Trigger name, Table name)", missingTriggers.Count());
                 // Every missing trigger needs a ParentTable, or this line throws.
-                misssingTriggers.ToList().ForEach(x => writer.WriteLine("{0} - {1}", x.Name, x.ParentTable.Name));
+                missingTriggers.ToList().ForEach(x => writer.WriteLine("{0} - {1}", x.Name, x.ParentTable.Name));
 
                 writer.WriteLine();
                 writer.WriteLine("-----------------------> Missing user defined types {0}: (User defined types)", missingUserDefinedTypes.Count());
