@@ -94,9 +94,8 @@ namespace WorkBook.Update
 
         public static void SetMachineKey(string fileName, string decryptionKey, string validationKey)
         {
-            string fn = fileName;
             XmlDocument doc = new XmlDocument();
-            doc.Load(fn);
+            doc.Load(fileName);
             if (doc["configuration"] == null) doc.AppendChild(doc.CreateElement("configuration"));
             if (doc["configuration"]["system.web"] == null) doc["configuration"].AppendChild(doc.CreateElement("system.web"));
 
@@ -108,7 +107,7 @@ namespace WorkBook.Update
             node.Attributes.Append(doc.CreateAttribute("decryptionKey")).Value = decryptionKey;
             node.Attributes.Append(doc.CreateAttribute("validationKey")).Value = validationKey;
 
-            doc.Save(fn);
+            doc.Save(fileName);
         }
 
         public static void SetAndClearTemporaryFolder(string rootFolderName, string webConfigPath)
