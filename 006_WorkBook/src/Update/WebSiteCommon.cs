@@ -112,13 +112,13 @@ namespace WorkBook.Update
 
         public static void SetAndClearTemporaryFolder(string rootFolderName, string webConfigPath)
         {
-            string passwordResetTemp = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), @"Temp", "WBATF", Path.GetFileName(rootFolderName));
+            string siteTempRoot = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), @"Temp", "WBATF", Path.GetFileName(rootFolderName));
             string relativePath = Path.GetDirectoryName(webConfigPath).Substring(Path.GetFullPath(rootFolderName).Length).Trim(new char[] { '\\', '/' });
-            string tempPath = Path.Combine(passwordResetTemp, relativePath);
+            string tempPath = Path.Combine(siteTempRoot, relativePath);
 
             if (relativePath.Length == 0)
             {
-                FileHandling.DeleteDirectoryWithContend(passwordResetTemp);
+                FileHandling.DeleteDirectoryWithContend(siteTempRoot);
             }
 
             Directory.CreateDirectory(tempPath);
