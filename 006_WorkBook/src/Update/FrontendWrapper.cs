@@ -91,12 +91,12 @@ namespace WorkBook.Update
             using (DatabaseHelper sqlHelper = new DatabaseHelper(sqlConnectionString))
             using (var conn = Ahelper.CreateConnection())
             {
-                var command = conn.CreateCommand();
-                command.CommandText = "SELECT wbSubVersion FROM sysUpdate";
-                int BuildPatch = (int)command.ExecuteScalar();
-                var command2 = sqlHelper.CreateSQLCommand();
-                command2.CommandText = String.Format("update wbVersion set BuildPatch = {0} where BuildNo = (SELECT max(BuildNo) FROM wbversion)", BuildPatch);
-                command2.ExecuteNonQuery();
+                var accessCommand = conn.CreateCommand();
+                accessCommand.CommandText = "SELECT wbSubVersion FROM sysUpdate";
+                int BuildPatch = (int)accessCommand.ExecuteScalar();
+                var sqlCommand = sqlHelper.CreateSQLCommand();
+                sqlCommand.CommandText = String.Format("update wbVersion set BuildPatch = {0} where BuildNo = (SELECT max(BuildNo) FROM wbversion)", BuildPatch);
+                sqlCommand.ExecuteNonQuery();
             }
         }
 
