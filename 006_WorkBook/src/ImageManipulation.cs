@@ -115,8 +115,7 @@ namespace WorkBook
             {
                 // The clone is its own bitmap, so it stays valid after src is disposed. The caller
                 // owns it.
-                var bmpCrop = src.Clone(cropArea, src.PixelFormat);
-                return bmpCrop;
+                return src.Clone(cropArea, src.PixelFormat);
             }
             
         }
@@ -150,8 +149,7 @@ namespace WorkBook
             using (Bitmap b = new Bitmap(destWidth, destHeight))
             {
                 
-                Graphics g = Graphics.FromImage(
-                    (Image)b);
+                Graphics g = Graphics.FromImage(b);
                 g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
 
                 g.DrawImage(imgToResize, 0, 0, destWidth, destHeight);
