@@ -446,8 +446,7 @@ namespace WorkBook.Update
                         // an attached debugger.
                         if ((!StaticData || !PatchData) && !System.Diagnostics.Debugger.IsAttached)
                         {
-                            Exception ex = new Exception("You need to select both Pack and Static Data to update the backend");
-                            throw ex;
+                            throw new Exception("You need to select both Pack and Static Data to update the backend");
                         }
 
                         // Backend on an unchanged build is refused; the rebuild is only for moving
@@ -462,8 +461,7 @@ namespace WorkBook.Update
                         if (OldBuildNo < ToRelease.FromMinBuildNo)
                         {
                             didRollback = true;
-                            Exception ex = new Exception(string.Format("Database needs to be at least version: {0} if you wish to update to version {1}", ToRelease.FromMinBuildNo, NewBuildNo));
-                            throw ex;
+                            throw new Exception(string.Format("Database needs to be at least version: {0} if you wish to update to version {1}", ToRelease.FromMinBuildNo, NewBuildNo));
                         }
 
                         log.Info("Checking SQL Server disk space");
@@ -712,8 +710,7 @@ namespace WorkBook.Update
                                 // triggers the rollback in the catch.
                                 if (ReturnValue != 0)
                                 {
-                                    Exception ex = new Exception(string.Format("Update did not succeed, please look in the log for more info, ErrorCode: {0}", ReturnValue));
-                                    throw ex;
+                                    throw new Exception(string.Format("Update did not succeed, please look in the log for more info, ErrorCode: {0}", ReturnValue));
                                 }
                                 #endregion
 
