@@ -343,16 +343,16 @@ namespace WorkBook.Update
                             watch.Stop();
 
                             #region Wait for Agents to finish
-                            Stopwatch watch2 = new Stopwatch();
-                            watch2.Start();
+                            Stopwatch agentWatch = new Stopwatch();
+                            agentWatch.Start();
                             // Waits for running agents, up to 120 seconds; after that the update
                             // continues even if agents are still active.
-                            while (dbh.RunSQLCodeScalar<int>("SELECT COUNT(AgentExecId) FROM AgentSchedule WHERE IsActive = 1 AND IsRunning = 1") > 0 && watch2.Elapsed.TotalSeconds < 120)
+                            while (dbh.RunSQLCodeScalar<int>("SELECT COUNT(AgentExecId) FROM AgentSchedule WHERE IsActive = 1 AND IsRunning = 1") > 0 && agentWatch.Elapsed.TotalSeconds < 120)
                             {
-                                log.InfoFormat("Wating for all Agents to be shutdown, maximum wait remaining {0:000}", 120 - watch2.Elapsed.TotalSeconds);
+                                log.InfoFormat("Wating for all Agents to be shutdown, maximum wait remaining {0:000}", 120 - agentWatch.Elapsed.TotalSeconds);
                                 Thread.Sleep(1000);
                             }
-                            watch2.Stop();
+                            agentWatch.Stop();
                             #endregion
                         }
                         #endregion
@@ -446,8 +446,7 @@ namespace WorkBook.Update
                         // an attached debugger.
                         if ((!StaticData || !PatchData) && !System.Diagnostics.Debugger.IsAttached)
                         {
-                            Exception ex = new Exception("You need to select both Pack and Static Data to update the backend");
-                            throw ex;
+                            throw new Exception("You need to select both Pack and Static Data to update the backend");
                         }
 
                         // Backend on an unchanged build is refused; the rebuild is only for moving
@@ -462,8 +461,7 @@ namespace WorkBook.Update
                         if (OldBuildNo < ToRelease.FromMinBuildNo)
                         {
                             didRollback = true;
-                            Exception ex = new Exception(string.Format("Database needs to be at least version: {0} if you wish to update to version {1}", ToRelease.FromMinBuildNo, NewBuildNo));
-                            throw ex;
+                            throw new Exception(string.Format("Database needs to be at least version: {0} if you wish to update to version {1}", ToRelease.FromMinBuildNo, NewBuildNo));
                         }
 
                         log.Info("Checking SQL Server disk space");
@@ -560,9 +558,9 @@ namespace WorkBook.Update
                         #endregion
                         // Renaming, creating and dropping databases runs from master, since the
                         // target database cannot be renamed while connected to it.
-                        SqlConnectionStringBuilder cb_2 = new SqlConnectionStringBuilder(cb.ConnectionString);
-                        cb_2.InitialCatalog = "master";
-                        log.DebugFormat("Created master connection string: {0}", HidePassword(cb_2.ConnectionString));
+                        SqlConnectionStringBuilder masterCb = new SqlConnectionStringBuilder(cb.ConnectionString);
+                        masterCb.InitialCatalog = "master";
+                        log.DebugFormat("Created master connection string: {0}", HidePassword(masterCb.ConnectionString));
 
                         log.Info("Getting Update Package");
                         using (UpdatePackageWrapper packwrap = UseLocalDataFiles ? new UpdatePackageWrapper(LocalDataUpdatePack) : new UpdatePackageWrapper(NewBuildNo, ToRelease.BuildPatch))
@@ -580,7 +578,7 @@ namespace WorkBook.Update
                             log.DebugFormat("Old database name: {0}", oldDBName);
 
                             #region Create new database
-                            using (DatabaseHelper master = new DatabaseHelper(cb_2.ConnectionString))
+                            using (DatabaseHelper master = new DatabaseHelper(masterCb.ConnectionString))
                             {
 
                                 #region Rename Database
@@ -607,11 +605,11 @@ namespace WorkBook.Update
 
                                 log.Debug("Creating new database");
 
-                                Exception ex2 = null;
+                                Exception createError = null;
                                 // The new database takes NewCollation when given, otherwise the
                                 // old database's collation.
-                                if (!master.CreateDatabase(updateDBName, (!string.IsNullOrEmpty(this.NewCollation)) ? this.NewCollation : master.GetCollation(oldDBName), ref ex2))
-                                    throw new Exception("Failed to create the new database!" + Environment.NewLine + (ex2 != null ? ex2.Message : null));
+                                if (!master.CreateDatabase(updateDBName, (!string.IsNullOrEmpty(this.NewCollation)) ? this.NewCollation : master.GetCollation(oldDBName), ref createError))
+                                    throw new Exception("Failed to create the new database!" + Environment.NewLine + (createError != null ? createError.Message : null));
                                 log.Debug("Update DB Creating rollback now enabled");
                                 // From here on a failure must drop the update database.
                                 updateDBCreated = true;
@@ -620,14 +618,14 @@ namespace WorkBook.Update
 
                             }
 
-                            SqlConnectionStringBuilder cb_3 = new SqlConnectionStringBuilder(cb.ConnectionString);
-                            cb_3.InitialCatalog = updateDBName;
-                            log.DebugFormat("Update database connection string: {0}", HidePassword(cb_3.ConnectionString));
+                            SqlConnectionStringBuilder updateCb = new SqlConnectionStringBuilder(cb.ConnectionString);
+                            updateCb.InitialCatalog = updateDBName;
+                            log.DebugFormat("Update database connection string: {0}", HidePassword(updateCb.ConnectionString));
                             #endregion
 
                             #region Copy over
                             log.InfoFormat("Open connection the database: {0}", updateDBName);
-                            using (DatabaseHelper updateHelper = new DatabaseHelper(cb_3.ConnectionString))
+                            using (DatabaseHelper updateHelper = new DatabaseHelper(updateCb.ConnectionString))
                             {
                                 log.Info("Copy data to SQL Server");
                                 using (AccessHelper ah = packwrap.GetAccessHelper())
@@ -635,7 +633,7 @@ namespace WorkBook.Update
                                     // Tables from the package are loaded into the empty update
                                     // database before the update procedure, which reads the
                                     // renamed original by name.
-                                    ah.CopyAllTabelsToSQLServer(cb_3.ConnectionString, true);
+                                    ah.CopyAllTabelsToSQLServer(updateCb.ConnectionString, true);
                                 }
 
 
@@ -645,7 +643,7 @@ namespace WorkBook.Update
                                 #region Run DB Update Status
                                 if (!bgWorkerDBUpdateStatus.IsBusy)
                                 {
-                                    bgWorkerDBUpdateStatus.RunWorkerAsync(cb_3.ConnectionString);
+                                    bgWorkerDBUpdateStatus.RunWorkerAsync(updateCb.ConnectionString);
                                 }
                                 #endregion
 
@@ -655,7 +653,7 @@ namespace WorkBook.Update
                                 // inspection, and the catch also skips reopening the system.
                                 if (AbortBeforeExecutingUpdateStoredProcedure)
                                 {
-                                    log.InfoFormat("Update Database: {0}", HidePassword(cb_3.ConnectionString));
+                                    log.InfoFormat("Update Database: {0}", HidePassword(updateCb.ConnectionString));
                                     log.InfoFormat("Original Database: {0}", HidePassword(cb.ConnectionString));
                                     log.InfoFormat("EXEC BackendUpdateExecute '{0}', {1}", oldDBName, NewBuildNo);
                                     updateDBCreated = false;
@@ -712,8 +710,7 @@ namespace WorkBook.Update
                                 // triggers the rollback in the catch.
                                 if (ReturnValue != 0)
                                 {
-                                    Exception ex = new Exception(string.Format("Update did not succeed, please look in the log for more info, ErrorCode: {0}", ReturnValue));
-                                    throw ex;
+                                    throw new Exception(string.Format("Update did not succeed, please look in the log for more info, ErrorCode: {0}", ReturnValue));
                                 }
                                 #endregion
 
@@ -727,7 +724,7 @@ namespace WorkBook.Update
                         // Gives sessions on the update database, including the progress poller,
                         // time to close so the rename is not blocked.
                         Thread.Sleep(10 * 1000);
-                        using (DatabaseHelper dh = new DatabaseHelper(cb_2.ConnectionString))
+                        using (DatabaseHelper dh = new DatabaseHelper(masterCb.ConnectionString))
                         {
                             dh.RunSQLCode(sqlrename);
                             // Once the updated copy carries the real name the original must no
@@ -1018,8 +1015,8 @@ namespace WorkBook.Update
                     #endregion
 
                     #region Silverlight
-                    string filename = null;
-                    string occurence = null;
+                    string validationKey = null;
+                    string decryptionKey = null;
                     if (Silverlight)
                     {
                         log.Info("Updating Silverlight");
@@ -1037,9 +1034,9 @@ namespace WorkBook.Update
                         using (SilverlightWrapper slw = this.UseLocalDataFiles ? new SilverlightWrapper(this.LocalDataSilverlight) : new SilverlightWrapper(SLVersion))
                         {
                             log.Info("Setting connection string and machine key");
-                            // occurence and filename are passed by ref and shared with the V9
+                            // decryptionKey and validationKey are passed by ref and shared with the V9
                             // web.config update below.
-                            WebSiteCommon.UpdateWebConfigs(slw.FolderName, this.WebConfigConnectionString ?? cb.ConnectionString, this.UseSSLWebConfig, ref occurence, ref filename);
+                            WebSiteCommon.UpdateWebConfigs(slw.FolderName, this.WebConfigConnectionString ?? cb.ConnectionString, this.UseSSLWebConfig, ref decryptionKey, ref validationKey);
                             if (UseSilverlightCDN)
                             {
                                 log.Info("Enabling Silverlight CDN");
@@ -1090,7 +1087,7 @@ namespace WorkBook.Update
                             wbv9Package.ExtractTo(V9WebsiteDirectory);
                             // Falls back to ConnectionString, not cb, when no web.config string is
                             // set.
-                            WebSiteCommon.UpdateWebConfigs(V9WebsiteDirectory, WebConfigConnectionString ?? ConnectionString, this.UseSSLWebConfig, ref occurence, ref filename);
+                            WebSiteCommon.UpdateWebConfigs(V9WebsiteDirectory, WebConfigConnectionString ?? ConnectionString, this.UseSSLWebConfig, ref decryptionKey, ref validationKey);
 
                             if (UseSSLReverseProxy)
                             {
@@ -1394,19 +1391,18 @@ namespace WorkBook.Update
         /// <summary>
         /// Recursively deletes everything under path except files whose names start with one of
         /// filesToKeep (case-insensitive). Returns true when nothing was kept, so the caller may
-        /// delete the directory itself; false means a kept file remains. The return value is
-        /// inverted relative to the name wantKeep, so read it as "directory is empty".
+        /// delete the directory itself; false means a kept file remains.
         /// </summary>
         private bool EmptyDirectory(string path, params string[] filesToKeep)
         {
-            bool wantKeep = true;
+            bool isEmpty = true;
             #region remove directories
             foreach (string dir in Directory.EnumerateDirectories(path))
             {
                 // A subdirectory is removed only when its recursive call reports that nothing in
                 // it was kept, so a kept file deep in the tree preserves every directory above it.
                 bool dirWantKeep = !EmptyDirectory(dir, filesToKeep);
-                if (!dirWantKeep) Directory.Delete(dir); else wantKeep = false;
+                if (!dirWantKeep) Directory.Delete(dir); else isEmpty = false;
 
             }
             #endregion
@@ -1421,7 +1417,7 @@ namespace WorkBook.Update
                 // file beginning with that text.
                 if (filesToKeep.Any(excludeFileName => fileName.StartsWith(excludeFileName, StringComparison.InvariantCultureIgnoreCase)))
                 {
-                    wantKeep = false;
+                    isEmpty = false;
                     continue;
                 }
                 else
@@ -1431,7 +1427,7 @@ namespace WorkBook.Update
 
             }
             #endregion
-            return wantKeep;
+            return isEmpty;
         }
     }
 

@@ -94,9 +94,8 @@ namespace WorkBook.Update
 
         public static void SetMachineKey(string fileName, string decryptionKey, string validationKey)
         {
-            string fn = fileName;
             XmlDocument doc = new XmlDocument();
-            doc.Load(fn);
+            doc.Load(fileName);
             if (doc["configuration"] == null) doc.AppendChild(doc.CreateElement("configuration"));
             if (doc["configuration"]["system.web"] == null) doc["configuration"].AppendChild(doc.CreateElement("system.web"));
 
@@ -108,18 +107,18 @@ namespace WorkBook.Update
             node.Attributes.Append(doc.CreateAttribute("decryptionKey")).Value = decryptionKey;
             node.Attributes.Append(doc.CreateAttribute("validationKey")).Value = validationKey;
 
-            doc.Save(fn);
+            doc.Save(fileName);
         }
 
         public static void SetAndClearTemporaryFolder(string rootFolderName, string webConfigPath)
         {
-            string passwordResetTemp = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), @"Temp", "WBATF", Path.GetFileName(rootFolderName));
+            string siteTempRoot = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), @"Temp", "WBATF", Path.GetFileName(rootFolderName));
             string relativePath = Path.GetDirectoryName(webConfigPath).Substring(Path.GetFullPath(rootFolderName).Length).Trim(new char[] { '\\', '/' });
-            string tempPath = Path.Combine(passwordResetTemp, relativePath);
+            string tempPath = Path.Combine(siteTempRoot, relativePath);
 
             if (relativePath.Length == 0)
             {
-                FileHandling.DeleteDirectoryWithContend(passwordResetTemp);
+                FileHandling.DeleteDirectoryWithContend(siteTempRoot);
             }
 
             Directory.CreateDirectory(tempPath);

@@ -150,7 +150,7 @@ namespace WorkBook.SQL.DatabaseScan
                         t = new Table() { Name = name };
                         t.DependencyLevel = 0;
                         t.LoadColumns(Connection);
-                        Tables.Add((Table)t);
+                        Tables.Add(t);
                         log.InfoFormat("Added table: {0}", t.Name);
                     }
                     if ((string)type == "V")
@@ -158,7 +158,7 @@ namespace WorkBook.SQL.DatabaseScan
                         t = new View() { Name = name };
                         t.LoadColumns(Connection);
                         t.DependencyLevel = 0;
-                        Views.Add((Table)t as View);
+                        Views.Add(t as View);
                         log.InfoFormat("Added view: {0}", t.Name);
                     }
 
@@ -593,9 +593,9 @@ namespace WorkBook.SQL.DatabaseScan
                             // Each result set is told apart by the name of its second column.
                             // User-defined-type rows come under oUDDTName and object rows under
                             // oObjName. Other result sets are skipped.
-                            string one = reader.GetName(1);
+                            string secondColumnName = reader.GetName(1);
 
-                            if (one.Equals("oUDDTName", StringComparison.InvariantCultureIgnoreCase))
+                            if (secondColumnName.Equals("oUDDTName", StringComparison.InvariantCultureIgnoreCase))
                             {
                                 while (reader.Read())
                                 {
@@ -615,7 +615,7 @@ namespace WorkBook.SQL.DatabaseScan
                                     }
                                 }
                             }
-                            else if (one.Equals("oObjName", StringComparison.InvariantCultureIgnoreCase))
+                            else if (secondColumnName.Equals("oObjName", StringComparison.InvariantCultureIgnoreCase))
                             {
                                 while (reader.Read())
                                 {
@@ -876,12 +876,12 @@ namespace WorkBook.SQL.DatabaseScan
                 // level 1.
                 foreach (var dbObject in sortRemaning.ToArray())
                 {
-                    bool hasViewDependancies = true;
+                    bool isFree = true;
                     foreach (var dependant in dbObject.Dependancys.Where(x => x.GetType() == typeof(View)))
                         if (sortRemaning.Contains(dependant))
-                            hasViewDependancies = false;
+                            isFree = false;
 
-                    if (hasViewDependancies)
+                    if (isFree)
                     {
                         dbObject.DependencyLevel = depLevel;
                         processing.Add(dbObject);
@@ -921,15 +921,15 @@ namespace WorkBook.SQL.DatabaseScan
 
                 foreach (var dbObject in sortRemaning.ToArray())
                 {
-                    bool hasViewDependancies = true;
+                    bool isFree = true;
                     // A dependency on the object's own name is skipped, otherwise an object that
                     // lists itself would never become free and would always fall into the circular
                     // branch.
                     foreach (var dependant in dbObject.Dependancys.Where(x => (x.GetType() == typeof(View) || x.GetType() == typeof(Function)) && x.Name != dbObject.Name)) //recursive check to self if no return object exist
                         if (sortRemaning.Contains(dependant))
-                            hasViewDependancies = false;
+                            isFree = false;
 
-                    if (hasViewDependancies)
+                    if (isFree)
                     {
                         dbObject.DependencyLevel = depLevel;
                         processing.Add(dbObject);
