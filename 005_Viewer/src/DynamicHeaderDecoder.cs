@@ -1,7 +1,7 @@
 using System;
 
 /** Reads the header of a dynamic Huffman block and builds its code trees. */
-internal class Inflater2
+internal class DynamicHeaderDecoder
 {
 	private const int ModeLiteralCount = 0;
 	private const int ModeDistanceCount = 1;
@@ -26,11 +26,11 @@ internal class Inflater2
 	private static readonly int[] RepeatBits = new int[] { 2, 3, 7 };
 	private static readonly int[] BitLengthOrder = new int[] { 16, 17, 18, 0, 8, 7, 9, 6, 10, 5, 11, 4, 12, 3, 13, 2, 14, 1, 15 };
 
-	internal Inflater2()
+	internal DynamicHeaderDecoder()
 	{
 	}
 
-	internal bool TryInflate(BitInput input)
+	internal bool TryDecode(BitInput input)
 	{
 		while (true)
 		{
