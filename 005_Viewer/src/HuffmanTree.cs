@@ -81,7 +81,7 @@ internal class HuffmanTree
 			int start = code & 0x1ff80;
 			for (int i = start; i < end; i += 1 << 7)
 			{
-				tree[BitReverser.BitReverse(i)] = (short)((-treePointer << 4) | bits);
+				tree[HuffmanEncoder.BitReverse(i)] = (short)((-treePointer << 4) | bits);
 				treePointer += 1 << (bits - 9);
 			}
 		}
@@ -92,7 +92,7 @@ internal class HuffmanTree
 			if (bits == 0)
 				continue;
 			code = nextCode[bits];
-			int reversed = BitReverser.BitReverse(code);
+			int reversed = HuffmanEncoder.BitReverse(code);
 			if (bits <= 9)
 			{
 				do

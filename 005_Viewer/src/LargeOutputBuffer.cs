@@ -1,5 +1,5 @@
 /// <summary>
-/// Output buffer with a fixed size of 65536 bytes; BitReverser writes into this type.
+/// Output buffer with a fixed size of 65536 bytes; HuffmanEncoder writes into this type.
 /// </summary>
 internal class LargeOutputBuffer : OutputBuffer
 {

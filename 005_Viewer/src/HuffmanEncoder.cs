@@ -4,7 +4,7 @@ using System;
 /// Huffman encoder for deflate. It tallies literal and match tokens into two parallel buffers, then
 /// flushes them as a stored, fixed or dynamic block into Output.
 /// </summary>
-internal class BitReverser {
+internal class HuffmanEncoder {
   /// The maximum number of bits in a Huffman code in literal tree.
   private const int LITERAL_TREE_MAX_BITS = 15;
   
@@ -97,7 +97,7 @@ internal class BitReverser {
   
   /// <summary> Inits the static tree codes for the deflater
   /// Static Entropy-Encoding of Literals and Distances.</summary>
-  static BitReverser()
+  static HuffmanEncoder()
   {
     // Fixed deflate codes. Each code is shifted to the top of 16 bits so that BitReverse leaves it
     // in the low bits. Example: literal 0 is 0x30 in 8 bits, 0x3000 reversed gives 0x000C.
@@ -135,9 +135,9 @@ internal class BitReverser {
   }
   
   /// Construct the Huffman encoder
-  internal BitReverser(LargeOutputBuffer dp)
+  internal HuffmanEncoder(LargeOutputBuffer output)
   {
-    Output = dp;
+    Output = output;
     
     // Minimum code counts follow the header fields: HLIT stores UsedCount-257, HDIST stores
     // UsedCount-1 and HCLEN stores count-4.
@@ -368,9 +368,9 @@ internal class BitReverser {
     internal int SymbolCount;
     internal int UsedCount;
     internal int MaxLength;
-    private BitReverser owner;
+    private HuffmanEncoder owner;
     
-    internal HuffmanTree(BitReverser owner, int elems, int minCodes, int maxLength)
+    internal HuffmanTree(HuffmanEncoder owner, int elems, int minCodes, int maxLength)
     {
       this.owner = owner;
       SymbolCount = minCodes;
@@ -420,7 +420,7 @@ internal class BitReverser {
         int bits = CodeLengths[i];
         if (bits > 0)
         {
-          Codes[i] = BitReverser.BitReverse(nextCode[bits - 1]);
+          Codes[i] = HuffmanEncoder.BitReverse(nextCode[bits - 1]);
           nextCode[bits - 1] += 1 << (16 - bits);
         }
       }
