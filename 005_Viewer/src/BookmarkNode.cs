@@ -11,12 +11,12 @@ internal class BookmarkNode : TreeNode
         this.tocStreamPointer = index;
         void* tagName;
         uint len;
-        len = Module1.bookmarkTitle(index, null, 0);
-        tagName = Module1.malloca(len);
-        Module1.bookmarkTitle(index, tagName, len);
+        len = NativeHelpers.GetBookmarkTitle(index, null, 0);
+        tagName = NativeHelpers.malloca(len);
+        NativeHelpers.GetBookmarkTitle(index, tagName, len);
         IntPtr stringPointer = (IntPtr)tagName;
         this.Text = Marshal.PtrToStringUni(stringPointer);
-        Module1.freea(tagName);
+        NativeHelpers.freea(tagName);
     } ////BookmarkNode
 
     internal unsafe void* IndexAddress

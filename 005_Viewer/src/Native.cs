@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 
 /// <summary>
 /// The target of a render call: a GDI+ Graphics (GCHandle), its resolution, size and offset.
-/// Module1.a(dc, n) answers the GetDeviceCaps indexes 8/10 (size), 88/90 (dpi), 110/111, 112/113.
+/// NativeHelpers.GetDeviceCaps(dc, n) answers the indexes 8/10 (size), 88/90 (dpi), 110/111, 112/113.
 /// </summary>
 internal struct DeviceContext
 {
@@ -232,7 +232,7 @@ internal static unsafe class NativeMethods
 		}
 	}
 
-	/// <summary>Native memory for a small text buffer; the caller frees it with Module1.freea.</summary>
+	/// <summary>Native memory for a small text buffer; the caller frees it with NativeHelpers.freea.</summary>
 	internal static void* Allocate(uint size)
 	{
 		return (void*)Marshal.AllocHGlobal((int)size);
@@ -285,22 +285,22 @@ internal static unsafe class NativeMethods
 	}
 }
 
-/// <summary>Helpers in the shape of the original C runtime calls the code names.</summary>
-internal static unsafe class Module1
+/// <summary>Helpers in the shape of the C runtime calls the code names.</summary>
+internal static unsafe class NativeHelpers
 {
-	internal static int a(DeviceContext* dc, int index) { return NativeMethods.GetDeviceCaps(dc, index); }
-	internal static int a(float value) { return (int)Math.Round(value); }
+	internal static int GetDeviceCaps(DeviceContext* dc, int index) { return NativeMethods.GetDeviceCaps(dc, index); }
+	internal static int Round(float value) { return (int)Math.Round(value); }
 	internal static void* malloca(uint size) { return (void*)Marshal.AllocHGlobal((int)Math.Max(2, size)); }
 	internal static void freea(void* p) { Marshal.FreeHGlobal((IntPtr)p); }
 
 	/// <summary>Bookmark title as UTF-16 with terminator; returns the byte length.</summary>
-	internal static uint bookmarkTitle(void* bookmark, void* buffer, uint length)
+	internal static uint GetBookmarkTitle(void* bookmark, void* buffer, uint length)
 	{
 		lock (Backend.Sync) return (uint)Pdfium.FPDFBookmark_GetTitle(bookmark, buffer, (UIntPtr)length);
 	}
 
 	/// <summary>The file path of a launch/remote action as UTF-16 with terminator; returns the byte length.</summary>
-	internal static uint namesBa(void* action, void* buffer, uint length)
+	internal static uint GetActionFilePath(void* action, void* buffer, uint length)
 	{
 		byte[] utf8;
 		lock (Backend.Sync)

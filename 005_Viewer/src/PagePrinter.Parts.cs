@@ -176,8 +176,8 @@ partial class PagePrinter
     /// <summary>Turns the part from points to device pixels at actual size and centres it on the area.</summary>
     private unsafe void a(DeviceContext* dc, ref float clipX, ref float clipY, ref float clipWidth, ref float clipHeight, ref float fullWidth, ref float fullHeight, ref int x, ref int y, int areaWidth, int areaHeight)
     {
-        float scaleX = Module1.a(dc, 88) / 72f;
-        float scaleY = Module1.a(dc, 90) / 72f;
+        float scaleX = NativeHelpers.GetDeviceCaps(dc, 88) / 72f;
+        float scaleY = NativeHelpers.GetDeviceCaps(dc, 90) / 72f;
         clipX *= scaleX;
         clipWidth *= scaleX;
         fullWidth *= scaleX;

@@ -124,10 +124,10 @@ partial class PagePrinter
         int targetWidth;
         int renderFlag;
         int offsetY;
-        int offsetX = Module1.a(dc, 112);
-        offsetY = Module1.a(dc, 113);
-        targetWidth = (int)((double)Module1.a(dc, 88) * sourceWidth / 72);
-        targetHeight = (int)((double)Module1.a(dc, 90) * sourceHeight / 72);
+        int offsetX = NativeHelpers.GetDeviceCaps(dc, 112);
+        offsetY = NativeHelpers.GetDeviceCaps(dc, 113);
+        targetWidth = (int)((double)NativeHelpers.GetDeviceCaps(dc, 88) * sourceWidth / 72);
+        targetHeight = (int)((double)NativeHelpers.GetDeviceCaps(dc, 90) * sourceHeight / 72);
         float fullHeight = 0f;
         float fullWidth = 0f;
         float clipHeight = 0f;
@@ -202,10 +202,10 @@ partial class PagePrinter
         float clipWidth = 0f;
         int renderFlag;
         int offsetY;
-        int offsetX = Module1.a(dc, 112);
-        offsetY = Module1.a(dc, 113);
-        targetWidth = (int)((double)Module1.a(dc, 88) * sourceHeight / 72);
-        targetHeight = (int)((double)Module1.a(dc, 90) * sourceWidth / 72);
+        int offsetX = NativeHelpers.GetDeviceCaps(dc, 112);
+        offsetY = NativeHelpers.GetDeviceCaps(dc, 113);
+        targetWidth = (int)((double)NativeHelpers.GetDeviceCaps(dc, 88) * sourceHeight / 72);
+        targetHeight = (int)((double)NativeHelpers.GetDeviceCaps(dc, 90) * sourceWidth / 72);
         float fullHeight = 0f;
         float clipHeight = 0f;
         float clipY = 0f;
@@ -278,13 +278,13 @@ partial class PagePrinter
     private unsafe void PrintPage(DeviceContext* dc, int page, int areaWidth, int areaHeight, double sourceWidth, double sourceHeight)
     {
         int targetHeight;
-        int targetWidth = (int)((double)Module1.a(dc, 88) * sourceWidth / 72);
-        targetHeight = (int)((double)Module1.a(dc, 90) * sourceHeight / 72);
+        int targetWidth = (int)((double)NativeHelpers.GetDeviceCaps(dc, 88) * sourceWidth / 72);
+        targetHeight = (int)((double)NativeHelpers.GetDeviceCaps(dc, 90) * sourceHeight / 72);
         if (this.areaMode == 0)
         {
             int deviceHeight;
-            int deviceWidth = Module1.a(dc, 8);
-            deviceHeight = Module1.a(dc, 10);
+            int deviceWidth = NativeHelpers.GetDeviceCaps(dc, 8);
+            deviceHeight = NativeHelpers.GetDeviceCaps(dc, 10);
             if (this.shrinkOversized && (targetWidth > deviceWidth || targetHeight > deviceHeight) || this.expandUndersized && targetWidth < deviceWidth && targetHeight < deviceHeight)
             {
                 this.PrintScaledOnPrintableArea(dc, page, 0, deviceWidth, deviceHeight, targetWidth, targetHeight);
@@ -308,14 +308,14 @@ partial class PagePrinter
     {
         int targetHeight;
         int targetWidth;
-        int dpiX = Module1.a(dc, 88);
+        int dpiX = NativeHelpers.GetDeviceCaps(dc, 88);
         targetWidth = (int)((double)dpiX * sourceHeight / 72);
-        targetHeight = (int)((double)Module1.a(dc, 90) * sourceWidth / 72);
+        targetHeight = (int)((double)NativeHelpers.GetDeviceCaps(dc, 90) * sourceWidth / 72);
         if (this.areaMode == 0)
         {
             int deviceHeight;
-            int deviceWidth = Module1.a(dc, 8);
-            deviceHeight = Module1.a(dc, 10);
+            int deviceWidth = NativeHelpers.GetDeviceCaps(dc, 8);
+            deviceHeight = NativeHelpers.GetDeviceCaps(dc, 10);
             if (this.shrinkOversized && (targetWidth > deviceWidth || targetHeight > deviceHeight) || this.expandUndersized && targetWidth < deviceWidth && targetHeight < deviceHeight)
             {
                 this.PrintScaledOnPrintableArea(dc, page, rotation, deviceWidth, deviceHeight, targetWidth, targetHeight);
@@ -367,8 +367,8 @@ partial class PagePrinter
         }
         scaledWidth = (int)((double)widthF * (double)scale);
         scaledHeight = (int)((double)heightF * (double)scale);
-        offsetX = Module1.a(dc, 112);
-        offsetY = Module1.a(dc, 113);
+        offsetX = NativeHelpers.GetDeviceCaps(dc, 112);
+        offsetY = NativeHelpers.GetDeviceCaps(dc, 113);
         int originY;
         int originX;
         Phase vertical;
@@ -541,8 +541,8 @@ partial class PagePrinter
         float clipWidth = 0f;
         int renderFlag;
         int offsetY;
-        int offsetX = Module1.a(dc, 112);
-        offsetY = Module1.a(dc, 113);
+        int offsetX = NativeHelpers.GetDeviceCaps(dc, 112);
+        offsetY = NativeHelpers.GetDeviceCaps(dc, 113);
         float fullHeight = 0f;
         float clipHeight = 0f;
         float clipY = 0f;
@@ -691,21 +691,21 @@ partial class PagePrinter
 
     private unsafe void FitRegion(DeviceContext* dc, ref int x, ref int y, ref float regionWidth, ref float regionHeight, ref float pageWidth, ref float pageHeight, ref int areaWidth, ref int areaHeight, ref float regionX, ref float regionY, ref float scale)
     {
-        int dpiX = Module1.a(dc, 88);
+        int dpiX = NativeHelpers.GetDeviceCaps(dc, 88);
         float dpiYf;
         float dpiXf;
         float fitScale;
         float scaleY;
         float scaleX;
-        int dpiY = Module1.a(dc, 90);
+        int dpiY = NativeHelpers.GetDeviceCaps(dc, 90);
         dpiXf = dpiX;
-        regionWidth = Module1.a((float)((double)dpiXf * (double)regionWidth / 72));
+        regionWidth = NativeHelpers.Round((float)((double)dpiXf * (double)regionWidth / 72));
         dpiYf = dpiY;
-        regionHeight = Module1.a((float)((double)dpiYf * (double)regionHeight / 72));
-        pageWidth = Module1.a((float)((double)dpiXf * (double)pageWidth / 72));
-        pageHeight = Module1.a((float)((double)pageHeight * (double)dpiYf / 72));
-        regionX = Module1.a((float)((double)regionX * (double)dpiXf / 72));
-        regionY = Module1.a((float)((double)regionY * (double)dpiYf / 72));
+        regionHeight = NativeHelpers.Round((float)((double)dpiYf * (double)regionHeight / 72));
+        pageWidth = NativeHelpers.Round((float)((double)dpiXf * (double)pageWidth / 72));
+        pageHeight = NativeHelpers.Round((float)((double)pageHeight * (double)dpiYf / 72));
+        regionX = NativeHelpers.Round((float)((double)regionX * (double)dpiXf / 72));
+        regionY = NativeHelpers.Round((float)((double)regionY * (double)dpiYf / 72));
         scaleX = (float)areaWidth / regionWidth;
         scaleY = (float)areaHeight / regionHeight;
         fitScale = System.Math.Min(scaleX, scaleY);

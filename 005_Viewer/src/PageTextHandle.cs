@@ -169,7 +169,7 @@ internal unsafe partial class PageTextHandle : IDisposable
             NativeMethods.GetText(this.textHandle, start, count, buffer);
             buffer[length] = 0;
             text = new string((char*) buffer);
-            Module1.freea(buffer);
+            NativeHelpers.freea(buffer);
         }
         return text;
     }
@@ -187,7 +187,7 @@ internal unsafe partial class PageTextHandle : IDisposable
             NativeMethods.GetText(this.textHandle, 0, -1, buffer);
             buffer[length] = 0;
             text = new string((char*) buffer);
-            Module1.freea(buffer);
+            NativeHelpers.freea(buffer);
         }
         return text;
     }

@@ -437,12 +437,12 @@ internal partial class ViewerCanvas : Control
     {
         void* tagName;
         uint len;
-        len = Module1.namesBa(index, null, 0);
-        tagName = Module1.malloca(len);
-        Module1.namesBa(index, tagName, len);
+        len = NativeHelpers.GetActionFilePath(index, null, 0);
+        tagName = NativeHelpers.malloca(len);
+        NativeHelpers.GetActionFilePath(index, tagName, len);
         IntPtr stringPointer = (IntPtr)tagName;
         String returnStr = Marshal.PtrToStringUni(stringPointer);
-        Module1.freea(tagName);
+        NativeHelpers.freea(tagName);
         return returnStr;
     }////getStringe
 

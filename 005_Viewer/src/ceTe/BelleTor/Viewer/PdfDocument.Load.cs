@@ -95,11 +95,11 @@ namespace ceTe.BelleTor.Viewer
             {
                 Bookmark item = new Bookmark();
                 item.Handle = bookmark;
-                uint len = Module1.bookmarkTitle(bookmark, null, 0);
-                void* title = Module1.malloca(len);
-                Module1.bookmarkTitle(bookmark, title, len);
+                uint len = NativeHelpers.GetBookmarkTitle(bookmark, null, 0);
+                void* title = NativeHelpers.malloca(len);
+                NativeHelpers.GetBookmarkTitle(bookmark, title, len);
                 item.Title = len > 1 ? new string((char*)title) : "";
-                Module1.freea(title);
+                NativeHelpers.freea(title);
                 item.PageNumber = GetPageIndex(bookmark) + 1;
                 list.Add(item);
                 void* child = Backend.GetFirstChildBookmark(documentHandle, bookmark);
