@@ -279,12 +279,12 @@ internal partial class ViewerCanvas
 			pdfAction = PdfiumLinks.FPDFLink_GetAction(link);
 			dest = pdfAction == null ? PdfiumLinks.FPDFLink_GetDest(doc, link) : null;
 		}
-		int type = dest != null ? 1 : (pdfAction == null ? 0 : Backend.GetPageFormat(pdfAction));
+		int type = dest != null ? 1 : (pdfAction == null ? 0 : Backend.GetActionType(pdfAction));
 		switch (type)
 		{
 			case 1:
 				if (dest == null)
-					dest = Backend.ResolvePreviousPage(doc, pdfAction);
+					dest = Backend.GetActionDest(doc, pdfAction);
 				GoToAction goTo = new GoToAction();
 				goTo.ActionType = ActionType.GoTo;
 				goTo.Destination = dest;

@@ -90,7 +90,7 @@ internal static unsafe class Pdfium
 	}
 }
 
-/// <summary>Document-level engine calls (names as PdfDocument uses them).</summary>
+/// <summary>Document-level engine calls.</summary>
 internal static unsafe class Backend
 {
 	internal static readonly object Sync = new object();
@@ -151,11 +151,11 @@ internal static unsafe class Backend
 	internal static void* GetFirstChildBookmark(void* doc, void* bookmark) { lock (Sync) return Pdfium.FPDFBookmark_GetFirstChild(doc, bookmark); }
 	internal static void* GetNextBookmark(void* doc, void* bookmark) { lock (Sync) return Pdfium.FPDFBookmark_GetNextSibling(doc, bookmark); }
 	/// <summary>The action of a bookmark (null when it has a plain destination).</summary>
-	internal static void* GetPrevPage(void* bookmark) { lock (Sync) return Pdfium.FPDFBookmark_GetAction(bookmark); }
+	internal static void* GetBookmarkAction(void* bookmark) { lock (Sync) return Pdfium.FPDFBookmark_GetAction(bookmark); }
 	/// <summary>The action type: 1 go-to, 2 remote go-to, 3 URI, 4 launch.</summary>
-	internal static int GetPageFormat(void* action) { lock (Sync) return (int)(uint)Pdfium.FPDFAction_GetType(action); }
-	internal static void* ResolvePreviousPage(void* doc, void* action) { lock (Sync) return Pdfium.FPDFAction_GetDest(doc, action); }
-	internal static void* ResolvePage(void* doc, void* bookmark) { lock (Sync) return Pdfium.FPDFBookmark_GetDest(doc, bookmark); }
+	internal static int GetActionType(void* action) { lock (Sync) return (int)(uint)Pdfium.FPDFAction_GetType(action); }
+	internal static void* GetActionDest(void* doc, void* action) { lock (Sync) return Pdfium.FPDFAction_GetDest(doc, action); }
+	internal static void* GetBookmarkDest(void* doc, void* bookmark) { lock (Sync) return Pdfium.FPDFBookmark_GetDest(doc, bookmark); }
 	internal static int GetPageNum(void* doc, void* dest) { lock (Sync) return Pdfium.FPDFDest_GetDestPageIndex(doc, dest); }
 }
 

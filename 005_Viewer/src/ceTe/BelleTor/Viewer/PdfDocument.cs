@@ -333,13 +333,13 @@ namespace ceTe.BelleTor.Viewer
             void* page;
             void* previous;
 
-            previous = Backend.GetPrevPage(pagePointer);
+            previous = Backend.GetBookmarkAction(pagePointer);
             if (previous != null) {
-                if (Backend.GetPageFormat(previous) != 1)
+                if (Backend.GetActionType(previous) != 1)
                     return -1;
-                page = Backend.ResolvePreviousPage(documentHandle, previous);
+                page = Backend.GetActionDest(documentHandle, previous);
             } else {
-                page = Backend.ResolvePage(documentHandle, pagePointer);
+                page = Backend.GetBookmarkDest(documentHandle, pagePointer);
             }
             if (page != null)
                 return Backend.GetPageNum(documentHandle, page);
