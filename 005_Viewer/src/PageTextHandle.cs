@@ -590,7 +590,7 @@ internal unsafe partial class PageTextHandle : IDisposable
         return Rectangle.FromLTRB(Math.Min(first.X, second.X), Math.Min(first.Y, second.Y), Math.Max(first.X, second.X), Math.Max(first.Y, second.Y));
     }
 
-    protected virtual void Dispose2([MarshalAs(UnmanagedType.U1)] bool disposing)
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
         if (disposing)
         {
@@ -604,7 +604,7 @@ internal unsafe partial class PageTextHandle : IDisposable
 
     public void Dispose()
     {
-        this.Dispose2(true);
+        this.Dispose(true);
         GC.SuppressFinalize(this);
     }
 }
