@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 /// <summary>Cross-reference subsection: "first count" then count 20-byte entries.</summary>
 partial class XrefTableReader
 {
-	private void b(PdfReader reader)
+	private void ReadSubsection(PdfReader reader)
 	{
 		int first = this.ReadNumber();
 		int count = this.ReadNumber();
@@ -48,7 +48,7 @@ partial class XrefStreamReader
 		get { return xrefStreamOffset; }
 	}
 
-	private void a(PdfParseContext context)
+	private void ReadStreamDictionary(PdfParseContext context)
 	{
 		int end = this.position;
 		while (end + 1 < this.buffer.Length && !(this.buffer[end] == 62 && this.buffer[end + 1] == 62 && Nesting(end) == 0))

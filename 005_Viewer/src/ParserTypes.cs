@@ -208,7 +208,7 @@ internal abstract class StreamFilter
 	}
 	internal int EntrySize { get { return entrySize; } }
 	/// <summary>Decodes the rows into the reader (the cluster is not started by the viewer).</summary>
-	internal void a(PdfReader reader) { }
+	internal void ReadEntries(PdfReader reader) { }
 	protected virtual byte[] ApplyPngSubFilter() { return ReadRaw(); }
 	protected virtual byte[] ReadRaw() { return new byte[0]; }
 }

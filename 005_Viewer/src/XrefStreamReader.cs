@@ -33,7 +33,7 @@ partial class XrefStreamReader
 		stream.Read(this.buffer, 0, length);
 		this.position = 2;
 		this.SkipWhitespaceAndComments();
-		this.a(context);
+		this.ReadStreamDictionary(context);
 		this.position = this.position + 2;
 		this.SkipWhitespaceAndComments();
 		this.position = this.position + 5;
@@ -85,7 +85,7 @@ partial class XrefStreamReader
 		{
 			throw new System.Exception("Invalid XRef Stream Filter Specified.");
 		}
-		decoder.a(this.reader);
+		decoder.ReadEntries(this.reader);
 	}
 
 	protected void SkipWhitespaceAndComments()

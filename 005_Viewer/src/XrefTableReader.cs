@@ -19,10 +19,10 @@ partial class XrefTableReader
 
 	internal void ReadEntries(PdfReader reader)
 	{
-		this.b(reader);
+		this.ReadSubsection(reader);
 		while (this.IsDigit())
 		{
-			this.b(reader);
+			this.ReadSubsection(reader);
 		}
 	}
 
