@@ -86,7 +86,7 @@ partial class XrefStreamReader
 partial class PdfStringObject
 {
 	/// <summary>The offset after the whitespace that follows position.</summary>
-	private int j(int position)
+	private int SkipWhitespace(int position)
 	{
 		byte[] data = this.Data;
 		while (position < data.Length && data[position] <= 32)
@@ -94,7 +94,7 @@ partial class PdfStringObject
 		return position;
 	}
 
-	private byte[] d()
+	private byte[] DecodeBytes()
 	{
 		byte[] data = this.Data;
 		MemoryStream output = new MemoryStream();

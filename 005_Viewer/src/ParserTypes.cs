@@ -191,7 +191,7 @@ internal class aw : StreamFilter
 /// <summary>Characters of PDFDocEncoding (Latin-1 based).</summary>
 internal static class PdfDocEncoding
 {
-	internal static string a(byte[] bytes)
+	internal static string GetString(byte[] bytes)
 	{
 		return System.Text.Encoding.GetEncoding(28591).GetString(bytes);
 	}

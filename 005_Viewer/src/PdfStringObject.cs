@@ -45,7 +45,7 @@ partial class PdfStringObject : PdfDictionary
 			}
 		}
 		this.endOffset = position;
-		this.nextOffset = this.j(position);
+		this.nextOffset = this.SkipWhitespace(position);
 	}
 
 	internal string GetValue()
@@ -56,14 +56,14 @@ partial class PdfStringObject : PdfDictionary
 			result = this.text;
 			return result;
 		}
-		this.bytes = this.d();
+		this.bytes = this.DecodeBytes();
 		if (this.bytes.Length > 1 && this.bytes[0] == (byte)254 && this.bytes[1] == (byte)255)
 		{
 			this.text = System.Text.Encoding.BigEndianUnicode.GetString(this.bytes, 2, this.bytes.Length - 2);
 		}
 		else
 		{
-			this.text = PdfDocEncoding.a(this.bytes);
+			this.text = PdfDocEncoding.GetString(this.bytes);
 		}
 		this.decoded = true;
 		result = this.text;
