@@ -124,17 +124,17 @@ internal class BitInput
 	}
 }
 
-/// <summary>zlib stream inflater: a(data, offset, length) sets the input, b(buffer, offset, length) fills output.</summary>
+/// <summary>zlib stream inflater: SetInput sets the input, Inflate(buffer, offset, length) fills output.</summary>
 internal class Inflater
 {
 	private System.IO.Compression.DeflateStream stream;
 
-	internal void a(byte[] data, int offset, int length)
+	internal void SetInput(byte[] data, int offset, int length)
 	{
 		stream = new System.IO.Compression.DeflateStream(new MemoryStream(data, offset + 2, Math.Max(0, length - 2)), System.IO.Compression.CompressionMode.Decompress);
 	}
 
-	internal int b(byte[] buffer, int offset, int length)
+	internal int Inflate(byte[] buffer, int offset, int length)
 	{
 		int done = 0;
 		int read;
@@ -145,22 +145,23 @@ internal class Inflater
 }
 
 /// <summary>Xref stream rows deflated with the PNG Up predictor.</summary>
-internal class bf : StreamFilter
+internal class PngUpFilterDecoder : StreamFilter
 {
 	private Inflater inflater = new Inflater();
 	private byte[] previous;
 	private byte[] row;
 
-	internal bf(byte[] data, int offset, int length, int entrySize, FilterParams firstParams, FilterParams secondParams) : base(entrySize, firstParams, secondParams, 0)
+	internal PngUpFilterDecoder(byte[] data, int offset, int length, int entrySize, FilterParams firstParams, FilterParams secondParams)
+		: base(entrySize, firstParams, secondParams, 0)
 	{
-		inflater.a(data, offset, length);
+		inflater.SetInput(data, offset, length);
 		previous = new byte[EntrySize + 1];
 		row = new byte[EntrySize + 1];
 	}
 
 	protected override byte[] ReadRaw()
 	{
-		if (inflater.b(row, 0, row.Length) < row.Length)
+		if (inflater.Inflate(row, 0, row.Length) < row.Length)
 			return null;
 		for (int i = 1; i < row.Length; i++)
 			row[i] = (byte)(row[i] + previous[i]);
@@ -172,19 +173,20 @@ internal class bf : StreamFilter
 }
 
 /// <summary>Xref stream rows deflated without a predictor.</summary>
-internal class aw : StreamFilter
+internal class FlateStreamDecoder : StreamFilter
 {
 	private Inflater inflater = new Inflater();
 
-	internal aw(byte[] data, int offset, int length, int entrySize, FilterParams firstParams, FilterParams secondParams) : base(entrySize, firstParams, secondParams, 0)
+	internal FlateStreamDecoder(byte[] data, int offset, int length, int entrySize, FilterParams firstParams, FilterParams secondParams)
+		: base(entrySize, firstParams, secondParams, 0)
 	{
-		inflater.a(data, offset, length);
+		inflater.SetInput(data, offset, length);
 	}
 
 	protected override byte[] ReadRaw()
 	{
 		byte[] row = new byte[EntrySize];
-		return inflater.b(row, 0, row.Length) < row.Length ? null : row;
+		return inflater.Inflate(row, 0, row.Length) < row.Length ? null : row;
 	}
 }
 

@@ -8,12 +8,12 @@ class PngSubFilterDecoder : StreamFilter
 	{
 		this.row = new byte[this.EntrySize];
 		this.inflater = new Inflater();
-		this.inflater.a(data, offset, length);
+		this.inflater.SetInput(data, offset, length);
 	}
 
 	protected override byte[] ApplyPngSubFilter()
 	{
-		this.inflater.b(this.row, 0, this.row.Length);
+		this.inflater.Inflate(this.row, 0, this.row.Length);
 		for (int index = 2; index < this.row.Length; index++)
 		{
 			this.row[index] = (byte)(this.row[index] + this.row[index - 1]);

@@ -65,7 +65,7 @@ partial class XrefStreamReader
 			{
 				if (this.predictor >= 10)
 				{
-					decoder = new bf(this.buffer, this.position, this.streamLength, this.entrySize, this.firstParams, this.secondParams);
+					decoder = new PngUpFilterDecoder(this.buffer, this.position, this.streamLength, this.entrySize, this.firstParams, this.secondParams);
 				}
 				if (this.predictor == 2)
 				{
@@ -73,7 +73,7 @@ partial class XrefStreamReader
 				}
 				if (this.predictor == 1)
 				{
-					decoder = new aw(this.buffer, this.position, this.streamLength, this.entrySize, this.firstParams, this.secondParams);
+					decoder = new FlateStreamDecoder(this.buffer, this.position, this.streamLength, this.entrySize, this.firstParams, this.secondParams);
 				}
 			}
 		}
