@@ -37,7 +37,6 @@ internal class PredictorParams : PdfDictionary
 {
 	private int nameHash;
 	internal int GetNameHash() { return nameHash; }
-	internal int a() { return nameHash; }
 }
 
 internal class FilterParams : PdfDictionary

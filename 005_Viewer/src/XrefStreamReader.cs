@@ -61,7 +61,7 @@ partial class XrefStreamReader
 		StreamFilter decoder = null;
 		if (this.filter != null)
 		{
-			if (this.filter.a() == 35923684)
+			if (this.filter.GetNameHash() == 35923684)
 			{
 				if (this.predictor >= 10)
 				{
