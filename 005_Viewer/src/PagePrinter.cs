@@ -20,11 +20,11 @@ partial class PagePrinter
 
     private RenderWorker worker;
 
-    private Channel horizontalAlignment;
+    private HorizontalPlacement horizontalAlignment;
 
     private bool renderOption;
 
-    private Phase verticalAlignment;
+    private VerticalPlacement verticalAlignment;
 
     private StateToggle areaMode;
 
@@ -47,8 +47,8 @@ partial class PagePrinter
         this.expandUndersized = expandUndersized;
         this.renderOption = renderOption;
         this.areaMode = areaMode;
-        this.horizontalAlignment = Channel.Alpha;
-        this.verticalAlignment = Phase.Alpha;
+        this.horizontalAlignment = HorizontalPlacement.Alpha;
+        this.verticalAlignment = VerticalPlacement.Alpha;
     }
 
     internal void OnPrintPage(object sender, PrintPageEventArgs e)
@@ -136,11 +136,11 @@ partial class PagePrinter
         float clipX = 0f;
         int originY;
         int originX;
-        Phase vertical;
-        Channel horizontal = this.horizontalAlignment;
-        if (horizontal != Channel.Gamma)
+        VerticalPlacement vertical;
+        HorizontalPlacement horizontal = this.horizontalAlignment;
+        if (horizontal != HorizontalPlacement.Gamma)
         {
-            if (horizontal != Channel.Alpha)
+            if (horizontal != HorizontalPlacement.Alpha)
             {
                 x = areaWidth - targetWidth - offsetX;
             }
@@ -154,9 +154,9 @@ partial class PagePrinter
             x = -offsetX;
         }
         vertical = this.verticalAlignment;
-        if (vertical != Phase.Gamma)
+        if (vertical != VerticalPlacement.Gamma)
         {
-            if (vertical != Phase.Alpha)
+            if (vertical != VerticalPlacement.Alpha)
             {
                 y = areaHeight - targetHeight - offsetY;
             }
@@ -211,11 +211,11 @@ partial class PagePrinter
         float clipY = 0f;
         int originY;
         int originX;
-        Phase vertical;
-        Channel horizontal = this.horizontalAlignment;
-        if (horizontal != Channel.Gamma)
+        VerticalPlacement vertical;
+        HorizontalPlacement horizontal = this.horizontalAlignment;
+        if (horizontal != HorizontalPlacement.Gamma)
         {
-            if (horizontal != Channel.Alpha)
+            if (horizontal != HorizontalPlacement.Alpha)
             {
                 x = areaWidth - targetWidth - offsetX;
             }
@@ -229,9 +229,9 @@ partial class PagePrinter
             x = -offsetX;
         }
         vertical = this.verticalAlignment;
-        if (vertical != Phase.Gamma)
+        if (vertical != VerticalPlacement.Gamma)
         {
-            if (vertical != Phase.Alpha)
+            if (vertical != VerticalPlacement.Alpha)
             {
                 y = areaHeight - targetHeight - offsetY;
             }
@@ -371,11 +371,11 @@ partial class PagePrinter
         offsetY = NativeHelpers.GetDeviceCaps(dc, 113);
         int originY;
         int originX;
-        Phase vertical;
-        Channel horizontal = this.horizontalAlignment;
-        if (horizontal != Channel.Gamma)
+        VerticalPlacement vertical;
+        HorizontalPlacement horizontal = this.horizontalAlignment;
+        if (horizontal != HorizontalPlacement.Gamma)
         {
-            if (horizontal != Channel.Alpha)
+            if (horizontal != HorizontalPlacement.Alpha)
             {
                 x = areaWidth - offsetX - scaledWidth;
             }
@@ -389,9 +389,9 @@ partial class PagePrinter
             x = -offsetX;
         }
         vertical = this.verticalAlignment;
-        if (vertical != Phase.Gamma)
+        if (vertical != VerticalPlacement.Gamma)
         {
-            if (vertical != Phase.Alpha)
+            if (vertical != VerticalPlacement.Alpha)
             {
                 y = areaHeight - offsetY - scaledHeight;
             }
@@ -468,11 +468,11 @@ partial class PagePrinter
         scaledHeight = (int)((double)heightF * (double)scale);
         int originY;
         int originX;
-        Phase vertical;
-        Channel horizontal = this.horizontalAlignment;
-        if (horizontal != Channel.Gamma)
+        VerticalPlacement vertical;
+        HorizontalPlacement horizontal = this.horizontalAlignment;
+        if (horizontal != HorizontalPlacement.Gamma)
         {
-            if (horizontal != Channel.Alpha)
+            if (horizontal != HorizontalPlacement.Alpha)
             {
                 x = areaWidth - scaledWidth;
             }
@@ -486,9 +486,9 @@ partial class PagePrinter
             x = 0;
         }
         vertical = this.verticalAlignment;
-        if (vertical != Phase.Gamma)
+        if (vertical != VerticalPlacement.Gamma)
         {
-            if (vertical != Phase.Alpha)
+            if (vertical != VerticalPlacement.Alpha)
             {
                 y = areaHeight - scaledHeight;
             }
@@ -548,11 +548,11 @@ partial class PagePrinter
         float clipY = 0f;
         int originY;
         int originX;
-        Phase vertical;
-        Channel horizontal = this.horizontalAlignment;
-        if (horizontal != Channel.Gamma)
+        VerticalPlacement vertical;
+        HorizontalPlacement horizontal = this.horizontalAlignment;
+        if (horizontal != HorizontalPlacement.Gamma)
         {
-            if (horizontal != Channel.Alpha)
+            if (horizontal != HorizontalPlacement.Alpha)
             {
                 x = areaWidth - offsetX - targetWidth;
             }
@@ -566,9 +566,9 @@ partial class PagePrinter
             x = -offsetX;
         }
         vertical = this.verticalAlignment;
-        if (vertical != Phase.Gamma)
+        if (vertical != VerticalPlacement.Gamma)
         {
-            if (vertical != Phase.Alpha)
+            if (vertical != VerticalPlacement.Alpha)
             {
                 y = areaHeight - offsetY - targetHeight;
             }
@@ -625,11 +625,11 @@ partial class PagePrinter
         float clipY = 0f;
         int originY;
         int originX;
-        Phase vertical;
-        Channel horizontal = this.horizontalAlignment;
-        if (horizontal != Channel.Gamma)
+        VerticalPlacement vertical;
+        HorizontalPlacement horizontal = this.horizontalAlignment;
+        if (horizontal != HorizontalPlacement.Gamma)
         {
-            if (horizontal != Channel.Alpha)
+            if (horizontal != HorizontalPlacement.Alpha)
             {
                 x = areaWidth - targetWidth;
             }
@@ -643,9 +643,9 @@ partial class PagePrinter
             x = 0;
         }
         vertical = this.verticalAlignment;
-        if (vertical != Phase.Gamma)
+        if (vertical != VerticalPlacement.Gamma)
         {
-            if (vertical != Phase.Alpha)
+            if (vertical != VerticalPlacement.Alpha)
             {
                 y = areaHeight - targetHeight;
             }

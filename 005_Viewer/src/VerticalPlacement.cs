@@ -1,4 +1,4 @@
-internal enum Channel
+internal enum VerticalPlacement
 {
     Alpha = 2, Beta = 3, Gamma = 1
 }

@@ -1,4 +1,4 @@
-internal enum Phase
+internal enum HorizontalPlacement
 {
     Alpha = 2, Beta = 3, Gamma = 1
 }
