@@ -13,7 +13,7 @@ class FileHeaderReader
 			current = stream.ReadByte();
 		}
 		while (current != 60 && current > 0);
-		stream.Seek((long)1, System.IO.SeekOrigin.Current);
+		stream.Seek(1, System.IO.SeekOrigin.Current);
 		this.buffer = new byte[416];
 		stream.Read(this.buffer, 0, this.buffer.Length);
 	}
@@ -27,7 +27,7 @@ class FileHeaderReader
 		if (this.position < this.buffer.Length && this.buffer[this.position] == 37)
 		{
 			this.position++;
-			while (this.position < this.buffer.Length && !((int)this.buffer[this.position] == 10 || (int)this.buffer[this.position] == 13))
+			while (this.position < this.buffer.Length && !(this.buffer[this.position] == 10 || this.buffer[this.position] == 13))
 			{
 				this.position++;
 			}
@@ -37,50 +37,35 @@ class FileHeaderReader
 
 	protected bool IsWhitespace()
 	{
-		bool result;
 		byte current = this.buffer[this.position];
 		if (current == 0)
 		{
-			result = true;
-			return result;
+			return true;
 		}
 		switch (current - 9)
 		{
 			case 0:
 			{
-				result = true;
-				return result;
+				return true;
 			}
 			case 1:
 			{
-				result = true;
-				return result;
+				return true;
 			}
 			case 2:
 			{
-				result = false;
-				return result;
+				return false;
 			}
 			case 3:
 			{
-				result = true;
-				return result;
+				return true;
 			}
 			case 4:
 			{
-				result = true;
-				return result;
+				return true;
 			}
 		}
-		if (current == 32)
-		{
-			result = true;
-		}
-		else
-		{
-			result = false;
-		}
-		return result;
+		return current == 32;
 	}
 
 	internal int FirstValue

@@ -18,7 +18,7 @@ partial class PdfStringObject : PdfDictionary
 		position++;
 		if (this.isHex)
 		{
-			while ((int)data[position] != 62)
+			while (data[position] != 62)
 			{
 				position++;
 			}
@@ -29,15 +29,15 @@ partial class PdfStringObject : PdfDictionary
 			int depth = 1;
 			while (depth > 0)
 			{
-				if ((int)data[position] == 92)
+				if (data[position] == 92)
 				{
 					position++;
 				}
-				else if ((int)data[position] == 40)
+				else if (data[position] == 40)
 				{
 					depth++;
 				}
-				else if ((int)data[position] == 41)
+				else if (data[position] == 41)
 				{
 					depth--;
 				}
@@ -50,14 +50,12 @@ partial class PdfStringObject : PdfDictionary
 
 	internal string GetValue()
 	{
-		string result;
 		if (this.decoded)
 		{
-			result = this.text;
-			return result;
+			return this.text;
 		}
 		this.bytes = this.DecodeBytes();
-		if (this.bytes.Length > 1 && this.bytes[0] == (byte)254 && this.bytes[1] == (byte)255)
+		if (this.bytes.Length > 1 && this.bytes[0] == 254 && this.bytes[1] == 255)
 		{
 			this.text = System.Text.Encoding.BigEndianUnicode.GetString(this.bytes, 2, this.bytes.Length - 2);
 		}
@@ -66,8 +64,7 @@ partial class PdfStringObject : PdfDictionary
 			this.text = PdfDocEncoding.GetString(this.bytes);
 		}
 		this.decoded = true;
-		result = this.text;
-		return result;
+		return this.text;
 	}
 
 	private byte[] TrimTrailingZeros(byte[] data)
@@ -76,7 +73,7 @@ partial class PdfStringObject : PdfDictionary
 		int index = 0;
 		while (index < data.Length)
 		{
-			if ((int)data[index] == 0)
+			if (data[index] == 0)
 			{
 				if (zeroStart == -1)
 				{
@@ -101,25 +98,20 @@ partial class PdfStringObject : PdfDictionary
 
 	private byte HexPairToByte(byte high, byte low)
 	{
-		byte result = (byte)(this.HexDigitValue(high) << 4 | this.HexDigitValue(low));
-		return result;
+		return (byte)(this.HexDigitValue(high) << 4 | this.HexDigitValue(low));
 	}
 
 	private int HexDigitValue(byte digit)
 	{
-		int result;
 		if (digit <= 57)
 		{
-			result = digit - 48;
-			return result;
+			return digit - 48;
 		}
 		if (digit <= 70)
 		{
-			result = digit - 55;
-			return result;
+			return digit - 55;
 		}
-		result = digit - 87;
-		return result;
+		return digit - 87;
 	}
 
 	internal override int StartOffset

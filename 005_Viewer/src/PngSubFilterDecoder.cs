@@ -18,7 +18,6 @@ class PngSubFilterDecoder : StreamFilter
 		{
 			this.row[index] = (byte)(this.row[index] + this.row[index - 1]);
 		}
-		byte[] result = this.row;
-		return result;
+		return this.row;
 	}
 }

@@ -17,7 +17,6 @@ class RawStreamDecoder : StreamFilter
 	{
 		System.Array.Copy(this.data, this.position, this.row, 0, this.row.Length);
 		this.position = this.position + this.row.Length;
-		byte[] result = this.row;
-		return result;
+		return this.row;
 	}
 }

@@ -12,7 +12,7 @@ class XrefEntry : PdfObject
 	private int ReadNumberBefore(byte[] data, int end)
 	{
 		int index = end - 1;
-		while ((int)data[index] < 48)
+		while (data[index] < 48)
 		{
 			index--;
 		}
@@ -29,7 +29,7 @@ class XrefEntry : PdfObject
 		if (hasDigits)
 		{
 			int factor = 1;
-			while (index >= 0 && (int)data[index] >= 48)
+			while (index >= 0 && data[index] >= 48)
 			{
 				number = number + (data[index--] - 48) * factor;
 				factor = factor * 10;
@@ -41,7 +41,7 @@ class XrefEntry : PdfObject
 	private int IndexOfObjKeyword(byte[] data)
 	{
 		int index = 1;
-		while ((int)data[index] != 111)
+		while (data[index] != 111)
 		{
 			index++;
 		}
@@ -51,42 +51,39 @@ class XrefEntry : PdfObject
 	private int FindContentStart(byte[] data)
 	{
 		int index = 0;
-		while ((int)data[index] != 106)
+		while (data[index] != 106)
 		{
 			index++;
 		}
 		index++;
-		int result = this.SkipWhitespaceAndComments(data, index);
-		return result;
+		return this.SkipWhitespaceAndComments(data, index);
 	}
 
 	private int SkipWhitespaceAndComments(byte[] data, int index)
 	{
-		int result;
-		while ((int)data[index] <= 32)
+		while (data[index] <= 32)
 		{
 			index++;
 		}
-		if ((int)data[index] != 37)
+		if (data[index] != 37)
 		{
-			result = index;
+			return index;
 		}
 		else
 		{
 			index++;
-			while (!((int)data[index] == 10 || (int)data[index] == 13))
+			while (!(data[index] == 10 || data[index] == 13))
 			{
 				index++;
 			}
-			result = this.SkipWhitespaceAndComments(data, index);
+			return this.SkipWhitespaceAndComments(data, index);
 		}
-		return result;
 	}
 
 	private int FindContentStart(byte[] data, int start)
 	{
 		int index = start;
-		while ((int)data[index] != 106)
+		while (data[index] != 106)
 		{
 			index++;
 		}

@@ -19,14 +19,14 @@ partial class XrefStreamReader
 
 	internal int ReadXrefStream(System.IO.Stream stream, PdfParseContext context)
 	{
-		stream.Seek((long)6, System.IO.SeekOrigin.Current);
+		stream.Seek(6, System.IO.SeekOrigin.Current);
 		int current;
 		do
 		{
 			current = stream.ReadByte();
 		}
 		while (current != 60 && current > 0);
-		stream.Seek((long)-1, System.IO.SeekOrigin.Current);
+		stream.Seek(-1, System.IO.SeekOrigin.Current);
 		int start = (int)stream.Position;
 		int length = (int)(stream.Length - stream.Position);
 		this.buffer = new byte[length];
@@ -37,12 +37,12 @@ partial class XrefStreamReader
 		this.position = this.position + 2;
 		this.SkipWhitespaceAndComments();
 		this.position = this.position + 5;
-		while ((int)this.buffer[this.position] != 10 && (int)this.buffer[this.position] != 13)
+		while (this.buffer[this.position] != 10 && this.buffer[this.position] != 13)
 		{
 			this.position++;
 		}
 		this.position++;
-		if ((int)this.buffer[this.position] == 10 && (int)this.buffer[this.position - 1] == 13)
+		if (this.buffer[this.position] == 10 && this.buffer[this.position - 1] == 13)
 		{
 			this.position++;
 		}
@@ -52,8 +52,7 @@ partial class XrefStreamReader
 			this.streamLength = available;
 		}
 		this.DecodeEntries();
-		int result = this.nextOffset;
-		return result;
+		return this.nextOffset;
 	}
 
 	private void DecodeEntries()
@@ -97,7 +96,7 @@ partial class XrefStreamReader
 		if (this.buffer[this.position] == 37)
 		{
 			this.position++;
-			while (!((int)this.buffer[this.position] == 10 || (int)this.buffer[this.position] == 13))
+			while (!(this.buffer[this.position] == 10 || this.buffer[this.position] == 13))
 			{
 				this.position++;
 			}
@@ -107,50 +106,35 @@ partial class XrefStreamReader
 
 	protected bool IsWhitespace()
 	{
-		bool result;
 		byte current = this.buffer[this.position];
 		if (current == 0)
 		{
-			result = true;
-			return result;
+			return true;
 		}
 		switch (current - 9)
 		{
 			case 0:
 			{
-				result = true;
-				return result;
+				return true;
 			}
 			case 1:
 			{
-				result = true;
-				return result;
+				return true;
 			}
 			case 2:
 			{
-				result = false;
-				return result;
+				return false;
 			}
 			case 3:
 			{
-				result = true;
-				return result;
+				return true;
 			}
 			case 4:
 			{
-				result = true;
-				return result;
+				return true;
 			}
 		}
-		if (current == 32)
-		{
-			result = true;
-		}
-		else
-		{
-			result = false;
-		}
-		return result;
+		return current == 32;
 	}
 
 	internal int TrailerValue

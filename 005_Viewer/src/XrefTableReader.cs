@@ -13,7 +13,7 @@ partial class XrefTableReader
 	internal XrefTableReader(System.IO.Stream stream)
 	{
 		this.stream = stream;
-		stream.Seek((long)3, System.IO.SeekOrigin.Current);
+		stream.Seek(3, System.IO.SeekOrigin.Current);
 		this.current = stream.ReadByte();
 	}
 
@@ -28,7 +28,6 @@ partial class XrefTableReader
 
 	private int ReadBufferedNumber()
 	{
-		int result;
 		int number = 0;
 		while (this.buffer[this.bufferPosition] == 48)
 		{
@@ -39,13 +38,11 @@ partial class XrefTableReader
 			number = number * 10 + this.buffer[this.bufferPosition] - 48;
 			this.bufferPosition++;
 		}
-		result = number;
-		return result;
+		return number;
 	}
 
 	private int ReadNumber()
 	{
-		int result;
 		int number = 0;
 		while (this.current >= 0 && this.current < 33)
 		{
@@ -60,8 +57,7 @@ partial class XrefTableReader
 			number = number * 10 + this.current - 48;
 			this.current = this.stream.ReadByte();
 		}
-		result = number;
-		return result;
+		return number;
 	}
 
 	private void SkipWhitespace()
@@ -74,9 +70,7 @@ partial class XrefTableReader
 
 	private bool IsDigit()
 	{
-		bool result;
-		result = (this.current < 48 || this.current > 57 ? false : true);
-		return result;
+		return this.current >= 48 && this.current <= 57;
 	}
 
 	internal int TrailerPosition
