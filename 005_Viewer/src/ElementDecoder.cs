@@ -20,8 +20,8 @@ internal partial class ElementDecoder
 		if (markerName == null)
 			return null;
 
-		// The double cast throws InvalidCastException if the dictionary is not a PredictorParams.
-		switch (((PredictorParams)(object)markerName).GetNameHash())
+		// The cast throws InvalidCastException if the dictionary is not a PredictorParams.
+		switch (((PredictorParams)markerName).GetNameHash())
 		{
 			case 365844490:
 				return RenderQuality.Low;
@@ -48,7 +48,7 @@ internal partial class ElementDecoder
 		if (sectionName == null)
 			return null;
 
-		switch (((PredictorParams)(object)sectionName).GetNameHash())
+		switch (((PredictorParams)sectionName).GetNameHash())
 		{
 			case 252251009:
 				return LoadState.Ready;
@@ -69,8 +69,7 @@ internal partial class ElementDecoder
 
 	private void Apply(ParseRequest request, PdfDictionary source)
 	{
-		FilterParams filterParams = (FilterParams)(object)source;
-		this.Apply(request, filterParams);
+		this.Apply(request, (FilterParams)source);
 	}
 
 	internal int? StartValue
