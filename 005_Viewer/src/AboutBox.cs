@@ -52,81 +52,52 @@ internal class AboutBox : System.Windows.Forms.Form
 		this.buttonOK = new System.Windows.Forms.Button();
 		((System.ComponentModel.ISupportInitialize)pictureBoxLogo).BeginInit();
 		this.SuspendLayout();
-		System.Drawing.Size clientSize;
-		System.Drawing.SizeF autoScaleDimensions;
-		System.Drawing.Size buttonSize;
-		System.Drawing.Point buttonLocation;
-		System.Drawing.Size copyrightSize;
-		System.Drawing.Point copyrightLocation;
-		System.Drawing.Size poweredBySize;
-		System.Drawing.Point poweredByLocation;
-		System.Drawing.Size versionSize;
-		System.Drawing.Point versionLocation;
-		System.Drawing.Size productNameSize;
-		System.Drawing.Point productNameLocation;
-		System.Drawing.Color logoBackColor;
-		System.Drawing.Size logoSize;
-		System.Drawing.Point logoLocation = new System.Drawing.Point(15, 35);
-		pictureBoxLogo.Location = logoLocation;
+		pictureBoxLogo.Location = new System.Drawing.Point(15, 35);
 		pictureBoxLogo.Name = "pictureBox1";
-		logoSize = new System.Drawing.Size(70, 67);
-		pictureBoxLogo.Size = logoSize;
+		pictureBoxLogo.Size = new System.Drawing.Size(70, 67);
 		pictureBoxLogo.TabIndex = 0;
 		pictureBoxLogo.TabStop = false;
 		pictureBoxLogo.SizeMode = System.Windows.Forms.PictureBoxSizeMode.CenterImage;
-		logoBackColor = System.Drawing.Color.White;
-		pictureBoxLogo.BackColor = logoBackColor;
+		pictureBoxLogo.BackColor = System.Drawing.Color.White;
 		pictureBoxLogo.BorderStyle = System.Windows.Forms.BorderStyle.None;
 		labelProductName.AutoSize = true;
-		productNameLocation = new System.Drawing.Point(98, 17);
-		labelProductName.Location = productNameLocation;
+		labelProductName.Location = new System.Drawing.Point(98, 17);
 		labelProductName.Name = "labelProductName";
-		productNameSize = new System.Drawing.Size(35, 13);
-		labelProductName.Size = productNameSize;
+		labelProductName.Size = new System.Drawing.Size(35, 13);
 		labelProductName.Font = new System.Drawing.Font("Times New Roman", 12f, System.Drawing.FontStyle.Bold);
 		labelProductName.TabIndex = 1;
 		labelProductName.Text = "";
 		this.labelVersion.AutoSize = true;
-		versionLocation = new System.Drawing.Point(100, 35);
-		this.labelVersion.Location = versionLocation;
+		this.labelVersion.Location = new System.Drawing.Point(100, 35);
 		this.labelVersion.Name = "labelVersion";
-		versionSize = new System.Drawing.Size(35, 13);
-		this.labelVersion.Size = versionSize;
+		this.labelVersion.Size = new System.Drawing.Size(35, 13);
 		this.labelVersion.Font = new System.Drawing.Font("", 10f, System.Drawing.FontStyle.Regular);
 		this.labelVersion.TabIndex = 1;
 		this.labelVersion.Text = "";
 		this.labelPoweredBy.AutoSize = true;
-		poweredByLocation = new System.Drawing.Point(100, 67);
-		this.labelPoweredBy.Location = poweredByLocation;
+		this.labelPoweredBy.Location = new System.Drawing.Point(100, 67);
 		this.labelPoweredBy.Name = "labelPowerdbyFoxit";
-		poweredBySize = new System.Drawing.Size(35, 13);
-		this.labelPoweredBy.Size = poweredBySize;
+		this.labelPoweredBy.Size = new System.Drawing.Size(35, 13);
 		this.labelPoweredBy.Font = new System.Drawing.Font("", 7f);
 		this.labelPoweredBy.TabIndex = 1;
 		this.labelPoweredBy.Text = "";
 		this.labelCopyright.AutoSize = true;
-		copyrightLocation = new System.Drawing.Point(100, 81);
-		this.labelCopyright.Location = copyrightLocation;
+		this.labelCopyright.Location = new System.Drawing.Point(100, 81);
 		this.labelCopyright.Name = "labelCopyright";
-		copyrightSize = new System.Drawing.Size(35, 13);
-		this.labelCopyright.Size = copyrightSize;
+		this.labelCopyright.Size = new System.Drawing.Size(35, 13);
 		this.labelCopyright.Font = new System.Drawing.Font("", 7f);
 		this.labelCopyright.TabIndex = 2;
 		this.labelCopyright.Text = "";
-		buttonLocation = new System.Drawing.Point(261, 117);
-		this.buttonOK.Location = buttonLocation;
+		this.buttonOK.Location = new System.Drawing.Point(261, 117);
 		this.buttonOK.Name = "buttonOK";
-		buttonSize = new System.Drawing.Size(52, 20);
-		this.buttonOK.Size = buttonSize;
+		this.buttonOK.Size = new System.Drawing.Size(52, 20);
 		this.buttonOK.TabIndex = 4;
 		this.buttonOK.Text = "OK";
 		this.buttonOK.UseVisualStyleBackColor = true;
 		this.buttonOK.Click += new System.EventHandler(this.buttonOK_Click);
-		autoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
-		this.AutoScaleDimensions = autoScaleDimensions;
+		this.AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
 		this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-		clientSize = new System.Drawing.Size(326, 143);
-		ClientSize = clientSize;
+		ClientSize = new System.Drawing.Size(326, 143);
 		this.Controls.Add(this.buttonOK);
 		this.Controls.Add(labelProductName);
 		this.Controls.Add(this.labelCopyright);
@@ -155,7 +126,6 @@ internal class AboutBox : System.Windows.Forms.Form
 		System.Reflection.AssemblyProductAttribute productAttribute;
 		System.Drawing.Image logo;
 		System.Resources.ResourceManager resources;
-		int partCount;
 		char[] separators;
 		System.Reflection.AssemblyCopyrightAttribute copyrightAttribute;
 		System.Reflection.AssemblyInformationalVersionAttribute versionAttribute;
@@ -182,14 +152,13 @@ internal class AboutBox : System.Windows.Forms.Form
 			separators = new char[1];
 			separators[0] = ',';
 			parts = copyrightAttribute.Copyright.Split(separators);
-			partCount = parts.Length;
-			if (partCount > 1)
+			if (parts.Length > 1)
 			{
-				this.labelCopyright.Text = string.Concat(string.Concat(string.Concat(string.Concat("Copyright ", parts[0]), ".\nCopyright ©"), parts[1]), ".");
+				this.labelCopyright.Text = "Copyright " + parts[0] + ".\nCopyright ©" + parts[1] + ".";
 			}
 			else
 			{
-				if (partCount == 1)
+				if (parts.Length == 1)
 				{
 					this.labelCopyright.Text = parts[0];
 				}
