@@ -211,21 +211,14 @@ internal partial class ThumbnailControl : UserControl
 
 	private void InitializeComponent()
 	{
-		Size _cSize;
-		SizeF _cSizeF;
-		Point _cPoint;
-		Point _cPoint1;
-
-		Color penTrans = Color.FromArgb(240,240,255);
-		this.BackColor = penTrans;
+		this.BackColor = Color.FromArgb(240,240,255);
 		_VScrollBar = new System.Windows.Forms.VScrollBar();
 		_HScrollBar = new System.Windows.Forms.HScrollBar();
 		this.SuspendLayout();
 
 		// vScrollBar1
 		this._VScrollBar.Dock = System.Windows.Forms.DockStyle.Right;
-		_cPoint = new Point(181, 0);
-		this._VScrollBar.Location = _cPoint;
+		this._VScrollBar.Location = new Point(181, 0);
 		this._VScrollBar.Name = "vScrollBar1";
 		this._VScrollBar.LargeChange = 50;
 		this._VScrollBar.SmallChange = 10;
@@ -234,22 +227,19 @@ internal partial class ThumbnailControl : UserControl
 
 		// hScrollBar1
 		_HScrollBar.Dock = System.Windows.Forms.DockStyle.Bottom;
-		_cPoint1 = new Point(55, 600);
-		this._HScrollBar.Location = _cPoint1;
+		this._HScrollBar.Location = new Point(55, 600);
 		this._HScrollBar.Name = "hScrollBar1";
 		this._HScrollBar.LargeChange = 50;
 		this._HScrollBar.SmallChange = 10;
 		this._HScrollBar.TabIndex = 0;
 		this._HScrollBar.Scroll += new ScrollEventHandler(this.OnHorizontalScroll);
 
-		_cSizeF = new SizeF(6, 13);
-		this.AutoScaleDimensions = _cSizeF;
+		this.AutoScaleDimensions = new SizeF(6, 13);
 		this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
 		this.Controls.Add(_VScrollBar);
 		this.Controls.Add(_HScrollBar);
 		this.Name = "ThumbnailControl";
-		_cSize = new Size(201, 289);
-		this.Size = _cSize;
+		this.Size = new Size(201, 289);
 		this.SizeChanged += new System.EventHandler(this.HandleSizeChanged);
 		this.ResumeLayout(false);
 	}
@@ -409,9 +399,7 @@ internal partial class ThumbnailControl : UserControl
 		if (this._SelectedIndex > this._Columns*(_Rows) +this._FirstVisible)
 		{
 			Rectangle bnd = this.ClientRectangle;
-			int iBr;
-			iBr = this._Columns;
-			this.ScrollTo(this._ThumbnailSize.Height*(this._SelectedIndex/iBr - this._Rows *iBr) + this._ThumbnailSize.Height*this._Columns*this._Rows - bnd.Height + this._HScrollBar.Height);
+			this.ScrollTo(this._ThumbnailSize.Height*(this._SelectedIndex/this._Columns - this._Rows *this._Columns) + this._ThumbnailSize.Height*this._Columns*this._Rows - bnd.Height + this._HScrollBar.Height);
 			this._ReloadRequested = true;
 
 		}
@@ -614,8 +602,7 @@ internal partial class BookmarkItem : System.Windows.Forms.UserControl
 
 	internal void ClearHighlight()
 	{
-		Color temp = Color.White;
-		this._Label.BackColor = temp;
+		this._Label.BackColor = Color.White;
 	}
 
 	private void ReleaseResources()
@@ -703,16 +690,16 @@ internal partial class NavigationScrollPanel : UserControl
 
 	internal NavigationScrollPanel(ceTe.BelleTor.Viewer.PdfViewer aPdfViewer, ceTe.BelleTor.Viewer.PdfNavigationPanel aNavigationPanel)
 	{
-		bool _Err = false;
+		bool initialized = false;
 		try
 		{
 			this._Viewer = aPdfViewer;
 			this._NavigationPanel = aNavigationPanel;
 			this.InitializeComponent();
-			_Err = true;
+			initialized = true;
 		}
 		finally {
-			if (!_Err)
+			if (!initialized)
 				base.Dispose(true);
 		}
 	}
@@ -735,7 +722,7 @@ internal partial class NavigationScrollPanel : UserControl
 	{
 		get
 		{
-			return 15;
+			return _Spacing;
 		}
 	}
 
@@ -837,7 +824,6 @@ internal partial class BookmarkPanel : UserControl
 	internal void OnScrolled(object sender, ScrollEventArgs e)
 	{
 		ceTe.BelleTor.Viewer.PdfViewer _pv = null;
-		Exception _er = null;
 		int n;
 		try
 		{
@@ -850,10 +836,9 @@ internal partial class BookmarkPanel : UserControl
 		}
 		catch(Exception _Err)
 		{
-			_er = _Err;
 			_pv = _Viewer;
 			if (_pv !=null)
-				_pv.HandleException(_er);
+				_pv.HandleException(_Err);
 		}
 	}
 	/// <summary>
