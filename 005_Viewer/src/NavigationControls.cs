@@ -92,11 +92,11 @@ internal partial class ThumbnailControl : UserControl
 		{
 			base.OnPaint(e); 
 	
-			int wc = 0, hc = 0, n=0;
+			int cellX = 0, cellY = 0, n=0;
 
-			System.Drawing.Image im;
+			System.Drawing.Image image;
 
-			int x,y,x_temp, y_temp,xc, yc, i ,ct;
+			int x,y,insetX, insetY,imageX, imageY, i ,marginX;
 
 			x = this._FirstVisible;
 			if ((_VScrollBar.Value != this._ScrollPosition))
@@ -104,71 +104,71 @@ internal partial class ThumbnailControl : UserControl
 				_VScrollBar.Value = this._ScrollPosition;
 			}
 
-			x_temp =0;
-			y_temp = 0;
-			StringFormat strFormat = new StringFormat();
-			strFormat.Alignment = StringAlignment.Center;
-			Color penTrans;
+			insetX =0;
+			insetY = 0;
+			StringFormat format = new StringFormat();
+			format.Alignment = StringAlignment.Center;
+			Color selectionColor;
 			Font font = this.Font;
-			wc = 0;
-			hc = 0;
+			cellX = 0;
+			cellY = 0;
 			i = x;
-			xc = 0;
-			yc = 0;
-			ct = (this._AvailableWidth - (this._ThumbnailSize.Width)*this._Columns)/2;
+			imageX = 0;
+			imageY = 0;
+			marginX = (this._AvailableWidth - (this._ThumbnailSize.Width)*this._Columns)/2;
 			
-			if(ct < -1)
-				ct = 0;
+			if(marginX < -1)
+				marginX = 0;
 
-			Rectangle _cRect = this.ClientRectangle;
-			if(this._ThumbnailSize.Width > _cRect.Width)
+			Rectangle bounds = this.ClientRectangle;
+			if(this._ThumbnailSize.Width > bounds.Width)
 			{
-				ct = - this._HorizontalOffset;
+				marginX = - this._HorizontalOffset;
 			}
 
-			hc = this._ThumbnailSize.Height*(i / this._Columns) - _VScrollBar.Value;
+			cellY = this._ThumbnailSize.Height*(i / this._Columns) - _VScrollBar.Value;
 
 			this._Clipped = false;
 			for (y = 0; y < this._Rows+1; y++)
 			{
-				wc = ct;
+				cellX = marginX;
 				for (x = 0; x < this._Columns; x++)
 				{
 					if (i >=0)
 					{
 						if (i < _Thumbnails.Length && _Thumbnails[i] != null)
 						{	
-							im = System.Drawing.Image.FromStream(_Thumbnails[i]);
-							x_temp = this._ThumbnailSize.Width - im.Width;
-							x_temp = x_temp/2;
-							y_temp = this._ThumbnailSize.Height - im.Height;
+							image = System.Drawing.Image.FromStream(_Thumbnails[i]);
+							insetX = this._ThumbnailSize.Width - image.Width;
+							insetX = insetX/2;
+							insetY = this._ThumbnailSize.Height - image.Height;
 						
-							xc = wc + x_temp;
-							e.Graphics.DrawImageUnscaled(im,xc,hc + y_temp - 20);
+							imageX = cellX + insetX;
+							e.Graphics.DrawImageUnscaled(image,imageX,cellY + insetY - 20);
 						
-							e.Graphics.DrawString((i+1).ToString(),font,Brushes.Black,im.Width*0.5f + xc,_ThumbnailSize.Height + hc - 20,strFormat);
+							e.Graphics.DrawString((i+1).ToString(),font,Brushes.Black,image.Width*0.5f + imageX,_ThumbnailSize.Height + cellY - 20,format);
 							
 							//Draw selection
 							if(this._SelectedIndex == i)
 							{
-								penTrans = Color.FromArgb(50,0,0,255);
-								using (SolidBrush brush = new SolidBrush(penTrans))
+								selectionColor = Color.FromArgb(50,0,0,255);
+								using (SolidBrush brush = new SolidBrush(selectionColor))
 								{
-									e.Graphics.FillRectangle(brush,wc, hc,this._ThumbnailSize.Width, this._ThumbnailSize.Height);
+									e.Graphics.FillRectangle(brush,cellX, cellY,this._ThumbnailSize.Width, this._ThumbnailSize.Height);
 								}
-								e.Graphics.DrawRectangle(Pens.Black,wc, hc,this._ThumbnailSize.Width, this._ThumbnailSize.Height);
+								e.Graphics.DrawRectangle(Pens.Black,cellX, cellY,this._ThumbnailSize.Width, this._ThumbnailSize.Height);
 							}
 							
-							im.Dispose();
+							image.Dispose();
 						}
 					}
 					i++;
-					wc =  this._ThumbnailSize.Width + wc;
+					cellX =  this._ThumbnailSize.Width + cellX;
 				}
-				hc =  this._ThumbnailSize.Height + hc;
-				if (hc >= this.ClientRectangle.Height - _HScrollBar.Height) 
+				cellY =  this._ThumbnailSize.Height + cellY;
+				if (cellY >= this.ClientRectangle.Height - _HScrollBar.Height) 
 				{  
-					if (hc > this.ClientRectangle.Height - _HScrollBar.Height)
+					if (cellY > this.ClientRectangle.Height - _HScrollBar.Height)
 					{
 						this._Clipped = true;
 					}
@@ -177,7 +177,7 @@ internal partial class ThumbnailControl : UserControl
 
 			}
 			this._LastVisible = i - 1;
-			strFormat.Dispose();
+			format.Dispose();
 		}
 		catch(Exception)
 		{
@@ -304,24 +304,24 @@ internal partial class ThumbnailControl : UserControl
 					continue;
 				}
 				_ReloadRequested = false;
-				int iPageNumber, j;
-				MemoryStream[] memStrArr;
-				int n;	
+				int page, first;
+				MemoryStream[] thumbnails;
+				int count;	
 				
-				n = (this._Rows+1) * this._Columns;
-				j = this._ScrollPosition / this._ThumbnailSize.Height;
-				j = j * this._Columns;
+				count = (this._Rows+1) * this._Columns;
+				first = this._ScrollPosition / this._ThumbnailSize.Height;
+				first = first * this._Columns;
 
-				this._FirstVisible = j;
+				this._FirstVisible = first;
 
-				iPageNumber = j;
+				page = first;
 
-				for(; iPageNumber < this._FirstVisible + n ;iPageNumber++)
+				for(; page < this._FirstVisible + count ;page++)
 				{
-					memStrArr = _Thumbnails;
-					if (iPageNumber < memStrArr.Length && memStrArr[iPageNumber] == null)
+					thumbnails = _Thumbnails;
+					if (page < thumbnails.Length && thumbnails[page] == null)
 					{
-						this.RenderThumbnail(iPageNumber);
+						this.RenderThumbnail(page);
 					}
 					if (this._ReloadRequested || !this._Running)
 						break;
