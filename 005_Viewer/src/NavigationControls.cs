@@ -455,7 +455,7 @@ internal partial class ThumbnailControl : UserControl
 			base.Dispose(false);
 		}
 	}
-} //ThThumbnailControl
+} //ThumbnailControl
 
 internal class BookmarkEventArgs : EventArgs
 {
@@ -752,7 +752,7 @@ internal partial class NavigationScrollPanel : UserControl
 		}
 	}
 
-}//th:outlineBox
+} //NavigationScrollPanel
 
 /// <summary>
 /// this class represents outline tree container

@@ -1,4 +1,4 @@
-// Types of the managed parser cluster that the given files name; nothing starts this cluster.
+// Types that the managed parser cluster names; nothing starts this cluster.
 using System;
 using System.IO;
 
