@@ -366,19 +366,19 @@ internal partial class ThumbnailControl : UserControl
 	/// </summary>
 	private void SelectPrevious()
 	{
-		int n;
-		int k = this._SelectedIndex;
-		if (k > 0)
+		int target;
+		int current = this._SelectedIndex;
+		if (current > 0)
 		{
-			n = k - 1;
-			this._SelectedIndex = n;
-			int j = this._FirstVisible;
-			if (n == j)
+			target = current - 1;
+			this._SelectedIndex = target;
+			int first = this._FirstVisible;
+			if (target == first)
 			{
 				this.ScrollTo(this._ThumbnailSize.Height * (this._SelectedIndex/this._Columns));
 				this._ReloadRequested = true;
 			}
-			else if (n < this._Columns+j)
+			else if (target < this._Columns+first)
 			{
 				this.ScrollTo(this._ThumbnailSize.Height * (this._SelectedIndex/this._Columns));
 				this._ReloadRequested = true;
@@ -391,33 +391,33 @@ internal partial class ThumbnailControl : UserControl
 	/// </summary>
 	private void SelectPreviousRow()
 	{
-		int n;
-		int j;
-		int k;
-		int m;
+		int target;
+		int first;
+		int current;
+		int columns;
 		
 		if (this._SelectedIndex > this._Columns*(_Rows) +this._FirstVisible)
 		{
-			Rectangle bnd = this.ClientRectangle;
-			this.ScrollTo(this._ThumbnailSize.Height*(this._SelectedIndex/this._Columns - this._Rows *this._Columns) + this._ThumbnailSize.Height*this._Columns*this._Rows - bnd.Height + this._HScrollBar.Height);
+			Rectangle bounds = this.ClientRectangle;
+			this.ScrollTo(this._ThumbnailSize.Height*(this._SelectedIndex/this._Columns - this._Rows *this._Columns) + this._ThumbnailSize.Height*this._Columns*this._Rows - bounds.Height + this._HScrollBar.Height);
 			this._ReloadRequested = true;
 
 		}
-		k = this._SelectedIndex;
-		if (k > 0)
+		current = this._SelectedIndex;
+		if (current > 0)
 		{
-			m = this._Columns;
-			if (k > m - 1)
+			columns = this._Columns;
+			if (current > columns - 1)
 			{
-				n = k - this._Columns;
-				this._SelectedIndex = n;
-				j = this._FirstVisible;
-				if (n == j)
+				target = current - this._Columns;
+				this._SelectedIndex = target;
+				first = this._FirstVisible;
+				if (target == first)
 				{
 					this.ScrollTo(this._ThumbnailSize.Height * (this._SelectedIndex/this._Columns));
 					this._ReloadRequested = true;
 				}
-				else if (n < j)
+				else if (target < first)
 				{
 					this.ScrollTo(this._ThumbnailSize.Height * (this._SelectedIndex/this._Columns));
 					this._ReloadRequested = true;
@@ -426,7 +426,7 @@ internal partial class ThumbnailControl : UserControl
 				return;
 			}
 		}
-		if (k > 0)
+		if (current > 0)
 		{
 			this._SelectedIndex = 0;
 			{
