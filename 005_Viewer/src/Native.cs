@@ -225,7 +225,7 @@ internal static unsafe class NativeMethods
 		lock (Backend.Sync)
 		{
 			ushort* temp = (ushort*)Marshal.AllocHGlobal((count + 1) * 2);
-			int written = Pdfium.FPDFText_GetText(text, start, count, temp);
+			Pdfium.FPDFText_GetText(text, start, count, temp);
 			Buffer.MemoryCopy(temp, buffer, count * 2, count * 2);
 			Marshal.FreeHGlobal((IntPtr)temp);
 			return count;
