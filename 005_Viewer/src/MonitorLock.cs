@@ -19,13 +19,11 @@ internal class MonitorLock
 		}
 	}
 
-    [return: MarshalAs(UnmanagedType.U1)]
     public bool IsHeld()
     {
 		return held;
 	}
 
-    [System.Runtime.CompilerServices.SpecialName]
     public string StatusText()
     {
 		if (this.held == true) {
@@ -67,7 +65,6 @@ internal class MonitorLock
 		}
 	}
 
-    [return: MarshalAs(UnmanagedType.U1)]
     public bool TryEnterFor(System.TimeSpan timeout)
     {
 		if (!Monitor.IsEntered(syncRoot))
@@ -81,7 +78,6 @@ internal class MonitorLock
 		return true;
 	}
 
-	[return: MarshalAs(UnmanagedType.U1)]
     public bool TryEnterForMilliseconds(int milliseconds)
     {
 		if (!Monitor.IsEntered(syncRoot))
@@ -107,7 +103,7 @@ internal class MonitorLock
 	/// <summary>
 	/// Releases the lock if it is held.
 	/// </summary>
-	protected virtual void ReleaseResources([MarshalAs(UnmanagedType.U1)] bool disposing)
+	protected virtual void ReleaseResources(bool disposing)
     {
 		if (disposing)
         {

@@ -148,7 +148,7 @@ internal unsafe partial class PageTextHandle : IDisposable
         return NativeMethods.CountChars(this.textHandle);
     }
 
-    internal unsafe string GetText(int start, int end, [MarshalAs(UnmanagedType.U1)] bool includeStart, [MarshalAs(UnmanagedType.U1)] bool endExclusive)
+    internal unsafe string GetText(int start, int end, bool includeStart, bool endExclusive)
     {
         if (!includeStart)
         {
@@ -265,7 +265,7 @@ internal unsafe partial class PageTextHandle : IDisposable
         return result;
     }
 
-    internal unsafe Point GetAnchorPoint(ref int index, int page, Point fallback, int rotation, ref int lineHeight, [MarshalAs(UnmanagedType.U1)] bool measure, ref bool forward)
+    internal unsafe Point GetAnchorPoint(ref int index, int page, Point fallback, int rotation, ref int lineHeight, bool measure, ref bool forward)
     {
         Point result = Point.Empty;
         NativeMethods.CountChars(this.textHandle);
@@ -346,7 +346,7 @@ internal unsafe partial class PageTextHandle : IDisposable
         return result;
     }
 
-    internal unsafe Point GetEdgePoint(ref int index, int page, Point point, int rotation, ref int lineHeight, [MarshalAs(UnmanagedType.U1)] bool measure, ref bool forward)
+    internal unsafe Point GetEdgePoint(ref int index, int page, Point point, int rotation, ref int lineHeight, bool measure, ref bool forward)
     {
         Point result = Point.Empty;
         if (index >= 0)
@@ -547,7 +547,6 @@ internal unsafe partial class PageTextHandle : IDisposable
 
     internal bool IsRendered
     {
-        [return: MarshalAs(UnmanagedType.U1)]
         get
         {
             return this.rendered;
@@ -590,7 +589,7 @@ internal unsafe partial class PageTextHandle : IDisposable
         return Rectangle.FromLTRB(Math.Min(first.X, second.X), Math.Min(first.Y, second.Y), Math.Max(first.X, second.X), Math.Max(first.Y, second.Y));
     }
 
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    protected virtual void Dispose(bool disposing)
     {
         if (disposing)
         {
