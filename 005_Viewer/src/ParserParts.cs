@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 /// <summary>Cross-reference subsection: "first count" then count 20-byte entries.</summary>
 partial class XrefTableReader
 {
-	private void b(PdfReader reader)
+	private void ReadSubsection(PdfReader reader)
 	{
 		int first = this.ReadNumber();
 		int count = this.ReadNumber();
@@ -48,7 +48,7 @@ partial class XrefStreamReader
 		get { return xrefStreamOffset; }
 	}
 
-	private void a(PdfParseContext context)
+	private void ReadStreamDictionary(PdfParseContext context)
 	{
 		int end = this.position;
 		while (end + 1 < this.buffer.Length && !(this.buffer[end] == 62 && this.buffer[end + 1] == 62 && Nesting(end) == 0))
@@ -86,7 +86,7 @@ partial class XrefStreamReader
 partial class PdfStringObject
 {
 	/// <summary>The offset after the whitespace that follows position.</summary>
-	private int j(int position)
+	private int SkipWhitespace(int position)
 	{
 		byte[] data = this.Data;
 		while (position < data.Length && data[position] <= 32)
@@ -94,7 +94,7 @@ partial class PdfStringObject
 		return position;
 	}
 
-	private byte[] d()
+	private byte[] DecodeBytes()
 	{
 		byte[] data = this.Data;
 		MemoryStream output = new MemoryStream();

@@ -19,30 +19,30 @@ partial class XrefStreamReader
 
 	internal int ReadXrefStream(System.IO.Stream stream, PdfParseContext context)
 	{
-		stream.Seek((long)6, System.IO.SeekOrigin.Current);
+		stream.Seek(6, System.IO.SeekOrigin.Current);
 		int current;
 		do
 		{
 			current = stream.ReadByte();
 		}
 		while (current != 60 && current > 0);
-		stream.Seek((long)-1, System.IO.SeekOrigin.Current);
+		stream.Seek(-1, System.IO.SeekOrigin.Current);
 		int start = (int)stream.Position;
 		int length = (int)(stream.Length - stream.Position);
 		this.buffer = new byte[length];
 		stream.Read(this.buffer, 0, length);
 		this.position = 2;
 		this.SkipWhitespaceAndComments();
-		this.a(context);
+		this.ReadStreamDictionary(context);
 		this.position = this.position + 2;
 		this.SkipWhitespaceAndComments();
 		this.position = this.position + 5;
-		while ((int)this.buffer[this.position] != 10 && (int)this.buffer[this.position] != 13)
+		while (this.buffer[this.position] != 10 && this.buffer[this.position] != 13)
 		{
 			this.position++;
 		}
 		this.position++;
-		if ((int)this.buffer[this.position] == 10 && (int)this.buffer[this.position - 1] == 13)
+		if (this.buffer[this.position] == 10 && this.buffer[this.position - 1] == 13)
 		{
 			this.position++;
 		}
@@ -52,8 +52,7 @@ partial class XrefStreamReader
 			this.streamLength = available;
 		}
 		this.DecodeEntries();
-		int result = this.nextOffset;
-		return result;
+		return this.nextOffset;
 	}
 
 	private void DecodeEntries()
@@ -61,11 +60,11 @@ partial class XrefStreamReader
 		StreamFilter decoder = null;
 		if (this.filter != null)
 		{
-			if (this.filter.a() == 35923684)
+			if (this.filter.GetNameHash() == 35923684)
 			{
 				if (this.predictor >= 10)
 				{
-					decoder = new bf(this.buffer, this.position, this.streamLength, this.entrySize, this.firstParams, this.secondParams);
+					decoder = new PngUpFilterDecoder(this.buffer, this.position, this.streamLength, this.entrySize, this.firstParams, this.secondParams);
 				}
 				if (this.predictor == 2)
 				{
@@ -73,7 +72,7 @@ partial class XrefStreamReader
 				}
 				if (this.predictor == 1)
 				{
-					decoder = new aw(this.buffer, this.position, this.streamLength, this.entrySize, this.firstParams, this.secondParams);
+					decoder = new FlateStreamDecoder(this.buffer, this.position, this.streamLength, this.entrySize, this.firstParams, this.secondParams);
 				}
 			}
 		}
@@ -85,7 +84,7 @@ partial class XrefStreamReader
 		{
 			throw new System.Exception("Invalid XRef Stream Filter Specified.");
 		}
-		decoder.a(this.reader);
+		decoder.ReadEntries(this.reader);
 	}
 
 	protected void SkipWhitespaceAndComments()
@@ -97,7 +96,7 @@ partial class XrefStreamReader
 		if (this.buffer[this.position] == 37)
 		{
 			this.position++;
-			while (!((int)this.buffer[this.position] == 10 || (int)this.buffer[this.position] == 13))
+			while (!(this.buffer[this.position] == 10 || this.buffer[this.position] == 13))
 			{
 				this.position++;
 			}
@@ -107,50 +106,35 @@ partial class XrefStreamReader
 
 	protected bool IsWhitespace()
 	{
-		bool result;
 		byte current = this.buffer[this.position];
 		if (current == 0)
 		{
-			result = true;
-			return result;
+			return true;
 		}
 		switch (current - 9)
 		{
 			case 0:
 			{
-				result = true;
-				return result;
+				return true;
 			}
 			case 1:
 			{
-				result = true;
-				return result;
+				return true;
 			}
 			case 2:
 			{
-				result = false;
-				return result;
+				return false;
 			}
 			case 3:
 			{
-				result = true;
-				return result;
+				return true;
 			}
 			case 4:
 			{
-				result = true;
-				return result;
+				return true;
 			}
 		}
-		if (current == 32)
-		{
-			result = true;
-		}
-		else
-		{
-			result = false;
-		}
-		return result;
+		return current == 32;
 	}
 
 	internal int TrailerValue

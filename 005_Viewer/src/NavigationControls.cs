@@ -92,11 +92,11 @@ internal partial class ThumbnailControl : UserControl
 		{
 			base.OnPaint(e); 
 	
-			int wc = 0, hc = 0, n=0;
+			int cellX = 0, cellY = 0, n=0;
 
-			System.Drawing.Image im;
+			System.Drawing.Image image;
 
-			int x,y,x_temp, y_temp,xc, yc, i ,ct;
+			int x,y,insetX, insetY,imageX, imageY, i ,marginX;
 
 			x = this._FirstVisible;
 			if ((_VScrollBar.Value != this._ScrollPosition))
@@ -104,71 +104,71 @@ internal partial class ThumbnailControl : UserControl
 				_VScrollBar.Value = this._ScrollPosition;
 			}
 
-			x_temp =0;
-			y_temp = 0;
-			StringFormat strFormat = new StringFormat();
-			strFormat.Alignment = StringAlignment.Center;
-			Color penTrans;
+			insetX =0;
+			insetY = 0;
+			StringFormat format = new StringFormat();
+			format.Alignment = StringAlignment.Center;
+			Color selectionColor;
 			Font font = this.Font;
-			wc = 0;
-			hc = 0;
+			cellX = 0;
+			cellY = 0;
 			i = x;
-			xc = 0;
-			yc = 0;
-			ct = (this._AvailableWidth - (this._ThumbnailSize.Width)*this._Columns)/2;
+			imageX = 0;
+			imageY = 0;
+			marginX = (this._AvailableWidth - (this._ThumbnailSize.Width)*this._Columns)/2;
 			
-			if(ct < -1)
-				ct = 0;
+			if(marginX < -1)
+				marginX = 0;
 
-			Rectangle _cRect = this.ClientRectangle;
-			if(this._ThumbnailSize.Width > _cRect.Width)
+			Rectangle bounds = this.ClientRectangle;
+			if(this._ThumbnailSize.Width > bounds.Width)
 			{
-				ct = - this._HorizontalOffset;
+				marginX = - this._HorizontalOffset;
 			}
 
-			hc = this._ThumbnailSize.Height*(i / this._Columns) - _VScrollBar.Value;
+			cellY = this._ThumbnailSize.Height*(i / this._Columns) - _VScrollBar.Value;
 
 			this._Clipped = false;
 			for (y = 0; y < this._Rows+1; y++)
 			{
-				wc = ct;
+				cellX = marginX;
 				for (x = 0; x < this._Columns; x++)
 				{
 					if (i >=0)
 					{
 						if (i < _Thumbnails.Length && _Thumbnails[i] != null)
 						{	
-							im = System.Drawing.Image.FromStream(_Thumbnails[i]);
-							x_temp = this._ThumbnailSize.Width - im.Width;
-							x_temp = x_temp/2;
-							y_temp = this._ThumbnailSize.Height - im.Height;
+							image = System.Drawing.Image.FromStream(_Thumbnails[i]);
+							insetX = this._ThumbnailSize.Width - image.Width;
+							insetX = insetX/2;
+							insetY = this._ThumbnailSize.Height - image.Height;
 						
-							xc = wc + x_temp;
-							e.Graphics.DrawImageUnscaled(im,xc,hc + y_temp - 20);
+							imageX = cellX + insetX;
+							e.Graphics.DrawImageUnscaled(image,imageX,cellY + insetY - 20);
 						
-							e.Graphics.DrawString((i+1).ToString(),font,Brushes.Black,im.Width*0.5f + xc,_ThumbnailSize.Height + hc - 20,strFormat);
+							e.Graphics.DrawString((i+1).ToString(),font,Brushes.Black,image.Width*0.5f + imageX,_ThumbnailSize.Height + cellY - 20,format);
 							
 							//Draw selection
 							if(this._SelectedIndex == i)
 							{
-								penTrans = Color.FromArgb(50,0,0,255);
-								using (SolidBrush brush = new SolidBrush(penTrans))
+								selectionColor = Color.FromArgb(50,0,0,255);
+								using (SolidBrush brush = new SolidBrush(selectionColor))
 								{
-									e.Graphics.FillRectangle(brush,wc, hc,this._ThumbnailSize.Width, this._ThumbnailSize.Height);
+									e.Graphics.FillRectangle(brush,cellX, cellY,this._ThumbnailSize.Width, this._ThumbnailSize.Height);
 								}
-								e.Graphics.DrawRectangle(Pens.Black,wc, hc,this._ThumbnailSize.Width, this._ThumbnailSize.Height);
+								e.Graphics.DrawRectangle(Pens.Black,cellX, cellY,this._ThumbnailSize.Width, this._ThumbnailSize.Height);
 							}
 							
-							im.Dispose();
+							image.Dispose();
 						}
 					}
 					i++;
-					wc =  this._ThumbnailSize.Width + wc;
+					cellX =  this._ThumbnailSize.Width + cellX;
 				}
-				hc =  this._ThumbnailSize.Height + hc;
-				if (hc >= this.ClientRectangle.Height - _HScrollBar.Height) 
+				cellY =  this._ThumbnailSize.Height + cellY;
+				if (cellY >= this.ClientRectangle.Height - _HScrollBar.Height) 
 				{  
-					if (hc > this.ClientRectangle.Height - _HScrollBar.Height)
+					if (cellY > this.ClientRectangle.Height - _HScrollBar.Height)
 					{
 						this._Clipped = true;
 					}
@@ -177,7 +177,7 @@ internal partial class ThumbnailControl : UserControl
 
 			}
 			this._LastVisible = i - 1;
-			strFormat.Dispose();
+			format.Dispose();
 		}
 		catch(Exception)
 		{
@@ -211,21 +211,14 @@ internal partial class ThumbnailControl : UserControl
 
 	private void InitializeComponent()
 	{
-		Size _cSize;
-		SizeF _cSizeF;
-		Point _cPoint;
-		Point _cPoint1;
-
-		Color penTrans = Color.FromArgb(240,240,255);
-		this.BackColor = penTrans;
+		this.BackColor = Color.FromArgb(240,240,255);
 		_VScrollBar = new System.Windows.Forms.VScrollBar();
 		_HScrollBar = new System.Windows.Forms.HScrollBar();
 		this.SuspendLayout();
 
 		// vScrollBar1
 		this._VScrollBar.Dock = System.Windows.Forms.DockStyle.Right;
-		_cPoint = new Point(181, 0);
-		this._VScrollBar.Location = _cPoint;
+		this._VScrollBar.Location = new Point(181, 0);
 		this._VScrollBar.Name = "vScrollBar1";
 		this._VScrollBar.LargeChange = 50;
 		this._VScrollBar.SmallChange = 10;
@@ -234,22 +227,19 @@ internal partial class ThumbnailControl : UserControl
 
 		// hScrollBar1
 		_HScrollBar.Dock = System.Windows.Forms.DockStyle.Bottom;
-		_cPoint1 = new Point(55, 600);
-		this._HScrollBar.Location = _cPoint1;
+		this._HScrollBar.Location = new Point(55, 600);
 		this._HScrollBar.Name = "hScrollBar1";
 		this._HScrollBar.LargeChange = 50;
 		this._HScrollBar.SmallChange = 10;
 		this._HScrollBar.TabIndex = 0;
 		this._HScrollBar.Scroll += new ScrollEventHandler(this.OnHorizontalScroll);
 
-		_cSizeF = new SizeF(6, 13);
-		this.AutoScaleDimensions = _cSizeF;
+		this.AutoScaleDimensions = new SizeF(6, 13);
 		this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
 		this.Controls.Add(_VScrollBar);
 		this.Controls.Add(_HScrollBar);
 		this.Name = "ThumbnailControl";
-		_cSize = new Size(201, 289);
-		this.Size = _cSize;
+		this.Size = new Size(201, 289);
 		this.SizeChanged += new System.EventHandler(this.HandleSizeChanged);
 		this.ResumeLayout(false);
 	}
@@ -314,24 +304,24 @@ internal partial class ThumbnailControl : UserControl
 					continue;
 				}
 				_ReloadRequested = false;
-				int iPageNumber, j;
-				MemoryStream[] memStrArr;
-				int n;	
+				int page, first;
+				MemoryStream[] thumbnails;
+				int count;	
 				
-				n = (this._Rows+1) * this._Columns;
-				j = this._ScrollPosition / this._ThumbnailSize.Height;
-				j = j * this._Columns;
+				count = (this._Rows+1) * this._Columns;
+				first = this._ScrollPosition / this._ThumbnailSize.Height;
+				first = first * this._Columns;
 
-				this._FirstVisible = j;
+				this._FirstVisible = first;
 
-				iPageNumber = j;
+				page = first;
 
-				for(; iPageNumber < this._FirstVisible + n ;iPageNumber++)
+				for(; page < this._FirstVisible + count ;page++)
 				{
-					memStrArr = _Thumbnails;
-					if (iPageNumber < memStrArr.Length && memStrArr[iPageNumber] == null)
+					thumbnails = _Thumbnails;
+					if (page < thumbnails.Length && thumbnails[page] == null)
 					{
-						this.RenderThumbnail(iPageNumber);
+						this.RenderThumbnail(page);
 					}
 					if (this._ReloadRequested || !this._Running)
 						break;
@@ -376,19 +366,19 @@ internal partial class ThumbnailControl : UserControl
 	/// </summary>
 	private void SelectPrevious()
 	{
-		int n;
-		int k = this._SelectedIndex;
-		if (k > 0)
+		int target;
+		int current = this._SelectedIndex;
+		if (current > 0)
 		{
-			n = k - 1;
-			this._SelectedIndex = n;
-			int j = this._FirstVisible;
-			if (n == j)
+			target = current - 1;
+			this._SelectedIndex = target;
+			int first = this._FirstVisible;
+			if (target == first)
 			{
 				this.ScrollTo(this._ThumbnailSize.Height * (this._SelectedIndex/this._Columns));
 				this._ReloadRequested = true;
 			}
-			else if (n < this._Columns+j)
+			else if (target < this._Columns+first)
 			{
 				this.ScrollTo(this._ThumbnailSize.Height * (this._SelectedIndex/this._Columns));
 				this._ReloadRequested = true;
@@ -401,35 +391,33 @@ internal partial class ThumbnailControl : UserControl
 	/// </summary>
 	private void SelectPreviousRow()
 	{
-		int n;
-		int j;
-		int k;
-		int m;
+		int target;
+		int first;
+		int current;
+		int columns;
 		
 		if (this._SelectedIndex > this._Columns*(_Rows) +this._FirstVisible)
 		{
-			Rectangle bnd = this.ClientRectangle;
-			int iBr;
-			iBr = this._Columns;
-			this.ScrollTo(this._ThumbnailSize.Height*(this._SelectedIndex/iBr - this._Rows *iBr) + this._ThumbnailSize.Height*this._Columns*this._Rows - bnd.Height + this._HScrollBar.Height);
+			Rectangle bounds = this.ClientRectangle;
+			this.ScrollTo(this._ThumbnailSize.Height*(this._SelectedIndex/this._Columns - this._Rows *this._Columns) + this._ThumbnailSize.Height*this._Columns*this._Rows - bounds.Height + this._HScrollBar.Height);
 			this._ReloadRequested = true;
 
 		}
-		k = this._SelectedIndex;
-		if (k > 0)
+		current = this._SelectedIndex;
+		if (current > 0)
 		{
-			m = this._Columns;
-			if (k > m - 1)
+			columns = this._Columns;
+			if (current > columns - 1)
 			{
-				n = k - this._Columns;
-				this._SelectedIndex = n;
-				j = this._FirstVisible;
-				if (n == j)
+				target = current - this._Columns;
+				this._SelectedIndex = target;
+				first = this._FirstVisible;
+				if (target == first)
 				{
 					this.ScrollTo(this._ThumbnailSize.Height * (this._SelectedIndex/this._Columns));
 					this._ReloadRequested = true;
 				}
-				else if (n < j)
+				else if (target < first)
 				{
 					this.ScrollTo(this._ThumbnailSize.Height * (this._SelectedIndex/this._Columns));
 					this._ReloadRequested = true;
@@ -438,7 +426,7 @@ internal partial class ThumbnailControl : UserControl
 				return;
 			}
 		}
-		if (k > 0)
+		if (current > 0)
 		{
 			this._SelectedIndex = 0;
 			{
@@ -467,7 +455,7 @@ internal partial class ThumbnailControl : UserControl
 			base.Dispose(false);
 		}
 	}
-} //ThThumbnailControl
+} //ThumbnailControl
 
 internal class BookmarkEventArgs : EventArgs
 {
@@ -614,8 +602,7 @@ internal partial class BookmarkItem : System.Windows.Forms.UserControl
 
 	internal void ClearHighlight()
 	{
-		Color temp = Color.White;
-		this._Label.BackColor = temp;
+		this._Label.BackColor = Color.White;
 	}
 
 	private void ReleaseResources()
@@ -703,16 +690,16 @@ internal partial class NavigationScrollPanel : UserControl
 
 	internal NavigationScrollPanel(ceTe.BelleTor.Viewer.PdfViewer aPdfViewer, ceTe.BelleTor.Viewer.PdfNavigationPanel aNavigationPanel)
 	{
-		bool _Err = false;
+		bool initialized = false;
 		try
 		{
 			this._Viewer = aPdfViewer;
 			this._NavigationPanel = aNavigationPanel;
 			this.InitializeComponent();
-			_Err = true;
+			initialized = true;
 		}
 		finally {
-			if (!_Err)
+			if (!initialized)
 				base.Dispose(true);
 		}
 	}
@@ -735,7 +722,7 @@ internal partial class NavigationScrollPanel : UserControl
 	{
 		get
 		{
-			return 15;
+			return _Spacing;
 		}
 	}
 
@@ -765,7 +752,7 @@ internal partial class NavigationScrollPanel : UserControl
 		}
 	}
 
-}//th:outlineBox
+} //NavigationScrollPanel
 
 /// <summary>
 /// this class represents outline tree container
@@ -837,7 +824,6 @@ internal partial class BookmarkPanel : UserControl
 	internal void OnScrolled(object sender, ScrollEventArgs e)
 	{
 		ceTe.BelleTor.Viewer.PdfViewer _pv = null;
-		Exception _er = null;
 		int n;
 		try
 		{
@@ -850,10 +836,9 @@ internal partial class BookmarkPanel : UserControl
 		}
 		catch(Exception _Err)
 		{
-			_er = _Err;
 			_pv = _Viewer;
 			if (_pv !=null)
-				_pv.HandleException(_er);
+				_pv.HandleException(_Err);
 		}
 	}
 	/// <summary>
