@@ -258,18 +258,18 @@ using ceTe.BelleTor.Viewer;
 		}
 
 		// subset
-		private void j(object sender, EventArgs e) { this.UpdatePages(false); }
+		private void OnSubsetChanged(object sender, EventArgs e) { this.UpdatePages(false); }
 		// collate
-		private void n(object sender, EventArgs e) { this.printDocument.PrinterSettings.Collate = this.collateCheckBox.Checked; }
+		private void OnCollateCheckedChanged(object sender, EventArgs e) { this.printDocument.PrinterSettings.Collate = this.collateCheckBox.Checked; }
 		// print annotations
-		private void h(object sender, EventArgs e)
+		private void OnPrintAnnotationCheckedChanged(object sender, EventArgs e)
 		{
 			if (this.pagePrinter != null)
 				this.pagePrinter.RenderAnnotations = this.printAnnotationCheckBox.Checked;
 			this.ShowPreview();
 		}
 		// printer properties
-		private void ab(object sender, EventArgs e)
+		private void OnPropertiesClick(object sender, EventArgs e)
 		{
 			if (OnWindows)
 			{
@@ -291,7 +291,7 @@ using ceTe.BelleTor.Viewer;
 			this.ShowPreview();
 		}
 		// printer name
-		private void y(object sender, EventArgs e)
+		private void OnPrinterNameChanged(object sender, EventArgs e)
 		{
 			string name = this.printerNameComboBox.Text;
 			if (name.Length == 0 || name == this.printDocument.PrinterSettings.PrinterName)
@@ -302,18 +302,18 @@ using ceTe.BelleTor.Viewer;
 			this.ShowPreview();
 		}
 		// copies
-		private void i(object sender, EventArgs e) { this.printDocument.PrinterSettings.Copies = (short)this.copiesUpDown.Value; }
+		private void OnCopiesChanged(object sender, EventArgs e) { this.printDocument.PrinterSettings.Copies = (short)this.copiesUpDown.Value; }
 		// a click beside the fields takes the focus from the text boxes (their Leave checks them)
-		private void k(object sender, EventArgs e)
+		private void OnBackgroundClick(object sender, EventArgs e)
 		{
 			if (this.pagesTextBox.Focused || this.pageNumberTextBox.Focused)
 				this.ActiveControl = this.okButton;
 		}
 		// all pages, current page, pages, current view
-		private void u(object sender, EventArgs e) { this.RangeChanged(sender); }
-		private void v(object sender, EventArgs e) { this.RangeChanged(sender); }
-		private void x(object sender, EventArgs e) { this.RangeChanged(sender); }
-		private void w(object sender, EventArgs e) { this.RangeChanged(sender); }
+		private void OnAllPagesCheckedChanged(object sender, EventArgs e) { this.RangeChanged(sender); }
+		private void OnCurrentPageCheckedChanged(object sender, EventArgs e) { this.RangeChanged(sender); }
+		private void OnPagesCheckedChanged(object sender, EventArgs e) { this.RangeChanged(sender); }
+		private void OnCurrentViewCheckedChanged(object sender, EventArgs e) { this.RangeChanged(sender); }
 
 		private void RangeChanged(object sender)
 		{
@@ -323,21 +323,21 @@ using ceTe.BelleTor.Viewer;
 			this.UpdatePages(false);
 		}
 		// page list box: entering it picks "Pages"
-		private void a(object sender, EventArgs e) { this.pagesRadioButton.Checked = true; }
+		private void OnPagesTextEnter(object sender, EventArgs e) { this.pagesRadioButton.Checked = true; }
 		// page list box left: a wrong list is told (OK then prints nothing)
-		private void ac(object sender, EventArgs e)
+		private void OnPagesTextLeave(object sender, EventArgs e)
 		{
 			if (this.pagesRadioButton.Checked && this.ParsePages(this.pagesTextBox.Text) == null)
 				MessageBox.Show(this, "Enter page numbers and/or page ranges between 1 and " + this.pageTotal + ", for example 1-3, 5.", "Print", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 		}
 		// page list typed
-		private void m(object sender, EventArgs e)
+		private void OnPagesTextChanged(object sender, EventArgs e)
 		{
 			if (this.pagesRadioButton.Checked)
 				this.UpdatePages(false);
 		}
 		// preview page box left
-		private void o(object sender, EventArgs e)
+		private void OnPageNumberLeave(object sender, EventArgs e)
 		{
 			int number;
 			if (int.TryParse(this.pageNumberTextBox.Text, out number))
@@ -346,16 +346,16 @@ using ceTe.BelleTor.Viewer;
 				this.ShowPreview();
 		}
 		// preview page box text: the count label follows it
-		private void l(object sender, EventArgs e) { this.previewPageNumberLabel.Left = this.pageNumberTextBox.Right; }
+		private void OnPageNumberTextChanged(object sender, EventArgs e) { this.previewPageNumberLabel.Left = this.pageNumberTextBox.Right; }
 		// first, previous, next, last preview page
-		private void p(object sender, EventArgs e) { this.GoToPreviewPage(0); }
-		private void q(object sender, EventArgs e) { this.GoToPreviewPage(this.pageIndex - 1); }
-		private void r(object sender, EventArgs e) { this.GoToPreviewPage(this.pageIndex + 1); }
-		private void t(object sender, EventArgs e) { this.GoToPreviewPage(this.printPages.Count - 1); }
+		private void OnFirstPageClick(object sender, EventArgs e) { this.GoToPreviewPage(0); }
+		private void OnPreviousPageClick(object sender, EventArgs e) { this.GoToPreviewPage(this.pageIndex - 1); }
+		private void OnNextPageClick(object sender, EventArgs e) { this.GoToPreviewPage(this.pageIndex + 1); }
+		private void OnLastPageClick(object sender, EventArgs e) { this.GoToPreviewPage(this.printPages.Count - 1); }
 		// fit, actual size, shrink oversized
-		private void g(object sender, EventArgs e) { this.SizeModeChanged(sender); }
-		private void e(object sender, EventArgs e) { this.SizeModeChanged(sender); }
-		private void f(object sender, EventArgs e) { this.SizeModeChanged(sender); }
+		private void OnFitCheckedChanged(object sender, EventArgs e) { this.SizeModeChanged(sender); }
+		private void OnActualSizeCheckedChanged(object sender, EventArgs e) { this.SizeModeChanged(sender); }
+		private void OnShrinkCheckedChanged(object sender, EventArgs e) { this.SizeModeChanged(sender); }
 
 		private void SizeModeChanged(object sender)
 		{
@@ -366,9 +366,9 @@ using ceTe.BelleTor.Viewer;
 			this.ShowPreview();
 		}
 		// auto, landscape, portrait
-		private void d(object sender, EventArgs e) { this.OrientationChanged(sender); }
-		private void c(object sender, EventArgs e) { this.OrientationChanged(sender); }
-		private void b(object sender, EventArgs e) { this.OrientationChanged(sender); }
+		private void OnAutoOrientationCheckedChanged(object sender, EventArgs e) { this.OrientationChanged(sender); }
+		private void OnLandscapeCheckedChanged(object sender, EventArgs e) { this.OrientationChanged(sender); }
+		private void OnPortraitCheckedChanged(object sender, EventArgs e) { this.OrientationChanged(sender); }
 
 		private void OrientationChanged(object sender)
 		{
@@ -379,7 +379,7 @@ using ceTe.BelleTor.Viewer;
 			this.ShowPreview();
 		}
 		// OK: the dialog closes only with pages to print (PdfViewer.Print then calls PrintPages)
-		private void z(object sender, EventArgs e)
+		private void OnOkClick(object sender, EventArgs e)
 		{
 			this.printPages = this.BuildPages();
 			if (this.printPages.Count > 0)
@@ -388,24 +388,24 @@ using ceTe.BelleTor.Viewer;
 			MessageBox.Show(this, "There are no pages to print in the chosen range.", "Print", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 		}
 		// load
-		private void aa(object sender, EventArgs e)
+		private void OnDialogLoad(object sender, EventArgs e)
 		{
 			this.LoadPrinters();
 			this.dialogFlag = true;
 			this.Prepare();
 		}
 		// preview page box: digits only, Enter goes to the page
-		private void a(object sender, KeyPressEventArgs e)
+		private void OnPageNumberKeyPress(object sender, KeyPressEventArgs e)
 		{
 			if (e.KeyChar == '\r')
 			{
-				this.o(sender, e);
+				this.OnPageNumberLeave(sender, e);
 				e.Handled = true;
 			}
 			else if (!char.IsDigit(e.KeyChar) && !char.IsControl(e.KeyChar))
 				e.Handled = true;
 		}
 		// reverse pages on / off
-		private void a(bool keepPage) { this.UpdatePages(keepPage); }
-		private void b(bool keepPage) { this.UpdatePages(keepPage); }
+		private void OnReversePagesChecked(bool keepPage) { this.UpdatePages(keepPage); }
+		private void OnReversePagesUnchecked(bool keepPage) { this.UpdatePages(keepPage); }
 	}

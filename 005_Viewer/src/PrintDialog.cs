@@ -255,121 +255,121 @@ using System.Windows.Forms;
 		{
 			if (this.subsetComboBox != null)
 			{
-				this.subsetComboBox.SelectedIndexChanged -= new EventHandler(this.j);
+				this.subsetComboBox.SelectedIndexChanged -= new EventHandler(this.OnSubsetChanged);
 			}
 			if (this.collateCheckBox != null)
 			{
-				this.collateCheckBox.CheckedChanged -= new EventHandler(this.n);
+				this.collateCheckBox.CheckedChanged -= new EventHandler(this.OnCollateCheckedChanged);
 			}
 			if (this.printAnnotationCheckBox != null)
 			{
-				this.printAnnotationCheckBox.CheckedChanged -= new EventHandler(this.h);
+				this.printAnnotationCheckBox.CheckedChanged -= new EventHandler(this.OnPrintAnnotationCheckedChanged);
 			}
 			if (this.propertiesButton != null)
 			{
-				this.propertiesButton.Click -= new EventHandler(this.ab);
+				this.propertiesButton.Click -= new EventHandler(this.OnPropertiesClick);
 			}
 			if (this.printerNameComboBox != null)
 			{
-				this.printerNameComboBox.SelectedIndexChanged -= new EventHandler(this.y);
+				this.printerNameComboBox.SelectedIndexChanged -= new EventHandler(this.OnPrinterNameChanged);
 			}
 			if (this.copiesUpDown != null)
 			{
-				this.copiesUpDown.ValueChanged -= new EventHandler(this.i);
+				this.copiesUpDown.ValueChanged -= new EventHandler(this.OnCopiesChanged);
 			}
 			if (this.printerGroupBox != null)
 			{
-				this.printerGroupBox.Click -= new EventHandler(this.k);
+				this.printerGroupBox.Click -= new EventHandler(this.OnBackgroundClick);
 			}
 			if (this.allPagesRadioButton != null)
 			{
-				this.allPagesRadioButton.CheckedChanged -= new EventHandler(this.u);
+				this.allPagesRadioButton.CheckedChanged -= new EventHandler(this.OnAllPagesCheckedChanged);
 			}
 			if (this.currentPageRadioButton != null)
 			{
-				this.currentPageRadioButton.CheckedChanged -= new EventHandler(this.v);
+				this.currentPageRadioButton.CheckedChanged -= new EventHandler(this.OnCurrentPageCheckedChanged);
 			}
 			if (this.pagesRadioButton != null)
 			{
-				this.pagesRadioButton.CheckedChanged -= new EventHandler(this.x);
+				this.pagesRadioButton.CheckedChanged -= new EventHandler(this.OnPagesCheckedChanged);
 			}
 			if (this.pagesTextBox != null)
 			{
-				this.pagesTextBox.Enter -= new EventHandler(this.a);
-				this.pagesTextBox.Leave -= new EventHandler(this.ac);
-				this.pagesTextBox.TextChanged -= new EventHandler(this.m);
+				this.pagesTextBox.Enter -= new EventHandler(this.OnPagesTextEnter);
+				this.pagesTextBox.Leave -= new EventHandler(this.OnPagesTextLeave);
+				this.pagesTextBox.TextChanged -= new EventHandler(this.OnPagesTextChanged);
 			}
 			if (this.subsetComboBox != null)
 			{
-				this.subsetComboBox.SelectedIndexChanged -= new EventHandler(this.j);
+				this.subsetComboBox.SelectedIndexChanged -= new EventHandler(this.OnSubsetChanged);
 			}
 			if (this.printRangeGroupBox != null)
 			{
-				this.printRangeGroupBox.Click -= new EventHandler(this.k);
+				this.printRangeGroupBox.Click -= new EventHandler(this.OnBackgroundClick);
 			}
 			if (this.pageNumberTextBox != null)
 			{
-				this.pageNumberTextBox.KeyPress -= new System.Windows.Forms.KeyPressEventHandler(this.a);
-				this.pageNumberTextBox.Leave -= new EventHandler(this.o);
+				this.pageNumberTextBox.KeyPress -= new System.Windows.Forms.KeyPressEventHandler(this.OnPageNumberKeyPress);
+				this.pageNumberTextBox.Leave -= new EventHandler(this.OnPageNumberLeave);
 			}
 			if (this.firstPageButton != null)
 			{
-				this.firstPageButton.Click -= new EventHandler(this.p);
+				this.firstPageButton.Click -= new EventHandler(this.OnFirstPageClick);
 			}
 			if (this.previousPageButton != null)
 			{
-				this.previousPageButton.Click -= new EventHandler(this.q);
+				this.previousPageButton.Click -= new EventHandler(this.OnPreviousPageClick);
 			}
 			if (this.nextPageButton != null)
 			{
-				this.nextPageButton.Click -= new EventHandler(this.r);
+				this.nextPageButton.Click -= new EventHandler(this.OnNextPageClick);
 			}
 			if (this.lastPageButton != null)
 			{
-				this.lastPageButton.Click -= new EventHandler(this.t);
+				this.lastPageButton.Click -= new EventHandler(this.OnLastPageClick);
 			}
 			if (this.previewGroupBox != null)
 			{
-				this.previewGroupBox.Click -= new EventHandler(this.k);
+				this.previewGroupBox.Click -= new EventHandler(this.OnBackgroundClick);
 			}
 			if (this.fitRadioButton != null)
 			{
-				this.fitRadioButton.CheckedChanged -= new EventHandler(this.g);
+				this.fitRadioButton.CheckedChanged -= new EventHandler(this.OnFitCheckedChanged);
 			}
 			if (this.actualSizeRadioButton != null)
 			{
-				this.actualSizeRadioButton.CheckedChanged -= new EventHandler(this.e);
+				this.actualSizeRadioButton.CheckedChanged -= new EventHandler(this.OnActualSizeCheckedChanged);
 			}
 			if (this.shrinkRadioButton != null)
 			{
-				this.shrinkRadioButton.CheckedChanged -= new EventHandler(this.f);
+				this.shrinkRadioButton.CheckedChanged -= new EventHandler(this.OnShrinkCheckedChanged);
 			}
 			if (this.sizeGroupBox != null)
 			{
-				this.sizeGroupBox.Click -= new EventHandler(this.k);
+				this.sizeGroupBox.Click -= new EventHandler(this.OnBackgroundClick);
 			}
 			if (this.autoOrientationRadioButton != null)
 			{
-				this.autoOrientationRadioButton.CheckedChanged -= new EventHandler(this.d);
+				this.autoOrientationRadioButton.CheckedChanged -= new EventHandler(this.OnAutoOrientationCheckedChanged);
 			}
 			if (this.landscapeRadioButton != null)
 			{
-				this.landscapeRadioButton.CheckedChanged -= new EventHandler(this.c);
+				this.landscapeRadioButton.CheckedChanged -= new EventHandler(this.OnLandscapeCheckedChanged);
 			}
 			if (this.portraitRadioButton != null)
 			{
-				this.portraitRadioButton.CheckedChanged -= new EventHandler(this.b);
+				this.portraitRadioButton.CheckedChanged -= new EventHandler(this.OnPortraitCheckedChanged);
 			}
 			if (this.orientationGroupBox != null)
 			{
-				this.orientationGroupBox.Click -= new EventHandler(this.k);
+				this.orientationGroupBox.Click -= new EventHandler(this.OnBackgroundClick);
 			}
 			if (this.okButton != null)
 			{
-				this.okButton.Click -= new EventHandler(this.z);
+				this.okButton.Click -= new EventHandler(this.OnOkClick);
 			}
-			base.Load -= new EventHandler(this.aa);
-			base.Click -= new EventHandler(this.k);
+			base.Load -= new EventHandler(this.OnDialogLoad);
+			base.Click -= new EventHandler(this.OnBackgroundClick);
 			System.ComponentModel.Container container = this.components;
 			if (container != null)
 			{
@@ -386,10 +386,10 @@ using System.Windows.Forms;
 			bool isChecked = true;
 			if (this.reversePagesCheckBox.Checked == isChecked)
 			{
-				this.a(false);
+				this.OnReversePagesChecked(false);
 				return;
 			}
-			this.b(false);
+			this.OnReversePagesUnchecked(false);
 		}
 		
 		/// <summary>
@@ -465,7 +465,7 @@ using System.Windows.Forms;
 			this.collateCheckBox.TabIndex = 9;
 			this.collateCheckBox.Text = "collate";
 			this.collateCheckBox.UseVisualStyleBackColor = true;
-			this.collateCheckBox.CheckedChanged += new EventHandler(this.n);
+			this.collateCheckBox.CheckedChanged += new EventHandler(this.OnCollateCheckedChanged);
 			this.printAnnotationCheckBox.AutoSize = true;
 			this.printAnnotationCheckBox.Location = new System.Drawing.Point(192, 47);
 			this.printAnnotationCheckBox.Name = "PrintAnnotation";
@@ -474,14 +474,14 @@ using System.Windows.Forms;
 			this.printAnnotationCheckBox.TabIndex = 10;
 			this.printAnnotationCheckBox.Text = "Print Annotation";
 			this.printAnnotationCheckBox.UseVisualStyleBackColor = true;
-			this.printAnnotationCheckBox.CheckedChanged += new EventHandler(this.h);
+			this.printAnnotationCheckBox.CheckedChanged += new EventHandler(this.OnPrintAnnotationCheckedChanged);
 			this.propertiesButton.Location = new System.Drawing.Point(340, 15);
 			this.propertiesButton.Name = "printerProperties";
 			this.propertiesButton.Size = new System.Drawing.Size(90, 23);
 			this.propertiesButton.TabIndex = 7;
 			this.propertiesButton.Text = "Properties";
 			this.propertiesButton.UseVisualStyleBackColor = true;
-			this.propertiesButton.Click += new EventHandler(this.ab);
+			this.propertiesButton.Click += new EventHandler(this.OnPropertiesClick);
 			this.printerNameComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.printerNameComboBox.FormattingEnabled = true;
 			this.printerNameComboBox.Location = new System.Drawing.Point(53, 16);
@@ -489,7 +489,7 @@ using System.Windows.Forms;
 			this.printerNameComboBox.Name = "PrinterName";
 			this.printerNameComboBox.Size = new System.Drawing.Size(281, 23);
 			this.printerNameComboBox.TabIndex = 6;
-			this.printerNameComboBox.SelectedIndexChanged += new EventHandler(this.y);
+			this.printerNameComboBox.SelectedIndexChanged += new EventHandler(this.OnPrinterNameChanged);
 			this.copiesUpDown.Location = new System.Drawing.Point(53, 44);
 			this.copiesUpDown.Maximum = new decimal(new int[]
 			{
@@ -515,7 +515,7 @@ using System.Windows.Forms;
 				0,
 				0
 			});
-			this.copiesUpDown.ValueChanged += new EventHandler(this.i);
+			this.copiesUpDown.ValueChanged += new EventHandler(this.OnCopiesChanged);
 			this.printerGroupBox.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25f);
 			this.printerGroupBox.Location = new System.Drawing.Point(10, 10);
 			this.printerGroupBox.Name = "printer";
@@ -523,7 +523,7 @@ using System.Windows.Forms;
 			this.printerGroupBox.TabIndex = 7;
 			this.printerGroupBox.TabStop = false;
 			this.printerGroupBox.Text = "Printer";
-			this.printerGroupBox.Click += new EventHandler(this.k);
+			this.printerGroupBox.Click += new EventHandler(this.OnBackgroundClick);
 			this.printerGroupBox.Controls.Add(this.printAnnotationCheckBox);
 			this.printerGroupBox.Controls.Add(this.collateCheckBox);
 			this.printerGroupBox.Controls.Add(this.copiesUpDown);
@@ -540,7 +540,7 @@ using System.Windows.Forms;
 			this.allPagesRadioButton.TabStop = true;
 			this.allPagesRadioButton.Text = "All";
 			this.allPagesRadioButton.UseVisualStyleBackColor = true;
-			this.allPagesRadioButton.CheckedChanged += new EventHandler(this.u);
+			this.allPagesRadioButton.CheckedChanged += new EventHandler(this.OnAllPagesCheckedChanged);
 			this.currentPageRadioButton.AutoSize = true;
 			this.currentPageRadioButton.Location = new System.Drawing.Point(7, 37);
 			this.currentPageRadioButton.Name = "printRangeCurrentPage";
@@ -549,7 +549,7 @@ using System.Windows.Forms;
 			this.currentPageRadioButton.TabStop = true;
 			this.currentPageRadioButton.Text = "Current page";
 			this.currentPageRadioButton.UseVisualStyleBackColor = true;
-			this.currentPageRadioButton.CheckedChanged += new EventHandler(this.v);
+			this.currentPageRadioButton.CheckedChanged += new EventHandler(this.OnCurrentPageCheckedChanged);
 			this.pagesRadioButton.AutoSize = true;
 			this.pagesRadioButton.Location = new System.Drawing.Point(7, 60);
 			this.pagesRadioButton.Name = "printRangePages";
@@ -558,7 +558,7 @@ using System.Windows.Forms;
 			this.pagesRadioButton.TabStop = true;
 			this.pagesRadioButton.Text = "Pages:";
 			this.pagesRadioButton.UseVisualStyleBackColor = true;
-			this.pagesRadioButton.CheckedChanged += new EventHandler(this.x);
+			this.pagesRadioButton.CheckedChanged += new EventHandler(this.OnPagesCheckedChanged);
 			this.currentViewRadioButton.AutoSize = true;
 			this.currentViewRadioButton.Location = new System.Drawing.Point(7, 83);
 			this.currentViewRadioButton.Name = "printRangePages";
@@ -567,14 +567,14 @@ using System.Windows.Forms;
 			this.currentViewRadioButton.TabStop = true;
 			this.currentViewRadioButton.Text = "CurrentView";
 			this.currentViewRadioButton.UseVisualStyleBackColor = true;
-			this.currentViewRadioButton.CheckedChanged += new EventHandler(this.w);
+			this.currentViewRadioButton.CheckedChanged += new EventHandler(this.OnCurrentViewCheckedChanged);
 			this.pagesTextBox.Location = new System.Drawing.Point(70, 59);
 			this.pagesTextBox.Name = "printRangePagesBox";
 			this.pagesTextBox.Size = new System.Drawing.Size(109, 20);
 			this.pagesTextBox.TabIndex = 14;
-			this.pagesTextBox.Enter += new EventHandler(this.a);
-			this.pagesTextBox.Leave += new EventHandler(this.ac);
-			this.pagesTextBox.TextChanged += new EventHandler(this.m);
+			this.pagesTextBox.Enter += new EventHandler(this.OnPagesTextEnter);
+			this.pagesTextBox.Leave += new EventHandler(this.OnPagesTextLeave);
+			this.pagesTextBox.TextChanged += new EventHandler(this.OnPagesTextChanged);
 			this.subsetLabel.AutoSize = true;
 			this.subsetLabel.Location = new System.Drawing.Point(7, 25);
 			this.subsetLabel.Name = "printRangeSubsetLabel";
@@ -593,7 +593,7 @@ using System.Windows.Forms;
 			this.subsetComboBox.Name = "printRangeSubset";
 			this.subsetComboBox.Size = new System.Drawing.Size(171, 21);
 			this.subsetComboBox.TabIndex = 16;
-			this.subsetComboBox.SelectedIndexChanged += new EventHandler(this.j);
+			this.subsetComboBox.SelectedIndexChanged += new EventHandler(this.OnSubsetChanged);
 			this.reversePagesCheckBox.AutoSize = true;
 			this.reversePagesCheckBox.Enabled = true;
 			this.reversePagesCheckBox.Location = new System.Drawing.Point(7, 48);
@@ -609,7 +609,7 @@ using System.Windows.Forms;
 			this.printRangeGroupBox.TabIndex = 12;
 			this.printRangeGroupBox.TabStop = false;
 			this.printRangeGroupBox.Text = "Print Range";
-			this.printRangeGroupBox.Click += new EventHandler(this.k);
+			this.printRangeGroupBox.Click += new EventHandler(this.OnBackgroundClick);
 			this.printRangeGroupBox.Controls.Add(this.pagesTextBox);
 			this.printRangeGroupBox.Controls.Add(this.pagesRadioButton);
 			this.printRangeGroupBox.Controls.Add(this.currentPageRadioButton);
@@ -637,9 +637,9 @@ using System.Windows.Forms;
 			this.pageNumberTextBox.Name = "pageNumberTextbox";
 			this.pageNumberTextBox.MinimumSize = new System.Drawing.Size(23, 8);
 			this.pageNumberTextBox.TabIndex = 3;
-			this.pageNumberTextBox.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.a);
-			this.pageNumberTextBox.Leave += new EventHandler(this.o);
-			this.pageNumberTextBox.TextChanged += new EventHandler(this.l);
+			this.pageNumberTextBox.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.OnPageNumberKeyPress);
+			this.pageNumberTextBox.Leave += new EventHandler(this.OnPageNumberLeave);
+			this.pageNumberTextBox.TextChanged += new EventHandler(this.OnPageNumberTextChanged);
 			this.previewPageNumberLabel.AutoSize = true;
 			this.previewPageNumberLabel.Location = new System.Drawing.Point(this.pageNumberTextBox.Right, this.pageNumberTextBox.Location.Y + 3);
 			this.previewPageNumberLabel.Name = "previewPageNumberLabel";
@@ -654,7 +654,7 @@ using System.Windows.Forms;
 			this.firstPageButton.TabIndex = 3;
 			this.firstPageButton.Text = "";
 			this.firstPageButton.UseVisualStyleBackColor = true;
-			this.firstPageButton.Click += new EventHandler(this.p);
+			this.firstPageButton.Click += new EventHandler(this.OnFirstPageClick);
 			this.previousPageButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
 			this.previousPageButton.FlatAppearance.BorderSize = 0;
 			this.previousPageButton.Location = new System.Drawing.Point(88, this.pageNumberTextBox.Bottom + 7);
@@ -663,7 +663,7 @@ using System.Windows.Forms;
 			this.previousPageButton.TabIndex = 4;
 			this.previousPageButton.Text = "";
 			this.previousPageButton.UseVisualStyleBackColor = true;
-			this.previousPageButton.Click += new EventHandler(this.q);
+			this.previousPageButton.Click += new EventHandler(this.OnPreviousPageClick);
 			this.previousPageButton.ImageAlign = System.Drawing.ContentAlignment.MiddleCenter;
 			this.nextPageButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
 			this.nextPageButton.FlatAppearance.BorderSize = 0;
@@ -673,7 +673,7 @@ using System.Windows.Forms;
 			this.nextPageButton.TabIndex = 5;
 			this.nextPageButton.Text = "";
 			this.nextPageButton.UseVisualStyleBackColor = true;
-			this.nextPageButton.Click += new EventHandler(this.r);
+			this.nextPageButton.Click += new EventHandler(this.OnNextPageClick);
 			this.lastPageButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
 			this.lastPageButton.FlatAppearance.BorderSize = 0;
 			this.lastPageButton.Location = new System.Drawing.Point(148, this.pageNumberTextBox.Bottom + 7);
@@ -682,7 +682,7 @@ using System.Windows.Forms;
 			this.lastPageButton.TabIndex = 6;
 			this.lastPageButton.Text = "";
 			this.lastPageButton.UseVisualStyleBackColor = true;
-			this.lastPageButton.Click += new EventHandler(this.t);
+			this.lastPageButton.Click += new EventHandler(this.OnLastPageClick);
 			this.previewGroupBox.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
 			this.previewGroupBox.Location = new System.Drawing.Point(this.printRangeGroupBox.Right + 7, this.printerGroupBox.Bottom + 7);
 			this.previewGroupBox.Name = "preview";
@@ -690,7 +690,7 @@ using System.Windows.Forms;
 			this.previewGroupBox.TabIndex = 8;
 			this.previewGroupBox.TabStop = false;
 			this.previewGroupBox.Text = "preview";
-			this.previewGroupBox.Click += new EventHandler(this.k);
+			this.previewGroupBox.Click += new EventHandler(this.OnBackgroundClick);
 			this.previewGroupBox.Controls.Add(this.previewPictureBox);
 			this.previewGroupBox.Controls.Add(this.previewPageNumberLabel);
 			this.previewGroupBox.Controls.Add(this.lastPageButton);
@@ -707,7 +707,7 @@ using System.Windows.Forms;
 			this.fitRadioButton.TabStop = true;
 			this.fitRadioButton.Text = "Fit";
 			this.fitRadioButton.UseVisualStyleBackColor = true;
-			this.fitRadioButton.CheckedChanged += new EventHandler(this.g);
+			this.fitRadioButton.CheckedChanged += new EventHandler(this.OnFitCheckedChanged);
 			this.actualSizeRadioButton.AutoSize = true;
 			this.actualSizeRadioButton.Location = new System.Drawing.Point(7, 37);
 			this.actualSizeRadioButton.Name = "sizeActualSize";
@@ -716,7 +716,7 @@ using System.Windows.Forms;
 			this.actualSizeRadioButton.TabStop = true;
 			this.actualSizeRadioButton.Text = "Actual size";
 			this.actualSizeRadioButton.UseVisualStyleBackColor = true;
-			this.actualSizeRadioButton.CheckedChanged += new EventHandler(this.e);
+			this.actualSizeRadioButton.CheckedChanged += new EventHandler(this.OnActualSizeCheckedChanged);
 			this.shrinkRadioButton.AutoSize = true;
 			this.shrinkRadioButton.Location = new System.Drawing.Point(7, 60);
 			this.shrinkRadioButton.Name = "sizeShrinkOversizedPages";
@@ -725,12 +725,12 @@ using System.Windows.Forms;
 			this.shrinkRadioButton.TabStop = true;
 			this.shrinkRadioButton.Text = "Shrink oversized pages";
 			this.shrinkRadioButton.UseVisualStyleBackColor = true;
-			this.shrinkRadioButton.CheckedChanged += new EventHandler(this.f);
+			this.shrinkRadioButton.CheckedChanged += new EventHandler(this.OnShrinkCheckedChanged);
 			this.sizeGroupBox.Controls.Add(this.fitRadioButton);
 			this.sizeGroupBox.Controls.Add(this.shrinkRadioButton);
 			this.sizeGroupBox.Controls.Add(this.actualSizeRadioButton);
 			this.sizeGroupBox.Location = new System.Drawing.Point(10, this.printRangeGroupBox.Bottom + 7);
-			this.sizeGroupBox.Click += new EventHandler(this.k);
+			this.sizeGroupBox.Click += new EventHandler(this.OnBackgroundClick);
 			this.sizeGroupBox.Name = "Size";
 			this.sizeGroupBox.Size = new System.Drawing.Size(271, 85);
 			this.sizeGroupBox.TabIndex = 13;
@@ -745,7 +745,7 @@ using System.Windows.Forms;
 			this.autoOrientationRadioButton.TabStop = true;
 			this.autoOrientationRadioButton.Text = "Auto";
 			this.autoOrientationRadioButton.UseVisualStyleBackColor = true;
-			this.autoOrientationRadioButton.CheckedChanged += new EventHandler(this.d);
+			this.autoOrientationRadioButton.CheckedChanged += new EventHandler(this.OnAutoOrientationCheckedChanged);
 			this.landscapeRadioButton.AutoSize = true;
 			this.landscapeRadioButton.Location = new System.Drawing.Point(7, 37);
 			this.landscapeRadioButton.Name = "orientationLandscape";
@@ -754,7 +754,7 @@ using System.Windows.Forms;
 			this.landscapeRadioButton.TabStop = true;
 			this.landscapeRadioButton.Text = "Landscape";
 			this.landscapeRadioButton.UseVisualStyleBackColor = true;
-			this.landscapeRadioButton.CheckedChanged += new EventHandler(this.c);
+			this.landscapeRadioButton.CheckedChanged += new EventHandler(this.OnLandscapeCheckedChanged);
 			this.portraitRadioButton.AutoSize = true;
 			this.portraitRadioButton.Location = new System.Drawing.Point(7, 60);
 			this.portraitRadioButton.Name = "orientationPortrait";
@@ -763,11 +763,11 @@ using System.Windows.Forms;
 			this.portraitRadioButton.TabStop = true;
 			this.portraitRadioButton.Text = "Portrait";
 			this.portraitRadioButton.UseVisualStyleBackColor = true;
-			this.portraitRadioButton.CheckedChanged += new EventHandler(this.b);
+			this.portraitRadioButton.CheckedChanged += new EventHandler(this.OnPortraitCheckedChanged);
 			this.orientationGroupBox.Controls.Add(this.landscapeRadioButton);
 			this.orientationGroupBox.Controls.Add(this.portraitRadioButton);
 			this.orientationGroupBox.Controls.Add(this.autoOrientationRadioButton);
-			this.orientationGroupBox.Click += new EventHandler(this.k);
+			this.orientationGroupBox.Click += new EventHandler(this.OnBackgroundClick);
 			this.orientationGroupBox.Location = new System.Drawing.Point(10, this.sizeGroupBox.Bottom + 7);
 			this.orientationGroupBox.Name = "orientation";
 			this.orientationGroupBox.Size = new System.Drawing.Size(271, 85);
@@ -781,7 +781,7 @@ using System.Windows.Forms;
 			this.okButton.TabIndex = 10;
 			this.okButton.Text = "OK";
 			this.okButton.UseVisualStyleBackColor = true;
-			this.okButton.Click += new EventHandler(this.z);
+			this.okButton.Click += new EventHandler(this.OnOkClick);
 			this.cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
 			this.cancelButton.Location = new System.Drawing.Point(424, this.orientationGroupBox.Bottom + 39);
 			this.cancelButton.Name = "printCancelButton";
@@ -811,7 +811,7 @@ using System.Windows.Forms;
 			base.ShowInTaskbar = false;
 			base.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 			this.Text = "Print";
-			base.Load += new EventHandler(this.aa);
+			base.Load += new EventHandler(this.OnDialogLoad);
 			this.printerGroupBox.ResumeLayout(false);
 			this.printerGroupBox.PerformLayout();
 			this.copiesUpDown.EndInit();
@@ -826,7 +826,7 @@ using System.Windows.Forms;
 			this.sizeGroupBox.PerformLayout();
 			this.orientationGroupBox.ResumeLayout(false);
 			this.orientationGroupBox.PerformLayout();
-			base.Click += new EventHandler(this.k);
+			base.Click += new EventHandler(this.OnBackgroundClick);
 			base.ResumeLayout(false);
 		}
 		
