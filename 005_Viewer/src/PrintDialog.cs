@@ -165,33 +165,33 @@ using System.Windows.Forms;
 		/// </summary>
 		private unsafe void EditPrinterProperties()
 		{
-			IntPtr hGlobal = (IntPtr)0;
-			IntPtr intPtr = (IntPtr)0;
-			IntPtr intPtr2 = (IntPtr)0;
+			IntPtr newDevMode = (IntPtr)0;
+			IntPtr devModeHandle = (IntPtr)0;
+			IntPtr printerName = (IntPtr)0;
 			try
 			{
 				// The viewer canvas window is passed as the owner window of the driver dialog.
-				void* ptr = this.viewerCanvas.Handle.ToPointer();
-				intPtr = this.printDocument.PrinterSettings.GetHdevmode();
-				void* ptr2 = intPtr.ToPointer();
+				void* ownerWindow = this.viewerCanvas.Handle.ToPointer();
+				devModeHandle = this.printDocument.PrinterSettings.GetHdevmode();
+				void* devModeMemory = devModeHandle.ToPointer();
 				// The devmode handle from GetHdevmode must be locked to get a pointer the native
 				// calls can read.
-				void* ptr3 = GlobalLock(ptr2);
-				intPtr2 = Marshal.StringToHGlobalUni(this.printDocument.PrinterSettings.PrinterName);
+				void* devMode = GlobalLock(devModeMemory);
+				printerName = Marshal.StringToHGlobalUni(this.printDocument.PrinterSettings.PrinterName);
 				// Called with a null output buffer and mode 0, DocumentProperties returns the
 				// required size, so the output buffer fits this driver's devmode.
-				hGlobal = Marshal.AllocHGlobal(DocumentProperties(ptr, null, (char*)((void*)intPtr2), null, (DevModeStruct*)ptr3, 0));
-				int num = AdvancedDocumentProperties(ptr, null, (char*)((void*)intPtr2), (DevModeStruct*)((void*)hGlobal), (DevModeStruct*)ptr3);
+				newDevMode = Marshal.AllocHGlobal(DocumentProperties(ownerWindow, null, (char*)((void*)printerName), null, (DevModeStruct*)devMode, 0));
+				int result = AdvancedDocumentProperties(ownerWindow, null, (char*)((void*)printerName), (DevModeStruct*)((void*)newDevMode), (DevModeStruct*)devMode);
 				// Unlocked before the result is applied because the locked pointer is not used
 				// again.
-				GlobalUnlock(ptr2);
-				if (num == 1)
+				GlobalUnlock(devModeMemory);
+				if (result == 1)
 				{
 					// The same devmode goes to the printer settings, their default page settings
 					// and the document's page settings so all three agree.
-					this.printDocument.PrinterSettings.SetHdevmode(hGlobal);
-					this.printDocument.PrinterSettings.DefaultPageSettings.SetHdevmode(hGlobal);
-					this.printDocument.DefaultPageSettings.SetHdevmode(hGlobal);
+					this.printDocument.PrinterSettings.SetHdevmode(newDevMode);
+					this.printDocument.PrinterSettings.DefaultPageSettings.SetHdevmode(newDevMode);
+					this.printDocument.DefaultPageSettings.SetHdevmode(newDevMode);
 					// In Auto mode the orientation buttons are left alone. Otherwise they follow
 					// the orientation picked in the driver dialog.
 					if (!this.autoOrientationRadioButton.Checked)
@@ -211,24 +211,23 @@ using System.Windows.Forms;
 			}
 			finally
 			{
-				if (intPtr != (IntPtr)0)
+				if (devModeHandle != (IntPtr)0)
 				{
-					Marshal.FreeHGlobal(intPtr);
+					Marshal.FreeHGlobal(devModeHandle);
 				}
-				if (hGlobal != (IntPtr)0)
+				if (newDevMode != (IntPtr)0)
 				{
-					Marshal.FreeHGlobal(hGlobal);
+					Marshal.FreeHGlobal(newDevMode);
 				}
-				if (intPtr2 != (IntPtr)0)
+				if (printerName != (IntPtr)0)
 				{
-					Marshal.FreeHGlobal(intPtr2);
+					Marshal.FreeHGlobal(printerName);
 				}
 			}
 		}
 		private void LoadPrinters()
 		{
 			this.printerNameComboBox.Items.Clear();
-			PrinterSettings installedPrinters = this.printDocument.PrinterSettings;
 			foreach (string text in PrinterSettings.InstalledPrinters)
 			{
 				this.printerNameComboBox.Items.Add(text);
@@ -383,8 +382,7 @@ using System.Windows.Forms;
 		
 		private void OnReversePagesCheckedChanged(object obj, EventArgs e)
 		{
-			bool isChecked = true;
-			if (this.reversePagesCheckBox.Checked == isChecked)
+			if (this.reversePagesCheckBox.Checked)
 			{
 				this.OnReversePagesChecked(false);
 				return;
@@ -628,7 +626,7 @@ using System.Windows.Forms;
 			this.previewPictureBox.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			this.previewPictureBox.Location = new System.Drawing.Point(7, 16);
 			this.previewPictureBox.Name = "pictureBox1";
-			this.previewPictureBox.Size = new System.Drawing.Size(215, 258);
+			this.previewPictureBox.Size = new System.Drawing.Size(previewBoxWidth, previewBoxHeight);
 			this.previewPictureBox.TabIndex = 8;
 			this.previewPictureBox.TabStop = false;
 			this.pageNumberTextBox.AutoSize = true;
@@ -791,7 +789,7 @@ using System.Windows.Forms;
 			this.cancelButton.UseVisualStyleBackColor = true;
 			this.cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
 			base.AcceptButton = this.okButton;
-			this.AutoScaleDimensions = new System.Drawing.SizeF(96f, 96f);
+			this.AutoScaleDimensions = new System.Drawing.SizeF(renderDpi, renderDpi);
 			this.AutoScaleMode = AutoScaleMode.Dpi;
 			base.CancelButton = this.cancelButton;
 			base.ClientSize = new System.Drawing.Size(533, this.okButton.Bottom + 7);
@@ -837,20 +835,20 @@ using System.Windows.Forms;
 		/// </summary>
 		private unsafe bool SupportsCollate()
 		{
-			char* ptr = null;
-			DevModeStruct* ptr2 = null;
+			char* printerName = null;
+			DevModeStruct* devMode = null;
 			bool result;
 			try
 			{
-				IntPtr intPtr = Marshal.StringToHGlobalUni(this.printDocument.PrinterSettings.PrinterName);
-				ptr = (char*)((void*)intPtr);
+				IntPtr printerNameMemory = Marshal.StringToHGlobalUni(this.printDocument.PrinterSettings.PrinterName);
+				printerName = (char*)((void*)printerNameMemory);
 				// Called with no output buffer and mode 0, DocumentProperties returns the byte
 				// size of the printer's devmode, so this buffer fits that driver.
-				ptr2 = (DevModeStruct*)((void*)Marshal.AllocHGlobal(DocumentProperties(null, null, ptr, null, null, 0)));
+				devMode = (DevModeStruct*)((void*)Marshal.AllocHGlobal(DocumentProperties(null, null, printerName, null, null, 0)));
 				// Mode 2 fills the buffer with the printer's current settings, which the flag test
 				// below reads.
-				DocumentProperties(null, null, ptr, ptr2, null, 2);
-				if (DeviceCapabilities(ptr, null, 22, null, null) == 1 && (*(int*)((byte*)ptr2 + 72) & 32768) == 32768)
+				DocumentProperties(null, null, printerName, devMode, null, 2);
+				if (DeviceCapabilities(printerName, null, 22, null, null) == 1 && (*(int*)((byte*)devMode + 72) & 32768) == 32768)
 				{
 					result = true;
 				}
@@ -861,13 +859,13 @@ using System.Windows.Forms;
 			}
 			finally
 			{
-				if (ptr != null)
+				if (printerName != null)
 				{
-					Marshal.FreeHGlobal((IntPtr)((void*)ptr));
+					Marshal.FreeHGlobal((IntPtr)((void*)printerName));
 				}
-				if (ptr2 != null)
+				if (devMode != null)
 				{
-					Marshal.FreeHGlobal((IntPtr)((void*)ptr2));
+					Marshal.FreeHGlobal((IntPtr)((void*)devMode));
 				}
 			}
 			return result;
