@@ -6,7 +6,7 @@ using ceTe.BelleTor.Viewer;
 /// <summary>The search bar's items and the search run on its worker.</summary>
 partial class SearchToolBar
 {
-    private void d()
+    private void InitializeItems()
     {
         searchBox = new SearchTextBox(canvas, this);
         findNextButton = new ToolStripButton("Next") { Enabled = false };
@@ -22,11 +22,11 @@ partial class SearchToolBar
         searchBox.AutoSize = false; searchBox.Size = new System.Drawing.Size(160, 22);
         searchBox.Name = "SearchTextBox"; findNextButton.Name = "FindNext"; findPreviousButton.Name = "FindPrevious";
         caseSensitiveItem.Name = "CaseSensitive"; wholeWordItem.Name = "WholeWord"; closeButton.Name = "CloseSearch";
-        closeButton.Click += new EventHandler(this.a);
-        findNextButton.Click += new EventHandler(this.b);
-        findPreviousButton.Click += new EventHandler(this.c);
-        optionsButton.DropDownItemClicked += new ToolStripItemClickedEventHandler(this.a);
-        MouseEnter += new EventHandler(this.e);
+        closeButton.Click += new EventHandler(this.OnCloseClick);
+        findNextButton.Click += new EventHandler(this.OnFindNextClick);
+        findPreviousButton.Click += new EventHandler(this.OnFindPreviousClick);
+        optionsButton.DropDownItemClicked += new ToolStripItemClickedEventHandler(this.OnOptionClicked);
+        MouseEnter += new EventHandler(this.OnBarMouseEnter);
         GripStyle = ToolStripGripStyle.Hidden;
     }
 
@@ -41,7 +41,7 @@ partial class SearchToolBar
     }
 
     /// <summary>Close: stops a running search and removes the hits.</summary>
-    private void a(object sender, EventArgs e)
+    private void OnCloseClick(object sender, EventArgs e)
     {
         IsShown = false;
         if (searchWorker != null && searchWorker.IsBusy) searchWorker.CancelAsync();
@@ -49,25 +49,25 @@ partial class SearchToolBar
         canvas.ClearHighlights();
     }
 
-    private void b(object sender, EventArgs e) { a(true); }
-    private void c(object sender, EventArgs e) { a(false); }
+    private void OnFindNextClick(object sender, EventArgs e) { StartSearch(true); }
+    private void OnFindPreviousClick(object sender, EventArgs e) { StartSearch(false); }
 
     /// <summary>A changed option starts a new search next time.</summary>
-    private void a(object sender, ToolStripItemClickedEventArgs e)
+    private void OnOptionClicked(object sender, ToolStripItemClickedEventArgs e)
     {
         if (!searching) ReleaseSession();
     }
 
-    private void e(object sender, EventArgs e) { RefreshButtons(); }
+    private void OnBarMouseEnter(object sender, EventArgs e) { RefreshButtons(); }
 
     private void OnSearchBoxKeyDown(object sender, KeyEventArgs e)
     {
-        if (e.KeyCode == Keys.Enter) { a(!e.Shift); e.SuppressKeyPress = true; }
-        else if (e.KeyCode == Keys.Escape) a(this, EventArgs.Empty);
+        if (e.KeyCode == Keys.Enter) { StartSearch(!e.Shift); e.SuppressKeyPress = true; }
+        else if (e.KeyCode == Keys.Escape) OnCloseClick(this, EventArgs.Empty);
     }
 
     /// <summary>Starts a search forward or backward on the worker; a new term or options start a new session.</summary>
-    private void a(bool forward)
+    private void StartSearch(bool forward)
     {
         if (searching || searchWorker == null || canvas.Worker == null || string.IsNullOrEmpty(searchBox.Text))
             return;
@@ -84,14 +84,14 @@ partial class SearchToolBar
         searchWorker.RunWorkerAsync(session);
     }
 
-    private void a(object sender, DoWorkEventArgs e)
+    private void OnSearchWork(object sender, DoWorkEventArgs e)
     {
         SearchSession current = (SearchSession)e.Argument;
         current.Run((BackgroundWorker)sender);
         e.Result = current;
     }
 
-    private void a(object sender, RunWorkerCompletedEventArgs e)
+    private void OnSearchCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
         searching = false;
         RefreshButtons();
@@ -106,7 +106,7 @@ partial class SearchToolBar
     }
 
     /// <summary>Each searched page's hits are shown as soon as the page is done.</summary>
-    private void a(object sender, ProgressChangedEventArgs e)
+    private void OnSearchProgress(object sender, ProgressChangedEventArgs e)
     {
         SearchSession current = session;
         if (current != null && e.UserState is int)

@@ -23,27 +23,27 @@ partial class SearchToolBar : ToolStrip
 
     internal SearchToolBar(ViewerCanvas canvas) : base()
     {
-        bool flag = false;
+        bool initialized = false;
         try
         {
             this.canvas = canvas;
-            d();
+            InitializeItems();
             InitializeWorker();
-            flag = true;
+            initialized = true;
         }
         finally
         {
-            if (!flag) base.Dispose(true);
+            if (!initialized) base.Dispose(true);
         }
     }
 
     private void DetachEvents()
     {
-        if (closeButton != null) closeButton.Click -= new EventHandler(this.a);
-        if (findNextButton != null) findNextButton.Click -= new EventHandler(this.b);
-        if (findPreviousButton != null) findPreviousButton.Click -= new EventHandler(this.c);
-        if (optionsButton != null) optionsButton.DropDownItemClicked -= new ToolStripItemClickedEventHandler(this.a);
-        MouseEnter -= new EventHandler(this.e);
+        if (closeButton != null) closeButton.Click -= new EventHandler(this.OnCloseClick);
+        if (findNextButton != null) findNextButton.Click -= new EventHandler(this.OnFindNextClick);
+        if (findPreviousButton != null) findPreviousButton.Click -= new EventHandler(this.OnFindPreviousClick);
+        if (optionsButton != null) optionsButton.DropDownItemClicked -= new ToolStripItemClickedEventHandler(this.OnOptionClicked);
+        MouseEnter -= new EventHandler(this.OnBarMouseEnter);
         ReleaseWorker();
         if (session != null)
         {
@@ -80,7 +80,7 @@ partial class SearchToolBar : ToolStrip
     {
         if (!string.IsNullOrEmpty(searchBox.Text))
         {
-            a(true);
+            StartSearch(true);
             searchBox.Focus();
         }
     }
@@ -131,17 +131,17 @@ partial class SearchToolBar : ToolStrip
         searchWorker = new BackgroundWorker();
         searchWorker.WorkerReportsProgress = true;
         searchWorker.WorkerSupportsCancellation = true;
-        searchWorker.DoWork += new DoWorkEventHandler(a);
-        searchWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(a);
-        searchWorker.ProgressChanged += new ProgressChangedEventHandler(a);
+        searchWorker.DoWork += new DoWorkEventHandler(OnSearchWork);
+        searchWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(OnSearchCompleted);
+        searchWorker.ProgressChanged += new ProgressChangedEventHandler(OnSearchProgress);
     }
 
     private void ReleaseWorker()
     {
         searchWorker.CancelAsync();
-        searchWorker.DoWork -= new DoWorkEventHandler(a);
-        searchWorker.RunWorkerCompleted -= new RunWorkerCompletedEventHandler(a);
-        searchWorker.ProgressChanged -= new ProgressChangedEventHandler(a);
+        searchWorker.DoWork -= new DoWorkEventHandler(OnSearchWork);
+        searchWorker.RunWorkerCompleted -= new RunWorkerCompletedEventHandler(OnSearchCompleted);
+        searchWorker.ProgressChanged -= new ProgressChangedEventHandler(OnSearchProgress);
         if (searchWorker != null) searchWorker.Dispose();
         searchWorker = null;
     }
