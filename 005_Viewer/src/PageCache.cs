@@ -93,7 +93,7 @@ class PageCache : IDisposable
         }
     }
 
-    protected virtual void Dispose3(bool disposing)
+    protected virtual void Dispose(bool disposing)
     {
         if (disposing)
         {
@@ -103,7 +103,7 @@ class PageCache : IDisposable
 
     public void Dispose()
     {
-        Dispose3(true);
+        Dispose(true);
         GC.SuppressFinalize(this);
     }
 }

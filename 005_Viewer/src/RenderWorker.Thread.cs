@@ -25,7 +25,7 @@ partial class RenderWorker
     }
 
     /// <summary>Sets up the cache, the layout and the render thread.</summary>
-    private void d()
+    private void Initialize()
     {
         syncRoot = new object();
         viewer = canvas.ParentViewer;
@@ -48,7 +48,7 @@ partial class RenderWorker
     }
 
     /// <summary>Stops the render thread and releases the pages.</summary>
-    private void f()
+    private void Shutdown()
     {
         if (!initialized)
             return;

@@ -34,7 +34,7 @@ partial class RenderWorker : IDisposable
     {
         this.document = document;
         this.canvas = canvas;
-        d();
+        Initialize();
     }
 
     internal bool Stopping
@@ -73,17 +73,17 @@ partial class RenderWorker : IDisposable
         get { return loadCompleted; }
     }
 
-    protected virtual void Dispose4(bool disposing)
+    protected virtual void Dispose(bool disposing)
     {
         if (disposing)
         {
-            this.f();
+            this.Shutdown();
         }
     }
 
     public void Dispose()
     {
-        Dispose4(true);
+        Dispose(true);
         GC.SuppressFinalize(this);
     }
 }

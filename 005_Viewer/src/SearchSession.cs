@@ -239,13 +239,13 @@ class SearchSession : IDisposable
         }
     }
 
-    protected virtual void Dispose5(bool disposing)
+    protected virtual void Dispose(bool disposing)
     {
     }
 
     public void Dispose()
     {
-        Dispose5(true);
+        Dispose(true);
         GC.SuppressFinalize(this);
     }
 }
