@@ -70,7 +70,7 @@ partial class PagePrinter
     {
         this.abortRequested = false;
         this.pageIndex = -1;
-        return this.a();
+        return this.NextPage();
     }
 
     /// <summary>Draws one chosen page (index in print order) as it prints, on a graphics in 1/100 inch.</summary>
@@ -80,7 +80,7 @@ partial class PagePrinter
         this.dpi = 48;
         try
         {
-            this.a(new PrintPageEventArgs(graphics, settings.Bounds, settings.Bounds, settings));
+            this.PrintCurrentPage(new PrintPageEventArgs(graphics, settings.Bounds, settings.Bounds, settings));
         }
         finally
         {
@@ -97,7 +97,7 @@ partial class PagePrinter
         this.lastBitmap = null;
     }
 
-    private unsafe void a(PrintPageEventArgs e)
+    private unsafe void PrintCurrentPage(PrintPageEventArgs e)
     {
         int page = this.pages[this.pageIndex];
         int dpi = this.dpi;
@@ -145,7 +145,7 @@ partial class PagePrinter
     }
 
     /// <summary>Moves to the next page that PagePrinting does not cancel; false after the last.</summary>
-    private bool a()
+    private bool NextPage()
     {
         while (++this.pageIndex < this.pageLimit)
         {
@@ -159,7 +159,7 @@ partial class PagePrinter
     }
 
     /// <summary>The printed part of the page and the whole page, in page points.</summary>
-    private void a(ref float clipX, ref float clipY, ref float clipWidth, ref float clipHeight, ref float fullWidth, ref float fullHeight)
+    private void GetClip(ref float clipX, ref float clipY, ref float clipWidth, ref float clipHeight, ref float fullWidth, ref float fullHeight)
     {
         Dimensions size = this.pageSizes[this.pages[this.pageIndex]];
         fullWidth = size.Width;
@@ -174,7 +174,7 @@ partial class PagePrinter
     }
 
     /// <summary>Turns the part from points to device pixels at actual size and centres it on the area.</summary>
-    private unsafe void a(DeviceContext* dc, ref float clipX, ref float clipY, ref float clipWidth, ref float clipHeight, ref float fullWidth, ref float fullHeight, ref int x, ref int y, int areaWidth, int areaHeight)
+    private unsafe void Center(DeviceContext* dc, ref float clipX, ref float clipY, ref float clipWidth, ref float clipHeight, ref float fullWidth, ref float fullHeight, ref int x, ref int y, int areaWidth, int areaHeight)
     {
         float scaleX = Module1.a(dc, 88) / 72f;
         float scaleY = Module1.a(dc, 90) / 72f;
@@ -189,7 +189,7 @@ partial class PagePrinter
     }
 
     /// <summary>Renders the page at full size so that the part (device pixels) lands at (x, y), clipped to it.</summary>
-    private unsafe void a(DeviceContext* dc, int page, int x, int y, int rotation, float clipWidth, float clipHeight, float fullWidth, float fullHeight, float clipX, float clipY, int areaWidth, int areaHeight)
+    private unsafe void RenderClipped(DeviceContext* dc, int page, int x, int y, int rotation, float clipWidth, float clipHeight, float fullWidth, float fullHeight, float clipX, float clipY, int areaWidth, int areaHeight)
     {
         Graphics graphics = dc->Graphics;
         Region saved = graphics.Clip;

@@ -54,7 +54,7 @@ partial class PagePrinter
     internal void OnPrintPage(object sender, PrintPageEventArgs e)
     {
         bool aborted = true;
-        this.a(e);
+        this.PrintCurrentPage(e);
         if (this.abortRequested == aborted)
         {
             this.abortRequested = false;
@@ -62,7 +62,7 @@ partial class PagePrinter
         }
         else
         {
-            e.HasMorePages = this.a();
+            e.HasMorePages = this.NextPage();
         }
     }
 
@@ -178,9 +178,9 @@ partial class PagePrinter
         }
         if (this.customRegion)
         {
-            this.a(ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight);
-            this.a(dc, ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight, ref x, ref y, areaWidth, areaHeight);
-            this.a(dc, page, x, y, 0, clipWidth, clipHeight, fullWidth, fullHeight, clipX, clipY, areaWidth, areaHeight);
+            this.GetClip(ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight);
+            this.Center(dc, ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight, ref x, ref y, areaWidth, areaHeight);
+            this.RenderClipped(dc, page, x, y, 0, clipWidth, clipHeight, fullWidth, fullHeight, clipX, clipY, areaWidth, areaHeight);
             _ = this.pageCache[page];
             PageTextHandle.DrawWatermark(dc, originX, originY, targetWidth, targetHeight, 0, renderFlag);
         }
@@ -253,17 +253,17 @@ partial class PagePrinter
         originY = y;
         if (this.customRegion)
         {
-            this.a(ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight);
+            this.GetClip(ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight);
             if (rotation == 3)
             {
-                this.a(dc, ref clipX, ref clipY, ref clipHeight, ref clipWidth, ref fullWidth, ref fullHeight, ref x, ref y, areaWidth, areaHeight);
+                this.Center(dc, ref clipX, ref clipY, ref clipHeight, ref clipWidth, ref fullWidth, ref fullHeight, ref x, ref y, areaWidth, areaHeight);
                 clipX = (float)((double)fullWidth - (double)clipX - (double)clipWidth);
-                this.a(dc, page, x, y, 3, clipHeight, clipWidth, fullHeight, fullWidth, clipY, clipX, areaWidth, areaHeight);
+                this.RenderClipped(dc, page, x, y, 3, clipHeight, clipWidth, fullHeight, fullWidth, clipY, clipX, areaWidth, areaHeight);
             }
             else
             {
-                this.a(dc, ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight, ref x, ref y, areaWidth, areaHeight);
-                this.a(dc, page, x, y, rotation, clipWidth, clipHeight, fullWidth, fullHeight, clipX, clipY, areaWidth, areaHeight);
+                this.Center(dc, ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight, ref x, ref y, areaWidth, areaHeight);
+                this.RenderClipped(dc, page, x, y, rotation, clipWidth, clipHeight, fullWidth, fullHeight, clipX, clipY, areaWidth, areaHeight);
             }
             _ = this.pageCache[page];
             PageTextHandle.DrawWatermark(dc, originX, originY, targetWidth, targetHeight, rotation, renderFlag);
@@ -413,20 +413,20 @@ partial class PagePrinter
         }
         if (this.customRegion)
         {
-            this.a(ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight);
+            this.GetClip(ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight);
             if (rotation == 3)
             {
-                this.a(dc, ref clipX, ref clipY, ref clipHeight, ref clipWidth, ref fullWidth, ref fullHeight, ref x, ref y, areaWidth, areaHeight);
+                this.Center(dc, ref clipX, ref clipY, ref clipHeight, ref clipWidth, ref fullWidth, ref fullHeight, ref x, ref y, areaWidth, areaHeight);
                 scaledFullWidth = (double)fullWidth * (double)scale;
                 scaledClipWidth = (double)clipWidth * (double)scale;
                 clipX = (float)(scaledFullWidth - (double)clipX * (double)scale - scaledClipWidth);
-                this.a(dc, page, x, y, 3, (float)((double)clipHeight * (double)scale), (float)scaledClipWidth, (float)((double)fullHeight * (double)scale), (float)scaledFullWidth, (float)((double)clipY * (double)scale), clipX, areaWidth, areaHeight);
+                this.RenderClipped(dc, page, x, y, 3, (float)((double)clipHeight * (double)scale), (float)scaledClipWidth, (float)((double)fullHeight * (double)scale), (float)scaledFullWidth, (float)((double)clipY * (double)scale), clipX, areaWidth, areaHeight);
             }
             else
             {
-                this.a(dc, ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight, ref x, ref y, areaWidth, areaHeight);
+                this.Center(dc, ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight, ref x, ref y, areaWidth, areaHeight);
                 this.FitRegion(dc, ref x, ref y, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight, ref areaWidth, ref areaHeight, ref clipX, ref clipY, ref scale);
-                this.a(dc, page, x, y, rotation, clipWidth, clipHeight, fullWidth, fullHeight, clipX, clipY, areaWidth, areaHeight);
+                this.RenderClipped(dc, page, x, y, rotation, clipWidth, clipHeight, fullWidth, fullHeight, clipX, clipY, areaWidth, areaHeight);
             }
             _ = this.pageCache[page];
             PageTextHandle.DrawWatermark(dc, originX, originY, scaledWidth, scaledHeight, rotation, renderFlag);
@@ -510,17 +510,17 @@ partial class PagePrinter
         }
         if (this.customRegion)
         {
-            this.a(ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight);
+            this.GetClip(ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight);
             if (rotation == 3)
             {
                 clipX = (float)((double)fullWidth - (double)clipX - (double)clipWidth);
                 this.FitRegion(dc, ref x, ref y, ref clipHeight, ref clipWidth, ref fullWidth, ref fullHeight, ref areaWidth, ref areaHeight, ref clipX, ref clipY, ref scale);
-                this.a(dc, page, x, y, 3, clipHeight, clipWidth, fullHeight, fullWidth, clipY, clipX, areaWidth, areaHeight);
+                this.RenderClipped(dc, page, x, y, 3, clipHeight, clipWidth, fullHeight, fullWidth, clipY, clipX, areaWidth, areaHeight);
             }
             else
             {
                 this.FitRegion(dc, ref x, ref y, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight, ref areaWidth, ref areaHeight, ref clipX, ref clipY, ref scale);
-                this.a(dc, page, x, y, rotation, clipWidth, clipHeight, fullWidth, fullHeight, clipX, clipY, areaWidth, areaHeight);
+                this.RenderClipped(dc, page, x, y, rotation, clipWidth, clipHeight, fullWidth, fullHeight, clipX, clipY, areaWidth, areaHeight);
             }
             _ = this.pageCache[page];
             PageTextHandle.DrawWatermark(dc, originX, originY, scaledWidth, scaledHeight, rotation, renderFlag);
@@ -590,17 +590,17 @@ partial class PagePrinter
         }
         if (this.customRegion)
         {
-            this.a(ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight);
+            this.GetClip(ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight);
             if (rotation == 3)
             {
-                this.a(dc, ref clipX, ref clipY, ref clipHeight, ref clipWidth, ref fullWidth, ref fullHeight, ref x, ref y, areaWidth, areaHeight);
+                this.Center(dc, ref clipX, ref clipY, ref clipHeight, ref clipWidth, ref fullWidth, ref fullHeight, ref x, ref y, areaWidth, areaHeight);
                 clipX = (float)((double)fullWidth - (double)clipX - (double)clipWidth);
-                this.a(dc, page, x, y, 3, clipHeight, clipWidth, fullHeight, fullWidth, clipY, clipX, areaWidth, areaHeight);
+                this.RenderClipped(dc, page, x, y, 3, clipHeight, clipWidth, fullHeight, fullWidth, clipY, clipX, areaWidth, areaHeight);
             }
             else
             {
-                this.a(dc, ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight, ref x, ref y, areaWidth, areaHeight);
-                this.a(dc, page, x, y, rotation, clipWidth, clipHeight, fullWidth, fullHeight, clipX, clipY, areaWidth, areaHeight);
+                this.Center(dc, ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight, ref x, ref y, areaWidth, areaHeight);
+                this.RenderClipped(dc, page, x, y, rotation, clipWidth, clipHeight, fullWidth, fullHeight, clipX, clipY, areaWidth, areaHeight);
             }
             _ = this.pageCache[page];
             PageTextHandle.DrawWatermark(dc, originX, originY, targetWidth, targetHeight, rotation, renderFlag);
@@ -667,17 +667,17 @@ partial class PagePrinter
         }
         if (this.customRegion)
         {
-            this.a(ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight);
+            this.GetClip(ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight);
             if (rotation == 3)
             {
-                this.a(dc, ref clipX, ref clipY, ref clipHeight, ref clipWidth, ref fullWidth, ref fullHeight, ref x, ref y, areaWidth, areaHeight);
+                this.Center(dc, ref clipX, ref clipY, ref clipHeight, ref clipWidth, ref fullWidth, ref fullHeight, ref x, ref y, areaWidth, areaHeight);
                 clipX = (float)((double)fullWidth - (double)clipX - (double)clipWidth);
-                this.a(dc, page, x, y, 3, clipHeight, clipWidth, fullHeight, fullWidth, clipY, clipX, areaWidth, areaHeight);
+                this.RenderClipped(dc, page, x, y, 3, clipHeight, clipWidth, fullHeight, fullWidth, clipY, clipX, areaWidth, areaHeight);
             }
             else
             {
-                this.a(dc, ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight, ref x, ref y, areaWidth, areaHeight);
-                this.a(dc, page, x, y, rotation, clipWidth, clipHeight, fullWidth, fullHeight, clipX, clipY, areaWidth, areaHeight);
+                this.Center(dc, ref clipX, ref clipY, ref clipWidth, ref clipHeight, ref fullWidth, ref fullHeight, ref x, ref y, areaWidth, areaHeight);
+                this.RenderClipped(dc, page, x, y, rotation, clipWidth, clipHeight, fullWidth, fullHeight, clipX, clipY, areaWidth, areaHeight);
             }
             _ = this.pageCache[page];
             PageTextHandle.DrawWatermark(dc, originX, originY, targetWidth, targetHeight, rotation, renderFlag);
