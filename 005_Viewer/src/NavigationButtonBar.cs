@@ -272,7 +272,7 @@ internal class NavigationButtonBar:System.Windows.Forms.UserControl
 			PdfViewer oViewer = this.oPdfViewer;
 			if (oViewer != null)
 			{
-				oViewer.raise_ExceptionOccurred(ex);
+				oViewer.RaiseExceptionOccurred(ex);
 			}
 		}
 	}
@@ -287,7 +287,7 @@ internal class NavigationButtonBar:System.Windows.Forms.UserControl
 			PdfViewer oViewer = this.oPdfViewer;
 			if (oViewer != null)
 			{
-				oViewer.raise_ExceptionOccurred(ex);
+				oViewer.RaiseExceptionOccurred(ex);
 			}
 		}
 	}

@@ -266,7 +266,7 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
             oPdfViewer = myPdfViewer;
             if (oPdfViewer != null)
             {
-                oPdfViewer.raise_ExceptionOccurred(ex);
+                oPdfViewer.RaiseExceptionOccurred(ex);
             }
         }
     }
@@ -304,7 +304,7 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
             oPdfViewer = myPdfViewer;
             if (oPdfViewer != null)
             {
-                oPdfViewer.raise_ExceptionOccurred(ex);
+                oPdfViewer.RaiseExceptionOccurred(ex);
             }
         }
     }
@@ -327,7 +327,7 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
             oPdfViewer = myPdfViewer;
             if (oPdfViewer != null)
             {
-                oPdfViewer.raise_ExceptionOccurred(ex);
+                oPdfViewer.RaiseExceptionOccurred(ex);
             }
         }
     }
@@ -350,7 +350,7 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
             oPdfViewer = myPdfViewer;
             if (oPdfViewer != null)
             {
-                oPdfViewer.raise_ExceptionOccurred(ex);
+                oPdfViewer.RaiseExceptionOccurred(ex);
             }
         }
     }
@@ -383,7 +383,7 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
             oPdfViewer = myPdfViewer;
             if (oPdfViewer != null)
             {
-                oPdfViewer.raise_ExceptionOccurred(ex);
+                oPdfViewer.RaiseExceptionOccurred(ex);
             }
         }
     }
@@ -399,7 +399,7 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
             PdfViewer oPdfViewer = myPdfViewer;
             if (oPdfViewer != null)
             {
-                oPdfViewer.raise_ExceptionOccurred(ex);
+                oPdfViewer.RaiseExceptionOccurred(ex);
             }
         }
     }
@@ -416,7 +416,7 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
             oPdfViewer = myPdfViewer;
             if (oPdfViewer != null)
             {
-                oPdfViewer.raise_ExceptionOccurred(ex);
+                oPdfViewer.RaiseExceptionOccurred(ex);
             }
         }
     }
@@ -433,7 +433,7 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
             oPdfViewer = myPdfViewer;
             if (oPdfViewer != null)
             {
-                oPdfViewer.raise_ExceptionOccurred(ex);
+                oPdfViewer.RaiseExceptionOccurred(ex);
             }
         }
     }

@@ -31,11 +31,11 @@ partial class ProgressOverlay : Control
     {
         try
         {
-            this.c();
+            this.CloseOverlay();
         }
         catch (Exception ex)
         {
-            if (viewer != null) viewer.a(ex);
+            if (viewer != null) viewer.HandleException(ex);
         }
     }
 

@@ -89,7 +89,7 @@ internal partial class ValuePair
 partial class ProgressOverlay
 {
     /// <summary>Closes the overlay.</summary>
-    private void c()
+    private void CloseOverlay()
     {
         this.Visible = false;
     }

@@ -218,7 +218,7 @@ internal class AboutBox : System.Windows.Forms.Form
 			owner = this.viewer;
 			if (owner != null)
 			{
-				owner.a(ex);
+				owner.HandleException(ex);
 			}
 		}
 	}

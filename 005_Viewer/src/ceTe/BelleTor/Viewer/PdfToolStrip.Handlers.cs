@@ -51,7 +51,7 @@ namespace ceTe.BelleTor.Viewer
             catch (Exception exception)
             {
                 if (pdfViewer != null)
-                    pdfViewer._ReportException(exception);
+                    pdfViewer.HandleException(exception);
             }
         }
 
@@ -85,7 +85,7 @@ namespace ceTe.BelleTor.Viewer
             }
             catch (Exception exception)
             {
-                pdfViewer._ReportException(exception);
+                pdfViewer.HandleException(exception);
             }
         }
 

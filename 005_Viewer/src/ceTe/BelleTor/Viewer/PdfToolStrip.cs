@@ -256,7 +256,7 @@ namespace ceTe.BelleTor.Viewer
                 pdfViewer = this.viewer;
                 if (pdfViewer != null)
                 {
-                    pdfViewer._ReportException(exception);
+                    pdfViewer.HandleException(exception);
                 }
             }
         }
@@ -279,7 +279,7 @@ namespace ceTe.BelleTor.Viewer
                 pdfViewer = this.viewer;
                 if (pdfViewer != null)
                 {
-                    pdfViewer._ReportException(exception);
+                    pdfViewer.HandleException(exception);
                 }
             }
         }
@@ -303,7 +303,7 @@ namespace ceTe.BelleTor.Viewer
                 pdfViewer = this.viewer;
                 if (pdfViewer != null)
                 {
-                    pdfViewer._ReportException(exception);
+                    pdfViewer.HandleException(exception);
                 }
             }
         }
@@ -326,7 +326,7 @@ namespace ceTe.BelleTor.Viewer
                 pdfViewer = this.viewer;
                 if (pdfViewer != null)
                 {
-                    pdfViewer._ReportException(exception);
+                    pdfViewer.HandleException(exception);
                 }
             }
         }
@@ -913,7 +913,7 @@ namespace ceTe.BelleTor.Viewer
                 pdfViewer = this.viewer;
                 if (pdfViewer != null)
                 {
-                    pdfViewer._ReportException(exception);
+                    pdfViewer.HandleException(exception);
                 }
             }
         }

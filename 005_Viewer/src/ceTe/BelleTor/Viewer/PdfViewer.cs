@@ -84,17 +84,15 @@ namespace ceTe.BelleTor.Viewer
         }
 
         #region exception reporting
-        /// <summary>Raises ExceptionOccurred; the other three names forward here.</summary>
-        internal void raise_ExceptionOccurred(Exception exception)
+        /// <summary>Raises ExceptionOccurred; HandleException forwards here.</summary>
+        internal void RaiseExceptionOccurred(Exception exception)
         {
             ExceptionOccurredEventHandler handler = this.ExceptionOccurred;
             if (handler != null)
                 handler(this, new ExceptionOccurredEventArgs(exception));
         }
 
-        internal void HandleException(Exception exception) { this.raise_ExceptionOccurred(exception); }
-        internal void _ReportException(Exception exception) { this.raise_ExceptionOccurred(exception); }
-        internal void a(Exception exception) { this.raise_ExceptionOccurred(exception); }
+        internal void HandleException(Exception exception) { this.RaiseExceptionOccurred(exception); }
         #endregion
 
         #region document

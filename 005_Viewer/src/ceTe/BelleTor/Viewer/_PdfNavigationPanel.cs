@@ -268,7 +268,7 @@ namespace ceTe.BelleTor.Viewer
 				PdfViewer oViewer = this.oPdfViewer;
 				if (oViewer != null)
 				{
-					oViewer.raise_ExceptionOccurred(ex);
+					oViewer.RaiseExceptionOccurred(ex);
 				}
 			}
 		}
@@ -285,7 +285,7 @@ namespace ceTe.BelleTor.Viewer
 				PdfViewer oViewer = this.oPdfViewer;
 				if (oViewer != null)
 				{
-					oViewer.raise_ExceptionOccurred(ex);
+					oViewer.RaiseExceptionOccurred(ex);
 				}
 			}
 		}
