@@ -5,26 +5,26 @@ using ceTe.BelleTor.Viewer;
 /// <summary>The second layout's zoom and extent helpers (the viewer uses PageLayout2).</summary>
 internal partial class PageLayout3
 {
-	private void a(float zoom)
+	private void SetZoomFactor(float zoom)
 	{
 		this.ZoomFactor = zoom;
 		this.zoomValue = zoom;
 		this.needsLayout = true;
 	}
 
-	private void b(Zoom zoom)
+	private void SetZoomMode(Zoom zoom)
 	{
-		this.a(this.c(this.firstVisiblePage, zoom));
+		this.SetZoomFactor(this.GetZoomScale(this.firstVisiblePage, zoom));
 	}
 
-	private void a(int width, int height, bool force)
+	private void SetViewport(int width, int height, bool force)
 	{
 		this.viewport = new Rectangle(0, 0, width, height);
 		this.needsLayout = this.needsLayout || force;
 	}
 
 	/// <summary>Scale of a page for a zoom mode in the current viewport.</summary>
-	private float c(int page, Zoom zoom)
+	private float GetZoomScale(int page, Zoom zoom)
 	{
 		if (this.originalWidths == null || page < 0 || page >= this.originalWidths.Length)
 			return this.ZoomFactor;
@@ -40,7 +40,7 @@ internal partial class PageLayout3
 		}
 	}
 
-	private void a(ref bool rightVisible, ref bool leftVisible, ref int leftSourceY, ref int rightSourceY, ref int leftHeight, ref int rightHeight, int spacing, int left, int right, ref int scrollY, ref int leftDestY, ref int rightDestY)
+	private void ComputeRowVertical(ref bool rightVisible, ref bool leftVisible, ref int leftSourceY, ref int rightSourceY, ref int leftHeight, ref int rightHeight, int spacing, int left, int right, ref int scrollY, ref int leftDestY, ref int rightDestY)
 	{
 		int rowMax = right != -1 ? Math.Max(this.pageHeights[left], this.pageHeights[right]) : this.pageHeights[left];
 		int offset = Math.Max(0, Math.Min(scrollY - this.pageOffsets[left], Math.Max(0, rowMax + spacing - this.viewport.Height)));
@@ -63,7 +63,7 @@ internal partial class PageLayout3
 		rightVisible = rightVisible && rightHeight > 0;
 	}
 
-	private void a(int rowHeight, int scrollY, int rowWidth, bool cover, int columns)
+	private void UpdateExtent(int rowHeight, int scrollY, int rowWidth, bool cover, int columns)
 	{
 		this.extentHeight = Math.Max(this.totalHeight, rowHeight);
 		this.extentWidth = Math.Max(rowWidth, this.maxRowWidth);

@@ -162,12 +162,12 @@ internal partial class PageLayout3
 
 	internal void SetZoom(float zoom)
 	{
-		this.a(zoom);
+		this.SetZoomFactor(zoom);
 	}
 
 	internal void SetZoom(Zoom zoom)
 	{
-		this.b(zoom);
+		this.SetZoomMode(zoom);
 	}
 
 	internal void StampRefreshTime()
@@ -178,7 +178,7 @@ internal partial class PageLayout3
 
 	internal void RefreshLayout(int width, int height, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool force)
 	{
-		this.a(width, height, force);
+		this.SetViewport(width, height, force);
 	}
 
     internal void ShrinkZoomToFit(int size, int available)
@@ -196,7 +196,7 @@ internal partial class PageLayout3
 
 	private void LayoutContinuous(Zoom zoom)
 	{
-		float scale = this.c(0, zoom);
+		float scale = this.GetZoomScale(0, zoom);
 		this.pageWidths[0] = (int)((double)this.originalWidths[0] * scale);
 		this.pageHeights[0] = (int)((double)this.originalHeights[0] * scale);
 		this.pageOffsets[0] = 0;
@@ -206,7 +206,7 @@ internal partial class PageLayout3
 		{
 			do
 			{
-				scale = this.c(index, zoom);
+				scale = this.GetZoomScale(index, zoom);
 				this.pageWidths[index] = (int)((double)this.originalWidths[index] * scale);
 				this.pageHeights[index] = (int)((double)this.originalHeights[index] * scale);
                 this.maxRowWidth = System.Math.Max(this.maxRowWidth, this.margin * 2 + this.pageWidths[index]);
@@ -632,7 +632,7 @@ internal partial class PageLayout3
                 }
             }
         }
-        this.a(ref rightVisible, ref leftVisible, ref leftSourceY, ref rightSourceY, ref leftHeight, ref rightHeight, this.pageSpacing, left, right, ref scrollY, ref leftDestY, ref rightDestY);
+        this.ComputeRowVertical(ref rightVisible, ref leftVisible, ref leftSourceY, ref rightSourceY, ref leftHeight, ref rightHeight, this.pageSpacing, left, right, ref scrollY, ref leftDestY, ref rightDestY);
         this.visibleRegions.Clear();
         if (leftVisible && leftWidth > 0 && leftHeight > 0)
         {
@@ -663,7 +663,7 @@ internal partial class PageLayout3
         {
             this.lastVisiblePage = right;
         }
-        this.a(currentRowHeight, scrollY, totalWidth, false, 2);
+        this.UpdateExtent(currentRowHeight, scrollY, totalWidth, false, 2);
     }
 
     private void ComputeCoverFacingRegions(ref int scrollX, ref int scrollY)
@@ -704,7 +704,7 @@ internal partial class PageLayout3
             currentRowHeight = this.pageHeights[left] + this.pageSpacing;
         }
         this.ComputeCoverHorizontal(ref rightVisible, ref leftVisible, ref leftSourceX, ref rightSourceX, ref leftWidth, ref rightWidth, this.columnGap, left, right, ref scrollX, ref leftDestX, true, totalWidth);
-        this.a(ref rightVisible, ref leftVisible, ref leftSourceY, ref rightSourceY, ref leftHeight, ref rightHeight, this.pageSpacing, left, right, ref scrollY, ref leftDestY, ref rightDestY);
+        this.ComputeRowVertical(ref rightVisible, ref leftVisible, ref leftSourceY, ref rightSourceY, ref leftHeight, ref rightHeight, this.pageSpacing, left, right, ref scrollY, ref leftDestY, ref rightDestY);
         this.visibleRegions.Clear();
         if (leftVisible && leftWidth > 0 && leftHeight > 0)
         {
@@ -735,7 +735,7 @@ internal partial class PageLayout3
         }
         this.firstVisiblePage = left;
         this.secondVisiblePage = right;
-        this.a(currentRowHeight, scrollY, totalWidth, true, 2);
+        this.UpdateExtent(currentRowHeight, scrollY, totalWidth, true, 2);
     }
 
     private void ComputeCoverHorizontal(ref bool rightVisible, ref bool leftVisible, ref int leftSourceX, ref int rightSourceX, ref int leftWidth, ref int rightWidth, int gap, int left, int right, ref int scrollX, ref int leftDestX, bool cover, int totalWidth)
