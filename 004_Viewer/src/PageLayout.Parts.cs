@@ -5,7 +5,7 @@ using System.Drawing;
 using ceTe.BelleTor.Viewer;
 
 /// <summary>
-/// The second layout's zoom, layout and extent half, ported from 005's PageLayout3 parts; the
+/// The second layout's zoom, layout and extent half, ported from 005's RegionLayout parts; the
 /// display mode lives in the layout state (005's settings) and UpdateLayout builds the sections
 /// for a scroll position.
 /// </summary>

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 using ceTe.BelleTor.Viewer;
 
 /// <summary>
-/// The engine's zoom, layout and scroll half, ported from 005's PageLayout2: base sizes are points
+/// The engine's zoom, layout and scroll half, ported from 005's ViewLayout: base sizes are points
 /// times DisplayScale (pixels a point), scaled by ZoomFactor; the scroll position (x, y) is the
 /// document point at the viewport's top left.
 /// </summary>

@@ -28,7 +28,7 @@ internal partial class ViewerCanvas
 	internal PageLayout HitTile(Point location, out PointF pagePoint)
 	{
 		pagePoint = PointF.Empty;
-		PageLayout2 layout = this.Layout;
+		ViewLayout layout = this.Layout;
 		if (layout == null)
 			return null;
 		foreach (PageLayout tile in layout.Tiles)
@@ -171,7 +171,7 @@ internal partial class ViewerCanvas
 	/// <summary>Draws search hits (the current one stronger) and the selection over the frame.</summary>
 	private void DrawOverlays(Graphics g)
 	{
-		PageLayout2 layout = this.Layout;
+		ViewLayout layout = this.Layout;
 		if (layout == null)
 			return;
 		int rotation = (int)layout.CurrentOrientation & 3;

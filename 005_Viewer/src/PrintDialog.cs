@@ -127,7 +127,7 @@ using System.Windows.Forms;
 		
 		private ViewerCanvas viewerCanvas;
 		
-		private PageLayout2 pageLayout;
+		private ViewLayout pageLayout;
 		
 		private int pageIndex;
 		

@@ -38,7 +38,7 @@ partial class RenderWorker
         if (dpi <= 0)
             dpi = 96;
         pageCache = new PageCache(this, document.PageCount);
-        layout = new PageLayout2(this, document, canvas.Settings, new Rectangle(0, 0, Math.Max(1, canvas.Width), Math.Max(1, canvas.Height)), dpi);
+        layout = new ViewLayout(this, document, canvas.Settings, new Rectangle(0, 0, Math.Max(1, canvas.Width), Math.Max(1, canvas.Height)), dpi);
         renderThread = new Thread(new ThreadStart(RenderLoop));
         renderThread.Name = "Page render";
         renderThread.IsBackground = true;

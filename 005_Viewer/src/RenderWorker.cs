@@ -15,7 +15,7 @@ partial class RenderWorker : IDisposable
     private PdfDocument document;
     private Rectangle clientBounds;
     private PageCache pageCache;
-    private PageLayout2 layout;
+    private ViewLayout layout;
     private Thread renderThread;
     private bool renderThreadRunning;
     private Thread loadThread;
@@ -53,7 +53,7 @@ partial class RenderWorker : IDisposable
         get { return canvas; }
     }
 
-    internal PageLayout2 Layout
+    internal ViewLayout Layout
     {
         get { return layout; }
     }

@@ -35,7 +35,7 @@ internal partial class ViewerCanvas
         this.Initialize(new Size(400, 400));
     }
 
-    internal PageLayout2 Layout
+    internal ViewLayout Layout
     {
         get { return this.renderWorker == null ? null : this.renderWorker.Layout; }
     }
@@ -74,7 +74,7 @@ internal partial class ViewerCanvas
         if (args.InitialZoomMode.HasValue)
             this.viewerSettings.ZoomMode = args.InitialZoomMode.Value;
         this.renderWorker = new RenderWorker(document, this);
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         layout.SetViewport(this.ViewportRect);
         if (this.viewerSettings.ZoomMode == Zoom.ZoomPercent && args.InitialZoomPercent.HasValue)
             layout.SetZoomFactor(args.InitialZoomPercent.Value / 100f);
@@ -126,7 +126,7 @@ internal partial class ViewerCanvas
     /// <summary>A snapshot of the present view.</summary>
     internal View GetBaseView()
     {
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         if (layout == null)
             return new View(0, 0, 0, 0, 100, this.viewerSettings.DisplayMode, this.viewerSettings.ZoomMode, this.viewerSettings.Rotation, 0, 0, 0, 0);
         Rectangle viewport = layout.Viewport;
@@ -139,7 +139,7 @@ internal partial class ViewerCanvas
     /// <summary>Runs a change of the view and reports it (to history when addToHistory).</summary>
     private void Change(System.Action action, bool addToHistory)
     {
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         if (layout == null)
             return;
         View before = this.GetBaseView();
@@ -165,7 +165,7 @@ internal partial class ViewerCanvas
     /// <summary>The page a step of direction pages away (a row in the facing modes).</summary>
     internal int NextPageIndex(int direction)
     {
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         int page = layout.CurrentPage;
         int step = layout.IsFacing && !(layout.IsCover && page == 0 && direction > 0) ? 2 : 1;
         if (layout.IsFacing)
@@ -182,14 +182,14 @@ internal partial class ViewerCanvas
     /// <summary>Scrolls to a document position (pan tool); history only when the move ends.</summary>
     internal void ScrollTo(int x, int y, bool addToHistory)
     {
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         if (layout != null)
             this.Change(delegate { layout.ScrollToPosition(x, y, true); }, addToHistory);
     }
 
     internal void ScrollBy(int dx, int dy)
     {
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         if (layout == null)
             return;
         int x = layout.HorizontalScroll + dx;
@@ -200,7 +200,7 @@ internal partial class ViewerCanvas
     }
 
     /// <summary>In the page-at-a-time modes a scroll past the page edge moves to the next/previous row.</summary>
-    private int PageStepY(PageLayout2 layout, int dy)
+    private int PageStepY(ViewLayout layout, int dy)
     {
         int y = layout.VerticalScroll + dy;
         int top = layout.PageOffsets[layout.TopPage];
@@ -250,7 +250,7 @@ internal partial class ViewerCanvas
     /// <summary>Zooms so that the rectangle (viewport pixels) fills the view.</summary>
     internal void ZoomToRectangle(Rectangle rectangle)
     {
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         if (layout == null || rectangle.Width < 3 || rectangle.Height < 3)
             return;
         Point onPage;
@@ -287,7 +287,7 @@ internal partial class ViewerCanvas
     {
         this.Change(delegate
         {
-            PageLayout2 layout = this.Layout;
+            ViewLayout layout = this.Layout;
             if (layout.DisplayMode != view.PageDisplayMode)
                 layout.SetDisplayMode(view.PageDisplayMode);
             if (layout.CurrentOrientation != view.PageOrientation)
@@ -309,7 +309,7 @@ internal partial class ViewerCanvas
 
     internal PageVisibleArea[] GetVisibleAreas()
     {
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         List<PageVisibleArea> list = new List<PageVisibleArea>();
         foreach (PageLayout tile in layout.Tiles)
         {
@@ -349,7 +349,7 @@ internal partial class ViewerCanvas
     #region scroll bars, resize
     private void UpdateScrollBars()
     {
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         if (layout == null)
             return;
         this.updatingScrollBars = true;
@@ -383,7 +383,7 @@ internal partial class ViewerCanvas
 
     private void OnScrollBar(object sender, ScrollEventArgs e)
     {
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         if (this.updatingScrollBars || layout == null)
             return;
         int x = sender == this.hScrollBar ? e.NewValue : layout.HorizontalScroll;
@@ -401,7 +401,7 @@ internal partial class ViewerCanvas
             using (Graphics g = Graphics.FromImage(this.reflectanceBmp))
                 g.Clear(this.BackColor);
         }
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         if (layout != null)
         {
             layout.SetViewport(this.ViewportRect);
@@ -569,7 +569,7 @@ internal partial class ViewerCanvas
     protected override void OnKeyDown(KeyEventArgs e)
     {
         base.OnKeyDown(e);
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         if (layout == null)
             return;
         switch (e.KeyCode)

@@ -2,8 +2,8 @@ using System;
 using System.Drawing;
 using ceTe.BelleTor.Viewer;
 
-/// <summary>The second layout's zoom and extent helpers (the viewer uses PageLayout2).</summary>
-internal partial class PageLayout3
+/// <summary>The second layout's zoom and extent helpers (the viewer uses ViewLayout).</summary>
+internal partial class RegionLayout
 {
 	private void SetZoomFactor(float zoom)
 	{

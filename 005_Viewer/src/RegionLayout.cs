@@ -3,7 +3,7 @@ using System.Collections;
 using System.Drawing;
 using ceTe.BelleTor.Viewer;
 
-internal partial class PageLayout3
+internal partial class RegionLayout
 {
 	internal object Context;
 	internal float ZoomFactor;

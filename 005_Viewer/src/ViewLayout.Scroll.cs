@@ -9,9 +9,9 @@ using ceTe.BelleTor.Viewer;
 /// scaled by ZoomFactor; the scroll position (x, y) is the document point shown at the viewport's
 /// top left. Refresh builds the visible tiles for the display mode.
 /// </summary>
-internal partial class PageLayout2
+internal partial class ViewLayout
 {
-  internal PageLayout2(RenderWorker renderWorker, PdfDocument document, ViewerSettings settings, Rectangle viewport, float dpi)
+  internal ViewLayout(RenderWorker renderWorker, PdfDocument document, ViewerSettings settings, Rectangle viewport, float dpi)
   {
     this.renderWorker = renderWorker;
     this.document = document;

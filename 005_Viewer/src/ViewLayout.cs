@@ -5,9 +5,9 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using ceTe.BelleTor.Viewer;
 
-internal partial class PageLayout2
+internal partial class ViewLayout
 {
-  private PageLayout2.ViewChangedHandler viewChanged;
+  private ViewLayout.ViewChangedHandler viewChanged;
   internal float ZoomFactor;
   internal ViewChangedEventArgs ViewChangedArgs;
   private long lastUpdateTicks;
@@ -49,22 +49,22 @@ internal partial class PageLayout2
   private Orientation orientation;
   private PageDisplayMode displayMode;
 
-  internal event PageLayout2.ViewChangedHandler ViewChanged
+  internal event ViewLayout.ViewChangedHandler ViewChanged
   {
     [MethodImpl(MethodImplOptions.Synchronized)] add
     {
-      this.viewChanged = (PageLayout2.ViewChangedHandler) Delegate.Combine((Delegate) this.viewChanged, (Delegate) value);
+      this.viewChanged = (ViewLayout.ViewChangedHandler) Delegate.Combine((Delegate) this.viewChanged, (Delegate) value);
     }
     [MethodImpl(MethodImplOptions.Synchronized)] remove
     {
-      this.viewChanged = (PageLayout2.ViewChangedHandler) Delegate.Remove((Delegate) this.viewChanged, (Delegate) value);
+      this.viewChanged = (ViewLayout.ViewChangedHandler) Delegate.Remove((Delegate) this.viewChanged, (Delegate) value);
     }
   }
 
   [SpecialName]
   protected void OnViewChanged(object sender, RangeEventArgs e)
   {
-    PageLayout2.ViewChangedHandler handler = this.viewChanged;
+    ViewLayout.ViewChangedHandler handler = this.viewChanged;
     if (handler == null)
       return;
     handler(sender, e);
