@@ -1,56 +1,75 @@
 using System.Drawing;
-using System.Windows.Forms;
+
+
+
 
 internal class MarqueeZoomTool : InteractionTool
 {
-    private Cursor zoomInCursor;
-    private Cursor zoomOutCursor;
-    private Point startPoint;
-    private Point currentPoint;
-    private int left;
-    private int top;
-    private int right;
-    private int bottom;
-    private int threshold;
+	private void ResetPoints()
+	{
+		this.startPoint.X = -1;
+		this.startPoint.Y = -1;
+		this.endPoint.X = -1;
+		this.endPoint.Y = -1;
+	}
 
-    internal MarqueeZoomTool(ViewerCanvas canvas) : base(canvas)
-    {
-    }
+	private Point startPoint;
 
-    /// <summary>Panning: dragging moves the pages with the mouse.</summary>
-    internal override void Stop()
-    {
-        this.threshold = 0;
-        this.Canvas.Cursor = Cursors.Hand;
-    }
+	private Point endPoint;
 
-    internal override void OnMouseDown(Point location, MouseButtons buttons)
-    {
-        if (buttons != MouseButtons.Left || this.Canvas.Layout == null)
-            return;
-        this.startPoint = location;
-        this.currentPoint = location;
-        this.left = this.Canvas.Layout.HorizontalScroll;
-        this.top = this.Canvas.Layout.VerticalScroll;
-        this.threshold = 1;
-    }
+	private Point offsetPoint;
 
-    internal override void OnMouseMove(Point location, MouseButtons buttons)
-    {
-        if (this.threshold == 0 || buttons != MouseButtons.Left)
-            return;
-        this.currentPoint = location;
-        this.Canvas.ScrollTo(this.left - (location.X - this.startPoint.X), this.top - (location.Y - this.startPoint.Y), false);
-    }
+	private float horizontalScale;
 
-    internal override void OnMouseUp(Point location, MouseButtons buttons)
-    {
-        if (buttons == MouseButtons.Right)
-            this.Canvas.ShowContextMenu(location);
-        else if (this.threshold != 0 && location == this.startPoint)
-            this.Canvas.HandleLinkClick(location);
-        if (this.threshold != 0 && location != this.startPoint)
-            this.Canvas.ScrollTo(this.left - (location.X - this.startPoint.X), this.top - (location.Y - this.startPoint.Y), true);
-        this.threshold = 0;
-    }
+	private float verticalScale;
+
+	private Point scrollPosition;
+
+	private PageLayout layout;
+
+	private bool isDragging;
+
+	internal MarqueeZoomTool(ViewerCanvas canvas) : base(canvas)
+	{
+		this.ResetPoints();
+	}
+
+	/// <summary>Marquee zoom: drag a rectangle to fill the view with it; a click zooms in a step, a right click out.</summary>
+	internal override void Stop()
+	{
+		this.ResetPoints();
+		this.isDragging = false;
+		this.Canvas.SetMarquee(Point.Empty, Point.Empty);
+		this.Canvas.Cursor = System.Windows.Forms.Cursors.Cross;
+	}
+
+	internal override void OnMouseDown(Point location, System.Windows.Forms.MouseButtons buttons)
+	{
+		this.startPoint = location;
+		this.endPoint = location;
+		this.isDragging = buttons == System.Windows.Forms.MouseButtons.Left;
+	}
+
+	internal override void OnMouseMove(Point location, System.Windows.Forms.MouseButtons buttons)
+	{
+		if (this.isDragging)
+		{
+			this.endPoint = location;
+			this.Canvas.SetMarquee(this.startPoint, this.endPoint);
+		}
+	}
+
+	internal override void OnMouseUp(Point location, System.Windows.Forms.MouseButtons buttons)
+	{
+		Rectangle rectangle = Rectangle.FromLTRB(System.Math.Min(this.startPoint.X, location.X), System.Math.Min(this.startPoint.Y, location.Y),
+			System.Math.Max(this.startPoint.X, location.X), System.Math.Max(this.startPoint.Y, location.Y));
+		bool dragged = this.isDragging;
+		this.Stop();
+		if (buttons == System.Windows.Forms.MouseButtons.Right)
+			this.Canvas.StepZoom(-1);
+		else if (dragged && rectangle.Width > 4 && rectangle.Height > 4)
+			this.Canvas.ZoomToRectangle(rectangle);
+		else if (dragged)
+			this.Canvas.StepZoom(1);
+	}
 }

@@ -114,10 +114,10 @@ internal partial class ViewerCanvas
     {
         switch (mode)
         {
-            case CursorMode.TextSelectionMode: this.m_currentPaneFine = this.textSelectMarqueeHandler; break;
-            case CursorMode.MarqueeZoomMode: this.m_currentPaneFine = this.zoomOutMarqueeHandler; break;
-            case CursorMode.PanningMode: this.m_currentPaneFine = this.panningMarqueeHandler; break;
-            default: this.m_currentPaneFine = this.nonemarqueeHandler; break;
+            case CursorMode.TextSelectionMode: this.currentTool = this.textSelectTool; break;
+            case CursorMode.MarqueeZoomMode: this.currentTool = this.marqueeZoomTool; break;
+            case CursorMode.PanningMode: this.currentTool = this.panningTool; break;
+            default: this.currentTool = this.defaultTool; break;
         }
     }
     #endregion
@@ -525,8 +525,8 @@ internal partial class ViewerCanvas
         this.Focus();
         this.mouseX = e.X;
         this.mouseY = e.Y;
-        if (this.m_currentPaneFine != null && this.Layout != null)
-            this.m_currentPaneFine.OnMouseDown(e.Location, e.Button);
+        if (this.currentTool != null && this.Layout != null)
+            this.currentTool.OnMouseDown(e.Location, e.Button);
     }
 
     protected override void OnMouseMove(MouseEventArgs e)
@@ -534,15 +534,15 @@ internal partial class ViewerCanvas
         base.OnMouseMove(e);
         this.mouseX = e.X;
         this.mouseY = e.Y;
-        if (this.m_currentPaneFine != null && this.Layout != null)
-            this.m_currentPaneFine.OnMouseMove(e.Location, e.Button);
+        if (this.currentTool != null && this.Layout != null)
+            this.currentTool.OnMouseMove(e.Location, e.Button);
     }
 
     protected override void OnMouseUp(MouseEventArgs e)
     {
         base.OnMouseUp(e);
-        if (this.m_currentPaneFine != null && this.Layout != null)
-            this.m_currentPaneFine.OnMouseUp(e.Location, e.Button);
+        if (this.currentTool != null && this.Layout != null)
+            this.currentTool.OnMouseUp(e.Location, e.Button);
     }
 
     protected override void OnMouseWheel(MouseEventArgs e)

@@ -14,12 +14,12 @@ internal partial class ViewerCanvas : Control
 {
     private RangeEventArgs rangeArgs;
     private unsafe void* mapArefiveDat;
-    private InteractionTool m_currentPaneFine;
-    private MarqueeZoomTool panningMarqueeHandler;
-    private MouseInteractionTool nonemarqueeHandler;
+    private InteractionTool currentTool;
+    private PanningTool panningTool;
+    private MouseInteractionTool defaultTool;
     private ViewChangedEventArgs viewChangedArgs;
-    private TextSelectTool textSelectMarqueeHandler;
-    private DragState zoomOutMarqueeHandler;
+    private TextSelectTool textSelectTool;
+    private MarqueeZoomTool marqueeZoomTool;
     private PdfViewer Viewer;
     private AutoResetEvent waitForPaintEvent;
     private int intDrawCycleCount;
@@ -219,13 +219,13 @@ internal partial class ViewerCanvas : Control
     {
         if (Viewer.CursorMode != CursorMode.MarqueeZoomMode)
         {
-            if (zoomOutMarqueeHandler == null)
+            if (marqueeZoomTool == null)
             {
-                zoomOutMarqueeHandler = new DragState(this);
+                marqueeZoomTool = new MarqueeZoomTool(this);
             }
-            DragState paneFine = zoomOutMarqueeHandler;
-            m_currentPaneFine = paneFine;
-            paneFine.Stop();
+            MarqueeZoomTool tool = marqueeZoomTool;
+            currentTool = tool;
+            tool.Stop();
             CursorModeChangedEventArgs e = new CursorModeChangedEventArgs(CursorMode.MarqueeZoomMode);
             Viewer.NotifyCursorModeChanged(e);
         }
@@ -304,13 +304,13 @@ internal partial class ViewerCanvas : Control
     {
         if (Viewer.CursorMode != CursorMode.TextSelectionMode)
         {
-            if (textSelectMarqueeHandler == null)
+            if (textSelectTool == null)
             {
-                textSelectMarqueeHandler = new TextSelectTool(this);
+                textSelectTool = new TextSelectTool(this);
             }
-            TextSelectTool paneFine = textSelectMarqueeHandler;
-            m_currentPaneFine = paneFine;
-            paneFine.Stop();
+            TextSelectTool tool = textSelectTool;
+            currentTool = tool;
+            tool.Stop();
             CursorModeChangedEventArgs e = new CursorModeChangedEventArgs(CursorMode.TextSelectionMode);
             Viewer.NotifyCursorModeChanged(e);
         }////if
@@ -320,13 +320,13 @@ internal partial class ViewerCanvas : Control
     {
         if (Viewer.CursorMode != CursorMode.PanningMode)
         {
-            if (panningMarqueeHandler == null)
+            if (panningTool == null)
             {
-                panningMarqueeHandler = new MarqueeZoomTool(this);
+                panningTool = new PanningTool(this);
             }
-            MarqueeZoomTool paneFine = panningMarqueeHandler;
-            m_currentPaneFine = paneFine;
-            paneFine.Stop();
+            PanningTool tool = panningTool;
+            currentTool = tool;
+            tool.Stop();
             CursorModeChangedEventArgs e = new CursorModeChangedEventArgs(CursorMode.PanningMode);
             Viewer.NotifyCursorModeChanged(e);
         }////if
@@ -336,13 +336,13 @@ internal partial class ViewerCanvas : Control
     {
         if (Viewer.CursorMode != CursorMode.None)
         {
-            if (nonemarqueeHandler == null)
+            if (defaultTool == null)
             {
-                nonemarqueeHandler = new MouseInteractionTool(this);
+                defaultTool = new MouseInteractionTool(this);
             }
-            MouseInteractionTool paneFine = nonemarqueeHandler;
-            m_currentPaneFine = paneFine;
-            paneFine.Stop();
+            MouseInteractionTool tool = defaultTool;
+            currentTool = tool;
+            tool.Stop();
             CursorModeChangedEventArgs e = new CursorModeChangedEventArgs(CursorMode.None);
             Viewer.NotifyCursorModeChanged(e);
         }////if
