@@ -4,24 +4,24 @@ using System.Runtime.InteropServices;
 
 internal class BookmarkNode : TreeNode
 {
-    private unsafe void* tocStreamPointer;
+    private unsafe void* bookmark;
 
-    internal unsafe BookmarkNode(void* index)
+    internal unsafe BookmarkNode(void* bookmark)
     {
-        this.tocStreamPointer = index;
-        void* tagName;
-        uint len;
-        len = Module1.bookmarkTitle(index, null, 0);
-        tagName = Module1.malloca(len);
-        Module1.bookmarkTitle(index, tagName, len);
-        IntPtr stringPointer = (IntPtr)tagName;
+        this.bookmark = bookmark;
+        void* buffer;
+        uint length;
+        length = Module1.bookmarkTitle(bookmark, null, 0);
+        buffer = Module1.malloca(length);
+        Module1.bookmarkTitle(bookmark, buffer, length);
+        IntPtr stringPointer = (IntPtr)buffer;
         this.Text = Marshal.PtrToStringUni(stringPointer);
-        Module1.freea(tagName);
+        Module1.freea(buffer);
     } ////BookmarkNode
 
-    internal unsafe void* IndexAddress
+    internal unsafe void* BookmarkHandle
     {
-        get { return tocStreamPointer; }
-    } ////IndexAddress
+        get { return bookmark; }
+    } ////BookmarkHandle
 
 } ////BookmarkNode

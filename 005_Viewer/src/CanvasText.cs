@@ -293,7 +293,7 @@ internal partial class ViewerCanvas
 			case 2:
 				RemoteGoToAction remote = new RemoteGoToAction();
 				remote.ActionType = ActionType.RemoteGoTo;
-				remote.FilePath = this.GetStringe(pdfAction);
+				remote.FilePath = this.GetActionFilePath(pdfAction);
 				return remote;
 			case 3:
 				URIAction uri = new URIAction();
@@ -308,7 +308,7 @@ internal partial class ViewerCanvas
 			case 4:
 				LaunchAction launch = new LaunchAction();
 				launch.ActionType = ActionType.Launch;
-				launch.FilePath = this.GetStringe(pdfAction);
+				launch.FilePath = this.GetActionFilePath(pdfAction);
 				return launch;
 		}
 		ceTe.BelleTor.Viewer.Action other = new ceTe.BelleTor.Viewer.Action();

@@ -236,8 +236,8 @@ internal partial class ViewerCanvas
     internal void StepZoom(int direction)
     {
         float percent = (float)Math.Round(this.ZoomFactor * 100f, 2);
-        float target = direction > 0 ? this.refZoomList[this.refZoomList.Count - 1] : this.refZoomList[0];
-        foreach (float level in this.refZoomList)
+        float target = direction > 0 ? this.zoomLevels[this.zoomLevels.Count - 1] : this.zoomLevels[0];
+        foreach (float level in this.zoomLevels)
         {
             if (direction > 0 && level > percent + 0.01f && level < target)
                 target = level;
@@ -395,10 +395,10 @@ internal partial class ViewerCanvas
     {
         lock (this.renderLock)
         {
-            if (this.reflectanceBmp != null)
-                this.reflectanceBmp.Dispose();
-            this.reflectanceBmp = new Bitmap(Math.Max(1, this.Width), Math.Max(1, this.Height));
-            using (Graphics g = Graphics.FromImage(this.reflectanceBmp))
+            if (this.frame != null)
+                this.frame.Dispose();
+            this.frame = new Bitmap(Math.Max(1, this.Width), Math.Max(1, this.Height));
+            using (Graphics g = Graphics.FromImage(this.frame))
                 g.Clear(this.BackColor);
         }
         ViewLayout layout = this.Layout;
@@ -434,9 +434,9 @@ internal partial class ViewerCanvas
     {
         lock (this.renderLock)
         {
-            if (this.reflectanceBmp != null)
-                this.reflectanceBmp.Dispose();
-            this.reflectanceBmp = frame;
+            if (this.frame != null)
+                this.frame.Dispose();
+            this.frame = frame;
         }
         if (this.IsHandleCreated && !this.IsDisposed)
             this.BeginInvoke(new MethodInvoker(this.Invalidate));
@@ -448,14 +448,14 @@ internal partial class ViewerCanvas
             return;
         lock (this.renderLock)
         {
-            if (this.reflectanceBmp != null)
-                using (Graphics g = Graphics.FromImage(this.reflectanceBmp))
+            if (this.frame != null)
+                using (Graphics g = Graphics.FromImage(this.frame))
                     g.Clear(this.BackColor);
         }
     }
 
     /// <summary>The draw thread: while the zoom tool drags, has the marquee rectangle redrawn.</summary>
-    private void ThdDrawCanvasProc(object state)
+    private void MarqueeThreadProc(object state)
     {
         Graphics graphics = state as Graphics;
         Rectangle last = Rectangle.Empty;
@@ -495,17 +495,17 @@ internal partial class ViewerCanvas
     {
         get
         {
-            if (this.reflectanceStartPoint.IsEmpty || this.reflectanceEndPoint.IsEmpty)
+            if (this.marqueeStart.IsEmpty || this.marqueeEnd.IsEmpty)
                 return Rectangle.Empty;
-            return Rectangle.FromLTRB(Math.Min(this.reflectanceStartPoint.X, this.reflectanceEndPoint.X), Math.Min(this.reflectanceStartPoint.Y, this.reflectanceEndPoint.Y),
-                Math.Max(this.reflectanceStartPoint.X, this.reflectanceEndPoint.X), Math.Max(this.reflectanceStartPoint.Y, this.reflectanceEndPoint.Y));
+            return Rectangle.FromLTRB(Math.Min(this.marqueeStart.X, this.marqueeEnd.X), Math.Min(this.marqueeStart.Y, this.marqueeEnd.Y),
+                Math.Max(this.marqueeStart.X, this.marqueeEnd.X), Math.Max(this.marqueeStart.Y, this.marqueeEnd.Y));
         }
     }
 
     internal void SetMarquee(Point start, Point end)
     {
-        this.reflectanceStartPoint = start;
-        this.reflectanceEndPoint = end;
+        this.marqueeStart = start;
+        this.marqueeEnd = end;
     }
 
     protected override void OnPaintBackground(PaintEventArgs e)

@@ -22,21 +22,21 @@ internal partial class ViewerCanvas : Control
     private MarqueeZoomTool marqueeZoomTool;
     private PdfViewer Viewer;
     private AutoResetEvent waitForPaintEvent;
-    private int intDrawCycleCount;
-    private Bitmap reflectanceBmp;
-    private Point reflectanceEndPoint;
-    private Point reflectanceStartPoint;
+    private int paintCount;
+    private Bitmap frame;
+    private Point marqueeEnd;
+    private Point marqueeStart;
     private object renderLock;
     private ProgressOverlay progressOverlay;
     private SelectionTracker selectionTracker;
     private HighlightHolder highlightHolder;
-    private Thread thdDrawCanvas;
+    private Thread marqueeThread;
     private bool isWorking;
     private int mouseX;
     private int intVisualDocType;
     private int mouseY;
-    private List<float> refZoomList;
-    private string ConvertedStrContainer;
+    private List<float> zoomLevels;
+    private string convertedText;
     private int tempPageNo;
     private int intVisualDocHeight;
     private SearchToolBar searchToolBar;
@@ -59,11 +59,11 @@ internal partial class ViewerCanvas : Control
     {
         ContextMenuStrip = null;
         Resize -= new EventHandler(OnResize);
-        Thread drawThread = thdDrawCanvas;
+        Thread drawThread = marqueeThread;
         if (drawThread != null && drawThread.ThreadState != System.Threading.ThreadState.Aborted)
         {
             isWorking = false;
-            thdDrawCanvas.Join();
+            marqueeThread.Join();
         }
         RenderWorker worker = renderWorker;
         if (worker != null)
@@ -81,11 +81,11 @@ internal partial class ViewerCanvas : Control
             }
             searchToolBar.Renderer = null;
         }
-        Bitmap bitmap = reflectanceBmp;
+        Bitmap bitmap = frame;
         if (bitmap != null)
         {
             ((IDisposable)bitmap).Dispose();
-            reflectanceBmp = null;
+            frame = null;
         }
     } ////DisposeResources
 
@@ -114,7 +114,7 @@ internal partial class ViewerCanvas : Control
 
     internal Bitmap ReflectanceBmp
     {
-        get { return reflectanceBmp; }
+        get { return frame; }
     } ////ReflectanceBMP
 
     internal object RenderLock
@@ -180,9 +180,9 @@ internal partial class ViewerCanvas : Control
 
     internal string ConvertedText
     {
-        get { return ConvertedStrContainer; }
-        set { ConvertedStrContainer = value; }
-    } ////ConvertedStrContainer
+        get { return convertedText; }
+        set { convertedText = value; }
+    } ////convertedText
 
     internal int TempPageNumber
     {
@@ -353,7 +353,7 @@ internal partial class ViewerCanvas : Control
         base.OnPaint(args);
         try
         {
-            RenderBMPToGraphics(args.Graphics);
+            DrawFrame(args.Graphics);
             DrawOverlays(args.Graphics);
             Render();
         }
@@ -372,7 +372,7 @@ internal partial class ViewerCanvas : Control
         IntPtr bmpHWND = Handle;
         using (Graphics hwndGraphics = Graphics.FromHwnd(bmpHWND))
         {
-            reflectanceBmp = new Bitmap(Width, Height, hwndGraphics);
+            frame = new Bitmap(Width, Height, hwndGraphics);
         }
         Color color = Viewer.BackColor;
         BackColor = color;
@@ -380,29 +380,29 @@ internal partial class ViewerCanvas : Control
         Resize += new EventHandler(OnResize);
         viewList = new LinkedList<View>();
         currentViewNode = null;
-        thdDrawCanvas = new Thread(new ParameterizedThreadStart(ThdDrawCanvasProc));
-        thdDrawCanvas.Name = "Draw Cursur";
-        thdDrawCanvas.IsBackground = true;
+        marqueeThread = new Thread(new ParameterizedThreadStart(MarqueeThreadProc));
+        marqueeThread.Name = "Draw Cursur";
+        marqueeThread.IsBackground = true;
         isWorking = true;
         Graphics graphics = CreateGraphics();
-        thdDrawCanvas.Start(graphics);
+        marqueeThread.Start(graphics);
     } ////Initialize
 
-    private void RenderBMPToGraphics(Graphics graphics)
+    private void DrawFrame(Graphics graphics)
     {
         try
         {
             Monitor.Enter(renderLock);
             Point point = new Point(0, 0);
-            graphics.DrawImageUnscaled(this.reflectanceBmp, point);
-            intDrawCycleCount = intDrawCycleCount + 1;
+            graphics.DrawImageUnscaled(this.frame, point);
+            paintCount = paintCount + 1;
             waitForPaintEvent.Set();
         }
         finally
         {
             Monitor.Exit(renderLock);
         } ////try/finally                   
-    } ////RenderBMPToGraphics
+    } ////DrawFrame
 
     private void InitializeScales()
     {
@@ -410,41 +410,41 @@ internal partial class ViewerCanvas : Control
         float temp2 = (float)Math.Round(12.5, 1);
         float temp3 = (float)Math.Round(33.333332061767578, 1);
         float temp4 = (float)Math.Round(66.666664123535156, 1);
-        refZoomList = new List<float>(23);
-        float[] zipRefFactor = new float[20] { 1.00F, temp1, temp2, 25.00F, temp3, 50.00F, temp4, 75.00F, 100.00F, 150.00F, 200.00F, 300.00F, 400.00F, 600.00F, 800.00F, 1200.00F, 1600.00F, 2400.00F, 3200.00F, 6400.00F };
-        refZoomList.AddRange(zipRefFactor);
+        zoomLevels = new List<float>(23);
+        float[] levels = new float[20] { 1.00F, temp1, temp2, 25.00F, temp3, 50.00F, temp4, 75.00F, 100.00F, 150.00F, 200.00F, 300.00F, 400.00F, 600.00F, 800.00F, 1200.00F, 1600.00F, 2400.00F, 3200.00F, 6400.00F };
+        zoomLevels.AddRange(levels);
     }////InitializeScales
 
-    private float GetStrCountsForCb(float value)
+    private float ToRoundedPercent(float value)
     {
-        double temp1 = value * 100d;
-        if (temp1 < 10)
+        double percent = value * 100d;
+        if (percent < 10)
         {
-            value = (float)System.Math.Round(temp1, 2);
+            value = (float)System.Math.Round(percent, 2);
         }
-        else if (temp1 < 100 && temp1 > 10)
+        else if (percent < 100 && percent > 10)
         {
-            value = (float)System.Math.Round(temp1, 1);
+            value = (float)System.Math.Round(percent, 1);
         }
         else
         {
-            value = (float)System.Math.Round(temp1, 0);
+            value = (float)System.Math.Round(percent, 0);
         }
         return value;
-    }////GetStrCountsForCb
+    }////ToRoundedPercent
 
-    private unsafe String GetStringe(void* index)
+    private unsafe String GetActionFilePath(void* action)
     {
-        void* tagName;
-        uint len;
-        len = Module1.namesBa(index, null, 0);
-        tagName = Module1.malloca(len);
-        Module1.namesBa(index, tagName, len);
-        IntPtr stringPointer = (IntPtr)tagName;
-        String returnStr = Marshal.PtrToStringUni(stringPointer);
-        Module1.freea(tagName);
-        return returnStr;
-    }////getStringe
+        void* buffer;
+        uint length;
+        length = Module1.namesBa(action, null, 0);
+        buffer = Module1.malloca(length);
+        Module1.namesBa(action, buffer, length);
+        IntPtr stringPointer = (IntPtr)buffer;
+        String path = Marshal.PtrToStringUni(stringPointer);
+        Module1.freea(buffer);
+        return path;
+    }////GetActionFilePath
 
     protected override void Dispose([MarshalAs(UnmanagedType.U1)] Boolean disposing)
     {
