@@ -31,7 +31,7 @@ internal class NavigationButtonBar:System.Windows.Forms.UserControl
 	{
 		// The flag is set to true only at the end of the constructor. Any failure while building
 		// the buttons disposes the bar before the exception propagates.
-		bool fail = false;
+		bool initialized = false;
 		try
 		{
 			oPdfViewer = PdfViewer;
@@ -95,11 +95,11 @@ internal class NavigationButtonBar:System.Windows.Forms.UserControl
 			//Add the bookmarks and thumbnails button...
 			Controls.Add(oThumbnailsButton);
 			Controls.Add(oBookMarksButton);
-			fail = true;
+			initialized = true;
 		}
 		finally
 		{
-			if (!fail)
+			if (!initialized)
 			{
 				this.Dispose(true);
 			}

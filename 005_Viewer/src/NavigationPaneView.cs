@@ -119,18 +119,18 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
     /// </summary>
     internal NavigationPaneView(PdfViewer MyPdfViewer, NavigationButtonBar MyButtonPanel, PdfNavigationPanel MyNavigationPanel)
     {
-        bool fail = false;
+        bool initialized = false;
         try
         {
             myPdfViewer = MyPdfViewer;
             oButtonPanel = MyButtonPanel;
             myNavPanel = MyNavigationPanel;
             SetShowPanelContents();
-            fail = true;
+            initialized = true;
         }
         finally
         {
-            if (!fail)
+            if (!initialized)
             {
                 base.Dispose(true);
             }

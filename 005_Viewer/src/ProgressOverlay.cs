@@ -14,16 +14,16 @@ partial class ProgressOverlay : Control
 
     internal ProgressOverlay(PdfViewer viewer)
     {
-        bool flag = false;
+        bool initialized = false;
         try
         {
             this.viewer = viewer;
             InitializeLayout();
-            flag = true;
+            initialized = true;
         }
         finally
         {
-            if (!flag) base.Dispose(true);
+            if (!initialized) base.Dispose(true);
         }
     }
 

@@ -12,17 +12,17 @@ class SearchTextBox : ToolStripTextBox
 
     internal SearchTextBox(ViewerCanvas host, SearchToolBar toolBar) : base()
     {
-        bool flag = false;
+        bool initialized = false;
         try
         {
             this.host = host;
             this.toolBar = toolBar;
             Name = "SearchTextBox";
-            flag = true;
+            initialized = true;
         }
         finally
         {
-            if (!flag) base.Dispose(true);
+            if (!initialized) base.Dispose(true);
         }
     }
 

@@ -263,7 +263,6 @@ internal partial class ViewLayout
 
   internal void GoToPage(int page, [MarshalAs(UnmanagedType.U1)] bool setCurrent)
   {
-    bool flag = true;
     if (page < 0)
       page = 0;
     int last = this.pageCount - 1;
@@ -271,7 +270,7 @@ internal partial class ViewLayout
       page = last;
     Point point = this.GetPageOrigin(page);
     this.ScrollToPosition(point.X, point.Y, false);
-    if (setCurrent != flag)
+    if (!setCurrent)
       return;
     this.currentPage = page;
   }

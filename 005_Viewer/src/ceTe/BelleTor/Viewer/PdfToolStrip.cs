@@ -792,7 +792,6 @@ namespace ceTe.BelleTor.Viewer
         /// </summary>
         private void EnableToolStripItems([MarshalAs(UnmanagedType.U1)] bool enabled)
         {
-            bool flag = true;
             // The hosted text boxes are touched only when the underlying TextBox exists.
             if (this.textBox2.TextBox != null)
             {
@@ -829,9 +828,7 @@ namespace ceTe.BelleTor.Viewer
             // Open is switched off along with the rest. AssociateToPdfViewer turns it back on
             // after linking.
             this.buttonOpen.Enabled = enabled;
-            // flag is always true, so this branch runs exactly when enabled is true. The else
-            // branch covers false.
-            if (enabled == flag)
+            if (enabled)
             {
                 this.textBox2.KeyDown += new KeyEventHandler(this.textBox2_KeyDown);
                 this.textBox2.Leave += new EventHandler(this.textBox2_Leave);

@@ -84,16 +84,16 @@ namespace ceTe.BelleTor.Viewer
 			// The flag is set to true only after InitializeComponent returns. If
 			// InitializeComponent throws, the control is disposed before the exception leaves the
 			// constructor.
-			bool fail = false;
+			bool initialized = false;
 			try
 			{
 				//Call the InitializeComponent method
 				InitializeComponent();
-				fail = true;
+				initialized = true;
 			}
 			finally
 			{
-				if (!fail)
+				if (!initialized)
 				{
 					base.Dispose(true);
 				}
