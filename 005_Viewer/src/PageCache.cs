@@ -86,7 +86,7 @@ class PageCache : IDisposable
                 {
                     PageTextHandle temp = pages[pageIndex];
                     pages[pageIndex] = null;
-                    if (temp != null) ((IDisposable)temp).Dispose();
+                    if (temp != null) temp.Dispose();
                 }
             }
             if (loadOrder.Count <= lockedPages.Count) break;

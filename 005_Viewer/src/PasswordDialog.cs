@@ -33,7 +33,7 @@ internal class PasswordDialog : System.Windows.Forms.Form
     {
         if ((components != null))
         {
-            ((IDisposable)components).Dispose();
+            components.Dispose();
         } ////if
     } ////DisposeComponents
 

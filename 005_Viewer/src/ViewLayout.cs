@@ -53,11 +53,11 @@ internal partial class ViewLayout
   {
     [MethodImpl(MethodImplOptions.Synchronized)] add
     {
-      this.viewChanged = (ViewLayout.ViewChangedHandler) Delegate.Combine((Delegate) this.viewChanged, (Delegate) value);
+      this.viewChanged = (ViewLayout.ViewChangedHandler) Delegate.Combine(this.viewChanged, value);
     }
     [MethodImpl(MethodImplOptions.Synchronized)] remove
     {
-      this.viewChanged = (ViewLayout.ViewChangedHandler) Delegate.Remove((Delegate) this.viewChanged, (Delegate) value);
+      this.viewChanged = (ViewLayout.ViewChangedHandler) Delegate.Remove(this.viewChanged, value);
     }
   }
 
@@ -241,8 +241,8 @@ internal partial class ViewLayout
 
   internal void ClampZoomToSize(int size, int limit)
   {
-    float pageSize = (float) size;
-    float maxSize = (float) limit;
+    float pageSize = size;
+    float maxSize = limit;
     if ((double) this.ZoomFactor * (double) pageSize <= (double) maxSize)
       return;
     do
@@ -553,7 +553,7 @@ internal partial class ViewLayout
       Point destinationPoint = new Point(destX, destY);
       Point sourcePoint = new Point(srcX, srcY);
       PageLayout tile = new PageLayout(page, sourcePoint, destinationPoint, size, scale);
-      this.tiles.Add((object) tile);
+      this.tiles.Add(tile);
     }
     this.topPage = page;
     this.lastVisiblePage = page;
@@ -706,7 +706,7 @@ internal partial class ViewLayout
       Point destinationPoint = new Point(leftDestX, leftDestY);
       Point sourcePoint = new Point(leftSrcX, leftSrcY);
       PageLayout tile = new PageLayout(leftPage, sourcePoint, destinationPoint, size, scale);
-      this.tiles.Add((object) tile);
+      this.tiles.Add(tile);
     }
     if (showRight)
     {
@@ -719,7 +719,7 @@ internal partial class ViewLayout
         Point destinationPoint = new Point(rightDestX, rightDestY);
         Point sourcePoint = new Point(rightSrcX, rightSrcY);
         PageLayout tile = new PageLayout(rightPage, sourcePoint, destinationPoint, size, scale);
-        this.tiles.Add((object) tile);
+        this.tiles.Add(tile);
       }
     }
     this.topPage = leftPage;
@@ -780,7 +780,7 @@ internal partial class ViewLayout
       Point destinationPoint = new Point(leftDestX, leftDestY);
       Point sourcePoint = new Point(leftSrcX, leftSrcY);
       PageLayout tile = new PageLayout(leftPage, sourcePoint, destinationPoint, size, scale);
-      this.tiles.Add((object) tile);
+      this.tiles.Add(tile);
     }
     if (showRight)
     {
@@ -793,7 +793,7 @@ internal partial class ViewLayout
         Point destinationPoint = new Point(rightDestX, rightDestY);
         Point sourcePoint = new Point(rightSrcX, rightSrcY);
         PageLayout tile = new PageLayout(rightPage, sourcePoint, destinationPoint, size, scale);
-        this.tiles.Add((object) tile);
+        this.tiles.Add(tile);
       }
     }
     this.lastVisiblePage = leftPage;

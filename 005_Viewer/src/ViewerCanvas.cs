@@ -68,7 +68,7 @@ internal partial class ViewerCanvas : Control
         RenderWorker worker = renderWorker;
         if (worker != null)
         {
-            ((IDisposable)worker).Dispose();
+            worker.Dispose();
             renderWorker = null;
         }
         SearchToolBar toolBar = searchToolBar;
@@ -84,7 +84,7 @@ internal partial class ViewerCanvas : Control
         Bitmap bitmap = frame;
         if (bitmap != null)
         {
-            ((IDisposable)bitmap).Dispose();
+            bitmap.Dispose();
             frame = null;
         }
     } ////DisposeResources
