@@ -342,18 +342,18 @@ namespace ceTe.BelleTor.Viewer
             // The multiplication runs in double, so float noise carries into the rounding. For
             // example 0.1234f gives 12.340000271..., which rounds to 12.3, and 0.05f gives about
             // 5.0000001, which rounds to 5.
-            double num = value * 100.0;
-            if (num < 10.0)
+            double percent = value * 100.0;
+            if (percent < 10.0)
             {
-                value = (float) Math.Round(num, 2);
+                value = (float) Math.Round(percent, 2);
                 return value;
             }
-            if ((num < 100.0) && (num > 10.0))
+            if ((percent < 100.0) && (percent > 10.0))
             {
-                value = (float) Math.Round(num, 1);
+                value = (float) Math.Round(percent, 1);
                 return value;
             }
-            value = (float) Math.Round(num, 0);
+            value = (float) Math.Round(percent, 0);
             return value;
         }
 

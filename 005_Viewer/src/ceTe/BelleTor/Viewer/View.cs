@@ -10,17 +10,16 @@ namespace ceTe.BelleTor.Viewer
         // Methods
         public override bool Equals(object obj)
         {
-            View view1 = obj as View;
-            if (view1 != null && ((this.startPageIndex == view1.startPageIndex) && (this.pageDisplayMode == view1.pageDisplayMode)) && (this.pageOrientation == view1.pageOrientation))
+            View other = obj as View;
+            if (other != null && ((this.startPageIndex == other.startPageIndex) && (this.pageDisplayMode == other.pageDisplayMode)) && (this.pageOrientation == other.pageOrientation))
             {
-                Zoom zoom1 = this.zoomMode;
-                if (zoom1 == view1.zoomMode)
+                if (this.zoomMode == other.zoomMode)
                 {
-                    double num = this.pageStartXPosition - view1.pageStartXPosition;
-                    if (((num >= -2) && (num <= 2)) && ((this.pageStartYPosition - view1.pageStartYPosition) >= -2))
+                    double dx = this.pageStartXPosition - other.pageStartXPosition;
+                    if (((dx >= -2) && (dx <= 2)) && ((this.pageStartYPosition - other.pageStartYPosition) >= -2))
                     {
-                        double num1 = this.pageStartYPosition - view1.pageStartYPosition;
-                        if ((num1 <= 2) && (((zoom1 != Zoom.ZoomPercent) || (this.zoom == view1.zoom))))
+                        double dy = this.pageStartYPosition - other.pageStartYPosition;
+                        if ((dy <= 2) && (((this.zoomMode != Zoom.ZoomPercent) || (this.zoom == other.zoom))))
                         {
                             return true;
                         }
@@ -51,10 +50,9 @@ namespace ceTe.BelleTor.Viewer
         {
             if (((this.startPageIndex == other.startPageIndex) && (this.pageDisplayMode == other.pageDisplayMode)) && (this.pageOrientation == other.pageOrientation))
             {
-                Zoom zoom1 = this.zoomMode;
-                if (zoom1 == other.zoomMode)
+                if (this.zoomMode == other.zoomMode)
                 {
-                    if (zoom1 != Zoom.ZoomPercent)
+                    if (this.zoomMode != Zoom.ZoomPercent)
                     {
                         return true;
                     }
