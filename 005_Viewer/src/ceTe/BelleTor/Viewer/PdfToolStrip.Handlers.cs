@@ -31,9 +31,9 @@ namespace ceTe.BelleTor.Viewer
                     this.itemsEnabled = true;
                     this.EnableToolStripItems(true);
                 }
-                this.textBox2.Text = pdfViewer.CurrentPage.ToString();
-                this.label1.Text = "/ " + pdfViewer.PageCount;
-                this.textBox1.Text = this.GetRoundedValueFloat(pdfViewer.ZoomPercent / 100f) + "%";
+                this.pageNumberTextBox.Text = pdfViewer.CurrentPage.ToString();
+                this.totalPagesLabel.Text = "/ " + pdfViewer.PageCount;
+                this.zoomTextBox.Text = this.GetRoundedValueFloat(pdfViewer.ZoomPercent / 100f) + "%";
                 this.buttonFirstPage.Enabled = this.buttonPreviousPage.Enabled = pdfViewer.CurrentPage > 1;
                 this.buttonNextPage.Enabled = this.buttonLastPage.Enabled = pdfViewer.CurrentPage < pdfViewer.PageCount;
                 this.buttonPrevView.Enabled = pdfViewer.CanGoToPreviousView;
@@ -94,13 +94,13 @@ namespace ceTe.BelleTor.Viewer
             this.Run(v =>
             {
                 int page;
-                if (int.TryParse(this.textBox2.Text.Trim(), out page) && page >= 1 && page <= v.PageCount)
+                if (int.TryParse(this.pageNumberTextBox.Text.Trim(), out page) && page >= 1 && page <= v.PageCount)
                     v.GoToPage(page);
-                this.textBox2.Text = v.CurrentPage.ToString();
+                this.pageNumberTextBox.Text = v.CurrentPage.ToString();
             });
         }
 
-        private void textBox2_KeyDown(object sender, KeyEventArgs e)
+        private void pageNumberTextBox_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.KeyCode == Keys.Enter)
             {
@@ -109,22 +109,22 @@ namespace ceTe.BelleTor.Viewer
             }
         }
 
-        private void textBox2_Leave(object sender, EventArgs e)
+        private void pageNumberTextBox_Leave(object sender, EventArgs e)
         {
             this.GoToTypedPage();
         }
 
-        private void textBox1_KeyDown(object sender, KeyEventArgs e)
+        private void zoomTextBox_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.KeyCode != Keys.Enter)
                 return;
             e.Handled = e.SuppressKeyPress = true;
             this.Run(v =>
             {
-                float percent = this.ParseZoom(this.textBox1.Text);
+                float percent = this.ParseZoom(this.zoomTextBox.Text);
                 if (percent > 0)
                     v.ZoomPercent = Math.Min(6400f, percent);
-                this.textBox1.Text = this.GetRoundedValueFloat(v.ZoomPercent / 100f) + "%";
+                this.zoomTextBox.Text = this.GetRoundedValueFloat(v.ZoomPercent / 100f) + "%";
             });
         }
 
@@ -134,7 +134,7 @@ namespace ceTe.BelleTor.Viewer
             return float.TryParse(text.Replace("%", "").Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value) ? value : 0f;
         }
 
-        private void toolStripDropDownButton1_DropDownItemClicked(object sender, ToolStripItemClickedEventArgs e)
+        private void zoomLevelsButton_DropDownItemClicked(object sender, ToolStripItemClickedEventArgs e)
         {
             this.Run(v =>
             {

@@ -29,31 +29,31 @@ namespace ceTe.BelleTor.Viewer
         private PdfViewer viewer;
         private bool toolStripVisible;
         private ResourceManager resources;
-        private ToolStripTextBox textBox1;
-        private ToolStripTextBox textBox2;
-        private ToolStripLabel label1;
+        private ToolStripTextBox zoomTextBox;
+        private ToolStripTextBox pageNumberTextBox;
+        private ToolStripLabel totalPagesLabel;
         private ToolStripSeparator separator1;
-        private ToolStripDropDownButton toolStripDropDownButton1;
-        private ToolStripMenuItem pdfToolStripMenuItem1;
-        private ToolStripMenuItem pdfToolStripMenuItem2;
-        private ToolStripMenuItem pdfToolStripMenuItem3;
-        private ToolStripMenuItem pdfToolStripMenuItem4;
+        private ToolStripDropDownButton zoomLevelsButton;
+        private ToolStripMenuItem actualSizeMenuItem;
+        private ToolStripMenuItem fitPageMenuItem;
+        private ToolStripMenuItem fitWidthMenuItem;
+        private ToolStripMenuItem fitHeightMenuItem;
         private ToolStripSeparator toolStripSeparator2;
-        private ToolStripMenuItem pdfToolStripMenuItem5;
-        private ToolStripMenuItem pdfToolStripMenuItem6;
-        private ToolStripMenuItem pdfToolStripMenuItem7;
-        private ToolStripMenuItem pdfToolStripMenuItem8;
-        private ToolStripMenuItem pdfToolStripMenuItem9;
-        private ToolStripMenuItem pdfToolStripMenuItem10;
-        private ToolStripMenuItem pdfToolStripMenuItem11;
-        private ToolStripMenuItem pdfToolStripMenuItem12;
-        private ToolStripMenuItem pdfToolStripMenuItem13;
-        private ToolStripMenuItem pdfToolStripMenuItem14;
-        private ToolStripMenuItem pdfToolStripMenuItem15;
-        private ToolStripMenuItem pdfToolStripMenuItem16;
-        private ToolStripMenuItem pdfToolStripMenuItem17;
-        private ToolStripMenuItem pdfToolStripMenuItem18;
-        private ToolStripMenuItem pdfToolStripMenuItem19;
+        private ToolStripMenuItem zoom10MenuItem;
+        private ToolStripMenuItem zoom25MenuItem;
+        private ToolStripMenuItem zoom50MenuItem;
+        private ToolStripMenuItem zoom75MenuItem;
+        private ToolStripMenuItem zoom100MenuItem;
+        private ToolStripMenuItem zoom125MenuItem;
+        private ToolStripMenuItem zoom200MenuItem;
+        private ToolStripMenuItem zoom300MenuItem;
+        private ToolStripMenuItem zoom400MenuItem;
+        private ToolStripMenuItem zoom600MenuItem;
+        private ToolStripMenuItem zoom800MenuItem;
+        private ToolStripMenuItem zoom1200MenuItem;
+        private ToolStripMenuItem zoom1600MenuItem;
+        private ToolStripMenuItem zoom3200MenuItem;
+        private ToolStripMenuItem zoom6400MenuItem;
         private ToolStripSeparator separator4;
         private ToolStripSeparator separator5;
         private ToolStripButton buttonOpen;
@@ -81,7 +81,7 @@ namespace ceTe.BelleTor.Viewer
         private ToolStripButton buttonFind;
         private ToolStripSeparator separator2;
         private ToolStripSeparator separator1_1;
-        private ToolStripSeparator separator3_1;
+        private ToolStripSeparator zoomMenuSeparator;
 
         /// <summary>
         /// Default constructor for PdfToolStrip
@@ -191,12 +191,12 @@ namespace ceTe.BelleTor.Viewer
         /// </summary>
         internal ToolStripMenuItem FitWidthMenuItem
         {
-            get { return this.pdfToolStripMenuItem3; }
+            get { return this.fitWidthMenuItem; }
         }
 
         internal ToolStripMenuItem FitHeightMenuItem
         {
-            get { return this.pdfToolStripMenuItem4; }
+            get { return this.fitHeightMenuItem; }
         }
 
         /// <summary>
@@ -261,7 +261,7 @@ namespace ceTe.BelleTor.Viewer
             }
         }
 
-        private void textBox2_MouseDown(object sender, MouseEventArgs e)
+        private void pageNumberTextBox_MouseDown(object sender, MouseEventArgs e)
         {
             PdfViewer pdfViewer;
             try
@@ -270,7 +270,7 @@ namespace ceTe.BelleTor.Viewer
                 // here, so later clicks in a box that already has focus place the caret normally.
                 if (this.selectAll)
                 {
-                    this.textBox2.SelectAll();
+                    this.pageNumberTextBox.SelectAll();
                     this.selectAll = false;
                 }
             }
@@ -284,12 +284,12 @@ namespace ceTe.BelleTor.Viewer
             }
         }
 
-        private void textBox2_Enter(object sender, EventArgs e)
+        private void pageNumberTextBox_Enter(object sender, EventArgs e)
         {
             PdfViewer pdfViewer;
             try
             {
-                this.textBox2.SelectAll();
+                this.pageNumberTextBox.SelectAll();
                 // Enter fires before the MouseDown of the click that gave focus, and that click
                 // places the caret and drops the selection made above. The flag lets the next
                 // MouseDown select everything again.
@@ -308,16 +308,16 @@ namespace ceTe.BelleTor.Viewer
             }
         }
 
-        private void textBox1_MouseDown(object sender, MouseEventArgs e)
+        private void zoomTextBox_MouseDown(object sender, MouseEventArgs e)
         {
             PdfViewer pdfViewer;
             try
             {
-                // Consumes the flag set in textBox1_Enter, so only the first click after focus
+                // Consumes the flag set in zoomTextBox_Enter, so only the first click after focus
                 // selects all the text.
                 if (this.paste)
                 {
-                    this.textBox1.SelectAll();
+                    this.zoomTextBox.SelectAll();
                     this.paste = false;
                 }
             }
@@ -393,34 +393,34 @@ namespace ceTe.BelleTor.Viewer
         private void InitializeItems()
         {
             this.toolStrip = new ToolStrip();
-            this.textBox2 = new ToolStripTextBox();
-            this.textBox1 = new ToolStripTextBox();
-            this.label1 = new ToolStripLabel();
+            this.pageNumberTextBox = new ToolStripTextBox();
+            this.zoomTextBox = new ToolStripTextBox();
+            this.totalPagesLabel = new ToolStripLabel();
             this.separator1 = new ToolStripSeparator();
-            this.toolStripDropDownButton1 = new ToolStripDropDownButton();
-            this.pdfToolStripMenuItem1 = new ToolStripMenuItem();
-            this.pdfToolStripMenuItem2 = new ToolStripMenuItem();
-            this.pdfToolStripMenuItem3 = new ToolStripMenuItem();
-            this.pdfToolStripMenuItem4 = new ToolStripMenuItem();
+            this.zoomLevelsButton = new ToolStripDropDownButton();
+            this.actualSizeMenuItem = new ToolStripMenuItem();
+            this.fitPageMenuItem = new ToolStripMenuItem();
+            this.fitWidthMenuItem = new ToolStripMenuItem();
+            this.fitHeightMenuItem = new ToolStripMenuItem();
             this.toolStripSeparator2 = new ToolStripSeparator();
-            this.separator3_1 = new ToolStripSeparator();
+            this.zoomMenuSeparator = new ToolStripSeparator();
             this.separator1_1 = new ToolStripSeparator();
             this.separator2 = new ToolStripSeparator();
-            this.pdfToolStripMenuItem5 = new ToolStripMenuItem();
-            this.pdfToolStripMenuItem6 = new ToolStripMenuItem();
-            this.pdfToolStripMenuItem7 = new ToolStripMenuItem();
-            this.pdfToolStripMenuItem8 = new ToolStripMenuItem();
-            this.pdfToolStripMenuItem9 = new ToolStripMenuItem();
-            this.pdfToolStripMenuItem10 = new ToolStripMenuItem();
-            this.pdfToolStripMenuItem11 = new ToolStripMenuItem();
-            this.pdfToolStripMenuItem12 = new ToolStripMenuItem();
-            this.pdfToolStripMenuItem13 = new ToolStripMenuItem();
-            this.pdfToolStripMenuItem14 = new ToolStripMenuItem();
-            this.pdfToolStripMenuItem15 = new ToolStripMenuItem();
-            this.pdfToolStripMenuItem16 = new ToolStripMenuItem();
-            this.pdfToolStripMenuItem17 = new ToolStripMenuItem();
-            this.pdfToolStripMenuItem18 = new ToolStripMenuItem();
-            this.pdfToolStripMenuItem19 = new ToolStripMenuItem();
+            this.zoom10MenuItem = new ToolStripMenuItem();
+            this.zoom25MenuItem = new ToolStripMenuItem();
+            this.zoom50MenuItem = new ToolStripMenuItem();
+            this.zoom75MenuItem = new ToolStripMenuItem();
+            this.zoom100MenuItem = new ToolStripMenuItem();
+            this.zoom125MenuItem = new ToolStripMenuItem();
+            this.zoom200MenuItem = new ToolStripMenuItem();
+            this.zoom300MenuItem = new ToolStripMenuItem();
+            this.zoom400MenuItem = new ToolStripMenuItem();
+            this.zoom600MenuItem = new ToolStripMenuItem();
+            this.zoom800MenuItem = new ToolStripMenuItem();
+            this.zoom1200MenuItem = new ToolStripMenuItem();
+            this.zoom1600MenuItem = new ToolStripMenuItem();
+            this.zoom3200MenuItem = new ToolStripMenuItem();
+            this.zoom6400MenuItem = new ToolStripMenuItem();
             this.buttonOpen = new ToolStripButton();
             this.buttonPrevView = new ToolStripButton();
             this.buttonNextView = new ToolStripButton();
@@ -451,7 +451,7 @@ namespace ceTe.BelleTor.Viewer
             // The order of this array is the initial left-to-right order on the bar.
             // AllowItemReorder below lets users drag items, so code refers to the fields and never
             // to positions.
-            ToolStripItem[] items = new ToolStripItem[] { this.buttonOpen, this.separator3, this.buttonPrint, this.separator5, this.buttonFirstPage, this.buttonPreviousPage, this.buttonNextPage, this.buttonLastPage, this.textBox2, this.label1, this.buttonPrevView, this.buttonNextView, this.separator1_1, this.buttonPan, this.buttonTextSelect, this.toolStripSeparator2, this.textBox1, this.toolStripDropDownButton1, this.buttonZoomIn, this.buttonZoomOut, this.buttonMarqueeZoom, this.separator1, this.buttonRotateClockwise, this.buttonRotateCounterClockwise, this.separator2, this.buttonSinglePage, this.buttonSingleContinuous, this.buttonTwoPage, this.buttonTwoPageContinuous, this.separator4, this.buttonFind };
+            ToolStripItem[] items = new ToolStripItem[] { this.buttonOpen, this.separator3, this.buttonPrint, this.separator5, this.buttonFirstPage, this.buttonPreviousPage, this.buttonNextPage, this.buttonLastPage, this.pageNumberTextBox, this.totalPagesLabel, this.buttonPrevView, this.buttonNextView, this.separator1_1, this.buttonPan, this.buttonTextSelect, this.toolStripSeparator2, this.zoomTextBox, this.zoomLevelsButton, this.buttonZoomIn, this.buttonZoomOut, this.buttonMarqueeZoom, this.separator1, this.buttonRotateClockwise, this.buttonRotateCounterClockwise, this.separator2, this.buttonSinglePage, this.buttonSingleContinuous, this.buttonTwoPage, this.buttonTwoPageContinuous, this.separator4, this.buttonFind };
             this.toolStrip.Items.AddRange(items);
             this.toolStrip.RenderMode = ToolStripRenderMode.Professional;
             this.toolStrip.Dock = DockStyle.Top;
@@ -467,19 +467,19 @@ namespace ceTe.BelleTor.Viewer
             // The strip is docked to the top of this control and added to Controls, so it is sized
             // and disposed with this control.
             base.Controls.Add(this.toolStrip);
-            this.textBox1.Size = new Size(50, 35);
-            this.textBox1.Overflow = ToolStripItemOverflow.Never;
-            this.textBox1.TextBoxTextAlign = HorizontalAlignment.Center;
+            this.zoomTextBox.Size = new Size(50, 35);
+            this.zoomTextBox.Overflow = ToolStripItemOverflow.Never;
+            this.zoomTextBox.TextBoxTextAlign = HorizontalAlignment.Center;
             // Items get names from PdfToolStripItems so that toolStrip.Items[name] can find them
             // by key. Changing a name changes that key.
-            this.textBox1.Name = PdfToolStripItems.ZoomValueTextBox;
-            this.textBox2.Size = new Size(35, 15);
-            this.textBox2.Overflow = ToolStripItemOverflow.Never;
-            this.textBox2.TextBoxTextAlign = HorizontalAlignment.Center;
-            this.textBox2.Name = PdfToolStripItems.PageNumberTextBox;
-            this.label1.Size = new Size(35, 40);
-            this.label1.Overflow = ToolStripItemOverflow.Never;
-            this.label1.Name = PdfToolStripItems.TotalPages;
+            this.zoomTextBox.Name = PdfToolStripItems.ZoomValueTextBox;
+            this.pageNumberTextBox.Size = new Size(35, 15);
+            this.pageNumberTextBox.Overflow = ToolStripItemOverflow.Never;
+            this.pageNumberTextBox.TextBoxTextAlign = HorizontalAlignment.Center;
+            this.pageNumberTextBox.Name = PdfToolStripItems.PageNumberTextBox;
+            this.totalPagesLabel.Size = new Size(35, 40);
+            this.totalPagesLabel.Overflow = ToolStripItemOverflow.Never;
+            this.totalPagesLabel.Name = PdfToolStripItems.TotalPages;
             this.InitializeZoomLevels();
             this.buttonPreviousPage.DisplayStyle = ToolStripItemDisplayStyle.Image;
             this.buttonPreviousPage.AutoSize = false;
@@ -723,66 +723,66 @@ namespace ceTe.BelleTor.Viewer
 
         private void InitializeZoomLevels()
         {
-            this.toolStripDropDownButton1.DisplayStyle = ToolStripItemDisplayStyle.None;
+            this.zoomLevelsButton.DisplayStyle = ToolStripItemDisplayStyle.None;
             // The order here is the menu order: four fit presets, a separator, then fixed
             // percentages from 10% to 6400%.
             ToolStripItem[] dropDownItems = new ToolStripItem[] {
-                this.pdfToolStripMenuItem1, this.pdfToolStripMenuItem2, this.pdfToolStripMenuItem3, this.pdfToolStripMenuItem4, this.separator3_1, this.pdfToolStripMenuItem5, this.pdfToolStripMenuItem6,
-                this.pdfToolStripMenuItem7, this.pdfToolStripMenuItem8, this.pdfToolStripMenuItem9, this.pdfToolStripMenuItem10, this.pdfToolStripMenuItem11, this.pdfToolStripMenuItem12, this.pdfToolStripMenuItem13, this.pdfToolStripMenuItem14, this.pdfToolStripMenuItem15,
-                this.pdfToolStripMenuItem16, this.pdfToolStripMenuItem17, this.pdfToolStripMenuItem18, this.pdfToolStripMenuItem19
+                this.actualSizeMenuItem, this.fitPageMenuItem, this.fitWidthMenuItem, this.fitHeightMenuItem, this.zoomMenuSeparator, this.zoom10MenuItem, this.zoom25MenuItem,
+                this.zoom50MenuItem, this.zoom75MenuItem, this.zoom100MenuItem, this.zoom125MenuItem, this.zoom200MenuItem, this.zoom300MenuItem, this.zoom400MenuItem, this.zoom600MenuItem, this.zoom800MenuItem,
+                this.zoom1200MenuItem, this.zoom1600MenuItem, this.zoom3200MenuItem, this.zoom6400MenuItem
             };
-            this.toolStripDropDownButton1.DropDownItems.AddRange(dropDownItems);
-            this.toolStripDropDownButton1.AutoSize = false;
+            this.zoomLevelsButton.DropDownItems.AddRange(dropDownItems);
+            this.zoomLevelsButton.AutoSize = false;
             // 15 by 25 pixels, a narrow arrow next to the zoom text box, with no text or image
             // shown.
-            this.toolStripDropDownButton1.Size = new Size(15, 0x19);
-            this.toolStripDropDownButton1.Text = "Select Zoom Value";
-            this.toolStripDropDownButton1.Overflow = ToolStripItemOverflow.Never;
-            this.toolStripDropDownButton1.Name = PdfToolStripItems.ZoomLevels;
+            this.zoomLevelsButton.Size = new Size(15, 0x19);
+            this.zoomLevelsButton.Text = "Select Zoom Value";
+            this.zoomLevelsButton.Overflow = ToolStripItemOverflow.Never;
+            this.zoomLevelsButton.Name = PdfToolStripItems.ZoomLevels;
             // Each zoom menu entry is 152 by 22 pixels (0x98 by 0x16).
-            this.pdfToolStripMenuItem1.Size = new Size(0x98, 0x16);
-            this.pdfToolStripMenuItem1.Text = "Actual Size";
-            this.pdfToolStripMenuItem1.Name = "ActualSize";
-            this.pdfToolStripMenuItem2.Size = new Size(0x98, 0x16);
-            this.pdfToolStripMenuItem2.Text = "Fit Page";
-            this.pdfToolStripMenuItem2.Name = "FitPage";
-            this.pdfToolStripMenuItem3.Size = new Size(0x98, 0x16);
-            this.pdfToolStripMenuItem3.Text = "Fit Width";
-            this.pdfToolStripMenuItem3.Name = "FitWidth";
-            this.pdfToolStripMenuItem4.Size = new Size(0x98, 0x16);
-            this.pdfToolStripMenuItem4.Text = "Fit Height";
-            this.pdfToolStripMenuItem4.Name = "FitHeight";
-            this.separator3_1.Size = new Size(0x95, 6);
-            this.pdfToolStripMenuItem5.Size = new Size(0x98, 0x16);
-            this.pdfToolStripMenuItem5.Text = "10%";
-            this.pdfToolStripMenuItem6.Size = new Size(0x98, 0x16);
-            this.pdfToolStripMenuItem6.Text = "25%";
-            this.pdfToolStripMenuItem7.Size = new Size(0x98, 0x16);
-            this.pdfToolStripMenuItem7.Text = "50%";
-            this.pdfToolStripMenuItem8.Size = new Size(0x98, 0x16);
-            this.pdfToolStripMenuItem8.Text = "75%";
-            this.pdfToolStripMenuItem9.Size = new Size(0x98, 0x16);
-            this.pdfToolStripMenuItem9.Text = "100%";
-            this.pdfToolStripMenuItem10.Size = new Size(0x98, 0x16);
-            this.pdfToolStripMenuItem10.Text = "125%";
-            this.pdfToolStripMenuItem11.Size = new Size(0x98, 0x16);
-            this.pdfToolStripMenuItem11.Text = "200%";
-            this.pdfToolStripMenuItem12.Size = new Size(0x98, 0x16);
-            this.pdfToolStripMenuItem12.Text = "300%";
-            this.pdfToolStripMenuItem13.Size = new Size(0x98, 0x16);
-            this.pdfToolStripMenuItem13.Text = "400%";
-            this.pdfToolStripMenuItem14.Size = new Size(0x98, 0x16);
-            this.pdfToolStripMenuItem14.Text = "600%";
-            this.pdfToolStripMenuItem15.Size = new Size(0x98, 0x16);
-            this.pdfToolStripMenuItem15.Text = "800%";
-            this.pdfToolStripMenuItem16.Size = new Size(0x98, 0x16);
-            this.pdfToolStripMenuItem16.Text = "1200%";
-            this.pdfToolStripMenuItem17.Size = new Size(0x98, 0x16);
-            this.pdfToolStripMenuItem17.Text = "1600%";
-            this.pdfToolStripMenuItem18.Size = new Size(0x98, 0x16);
-            this.pdfToolStripMenuItem18.Text = "3200%";
-            this.pdfToolStripMenuItem19.Size = new Size(0x98, 0x16);
-            this.pdfToolStripMenuItem19.Text = "6400%";
+            this.actualSizeMenuItem.Size = new Size(0x98, 0x16);
+            this.actualSizeMenuItem.Text = "Actual Size";
+            this.actualSizeMenuItem.Name = "ActualSize";
+            this.fitPageMenuItem.Size = new Size(0x98, 0x16);
+            this.fitPageMenuItem.Text = "Fit Page";
+            this.fitPageMenuItem.Name = "FitPage";
+            this.fitWidthMenuItem.Size = new Size(0x98, 0x16);
+            this.fitWidthMenuItem.Text = "Fit Width";
+            this.fitWidthMenuItem.Name = "FitWidth";
+            this.fitHeightMenuItem.Size = new Size(0x98, 0x16);
+            this.fitHeightMenuItem.Text = "Fit Height";
+            this.fitHeightMenuItem.Name = "FitHeight";
+            this.zoomMenuSeparator.Size = new Size(0x95, 6);
+            this.zoom10MenuItem.Size = new Size(0x98, 0x16);
+            this.zoom10MenuItem.Text = "10%";
+            this.zoom25MenuItem.Size = new Size(0x98, 0x16);
+            this.zoom25MenuItem.Text = "25%";
+            this.zoom50MenuItem.Size = new Size(0x98, 0x16);
+            this.zoom50MenuItem.Text = "50%";
+            this.zoom75MenuItem.Size = new Size(0x98, 0x16);
+            this.zoom75MenuItem.Text = "75%";
+            this.zoom100MenuItem.Size = new Size(0x98, 0x16);
+            this.zoom100MenuItem.Text = "100%";
+            this.zoom125MenuItem.Size = new Size(0x98, 0x16);
+            this.zoom125MenuItem.Text = "125%";
+            this.zoom200MenuItem.Size = new Size(0x98, 0x16);
+            this.zoom200MenuItem.Text = "200%";
+            this.zoom300MenuItem.Size = new Size(0x98, 0x16);
+            this.zoom300MenuItem.Text = "300%";
+            this.zoom400MenuItem.Size = new Size(0x98, 0x16);
+            this.zoom400MenuItem.Text = "400%";
+            this.zoom600MenuItem.Size = new Size(0x98, 0x16);
+            this.zoom600MenuItem.Text = "600%";
+            this.zoom800MenuItem.Size = new Size(0x98, 0x16);
+            this.zoom800MenuItem.Text = "800%";
+            this.zoom1200MenuItem.Size = new Size(0x98, 0x16);
+            this.zoom1200MenuItem.Text = "1200%";
+            this.zoom1600MenuItem.Size = new Size(0x98, 0x16);
+            this.zoom1600MenuItem.Text = "1600%";
+            this.zoom3200MenuItem.Size = new Size(0x98, 0x16);
+            this.zoom3200MenuItem.Text = "3200%";
+            this.zoom6400MenuItem.Size = new Size(0x98, 0x16);
+            this.zoom6400MenuItem.Text = "6400%";
         }
 
         /// <summary>
@@ -793,21 +793,21 @@ namespace ceTe.BelleTor.Viewer
         private void EnableToolStripItems([MarshalAs(UnmanagedType.U1)] bool enabled)
         {
             // The hosted text boxes are touched only when the underlying TextBox exists.
-            if (this.textBox2.TextBox != null)
+            if (this.pageNumberTextBox.TextBox != null)
             {
                 // The page text is reset on both paths, enabling included.
-                this.textBox2.Text = "0";
-                this.textBox2.Enabled = enabled;
+                this.pageNumberTextBox.Text = "0";
+                this.pageNumberTextBox.Enabled = enabled;
             }
-            this.label1.Text = "/ 0";
-            if (this.textBox1.TextBox != null)
+            this.totalPagesLabel.Text = "/ 0";
+            if (this.zoomTextBox.TextBox != null)
             {
-                this.textBox1.Clear();
-                this.textBox1.Enabled = enabled;
+                this.zoomTextBox.Clear();
+                this.zoomTextBox.Enabled = enabled;
             }
             this.buttonNextPage.Enabled = enabled;
             this.buttonFirstPage.Enabled = enabled;
-            this.label1.Enabled = enabled;
+            this.totalPagesLabel.Enabled = enabled;
             this.buttonPreviousPage.Enabled = enabled;
             this.buttonZoomIn.Enabled = enabled;
             this.buttonZoomOut.Enabled = enabled;
@@ -820,7 +820,7 @@ namespace ceTe.BelleTor.Viewer
             this.buttonSingleContinuous.Enabled = enabled;
             this.buttonTwoPage.Enabled = enabled;
             this.buttonTwoPageContinuous.Enabled = enabled;
-            this.toolStripDropDownButton1.Enabled = enabled;
+            this.zoomLevelsButton.Enabled = enabled;
             this.buttonTextSelect.Enabled = enabled;
             this.buttonImageSelect.Enabled = enabled;
             this.buttonPrint.Enabled = enabled;
@@ -830,11 +830,11 @@ namespace ceTe.BelleTor.Viewer
             this.buttonOpen.Enabled = enabled;
             if (enabled)
             {
-                this.textBox2.KeyDown += new KeyEventHandler(this.textBox2_KeyDown);
-                this.textBox2.Leave += new EventHandler(this.textBox2_Leave);
-                this.textBox2.MouseDown += new MouseEventHandler(this.textBox2_MouseDown);
-                this.textBox2.Enter += new EventHandler(this.textBox2_Enter);
-                this.toolStripDropDownButton1.DropDownItemClicked += new ToolStripItemClickedEventHandler(this.toolStripDropDownButton1_DropDownItemClicked);
+                this.pageNumberTextBox.KeyDown += new KeyEventHandler(this.pageNumberTextBox_KeyDown);
+                this.pageNumberTextBox.Leave += new EventHandler(this.pageNumberTextBox_Leave);
+                this.pageNumberTextBox.MouseDown += new MouseEventHandler(this.pageNumberTextBox_MouseDown);
+                this.pageNumberTextBox.Enter += new EventHandler(this.pageNumberTextBox_Enter);
+                this.zoomLevelsButton.DropDownItemClicked += new ToolStripItemClickedEventHandler(this.zoomLevelsButton_DropDownItemClicked);
                 this.buttonPreviousPage.Click += new EventHandler(this.previousPageButton_Click);
                 this.buttonNextPage.Click += new EventHandler(this.nextPageButton_Click);
                 this.buttonZoomIn.Click += new EventHandler(this.zoomInButton_Click);
@@ -849,9 +849,9 @@ namespace ceTe.BelleTor.Viewer
                 this.buttonSinglePage.Click += new EventHandler(this.singlePageMenuItem_Click);
                 this.buttonSingleContinuous.Click += new EventHandler(this.singlePageContinuousMenuItem_Click);
                 this.buttonTwoPageContinuous.Click += new EventHandler(this.twoPageContinuousMenuItem_Click);
-                this.textBox1.KeyDown += new KeyEventHandler(this.textBox1_KeyDown);
-                this.textBox1.MouseDown += new MouseEventHandler(this.textBox1_MouseDown);
-                this.textBox1.Enter += new EventHandler(this.textBox1_Enter);
+                this.zoomTextBox.KeyDown += new KeyEventHandler(this.zoomTextBox_KeyDown);
+                this.zoomTextBox.MouseDown += new MouseEventHandler(this.zoomTextBox_MouseDown);
+                this.zoomTextBox.Enter += new EventHandler(this.zoomTextBox_Enter);
                 this.buttonPrevView.Click += new EventHandler(this.previousView_Click);
                 this.buttonNextView.Click += new EventHandler(this.nextView_Click);
                 this.buttonTextSelect.Click += new EventHandler(this.ceTeTextSelectButton_Click);
@@ -862,11 +862,11 @@ namespace ceTe.BelleTor.Viewer
             {
                 // Removing a delegate that was never added is a no-op. This is why the call with
                 // false at the end of InitializeItems is harmless before anything has been wired.
-                this.textBox2.KeyDown -= new KeyEventHandler(this.textBox2_KeyDown);
-                this.textBox2.Leave -= new EventHandler(this.textBox2_Leave);
-                this.textBox2.MouseDown -= new MouseEventHandler(this.textBox2_MouseDown);
-                this.textBox2.Enter -= new EventHandler(this.textBox2_Enter);
-                this.toolStripDropDownButton1.DropDownItemClicked -= new ToolStripItemClickedEventHandler(this.toolStripDropDownButton1_DropDownItemClicked);
+                this.pageNumberTextBox.KeyDown -= new KeyEventHandler(this.pageNumberTextBox_KeyDown);
+                this.pageNumberTextBox.Leave -= new EventHandler(this.pageNumberTextBox_Leave);
+                this.pageNumberTextBox.MouseDown -= new MouseEventHandler(this.pageNumberTextBox_MouseDown);
+                this.pageNumberTextBox.Enter -= new EventHandler(this.pageNumberTextBox_Enter);
+                this.zoomLevelsButton.DropDownItemClicked -= new ToolStripItemClickedEventHandler(this.zoomLevelsButton_DropDownItemClicked);
                 this.buttonPreviousPage.Click -= new EventHandler(this.previousPageButton_Click);
                 this.buttonNextPage.Click -= new EventHandler(this.nextPageButton_Click);
                 this.buttonZoomIn.Click -= new EventHandler(this.zoomInButton_Click);
@@ -881,9 +881,9 @@ namespace ceTe.BelleTor.Viewer
                 this.buttonSinglePage.Click -= new EventHandler(this.singlePageMenuItem_Click);
                 this.buttonSingleContinuous.Click -= new EventHandler(this.singlePageContinuousMenuItem_Click);
                 this.buttonTwoPageContinuous.Click -= new EventHandler(this.twoPageContinuousMenuItem_Click);
-                this.textBox1.KeyDown -= new KeyEventHandler(this.textBox1_KeyDown);
-                this.textBox1.MouseDown -= new MouseEventHandler(this.textBox1_MouseDown);
-                this.textBox1.Enter -= new EventHandler(this.textBox1_Enter);
+                this.zoomTextBox.KeyDown -= new KeyEventHandler(this.zoomTextBox_KeyDown);
+                this.zoomTextBox.MouseDown -= new MouseEventHandler(this.zoomTextBox_MouseDown);
+                this.zoomTextBox.Enter -= new EventHandler(this.zoomTextBox_Enter);
                 this.buttonPrevView.Click -= new EventHandler(this.previousView_Click);
                 this.buttonNextView.Click -= new EventHandler(this.nextView_Click);
                 this.buttonTextSelect.Click -= new EventHandler(this.ceTeTextSelectButton_Click);
@@ -892,12 +892,12 @@ namespace ceTe.BelleTor.Viewer
             }
         }
 
-        private void textBox1_Enter(object sender, EventArgs e)
+        private void zoomTextBox_Enter(object sender, EventArgs e)
         {
             PdfViewer pdfViewer;
             try
             {
-                this.textBox1.SelectAll();
+                this.zoomTextBox.SelectAll();
                 // Same pattern as the page box: a left click that brings focus arms the flag, and
                 // the following MouseDown selects the whole zoom text again.
                 if (Control.MouseButtons == MouseButtons.Left)
