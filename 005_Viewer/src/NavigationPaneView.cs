@@ -92,22 +92,22 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
 
         this.TitleLabel.Text = "";
 
-        NavigationScrollPanel myScrollPanel_local = this.myScrollPanel;
-        if (myScrollPanel_local != null)
+        NavigationScrollPanel scrollPanel = this.myScrollPanel;
+        if (scrollPanel != null)
         {
-            myScrollPanel_local.Dispose();
+            scrollPanel.Dispose();
             myScrollPanel = null;
         }
 
-        ThumbnailControl myThumbsControl_local = this.myThumbsControl;
-        if (myThumbsControl_local != null)
+        ThumbnailControl thumbnails = this.myThumbsControl;
+        if (thumbnails != null)
         {
-            myThumbsControl_local.Dispose();
+            thumbnails.Dispose();
             myThumbsControl = null;
         }
     }
 
-    private void ShowPanel_Dispose_Exception()
+    private void DisposeControls()
     {
         ResetView();
     }
@@ -339,10 +339,10 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
         {
             // A local copy is taken so the null check and the call use the same instance even if
             // ResetView clears the field meanwhile.
-            ThumbnailControl myThumbsControl_local = this.myThumbsControl;
-            if (myThumbsControl_local != null)
+            ThumbnailControl thumbnails = this.myThumbsControl;
+            if (thumbnails != null)
             {
-                myThumbsControl_local.Navigate(e);
+                thumbnails.Navigate(e);
             }
         }
         catch (System.Exception ex)
@@ -367,11 +367,11 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
                 // The wheel is passed on when the modifier state is neither Control alone nor
                 // Shift alone; Control and Shift together still pass. It is also passed on only
                 // when the pointer is left of the scroll area's right edge and below its top.
-                Point P = e.Location;
-                if (P.X < ScrollArea.Right)
+                Point location = e.Location;
+                if (location.X < ScrollArea.Right)
                 {
-                    P = e.Location;
-                    if (P.Y > ScrollArea.Top)
+                    location = e.Location;
+                    if (location.Y > ScrollArea.Top)
                     {
                         this.OnShowPanelMouseWheel(e);
                     }
@@ -450,7 +450,7 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
                 {
                     myPdfViewer.NPScrollThumbnails -= new PdfViewer.NPScrollThumbnailsEventHandler(raise_NPScrollThumbnails);
                 }
-                this.ShowPanel_Dispose_Exception();
+                this.DisposeControls();
             }
             finally
             {

@@ -93,7 +93,7 @@ namespace ceTe.BelleTor.Viewer
 		}
 
 		/// <summary>After a document opens or closes: the panel shows the pane the document asks for (or none).</summary>
-		private void HangleResizeButtonMouseDown()
+		private void ShowDocumentPane()
 		{
 			PdfDocument document = this.oPdfViewer.Document;
 			this.oShowPanel.ResetView();

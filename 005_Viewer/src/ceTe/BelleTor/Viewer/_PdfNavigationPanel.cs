@@ -212,7 +212,7 @@ namespace ceTe.BelleTor.Viewer
       
 		internal void ReloadNavigation(object sender, System.EventArgs e)
 		{
-			HangleResizeButtonMouseDown();
+			ShowDocumentPane();
 		}
 
 		/// <summary>
