@@ -5,11 +5,11 @@ using System.Drawing;
 internal class PasswordDialog : System.Windows.Forms.Form
 {
     internal System.Windows.Forms.TextBox passwordTextBox;
-    private System.Windows.Forms.Label label1;
-    private System.Windows.Forms.Button button1;
-    private System.Windows.Forms.Button button2;
-    private System.Windows.Forms.Label label2;
-    private System.Windows.Forms.PictureBox pictureBox1;
+    private System.Windows.Forms.Label passwordLabel;
+    private System.Windows.Forms.Button okButton;
+    private System.Windows.Forms.Button cancelButton;
+    private System.Windows.Forms.Label messageLabel;
+    private System.Windows.Forms.PictureBox iconPictureBox;
     private System.ComponentModel.Container components = null;
 
     internal PasswordDialog()
@@ -43,24 +43,24 @@ internal class PasswordDialog : System.Windows.Forms.Form
     /// </summary>
     private void InitializeComponent()
     {
-        this.label1 = new System.Windows.Forms.Label();
+        this.passwordLabel = new System.Windows.Forms.Label();
         this.passwordTextBox = new System.Windows.Forms.TextBox();
-        this.button1 = new System.Windows.Forms.Button();
-        this.button2 = new System.Windows.Forms.Button();
-        this.label2 = new System.Windows.Forms.Label();
-        this.pictureBox1 = new System.Windows.Forms.PictureBox();
-        ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).BeginInit();
+        this.okButton = new System.Windows.Forms.Button();
+        this.cancelButton = new System.Windows.Forms.Button();
+        this.messageLabel = new System.Windows.Forms.Label();
+        this.iconPictureBox = new System.Windows.Forms.PictureBox();
+        ((System.ComponentModel.ISupportInitialize)(this.iconPictureBox)).BeginInit();
         this.SuspendLayout();
         // 
-        // label1
+        // passwordLabel
         // 
-        this.label1.AutoSize = true;
-        this.label1.Font = new System.Drawing.Font("Microsoft Sans Serif", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-        this.label1.Location = new System.Drawing.Point(146, 52);
-        this.label1.Name = "label1";
-        this.label1.Size = new System.Drawing.Size(96, 15);
-        this.label1.TabIndex = 0;
-        this.label1.Text = "Enter Password:";
+        this.passwordLabel.AutoSize = true;
+        this.passwordLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+        this.passwordLabel.Location = new System.Drawing.Point(146, 52);
+        this.passwordLabel.Name = "label1";
+        this.passwordLabel.Size = new System.Drawing.Size(96, 15);
+        this.passwordLabel.TabIndex = 0;
+        this.passwordLabel.Text = "Enter Password:";
         // 
         // passwordTextBox
         // 
@@ -70,45 +70,45 @@ internal class PasswordDialog : System.Windows.Forms.Form
         this.passwordTextBox.TabIndex = 1;
         this.passwordTextBox.UseSystemPasswordChar = true;
         // 
-        // button1
+        // okButton
         // 
-        this.button1.DialogResult = System.Windows.Forms.DialogResult.OK;
-        this.button1.Location = new System.Drawing.Point(328, 87);
-        this.button1.Name = "button1";
-        this.button1.Size = new System.Drawing.Size(80, 25);
-        this.button1.TabIndex = 2;
-        this.button1.Text = "OK";
-        this.button1.NotifyDefault(true);
-        this.button1.UseVisualStyleBackColor = true;
+        this.okButton.DialogResult = System.Windows.Forms.DialogResult.OK;
+        this.okButton.Location = new System.Drawing.Point(328, 87);
+        this.okButton.Name = "button1";
+        this.okButton.Size = new System.Drawing.Size(80, 25);
+        this.okButton.TabIndex = 2;
+        this.okButton.Text = "OK";
+        this.okButton.NotifyDefault(true);
+        this.okButton.UseVisualStyleBackColor = true;
         // 
-        // button2
+        // cancelButton
         // 
-        this.button2.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-        this.button2.Location = new System.Drawing.Point(423, 87);
-        this.button2.Name = "button2";
-        this.button2.Size = new System.Drawing.Size(80, 25);
-        this.button2.TabIndex = 3;
-        this.button2.Text = "Cancel";
-        this.button2.UseVisualStyleBackColor = true;
+        this.cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+        this.cancelButton.Location = new System.Drawing.Point(423, 87);
+        this.cancelButton.Name = "button2";
+        this.cancelButton.Size = new System.Drawing.Size(80, 25);
+        this.cancelButton.TabIndex = 3;
+        this.cancelButton.Text = "Cancel";
+        this.cancelButton.UseVisualStyleBackColor = true;
         // 
-        // label2
+        // messageLabel
         // 
-        this.label2.AutoSize = true;
-        this.label2.Font = new System.Drawing.Font("Microsoft Sans Serif", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-        this.label2.Location = new System.Drawing.Point(68, 13);
-        this.label2.Name = "label2";
-        this.label2.Size = new System.Drawing.Size(394, 15);
-        this.label2.TabIndex = 4;
-        this.label2.Text = "This Document is protected . Please enter a Document Open Password";
+        this.messageLabel.AutoSize = true;
+        this.messageLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+        this.messageLabel.Location = new System.Drawing.Point(68, 13);
+        this.messageLabel.Name = "label2";
+        this.messageLabel.Size = new System.Drawing.Size(394, 15);
+        this.messageLabel.TabIndex = 4;
+        this.messageLabel.Text = "This Document is protected . Please enter a Document Open Password";
         // 
-        // pictureBox1
+        // iconPictureBox
         // 
-        this.pictureBox1.Image = System.Drawing.SystemIcons.Exclamation.ToBitmap();
-        this.pictureBox1.Location = new System.Drawing.Point(21, 25);
-        this.pictureBox1.Name = "pictureBox1";
-        this.pictureBox1.Size = new System.Drawing.Size(32, 32);
-        this.pictureBox1.TabIndex = 5;
-        this.pictureBox1.TabStop = false;
+        this.iconPictureBox.Image = System.Drawing.SystemIcons.Exclamation.ToBitmap();
+        this.iconPictureBox.Location = new System.Drawing.Point(21, 25);
+        this.iconPictureBox.Name = "pictureBox1";
+        this.iconPictureBox.Size = new System.Drawing.Size(32, 32);
+        this.iconPictureBox.TabIndex = 5;
+        this.iconPictureBox.TabStop = false;
         // 
         // PasswordDialog
         // 
@@ -116,21 +116,21 @@ internal class PasswordDialog : System.Windows.Forms.Form
         this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
         this.ClientSize = new System.Drawing.Size(524, 132);
         this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
-        this.Controls.Add(this.pictureBox1);
-        this.Controls.Add(this.label2);
-        this.Controls.Add(this.button2);
-        this.Controls.Add(this.button1);
+        this.Controls.Add(this.iconPictureBox);
+        this.Controls.Add(this.messageLabel);
+        this.Controls.Add(this.cancelButton);
+        this.Controls.Add(this.okButton);
         this.Controls.Add(this.passwordTextBox);
-        this.Controls.Add(this.label1);
+        this.Controls.Add(this.passwordLabel);
         this.MaximizeBox = false;
         this.MinimizeBox = false;
         this.Name = "PasswordDialog";
         this.ShowIcon = false;
         this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
         this.Text = "Password";
-        this.AcceptButton = this.button1;
-        this.CancelButton = this.button2;
-        ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
+        this.AcceptButton = this.okButton;
+        this.CancelButton = this.cancelButton;
+        ((System.ComponentModel.ISupportInitialize)(this.iconPictureBox)).EndInit();
         this.ResumeLayout(false);
         this.PerformLayout();
     } ////initializeComponent
