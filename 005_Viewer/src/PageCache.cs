@@ -84,9 +84,9 @@ class PageCache : IDisposable
                 if (lockedPages.Contains(pageIndex)) loadOrder.Enqueue(pageIndex);
                 else
                 {
-                    PageTextHandle temp = pages[pageIndex];
+                    PageTextHandle evicted = pages[pageIndex];
                     pages[pageIndex] = null;
-                    if (temp != null) temp.Dispose();
+                    if (evicted != null) evicted.Dispose();
                 }
             }
             if (loadOrder.Count <= lockedPages.Count) break;

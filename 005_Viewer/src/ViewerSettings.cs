@@ -41,7 +41,7 @@ internal class ViewerSettings : IDisposable
     /// </summary>
     internal float ZoomFactor {
         get { return zoomFactor; }
-        set { zoomFactor = (float) Math.Round((double) value, 4); }
+        set { zoomFactor = (float) Math.Round(value, 4); }
     }
 
     internal PageDisplayMode DisplayMode
