@@ -30,7 +30,7 @@ internal partial class SelectionTracker : BaseObject
         string copiedText = this.GetSelectedText();
         if (copiedText.Length > 0) {
             // set the clipboard data to the text copied from the document
-            System.Windows.Forms.Clipboard.SetText(copiedText.ToString(), System.Windows.Forms.TextDataFormat.UnicodeText);
+            System.Windows.Forms.Clipboard.SetText(copiedText, System.Windows.Forms.TextDataFormat.UnicodeText);
         }
     }
 
