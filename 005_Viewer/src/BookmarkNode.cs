@@ -4,24 +4,24 @@ using System.Runtime.InteropServices;
 
 internal class BookmarkNode : TreeNode
 {
-    private unsafe void* tocStreamPointer;
+    private unsafe void* bookmark;
 
-    internal unsafe BookmarkNode(void* index)
+    internal unsafe BookmarkNode(void* bookmark)
     {
-        this.tocStreamPointer = index;
-        void* tagName;
-        uint len;
-        len = NativeHelpers.GetBookmarkTitle(index, null, 0);
-        tagName = NativeHelpers.malloca(len);
-        NativeHelpers.GetBookmarkTitle(index, tagName, len);
-        IntPtr stringPointer = (IntPtr)tagName;
+        this.bookmark = bookmark;
+        void* buffer;
+        uint length;
+        length = NativeHelpers.GetBookmarkTitle(bookmark, null, 0);
+        buffer = NativeHelpers.malloca(length);
+        NativeHelpers.GetBookmarkTitle(bookmark, buffer, length);
+        IntPtr stringPointer = (IntPtr)buffer;
         this.Text = Marshal.PtrToStringUni(stringPointer);
-        NativeHelpers.freea(tagName);
+        NativeHelpers.freea(buffer);
     } ////BookmarkNode
 
-    internal unsafe void* IndexAddress
+    internal unsafe void* BookmarkHandle
     {
-        get { return tocStreamPointer; }
-    } ////IndexAddress
+        get { return bookmark; }
+    } ////BookmarkHandle
 
 } ////BookmarkNode

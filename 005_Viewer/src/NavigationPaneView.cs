@@ -92,22 +92,22 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
 
         this.TitleLabel.Text = "";
 
-        NavigationScrollPanel myScrollPanel_local = this.myScrollPanel;
-        if (myScrollPanel_local != null)
+        NavigationScrollPanel scrollPanel = this.myScrollPanel;
+        if (scrollPanel != null)
         {
-            myScrollPanel_local.Dispose();
+            scrollPanel.Dispose();
             myScrollPanel = null;
         }
 
-        ThumbnailControl myThumbsControl_local = this.myThumbsControl;
-        if (myThumbsControl_local != null)
+        ThumbnailControl thumbnails = this.myThumbsControl;
+        if (thumbnails != null)
         {
-            myThumbsControl_local.Dispose();
+            thumbnails.Dispose();
             myThumbsControl = null;
         }
     }
 
-    private void ShowPanel_Dispose_Exception()
+    private void DisposeControls()
     {
         ResetView();
     }
@@ -119,18 +119,18 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
     /// </summary>
     internal NavigationPaneView(PdfViewer MyPdfViewer, NavigationButtonBar MyButtonPanel, PdfNavigationPanel MyNavigationPanel)
     {
-        bool fail = false;
+        bool initialized = false;
         try
         {
             myPdfViewer = MyPdfViewer;
             oButtonPanel = MyButtonPanel;
             myNavPanel = MyNavigationPanel;
             SetShowPanelContents();
-            fail = true;
+            initialized = true;
         }
         finally
         {
-            if (!fail)
+            if (!initialized)
             {
                 base.Dispose(true);
             }
@@ -266,7 +266,7 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
             oPdfViewer = myPdfViewer;
             if (oPdfViewer != null)
             {
-                oPdfViewer.raise_ExceptionOccurred(ex);
+                oPdfViewer.RaiseExceptionOccurred(ex);
             }
         }
     }
@@ -304,7 +304,7 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
             oPdfViewer = myPdfViewer;
             if (oPdfViewer != null)
             {
-                oPdfViewer.raise_ExceptionOccurred(ex);
+                oPdfViewer.RaiseExceptionOccurred(ex);
             }
         }
     }
@@ -327,7 +327,7 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
             oPdfViewer = myPdfViewer;
             if (oPdfViewer != null)
             {
-                oPdfViewer.raise_ExceptionOccurred(ex);
+                oPdfViewer.RaiseExceptionOccurred(ex);
             }
         }
     }
@@ -339,10 +339,10 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
         {
             // A local copy is taken so the null check and the call use the same instance even if
             // ResetView clears the field meanwhile.
-            ThumbnailControl myThumbsControl_local = this.myThumbsControl;
-            if (myThumbsControl_local != null)
+            ThumbnailControl thumbnails = this.myThumbsControl;
+            if (thumbnails != null)
             {
-                myThumbsControl_local.Navigate(e);
+                thumbnails.Navigate(e);
             }
         }
         catch (System.Exception ex)
@@ -350,7 +350,7 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
             oPdfViewer = myPdfViewer;
             if (oPdfViewer != null)
             {
-                oPdfViewer.raise_ExceptionOccurred(ex);
+                oPdfViewer.RaiseExceptionOccurred(ex);
             }
         }
     }
@@ -367,11 +367,11 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
                 // The wheel is passed on when the modifier state is neither Control alone nor
                 // Shift alone; Control and Shift together still pass. It is also passed on only
                 // when the pointer is left of the scroll area's right edge and below its top.
-                Point P = e.Location;
-                if (P.X < ScrollArea.Right)
+                Point location = e.Location;
+                if (location.X < ScrollArea.Right)
                 {
-                    P = e.Location;
-                    if (P.Y > ScrollArea.Top)
+                    location = e.Location;
+                    if (location.Y > ScrollArea.Top)
                     {
                         this.OnShowPanelMouseWheel(e);
                     }
@@ -383,7 +383,7 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
             oPdfViewer = myPdfViewer;
             if (oPdfViewer != null)
             {
-                oPdfViewer.raise_ExceptionOccurred(ex);
+                oPdfViewer.RaiseExceptionOccurred(ex);
             }
         }
     }
@@ -399,7 +399,7 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
             PdfViewer oPdfViewer = myPdfViewer;
             if (oPdfViewer != null)
             {
-                oPdfViewer.raise_ExceptionOccurred(ex);
+                oPdfViewer.RaiseExceptionOccurred(ex);
             }
         }
     }
@@ -416,7 +416,7 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
             oPdfViewer = myPdfViewer;
             if (oPdfViewer != null)
             {
-                oPdfViewer.raise_ExceptionOccurred(ex);
+                oPdfViewer.RaiseExceptionOccurred(ex);
             }
         }
     }
@@ -433,7 +433,7 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
             oPdfViewer = myPdfViewer;
             if (oPdfViewer != null)
             {
-                oPdfViewer.raise_ExceptionOccurred(ex);
+                oPdfViewer.RaiseExceptionOccurred(ex);
             }
         }
     }
@@ -450,7 +450,7 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
                 {
                     myPdfViewer.NPScrollThumbnails -= new PdfViewer.NPScrollThumbnailsEventHandler(raise_NPScrollThumbnails);
                 }
-                this.ShowPanel_Dispose_Exception();
+                this.DisposeControls();
             }
             finally
             {

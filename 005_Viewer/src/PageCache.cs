@@ -84,16 +84,16 @@ class PageCache : IDisposable
                 if (lockedPages.Contains(pageIndex)) loadOrder.Enqueue(pageIndex);
                 else
                 {
-                    PageTextHandle temp = pages[pageIndex];
+                    PageTextHandle evicted = pages[pageIndex];
                     pages[pageIndex] = null;
-                    if (temp != null) ((IDisposable)temp).Dispose();
+                    if (evicted != null) evicted.Dispose();
                 }
             }
             if (loadOrder.Count <= lockedPages.Count) break;
         }
     }
 
-    protected virtual void Dispose3(bool disposing)
+    protected virtual void Dispose(bool disposing)
     {
         if (disposing)
         {
@@ -103,7 +103,7 @@ class PageCache : IDisposable
 
     public void Dispose()
     {
-        Dispose3(true);
+        Dispose(true);
         GC.SuppressFinalize(this);
     }
 }

@@ -14,16 +14,16 @@ partial class ProgressOverlay : Control
 
     internal ProgressOverlay(PdfViewer viewer)
     {
-        bool flag = false;
+        bool initialized = false;
         try
         {
             this.viewer = viewer;
             InitializeLayout();
-            flag = true;
+            initialized = true;
         }
         finally
         {
-            if (!flag) base.Dispose(true);
+            if (!initialized) base.Dispose(true);
         }
     }
 
@@ -31,11 +31,11 @@ partial class ProgressOverlay : Control
     {
         try
         {
-            this.c();
+            this.CloseOverlay();
         }
         catch (Exception ex)
         {
-            if (viewer != null) viewer.a(ex);
+            if (viewer != null) viewer.HandleException(ex);
         }
     }
 

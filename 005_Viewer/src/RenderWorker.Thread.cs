@@ -25,7 +25,7 @@ partial class RenderWorker
     }
 
     /// <summary>Sets up the cache, the layout and the render thread.</summary>
-    private void d()
+    private void Initialize()
     {
         syncRoot = new object();
         viewer = canvas.ParentViewer;
@@ -38,7 +38,7 @@ partial class RenderWorker
         if (dpi <= 0)
             dpi = 96;
         pageCache = new PageCache(this, document.PageCount);
-        layout = new PageLayout2(this, document, canvas.Settings, new Rectangle(0, 0, Math.Max(1, canvas.Width), Math.Max(1, canvas.Height)), dpi);
+        layout = new ViewLayout(this, document, canvas.Settings, new Rectangle(0, 0, Math.Max(1, canvas.Width), Math.Max(1, canvas.Height)), dpi);
         renderThread = new Thread(new ThreadStart(RenderLoop));
         renderThread.Name = "Page render";
         renderThread.IsBackground = true;
@@ -48,7 +48,7 @@ partial class RenderWorker
     }
 
     /// <summary>Stops the render thread and releases the pages.</summary>
-    private void f()
+    private void Shutdown()
     {
         if (!initialized)
             return;

@@ -15,7 +15,7 @@ partial class RenderWorker : IDisposable
     private PdfDocument document;
     private Rectangle clientBounds;
     private PageCache pageCache;
-    private PageLayout2 layout;
+    private ViewLayout layout;
     private Thread renderThread;
     private bool renderThreadRunning;
     private Thread loadThread;
@@ -34,7 +34,7 @@ partial class RenderWorker : IDisposable
     {
         this.document = document;
         this.canvas = canvas;
-        d();
+        Initialize();
     }
 
     internal bool Stopping
@@ -53,7 +53,7 @@ partial class RenderWorker : IDisposable
         get { return canvas; }
     }
 
-    internal PageLayout2 Layout
+    internal ViewLayout Layout
     {
         get { return layout; }
     }
@@ -73,17 +73,17 @@ partial class RenderWorker : IDisposable
         get { return loadCompleted; }
     }
 
-    protected virtual void Dispose4(bool disposing)
+    protected virtual void Dispose(bool disposing)
     {
         if (disposing)
         {
-            this.f();
+            this.Shutdown();
         }
     }
 
     public void Dispose()
     {
-        Dispose4(true);
+        Dispose(true);
         GC.SuppressFinalize(this);
     }
 }

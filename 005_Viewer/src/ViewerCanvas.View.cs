@@ -35,7 +35,7 @@ internal partial class ViewerCanvas
         this.Initialize(new Size(400, 400));
     }
 
-    internal PageLayout2 Layout
+    internal ViewLayout Layout
     {
         get { return this.renderWorker == null ? null : this.renderWorker.Layout; }
     }
@@ -74,7 +74,7 @@ internal partial class ViewerCanvas
         if (args.InitialZoomMode.HasValue)
             this.viewerSettings.ZoomMode = args.InitialZoomMode.Value;
         this.renderWorker = new RenderWorker(document, this);
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         layout.SetViewport(this.ViewportRect);
         if (this.viewerSettings.ZoomMode == Zoom.ZoomPercent && args.InitialZoomPercent.HasValue)
             layout.SetZoomFactor(args.InitialZoomPercent.Value / 100f);
@@ -114,10 +114,10 @@ internal partial class ViewerCanvas
     {
         switch (mode)
         {
-            case CursorMode.TextSelectionMode: this.m_currentPaneFine = this.textSelectMarqueeHandler; break;
-            case CursorMode.MarqueeZoomMode: this.m_currentPaneFine = this.zoomOutMarqueeHandler; break;
-            case CursorMode.PanningMode: this.m_currentPaneFine = this.panningMarqueeHandler; break;
-            default: this.m_currentPaneFine = this.nonemarqueeHandler; break;
+            case CursorMode.TextSelectionMode: this.currentTool = this.textSelectTool; break;
+            case CursorMode.MarqueeZoomMode: this.currentTool = this.marqueeZoomTool; break;
+            case CursorMode.PanningMode: this.currentTool = this.panningTool; break;
+            default: this.currentTool = this.defaultTool; break;
         }
     }
     #endregion
@@ -126,7 +126,7 @@ internal partial class ViewerCanvas
     /// <summary>A snapshot of the present view.</summary>
     internal View GetBaseView()
     {
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         if (layout == null)
             return new View(0, 0, 0, 0, 100, this.viewerSettings.DisplayMode, this.viewerSettings.ZoomMode, this.viewerSettings.Rotation, 0, 0, 0, 0);
         Rectangle viewport = layout.Viewport;
@@ -139,7 +139,7 @@ internal partial class ViewerCanvas
     /// <summary>Runs a change of the view and reports it (to history when addToHistory).</summary>
     private void Change(System.Action action, bool addToHistory)
     {
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         if (layout == null)
             return;
         View before = this.GetBaseView();
@@ -165,7 +165,7 @@ internal partial class ViewerCanvas
     /// <summary>The page a step of direction pages away (a row in the facing modes).</summary>
     internal int NextPageIndex(int direction)
     {
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         int page = layout.CurrentPage;
         int step = layout.IsFacing && !(layout.IsCover && page == 0 && direction > 0) ? 2 : 1;
         if (layout.IsFacing)
@@ -182,14 +182,14 @@ internal partial class ViewerCanvas
     /// <summary>Scrolls to a document position (pan tool); history only when the move ends.</summary>
     internal void ScrollTo(int x, int y, bool addToHistory)
     {
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         if (layout != null)
             this.Change(delegate { layout.ScrollToPosition(x, y, true); }, addToHistory);
     }
 
     internal void ScrollBy(int dx, int dy)
     {
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         if (layout == null)
             return;
         int x = layout.HorizontalScroll + dx;
@@ -200,7 +200,7 @@ internal partial class ViewerCanvas
     }
 
     /// <summary>In the page-at-a-time modes a scroll past the page edge moves to the next/previous row.</summary>
-    private int PageStepY(PageLayout2 layout, int dy)
+    private int PageStepY(ViewLayout layout, int dy)
     {
         int y = layout.VerticalScroll + dy;
         int top = layout.PageOffsets[layout.TopPage];
@@ -236,8 +236,8 @@ internal partial class ViewerCanvas
     internal void StepZoom(int direction)
     {
         float percent = (float)Math.Round(this.ZoomFactor * 100f, 2);
-        float target = direction > 0 ? this.refZoomList[this.refZoomList.Count - 1] : this.refZoomList[0];
-        foreach (float level in this.refZoomList)
+        float target = direction > 0 ? this.zoomLevels[this.zoomLevels.Count - 1] : this.zoomLevels[0];
+        foreach (float level in this.zoomLevels)
         {
             if (direction > 0 && level > percent + 0.01f && level < target)
                 target = level;
@@ -250,7 +250,7 @@ internal partial class ViewerCanvas
     /// <summary>Zooms so that the rectangle (viewport pixels) fills the view.</summary>
     internal void ZoomToRectangle(Rectangle rectangle)
     {
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         if (layout == null || rectangle.Width < 3 || rectangle.Height < 3)
             return;
         Point onPage;
@@ -287,7 +287,7 @@ internal partial class ViewerCanvas
     {
         this.Change(delegate
         {
-            PageLayout2 layout = this.Layout;
+            ViewLayout layout = this.Layout;
             if (layout.DisplayMode != view.PageDisplayMode)
                 layout.SetDisplayMode(view.PageDisplayMode);
             if (layout.CurrentOrientation != view.PageOrientation)
@@ -309,7 +309,7 @@ internal partial class ViewerCanvas
 
     internal PageVisibleArea[] GetVisibleAreas()
     {
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         List<PageVisibleArea> list = new List<PageVisibleArea>();
         foreach (PageLayout tile in layout.Tiles)
         {
@@ -349,7 +349,7 @@ internal partial class ViewerCanvas
     #region scroll bars, resize
     private void UpdateScrollBars()
     {
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         if (layout == null)
             return;
         this.updatingScrollBars = true;
@@ -383,7 +383,7 @@ internal partial class ViewerCanvas
 
     private void OnScrollBar(object sender, ScrollEventArgs e)
     {
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         if (this.updatingScrollBars || layout == null)
             return;
         int x = sender == this.hScrollBar ? e.NewValue : layout.HorizontalScroll;
@@ -395,13 +395,13 @@ internal partial class ViewerCanvas
     {
         lock (this.renderLock)
         {
-            if (this.reflectanceBmp != null)
-                this.reflectanceBmp.Dispose();
-            this.reflectanceBmp = new Bitmap(Math.Max(1, this.Width), Math.Max(1, this.Height));
-            using (Graphics g = Graphics.FromImage(this.reflectanceBmp))
+            if (this.frame != null)
+                this.frame.Dispose();
+            this.frame = new Bitmap(Math.Max(1, this.Width), Math.Max(1, this.Height));
+            using (Graphics g = Graphics.FromImage(this.frame))
                 g.Clear(this.BackColor);
         }
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         if (layout != null)
         {
             layout.SetViewport(this.ViewportRect);
@@ -434,9 +434,9 @@ internal partial class ViewerCanvas
     {
         lock (this.renderLock)
         {
-            if (this.reflectanceBmp != null)
-                this.reflectanceBmp.Dispose();
-            this.reflectanceBmp = frame;
+            if (this.frame != null)
+                this.frame.Dispose();
+            this.frame = frame;
         }
         if (this.IsHandleCreated && !this.IsDisposed)
             this.BeginInvoke(new MethodInvoker(this.Invalidate));
@@ -448,14 +448,14 @@ internal partial class ViewerCanvas
             return;
         lock (this.renderLock)
         {
-            if (this.reflectanceBmp != null)
-                using (Graphics g = Graphics.FromImage(this.reflectanceBmp))
+            if (this.frame != null)
+                using (Graphics g = Graphics.FromImage(this.frame))
                     g.Clear(this.BackColor);
         }
     }
 
     /// <summary>The draw thread: while the zoom tool drags, has the marquee rectangle redrawn.</summary>
-    private void ThdDrawCanvasProc(object state)
+    private void MarqueeThreadProc(object state)
     {
         Graphics graphics = state as Graphics;
         Rectangle last = Rectangle.Empty;
@@ -495,17 +495,17 @@ internal partial class ViewerCanvas
     {
         get
         {
-            if (this.reflectanceStartPoint.IsEmpty || this.reflectanceEndPoint.IsEmpty)
+            if (this.marqueeStart.IsEmpty || this.marqueeEnd.IsEmpty)
                 return Rectangle.Empty;
-            return Rectangle.FromLTRB(Math.Min(this.reflectanceStartPoint.X, this.reflectanceEndPoint.X), Math.Min(this.reflectanceStartPoint.Y, this.reflectanceEndPoint.Y),
-                Math.Max(this.reflectanceStartPoint.X, this.reflectanceEndPoint.X), Math.Max(this.reflectanceStartPoint.Y, this.reflectanceEndPoint.Y));
+            return Rectangle.FromLTRB(Math.Min(this.marqueeStart.X, this.marqueeEnd.X), Math.Min(this.marqueeStart.Y, this.marqueeEnd.Y),
+                Math.Max(this.marqueeStart.X, this.marqueeEnd.X), Math.Max(this.marqueeStart.Y, this.marqueeEnd.Y));
         }
     }
 
     internal void SetMarquee(Point start, Point end)
     {
-        this.reflectanceStartPoint = start;
-        this.reflectanceEndPoint = end;
+        this.marqueeStart = start;
+        this.marqueeEnd = end;
     }
 
     protected override void OnPaintBackground(PaintEventArgs e)
@@ -525,8 +525,8 @@ internal partial class ViewerCanvas
         this.Focus();
         this.mouseX = e.X;
         this.mouseY = e.Y;
-        if (this.m_currentPaneFine != null && this.Layout != null)
-            this.m_currentPaneFine.OnMouseDown(e.Location, e.Button);
+        if (this.currentTool != null && this.Layout != null)
+            this.currentTool.OnMouseDown(e.Location, e.Button);
     }
 
     protected override void OnMouseMove(MouseEventArgs e)
@@ -534,15 +534,15 @@ internal partial class ViewerCanvas
         base.OnMouseMove(e);
         this.mouseX = e.X;
         this.mouseY = e.Y;
-        if (this.m_currentPaneFine != null && this.Layout != null)
-            this.m_currentPaneFine.OnMouseMove(e.Location, e.Button);
+        if (this.currentTool != null && this.Layout != null)
+            this.currentTool.OnMouseMove(e.Location, e.Button);
     }
 
     protected override void OnMouseUp(MouseEventArgs e)
     {
         base.OnMouseUp(e);
-        if (this.m_currentPaneFine != null && this.Layout != null)
-            this.m_currentPaneFine.OnMouseUp(e.Location, e.Button);
+        if (this.currentTool != null && this.Layout != null)
+            this.currentTool.OnMouseUp(e.Location, e.Button);
     }
 
     protected override void OnMouseWheel(MouseEventArgs e)
@@ -569,7 +569,7 @@ internal partial class ViewerCanvas
     protected override void OnKeyDown(KeyEventArgs e)
     {
         base.OnKeyDown(e);
-        PageLayout2 layout = this.Layout;
+        ViewLayout layout = this.Layout;
         if (layout == null)
             return;
         switch (e.KeyCode)

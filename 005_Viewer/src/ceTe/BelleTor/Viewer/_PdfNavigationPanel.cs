@@ -84,16 +84,16 @@ namespace ceTe.BelleTor.Viewer
 			// The flag is set to true only after InitializeComponent returns. If
 			// InitializeComponent throws, the control is disposed before the exception leaves the
 			// constructor.
-			bool fail = false;
+			bool initialized = false;
 			try
 			{
 				//Call the InitializeComponent method
 				InitializeComponent();
-				fail = true;
+				initialized = true;
 			}
 			finally
 			{
-				if (!fail)
+				if (!initialized)
 				{
 					base.Dispose(true);
 				}
@@ -212,7 +212,7 @@ namespace ceTe.BelleTor.Viewer
       
 		internal void ReloadNavigation(object sender, System.EventArgs e)
 		{
-			HangleResizeButtonMouseDown();
+			ShowDocumentPane();
 		}
 
 		/// <summary>
@@ -268,7 +268,7 @@ namespace ceTe.BelleTor.Viewer
 				PdfViewer oViewer = this.oPdfViewer;
 				if (oViewer != null)
 				{
-					oViewer.raise_ExceptionOccurred(ex);
+					oViewer.RaiseExceptionOccurred(ex);
 				}
 			}
 		}
@@ -285,7 +285,7 @@ namespace ceTe.BelleTor.Viewer
 				PdfViewer oViewer = this.oPdfViewer;
 				if (oViewer != null)
 				{
-					oViewer.raise_ExceptionOccurred(ex);
+					oViewer.RaiseExceptionOccurred(ex);
 				}
 			}
 		}

@@ -5,9 +5,9 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using ceTe.BelleTor.Viewer;
 
-internal partial class PageLayout2
+internal partial class ViewLayout
 {
-  private PageLayout2.ViewChangedHandler viewChanged;
+  private ViewLayout.ViewChangedHandler viewChanged;
   internal float ZoomFactor;
   internal ViewChangedEventArgs ViewChangedArgs;
   private long lastUpdateTicks;
@@ -49,22 +49,22 @@ internal partial class PageLayout2
   private Orientation orientation;
   private PageDisplayMode displayMode;
 
-  internal event PageLayout2.ViewChangedHandler ViewChanged
+  internal event ViewLayout.ViewChangedHandler ViewChanged
   {
     [MethodImpl(MethodImplOptions.Synchronized)] add
     {
-      this.viewChanged = (PageLayout2.ViewChangedHandler) Delegate.Combine((Delegate) this.viewChanged, (Delegate) value);
+      this.viewChanged = (ViewLayout.ViewChangedHandler) Delegate.Combine(this.viewChanged, value);
     }
     [MethodImpl(MethodImplOptions.Synchronized)] remove
     {
-      this.viewChanged = (PageLayout2.ViewChangedHandler) Delegate.Remove((Delegate) this.viewChanged, (Delegate) value);
+      this.viewChanged = (ViewLayout.ViewChangedHandler) Delegate.Remove(this.viewChanged, value);
     }
   }
 
   [SpecialName]
   protected void OnViewChanged(object sender, RangeEventArgs e)
   {
-    PageLayout2.ViewChangedHandler handler = this.viewChanged;
+    ViewLayout.ViewChangedHandler handler = this.viewChanged;
     if (handler == null)
       return;
     handler(sender, e);
@@ -241,8 +241,8 @@ internal partial class PageLayout2
 
   internal void ClampZoomToSize(int size, int limit)
   {
-    float pageSize = (float) size;
-    float maxSize = (float) limit;
+    float pageSize = size;
+    float maxSize = limit;
     if ((double) this.ZoomFactor * (double) pageSize <= (double) maxSize)
       return;
     do
@@ -263,7 +263,6 @@ internal partial class PageLayout2
 
   internal void GoToPage(int page, [MarshalAs(UnmanagedType.U1)] bool setCurrent)
   {
-    bool flag = true;
     if (page < 0)
       page = 0;
     int last = this.pageCount - 1;
@@ -271,7 +270,7 @@ internal partial class PageLayout2
       page = last;
     Point point = this.GetPageOrigin(page);
     this.ScrollToPosition(point.X, point.Y, false);
-    if (setCurrent != flag)
+    if (!setCurrent)
       return;
     this.currentPage = page;
   }
@@ -554,7 +553,7 @@ internal partial class PageLayout2
       Point destinationPoint = new Point(destX, destY);
       Point sourcePoint = new Point(srcX, srcY);
       PageLayout tile = new PageLayout(page, sourcePoint, destinationPoint, size, scale);
-      this.tiles.Add((object) tile);
+      this.tiles.Add(tile);
     }
     this.topPage = page;
     this.lastVisiblePage = page;
@@ -707,7 +706,7 @@ internal partial class PageLayout2
       Point destinationPoint = new Point(leftDestX, leftDestY);
       Point sourcePoint = new Point(leftSrcX, leftSrcY);
       PageLayout tile = new PageLayout(leftPage, sourcePoint, destinationPoint, size, scale);
-      this.tiles.Add((object) tile);
+      this.tiles.Add(tile);
     }
     if (showRight)
     {
@@ -720,7 +719,7 @@ internal partial class PageLayout2
         Point destinationPoint = new Point(rightDestX, rightDestY);
         Point sourcePoint = new Point(rightSrcX, rightSrcY);
         PageLayout tile = new PageLayout(rightPage, sourcePoint, destinationPoint, size, scale);
-        this.tiles.Add((object) tile);
+        this.tiles.Add(tile);
       }
     }
     this.topPage = leftPage;
@@ -781,7 +780,7 @@ internal partial class PageLayout2
       Point destinationPoint = new Point(leftDestX, leftDestY);
       Point sourcePoint = new Point(leftSrcX, leftSrcY);
       PageLayout tile = new PageLayout(leftPage, sourcePoint, destinationPoint, size, scale);
-      this.tiles.Add((object) tile);
+      this.tiles.Add(tile);
     }
     if (showRight)
     {
@@ -794,7 +793,7 @@ internal partial class PageLayout2
         Point destinationPoint = new Point(rightDestX, rightDestY);
         Point sourcePoint = new Point(rightSrcX, rightSrcY);
         PageLayout tile = new PageLayout(rightPage, sourcePoint, destinationPoint, size, scale);
-        this.tiles.Add((object) tile);
+        this.tiles.Add(tile);
       }
     }
     this.lastVisiblePage = leftPage;

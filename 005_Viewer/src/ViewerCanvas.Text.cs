@@ -28,7 +28,7 @@ internal partial class ViewerCanvas
 	internal PageLayout HitTile(Point location, out PointF pagePoint)
 	{
 		pagePoint = PointF.Empty;
-		PageLayout2 layout = this.Layout;
+		ViewLayout layout = this.Layout;
 		if (layout == null)
 			return null;
 		foreach (PageLayout tile in layout.Tiles)
@@ -171,7 +171,7 @@ internal partial class ViewerCanvas
 	/// <summary>Draws search hits (the current one stronger) and the selection over the frame.</summary>
 	private void DrawOverlays(Graphics g)
 	{
-		PageLayout2 layout = this.Layout;
+		ViewLayout layout = this.Layout;
 		if (layout == null)
 			return;
 		int rotation = (int)layout.CurrentOrientation & 3;
@@ -293,7 +293,7 @@ internal partial class ViewerCanvas
 			case 2:
 				RemoteGoToAction remote = new RemoteGoToAction();
 				remote.ActionType = ActionType.RemoteGoTo;
-				remote.FilePath = this.GetStringe(pdfAction);
+				remote.FilePath = this.GetActionFilePath(pdfAction);
 				return remote;
 			case 3:
 				URIAction uri = new URIAction();
@@ -308,7 +308,7 @@ internal partial class ViewerCanvas
 			case 4:
 				LaunchAction launch = new LaunchAction();
 				launch.ActionType = ActionType.Launch;
-				launch.FilePath = this.GetStringe(pdfAction);
+				launch.FilePath = this.GetActionFilePath(pdfAction);
 				return launch;
 		}
 		ceTe.BelleTor.Viewer.Action other = new ceTe.BelleTor.Viewer.Action();
