@@ -8,7 +8,7 @@ using System.Drawing;
 internal class ClickTool : MouseTool
 {
 
-	internal ClickTool(ViewerHost hostInstance)
+	internal ClickTool(ViewerCanvas hostInstance)
 		: base(hostInstance)
 	{
 

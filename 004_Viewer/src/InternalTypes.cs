@@ -38,7 +38,7 @@ internal enum HitZone
 	Left = 112
 }
 
-internal delegate void ToolEventHandler(object sender, ToolEventArgs e);
+internal delegate void BookmarkEventHandler(object sender, BookmarkEventArgs e);
 
 /// <summary>
 /// Integer X and Y pair; the default is (0, 0).

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 /// <summary>004's pointer tool over 005's InteractionTool: the canvas's mouse calls reach the virtual handlers.</summary>
 internal class MouseTool : InteractionTool
 {
-	internal MouseTool(ViewerHost hostInstance)
+	internal MouseTool(ViewerCanvas hostInstance)
 		: base(hostInstance)
 	{
 	}

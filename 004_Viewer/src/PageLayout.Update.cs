@@ -5,19 +5,19 @@ using System.Drawing;
 using ceTe.BelleTor.Viewer;
 
 /// <summary>
-/// The layout's zoom, layout and extent half: the display mode lives in the layout state (005's
-/// settings), and UpdateLayout builds the sections for a scroll position.
+/// The layout's zoom, layout and extent half: the display mode lives in the viewer settings, and
+/// UpdateLayout builds the sections for a scroll position.
 /// </summary>
 internal partial class PageLayout
 {
-    internal PageLayout(PdfDocument document, Rectangle viewBounds, ViewSettings settings = null, LayoutState layoutState = null, float dpi = 96f)
+    internal PageLayout(PdfDocument document, Rectangle viewBounds, RenderWorker renderWorker = null, ViewerSettings settings = null, float dpi = 96f)
     {
         this.document = document;
         this.viewBounds = viewBounds;
-        this.settings = settings;
-        this.layoutState = layoutState ?? new LayoutState();
+        this.renderWorker = renderWorker;
+        this.settings = settings ?? new ViewerSettings();
         sections = new ArrayList();
-        deletedArgs = new DeletedEventArgs();
+        rangeArgs = new RangeEventArgs();
         pageCount = document.PageCount;
         pageWidths = new int[pageCount];
         pageHeights = new int[pageCount];
@@ -27,7 +27,7 @@ internal partial class PageLayout
         margin = pageSpacing = columnGap = 10;
         ZoomScale = scaleFactor = 1f;
         layoutPending = true;
-        bool swap = (this.layoutState.Rotation & 1) == 1;
+        bool swap = (this.settings.Rotation & 1) == 1;
         for (int i = 0; i < pageCount; i++)
         {
             SizeF size = document.GetPageSize(i);
@@ -40,8 +40,8 @@ internal partial class PageLayout
 
     internal PageDisplayMode DisplayMode
     {
-        get { return (PageDisplayMode)(int)layoutState.DisplayMode; }
-        set { layoutState.DisplayMode = (v5::ceTe.BelleTor.Viewer.PageDisplayMode)(int)value; layoutPending = true; }
+        get { return (PageDisplayMode)(int)settings.DisplayMode; }
+        set { settings.DisplayMode = (v5::ceTe.BelleTor.Viewer.PageDisplayMode)(int)value; layoutPending = true; }
     }
 
     internal int TotalHeight

@@ -23,10 +23,10 @@ internal partial class PageLayout
     private int viewTop;
     private int pageSpacing;
     private int columnGap;
-    private ViewSettings settings;
-    private DeletedEventArgs deletedArgs;
+    private RenderWorker renderWorker;
+    private RangeEventArgs rangeArgs;
     private PdfDocument document;
-    private LayoutState layoutState;
+    private ViewerSettings settings;
     private Rectangle viewBounds;
     private int firstVisiblePage;
     private int secondVisiblePage;
@@ -115,9 +115,9 @@ internal partial class PageLayout
         get { return originalHeights; }
     }
 
-    internal DeletedEventArgs DeletedArgs
+    internal RangeEventArgs RangeArgs
     {
-        get { return deletedArgs; }
+        get { return rangeArgs; }
     }
 
     internal void ApplyZoom(float zoom)

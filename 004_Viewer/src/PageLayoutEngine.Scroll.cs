@@ -11,14 +11,14 @@ using ceTe.BelleTor.Viewer;
 /// </summary>
 internal partial class PageLayoutEngine
 {
-	internal PageLayoutEngine(PdfDocument document, Rectangle viewport, ViewSettings settings = null, LayoutState layoutState = null, float dpi = 96f)
+	internal PageLayoutEngine(PdfDocument document, Rectangle viewport, RenderWorker renderWorker = null, ViewerSettings settings = null, float dpi = 96f)
 	{
 		this.document = document;
 		this.viewport = viewport;
-		this.settings = settings;
-		this.layoutState = layoutState ?? new LayoutState();
+		this.renderWorker = renderWorker;
+		this.settings = settings ?? new ViewerSettings();
 		this.sections = new ArrayList();
-		this.eventArgs = new DeletedEventArgs();
+		this.eventArgs = new RangeEventArgs();
 		this.pageCount = document.PageCount;
 		this.pageWidths = new int[this.pageCount];
 		this.pageHeights = new int[this.pageCount];
@@ -27,9 +27,9 @@ internal partial class PageLayoutEngine
 		this.pageOffsets = new int[this.pageCount];
 		this.margin = this.verticalMargin = this.pageSpacing = this.columnSpacing = 10;
 		this.ZoomFactor = 1f;
-		this.zoom = (Zoom)(int)this.layoutState.ZoomMode;
-		this.pageDisplayMode = (PageDisplayMode)(int)this.layoutState.DisplayMode;
-		this.orientation = (Orientation)this.layoutState.Rotation;
+		this.zoom = (Zoom)(int)this.settings.ZoomMode;
+		this.pageDisplayMode = (PageDisplayMode)(int)this.settings.DisplayMode;
+		this.orientation = (Orientation)this.settings.Rotation;
 		this.displayScale = dpi / 72f;
 		this.isLayoutDirty = true;
 		this.SetBaseSizes();

@@ -49,13 +49,13 @@ internal partial class PageLayoutEngine
 
 	private int columnSpacing;
 
-	private ViewSettings settings;
+	private RenderWorker renderWorker;
 
-	private DeletedEventArgs eventArgs;
+	private RangeEventArgs eventArgs;
 
 	private PdfDocument document;
 
-	private LayoutState layoutState;
+	private ViewerSettings settings;
 
 	private Rectangle viewport;
 
@@ -103,7 +103,7 @@ internal partial class PageLayoutEngine
 		}
 	}
 
-	protected void OnViewChanged(object sender, DeletedEventArgs e)
+	protected void OnViewChanged(object sender, RangeEventArgs e)
 	{
 		ViewChangedHandler handler = this.viewChanged;
 		if (handler != null)
@@ -1493,5 +1493,5 @@ internal partial class PageLayoutEngine
 		}
 	}
 
-	internal delegate void ViewChangedHandler(object sender, DeletedEventArgs e);
+	internal delegate void ViewChangedHandler(object sender, RangeEventArgs e);
 }

@@ -20,7 +20,7 @@ class PanTool : MouseTool
 	/// </summary>
 	private int _intDistanceFromOriginalMouseDownPointToMouseMovePoint;
 
-	internal PanTool(ViewerHost hostInstance)
+	internal PanTool(ViewerCanvas hostInstance)
 		: base(hostInstance)
 	{
 	}

@@ -17,7 +17,7 @@ class TextSelectTool : MouseTool
 	private Point _ptMouseUpPoint;
 	private Cursor _CurrentCursor;
 
-	internal TextSelectTool(ViewerHost hostInstance)
+	internal TextSelectTool(ViewerCanvas hostInstance)
 		: base(hostInstance)
 	{
 		this._CurrentCursor = Cursors.IBeam;
