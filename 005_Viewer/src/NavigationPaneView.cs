@@ -220,7 +220,7 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
             this.BookmarkTextSizeMenu });
         this.NavigationContextMenu.Name = "NavigationPanelContextMenu";
 
-        this.myPdfViewer.NPScrollThumbnails += new PdfViewer.NPScrollThumbnailsEventHandler(raise_NPScrollThumbnails);
+        this.myPdfViewer.NPScrollThumbnails += new PdfViewer.NPScrollThumbnailsEventHandler(OnNPScrollThumbnails);
 
     }
 
@@ -448,7 +448,7 @@ internal partial class NavigationPaneView : System.Windows.Forms.UserControl
             {
                 if (myPdfViewer != null)
                 {
-                    myPdfViewer.NPScrollThumbnails -= new PdfViewer.NPScrollThumbnailsEventHandler(raise_NPScrollThumbnails);
+                    myPdfViewer.NPScrollThumbnails -= new PdfViewer.NPScrollThumbnailsEventHandler(OnNPScrollThumbnails);
                 }
                 this.DisposeControls();
             }

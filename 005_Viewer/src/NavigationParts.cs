@@ -237,7 +237,7 @@ internal partial class NavigationPaneView
     }
 
     /// <summary>The thumbnails follow the page shown.</summary>
-    private void raise_NPScrollThumbnails(object sender, EventArgs e)
+    private void OnNPScrollThumbnails(object sender, EventArgs e)
     {
         ThumbnailControl thumbs = myThumbsControl;
         if (thumbs != null && !thumbs.IsDisposed)

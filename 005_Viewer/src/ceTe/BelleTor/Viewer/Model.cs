@@ -70,13 +70,13 @@ internal static class ViewerLicense
 }
 
 /// <summary>Holds the file bytes of a document in native memory for the engine.</summary>
-internal unsafe class bz
+internal unsafe class DocumentBuffer
 {
     internal byte* Data;
     internal int Length;
     internal string Path;
 
-    internal bz(string path)
+    internal DocumentBuffer(string path)
     {
         Path = path;
         byte[] bytes = System.IO.File.ReadAllBytes(path);

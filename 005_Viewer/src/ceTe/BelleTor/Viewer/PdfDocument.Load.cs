@@ -22,10 +22,10 @@ namespace ceTe.BelleTor.Viewer
             if (!System.IO.File.Exists(filePath))
                 throw new DocumentLoadException("The file " + filePath + " could not be found.");
             this.filePath = filePath;
-            helper = new bz(filePath);
-            buffer = helper.Data;
+            fileBuffer = new DocumentBuffer(filePath);
+            buffer = fileBuffer.Data;
             int rc;
-            documentHandle = Backend.OpenPDFDocument(buffer, helper.Length, password, out rc);
+            documentHandle = Backend.OpenPDFDocument(buffer, fileBuffer.Length, password, out rc);
             if (documentHandle == null)
             {
                 Backend.UnBuffer(buffer);

@@ -64,7 +64,7 @@ namespace ceTe.BelleTor.Viewer
 		private Zoom? zoomMode;
 
         private static bool initialized;
-        private bz helper;
+        private DocumentBuffer fileBuffer;
         private CoordinateCallback coordinateCallback;
         private NativeWriteCallback writeCallback;
 

@@ -137,7 +137,7 @@ namespace ceTe.BelleTor.Viewer
 		#region Events
 		internal event MouseEventHandler NavigationPanelMouseMoved;
 
-		protected void raise_NavigationPanelMouseMoved(object sender,System.Windows.Forms.MouseEventArgs e)
+		protected void RaiseNavigationPanelMouseMoved(object sender,System.Windows.Forms.MouseEventArgs e)
 		{
 			if (NavigationPanelMouseMoved != null)
 			{
@@ -147,7 +147,7 @@ namespace ceTe.BelleTor.Viewer
 
 		internal event EventHandler NavigationPanelMouseLeaved;
 
-		protected void raise_NavigationPanelMouseLeaved(object sender,System.EventArgs e)
+		protected void RaiseNavigationPanelMouseLeaved(object sender,System.EventArgs e)
 		{
 			if (NavigationPanelMouseLeaved != null)
 			{
@@ -261,7 +261,7 @@ namespace ceTe.BelleTor.Viewer
 			// this panel as the sender, not the original control.
 			try
 			{
-				this.raise_NavigationPanelMouseLeaved(this,e);					
+				this.RaiseNavigationPanelMouseLeaved(this,e);					
 			}
 			catch(Exception ex)
 			{
@@ -278,7 +278,7 @@ namespace ceTe.BelleTor.Viewer
 			// The same reporting rule applies to mouse moves.
 			try
 			{
-				this.raise_NavigationPanelMouseMoved(this,e);					
+				this.RaiseNavigationPanelMouseMoved(this,e);					
 			}
 			catch(Exception ex)
 			{
