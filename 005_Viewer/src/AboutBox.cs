@@ -187,7 +187,7 @@ internal class AboutBox : System.Windows.Forms.Form
 			owner = this.viewer;
 			if (owner != null)
 			{
-				owner.HandleException(ex);
+				owner.RaiseExceptionOccurred(ex);
 			}
 		}
 	}

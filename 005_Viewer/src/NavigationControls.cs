@@ -262,7 +262,7 @@ internal partial class ThumbnailControl : UserControl
 		{ 
 			_pv = _Viewer;
 			if (_pv !=null)
-				_pv.HandleException(_Err);
+				_pv.RaiseExceptionOccurred(_Err);
 		}
 	}
 
@@ -281,7 +281,7 @@ internal partial class ThumbnailControl : UserControl
 		{
 			_pv = _Viewer;
 			if (_pv !=null)
-				_pv.HandleException(_Err);
+				_pv.RaiseExceptionOccurred(_Err);
 		}
 	}
 
@@ -748,7 +748,7 @@ internal partial class NavigationScrollPanel : UserControl
 		{
 			_pv = _Viewer;
 			if (_pv !=null)
-				_pv.HandleException(_Err);
+				_pv.RaiseExceptionOccurred(_Err);
 		}
 	}
 
@@ -838,7 +838,7 @@ internal partial class BookmarkPanel : UserControl
 		{
 			_pv = _Viewer;
 			if (_pv !=null)
-				_pv.HandleException(_Err);
+				_pv.RaiseExceptionOccurred(_Err);
 		}
 	}
 	/// <summary>
@@ -855,7 +855,7 @@ internal partial class BookmarkPanel : UserControl
 		{
 			_pv = _Viewer;
 			if (_pv !=null)
-				_pv.HandleException(_Err);
+				_pv.RaiseExceptionOccurred(_Err);
 		}
 	}
 	internal void OnItemMouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
@@ -876,7 +876,7 @@ internal partial class BookmarkPanel : UserControl
 		{
 			_pv = _Viewer;
 			if (_pv !=null)
-				_pv.HandleException(_Err);
+				_pv.RaiseExceptionOccurred(_Err);
 		}
 	}
 

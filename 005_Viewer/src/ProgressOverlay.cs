@@ -35,7 +35,7 @@ partial class ProgressOverlay : Control
         }
         catch (Exception ex)
         {
-            if (viewer != null) viewer.HandleException(ex);
+            if (viewer != null) viewer.RaiseExceptionOccurred(ex);
         }
     }
 

@@ -151,7 +151,7 @@ partial class RenderWorker
             catch (Exception ex)
             {
                 if (viewer != null && !stopping)
-                    viewer.HandleException(ex);
+                    viewer.RaiseExceptionOccurred(ex);
             }
         }
     }

@@ -97,7 +97,7 @@ partial class SearchToolBar
         RefreshButtons();
         if (e.Error != null)
         {
-            canvas.ParentViewer.HandleException(e.Error);
+            canvas.ParentViewer.RaiseExceptionOccurred(e.Error);
             return;
         }
         SearchSession current = (SearchSession)e.Result;

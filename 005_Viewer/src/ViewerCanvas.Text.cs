@@ -254,7 +254,7 @@ internal partial class ViewerCanvas
 		}
 		catch (Exception ex)
 		{
-			this.Viewer.HandleException(ex);
+			this.Viewer.RaiseExceptionOccurred(ex);
 		}
 		return true;
 	}

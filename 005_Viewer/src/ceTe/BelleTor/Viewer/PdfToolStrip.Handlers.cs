@@ -51,7 +51,7 @@ namespace ceTe.BelleTor.Viewer
             catch (Exception exception)
             {
                 if (pdfViewer != null)
-                    pdfViewer.HandleException(exception);
+                    pdfViewer.RaiseExceptionOccurred(exception);
             }
         }
 
@@ -85,7 +85,7 @@ namespace ceTe.BelleTor.Viewer
             }
             catch (Exception exception)
             {
-                pdfViewer.HandleException(exception);
+                pdfViewer.RaiseExceptionOccurred(exception);
             }
         }
 

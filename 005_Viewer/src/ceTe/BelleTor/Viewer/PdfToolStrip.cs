@@ -256,7 +256,7 @@ namespace ceTe.BelleTor.Viewer
                 pdfViewer = this.viewer;
                 if (pdfViewer != null)
                 {
-                    pdfViewer.HandleException(exception);
+                    pdfViewer.RaiseExceptionOccurred(exception);
                 }
             }
         }
@@ -279,7 +279,7 @@ namespace ceTe.BelleTor.Viewer
                 pdfViewer = this.viewer;
                 if (pdfViewer != null)
                 {
-                    pdfViewer.HandleException(exception);
+                    pdfViewer.RaiseExceptionOccurred(exception);
                 }
             }
         }
@@ -303,7 +303,7 @@ namespace ceTe.BelleTor.Viewer
                 pdfViewer = this.viewer;
                 if (pdfViewer != null)
                 {
-                    pdfViewer.HandleException(exception);
+                    pdfViewer.RaiseExceptionOccurred(exception);
                 }
             }
         }
@@ -326,7 +326,7 @@ namespace ceTe.BelleTor.Viewer
                 pdfViewer = this.viewer;
                 if (pdfViewer != null)
                 {
-                    pdfViewer.HandleException(exception);
+                    pdfViewer.RaiseExceptionOccurred(exception);
                 }
             }
         }
@@ -910,7 +910,7 @@ namespace ceTe.BelleTor.Viewer
                 pdfViewer = this.viewer;
                 if (pdfViewer != null)
                 {
-                    pdfViewer.HandleException(exception);
+                    pdfViewer.RaiseExceptionOccurred(exception);
                 }
             }
         }

@@ -84,7 +84,7 @@ namespace ceTe.BelleTor.Viewer
         }
 
         #region exception reporting
-        /// <summary>Raises ExceptionOccurred; HandleException forwards here.</summary>
+        /// <summary>Raises ExceptionOccurred.</summary>
         internal void RaiseExceptionOccurred(Exception exception)
         {
             ExceptionOccurredEventHandler handler = this.ExceptionOccurred;
@@ -92,7 +92,6 @@ namespace ceTe.BelleTor.Viewer
                 handler(this, new ExceptionOccurredEventArgs(exception));
         }
 
-        internal void HandleException(Exception exception) { this.RaiseExceptionOccurred(exception); }
         #endregion
 
         #region document
